@@ -1,0 +1,9 @@
+using System;
+
+namespace lanbenia.pnds.model.persistance.shared;
+
+/// <summary>
+/// Marker subtype that exists only for the JSON type tag.
+/// </summary>
+[Serializable]
+public class TextBoxPropertyKeyValuePairDataItem : PropertyKeyValuePairDataItem;

@@ -1,0 +1,11 @@
+namespace lanbenia.wpfbase.messages
+{
+    /// <summary>
+    /// Empty signal asking for the startup assistant to be hidden.
+    /// </summary>
+    public class HideStartUpAssistantMessage
+    {
+        public HideStartUpAssistantMessage() { }
+    }
+
+}

@@ -1,0 +1,18 @@
+using System.Windows;
+using System.Windows.Controls;
+using lanbenia.pnds.view.Properties;
+using lanbenia.wpfbase.ioc;
+
+namespace lanbenia.pnds.view.application.startup.guided
+{
+    public partial class TemplateSelectionStageView : InjectedUserControl
+    {
+        /// <summary>
+        /// The view is supplied through InjectedUserControl.
+        /// </summary>
+        public TemplateSelectionStageView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,34 @@
+using lanbenia.wpfbase.dialogs;
+using lanbenia.wpfbase.ioc;
+using System;
+using System.Collections.Generic;
+using System.Windows;
+
+namespace lanbenia.pnds.view.modules.oscilloscope;
+
+/// <summary>
+/// Event data for pointer movement over the plot; MouseWorldPosition holds plot coordinates, not
+/// screen pixels.
+/// </summary>
+public class MouseMovedEventArgs : EventArgs
+{
+    public bool MouseOver { get; set; }
+
+    public Point MouseWorldPosition { get; set; }
+}
+
+public class TimeTicksChangedEventArgs : EventArgs
+{
+    /// <summary>
+    /// Each tuple pairs a minor and a major tick value.
+    /// </summary>
+    public List<(double minor, double major)> TimeTicks { get; set; }
+}
+
+public partial class OscilloscopeWindow : InjectedDialogWindow, IModelessDialog
+{
+    public OscilloscopeWindow()
+    {
+        InitializeComponent();
+    }
+}

@@ -1,0 +1,50 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using Microsoft.Xaml.Behaviors;
+using lanbenia.wpfbase.behaviours;
+using lanbenia.wpfbase.ioc;
+
+namespace lanbenia.pnds.view.modules.properties
+{
+    public partial class PropertiesView : InjectedUserControl
+    {
+        private readonly BubbleScrollEvent propertiesScrollEvent = new BubbleScrollEvent();
+
+        public PropertiesView()
+        {
+            InitializeComponent();
+
+            // The same behavior instance is attached and detached later, so it is kept in a field.
+            Behavior propertiesBehaviour = propertiesScrollEvent;
+            propertiesBehaviour.Attach(this.mainScrollViewer);
+        }
+
+        /// <summary>
+        /// The behavior stays off the outer scroll viewer while this panel is visible and is
+        /// attached again when it hides.
+        /// </summary>
+        private void NanoJVariablesStackPanel_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (e.NewValue is bool isVisible && isVisible)
+            {
+                Behavior propertiesBehaviour = propertiesScrollEvent;
+                propertiesBehaviour.Detach();
+            }
+            else
+            {
+                Behavior propertiesBehaviour = propertiesScrollEvent;
+                propertiesBehaviour.Attach(this.mainScrollViewer);
+            }
+        }
+
+        private void TextBox_KeyDown(object sender, KeyEventArgs e)
+        {
+            // Enter and Return are the same key value; moving focus leaves the text box.
+            if (e.Key is Key.Enter or Key.Return)
+            {
+                this.propertyDataGrid.Focus();
+            }
+        }
+    }
+}

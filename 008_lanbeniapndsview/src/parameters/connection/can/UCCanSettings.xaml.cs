@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+using lanbenia.wpfbase.utils;
+
+namespace lanbenia.pnds.view.parameters.connection.can;
+
+public partial class UCCanSettings : UserControl
+{
+	public UCCanSettings()
+	{
+		// The constructor does not wait on this call, so named XAML elements may be missing right
+		// after it.
+		WpfApplicationInvoker.InvokeAsync(() => InitializeComponent());
+	}
+}

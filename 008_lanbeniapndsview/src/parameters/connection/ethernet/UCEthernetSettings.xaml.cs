@@ -1,0 +1,16 @@
+using System.Windows.Controls;
+
+using lanbenia.wpfbase.utils;
+
+namespace lanbenia.pnds.view.parameters.connection.ethernet
+{
+    public partial class UCEthernetSettings :UserControl
+    {
+        public UCEthernetSettings()
+        {
+            // The constructor does not wait on this call, so named XAML elements may be missing
+            // right after it.
+            WpfApplicationInvoker.InvokeAsync(() => InitializeComponent());
+        }
+    }
+}

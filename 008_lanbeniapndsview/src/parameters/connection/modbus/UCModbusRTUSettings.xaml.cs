@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+using lanbenia.wpfbase.utils;
+
+namespace lanbenia.pnds.view.parameters.connection.modbus;
+
+public partial class UCModbusRTUSettings : UserControl
+{
+	public UCModbusRTUSettings()
+	{
+		// The constructor does not wait on this call, so named XAML elements may be missing right
+		// after it.
+		WpfApplicationInvoker.InvokeAsync(() => InitializeComponent());
+	}
+}

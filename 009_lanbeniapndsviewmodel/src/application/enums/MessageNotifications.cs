@@ -1,0 +1,56 @@
+namespace lanbenia.pnds.viewmodel.application.enums;
+
+/// <summary>
+/// Message keys passed between view models. Members are named by tab and state (visible, selected,
+/// separate window, checked), so adding a tab usually means adding its matching keys here. Because
+/// the enum is internal, these keys are used only inside this assembly. Reordering changes the
+/// underlying values, so never persist or compare them as numbers.
+/// </summary>
+internal enum MessageNotifications
+{
+    CloseEverything,
+    TabName,
+    TabAttributeName,
+    TabBusSettingsName,
+    TabSystemSettingsName,
+    ApplicationBusy,
+    TabControlsVisible,
+    TabControlsIsSelected,
+    TabAttributesIsVisible,
+    TabBusSettingsIsVisible,
+    TabSystemSettingsIsVisible,
+    TabOscilloscopeIsVisible,
+    TabOscilloscopeIsSeparateWindow,
+    TabDocumentViewerIsChecked,
+    TabDocumentViewerIsSeparateWindow,
+    TabConfigurationIsSelected,
+    TabHistoryIsSelected,
+    TabNanoJIsSelected,
+    TabNanoJIsVisible,
+    TabNanoJIsSeparateWindow,
+    TabNanoJIsChecked,
+    TabPropertiesIsSelected,
+    TabMonitoringIsVisible,
+    TabMonitoringIsSeparateWindow,
+    TabMonitoringIsChecked,
+    TabNanoJConsoleIsSelected,
+    TabOdMonitorIsSelected,
+    TabOdMonitorIsVisible,
+    TabHelpIsVisible,
+    TabHelpIsSelected,
+    ModalDialogActive,
+    VersionValidatedColor,
+    CrashAndExit,
+    EmergencyStop,
+    CopyModuleMessage,
+    CopyModuleGroupMessage,
+    CopyPropertiesGroupMessage,
+    CopySystemMessage,
+    CopySimpleControlMessage,
+    AutoRefreshHelp,
+    CopyActualValuesGroupMessage,
+    RemoveActualValuesGroupMessage,
+    ShowHelpByIndex,
+    AccessCurentSystemMessage,
+    AccessCurentModuleMessage,
+}

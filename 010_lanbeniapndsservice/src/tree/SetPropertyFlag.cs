@@ -1,0 +1,23 @@
+namespace lanbenia.pnds.service.tree
+{
+    /// <summary>
+    /// This enum controls when OnPropertyChanged() is executed.
+    /// </summary>
+    public enum SetPropertyFlag
+    {
+        /// <summary>
+        /// Dont call OnPropertyChanged() (dont care about it)
+        /// </summary>
+        DontOnPropertyChanged               = 0,
+
+        /// <summary>
+        /// Call OnPropertyChanged asynchronously
+        /// </summary>
+        OnPropertyChanged                   = 1,
+
+        /// <summary>
+        /// Call OnPropertyChanged synchronously
+        /// </summary>
+        SynchronousOnPropertyChanged        = 3,
+    };
+}

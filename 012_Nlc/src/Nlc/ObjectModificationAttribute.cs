@@ -1,0 +1,10 @@
+namespace Nlc {
+  /// <summary>
+  /// Variable is implicitly 1.
+  /// </summary>
+  public enum ObjectModificationAttribute {
+    Constant = 0,
+    Variable 
+  }
+
+}
