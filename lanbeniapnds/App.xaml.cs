@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Windows;
+using lanbenia.wpfbase.ioc;
+using Microsoft.Extensions.DependencyInjection;
+using Serilog;
+
+namespace lanbenia.pnds
+{
+    /// <summary>
+    /// The start: configures logging, builds the services every part resolves through
+    /// <see cref="IocHandler"/>, and shows the main window.
+    /// </summary>
+    public partial class App : Application
+    {
+        public static string LogFolder =>
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "lanbenia", "pnds", "logs");
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            Log.Logger = new LoggerConfiguration()
+                .MinimumLevel.Debug()
+                .WriteTo.File(Path.Combine(LogFolder, "pnds-.log"), rollingInterval: RollingInterval.Day, retainedFileCountLimit: 10)
+                .CreateLogger();
+            Log.Information("Starting");
+            DispatcherUnhandledException += (_, args) => Log.Error(args.Exception, "Unhandled exception");
+
+            ServiceCollection services = new ServiceCollection();
+            services.AddPnds();
+            services.AddSingleton<MainWindow>();
+            IocHandler.Instance.ServiceProvider = services.BuildServiceProvider();
+
+            MainWindow = IocHandler.Instance.ServiceProvider.GetRequiredService<MainWindow>();
+            MainWindow.Show();
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            Log.Information("Exiting");
+            (IocHandler.Instance.ServiceProvider as IDisposable)?.Dispose();
+            Log.CloseAndFlush();
+            base.OnExit(e);
+        }
+    }
+}
