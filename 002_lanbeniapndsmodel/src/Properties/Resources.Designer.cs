@@ -672,7 +672,7 @@ namespace lanbenia.pnds.model.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Case - Calculate Formula.
+        ///   Looks up a localized string similar to Case - Calculate Formula {0} {1}.
         /// </summary>
         public static string ScriptingCommand_Case_CalculateFormula {
             get {
@@ -681,7 +681,7 @@ namespace lanbenia.pnds.model.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Case - Exit.
+        ///   Looks up a localized string similar to Case - Exit {0}.
         /// </summary>
         public static string ScriptingCommand_Case_Exit {
             get {
@@ -690,7 +690,7 @@ namespace lanbenia.pnds.model.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Case - Read OD.
+        ///   Looks up a localized string similar to Case - Read OD {0} {1}.
         /// </summary>
         public static string ScriptingCommand_Case_ReadOd {
             get {
@@ -699,7 +699,7 @@ namespace lanbenia.pnds.model.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Case - Sleep.
+        ///   Looks up a localized string similar to Case - Sleep {0}.
         /// </summary>
         public static string ScriptingCommand_Case_Sleep {
             get {
@@ -708,7 +708,7 @@ namespace lanbenia.pnds.model.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Case - Wait For (no target).
+        ///   Looks up a localized string similar to Case - Wait For (no target) {0} {1} {2}.
         /// </summary>
         public static string ScriptingCommand_Case_WaitFor_NoTarget {
             get {
@@ -717,7 +717,7 @@ namespace lanbenia.pnds.model.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Case - Wait For (with target).
+        ///   Looks up a localized string similar to Case - Wait For (with target) {0} {1} {2} {3} {4}.
         /// </summary>
         public static string ScriptingCommand_Case_WaitFor_WithTarget {
             get {
@@ -726,7 +726,7 @@ namespace lanbenia.pnds.model.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Case - Write OD (no target).
+        ///   Looks up a localized string similar to Case - Write OD (no target) {0} {1}.
         /// </summary>
         public static string ScriptingCommand_Case_WriteOd_NoTarget {
             get {
@@ -735,7 +735,7 @@ namespace lanbenia.pnds.model.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Case - Write OD (with target).
+        ///   Looks up a localized string similar to Case - Write OD (with target) {0} {1} {2}.
         /// </summary>
         public static string ScriptingCommand_Case_WriteOd_WithTarget {
             get {
@@ -753,7 +753,7 @@ namespace lanbenia.pnds.model.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to : Else, this pin will have this variable&apos;s optional suffix.
+        ///   Looks up a localized string similar to : Else, this pin will have this variable&apos;s optional suffix {0} {1}.
         /// </summary>
         public static string ScriptingCommand_Variable_OptionalSuffix {
             get {
@@ -861,7 +861,7 @@ namespace lanbenia.pnds.model.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {1} {0} with {2} commands.
+        ///   Looks up a localized string similar to {0} commands, {1} switches.
         /// </summary>
         public static string ScriptingGroup_ContentSummary_Format {
             get {
@@ -888,7 +888,7 @@ namespace lanbenia.pnds.model.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} Default.
+        ///   Looks up a localized string similar to Default.
         /// </summary>
         public static string ScriptingSwitchCase_Representation_Default {
             get {
@@ -897,7 +897,7 @@ namespace lanbenia.pnds.model.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} EndSwitch.
+        ///   Looks up a localized string similar to EndSwitch.
         /// </summary>
         public static string ScriptingSwitchEnd_Representation_SwitchEnd {
             get {
@@ -942,7 +942,7 @@ namespace lanbenia.pnds.model.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to {0} OD {1} switch.
+        ///   Looks up a localized string similar to OD {0} switch.
         /// </summary>
         public static string ScriptingSwitch_Representation_Switch {
             get {

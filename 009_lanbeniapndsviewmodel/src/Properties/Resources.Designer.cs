@@ -107,6 +107,12 @@ namespace lanbenia.pnds.viewmodel.Properties {
             }
         }
         
+        public static string ActualValuesWizardViewModel_WindowCaption_Add_Monitoring_Parameter {
+            get {
+                return ResourceManager.GetString("ActualValuesWizardViewModel_WindowCaption_Add_Monitoring_Parameter", resourceCulture);
+            }
+        }
+        
         public static string BaseControlViewModel_editItemsButtonCaption_Edit_List___ {
             get {
                 return ResourceManager.GetString("BaseControlViewModel_editItemsButtonCaption_Edit_List___", resourceCulture);
