@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Resources;
 using System.Windows;
+using lanbenia.techbase.translation;
 using lanbenia.wpfbase.ioc;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog;
@@ -25,6 +28,14 @@ namespace lanbenia.pnds
                 .CreateLogger();
             Log.Information("Starting");
             DispatcherUnhandledException += (_, args) => Log.Error(args.Exception, "Unhandled exception");
+
+            // Texts looked up by key (column names, button texts) come from the service's and the
+            // view model's resources.
+            TranslationSource.Instance = new TranslationSource(new List<ResourceManager>
+            {
+                lanbenia.pnds.service.Properties.Resources.ResourceManager,
+                lanbenia.pnds.viewmodel.Properties.Resources.ResourceManager,
+            });
 
             ServiceCollection services = new ServiceCollection();
             services.AddPnds();
