@@ -20,12 +20,12 @@ namespace lanbenia.pnds.model.persistance.tree.communication
         /// Gets or sets the baud rate of the Modbus RTU interface.
         /// </summary>
         [XmlElement()]
-        public ModbusRtuBaudrate ModbusRtuBaudrate { get; set; } = ModbusRtuBaudrate._19200;
+        public ModbusRtuBaudrate ModbusRtuBaudrate { get; set; } = ModbusRtuBaudrate.Baudrate_19200;
 
         /// <summary>
         /// Gets or sets the parity of the Modbus RTU interface.
         /// </summary>
         [XmlElement()]
-        public ModbusRtuParity Parity { get; set; } = ModbusRtuParity.EVEN_PARITY;
+        public ModbusRtuParity Parity { get; set; } = ModbusRtuParity.Even;
     }
 }

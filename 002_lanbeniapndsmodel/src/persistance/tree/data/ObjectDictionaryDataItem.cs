@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 
-using lanbenia.pnds.model.persistance.data;
 using lanbenia.pnds.model.persistance.tree.data;
 
 namespace lanbenia.pnds.model.persistance.tree.data;

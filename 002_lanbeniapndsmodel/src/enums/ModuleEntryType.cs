@@ -1,0 +1,52 @@
+namespace lanbenia.pnds.model.enums;
+
+/// <summary>
+/// Kind of a module entry, which selects the control shown for it.
+/// </summary>
+public enum ModuleEntryType
+{
+    User = 0,
+    HexBytes,
+    Int,
+    Bool,
+    HardwareInformation,
+    Int64,
+    Date,
+    ColoredKeyValueText,
+    BrakeCurrent,
+    BrakeErrorCode,
+    BrakeStatus,
+    ComboBox,
+    YesNoBool,
+    TextBox,
+    ReadOnly,
+    JaNein,
+    MemoText,
+    Jogmode,
+    Autosetup,
+    MovingTest,
+    FirmwareUpdate,
+    Tuning,
+    NanoJ,
+    CanSettings,
+    ModbusRtuSettings,
+    EthernetSettingsControl,
+    BitControl,
+    BitControlListBoxMask,
+    ReadonlyKeyValueList,
+    PDOSettings,
+    KeyValueColoredList,
+    Scripting,
+    Boolean,
+    Signed8,
+    Unsigned8,
+    Signed16,
+    Unsigned16,
+    Signed32,
+    Unsigned32,
+    FloatingPoint32,
+    ActualValueBoolean,
+    ActualValueScaled,
+    ActualValueRaw,
+    ActualValueEnum
+}
