@@ -1,3 +1,5 @@
+using System;
+
 namespace lanbenia.pnds.model.files
 {
     /// <summary>
@@ -13,5 +15,10 @@ namespace lanbenia.pnds.model.files
         /// True for the templates that come with the program, false for the user's own.
         /// </summary>
         public bool IsDefault { get; set; }
+
+        /// <summary>
+        /// When the project was last opened or saved.
+        /// </summary>
+        public DateTime LastTimeUsed { get; set; }
     }
 }
