@@ -1,3 +1,4 @@
+using lanbenia.wpfbase.dialogs;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace lanbenia.pnds
@@ -10,6 +11,10 @@ namespace lanbenia.pnds
     {
         public static IServiceCollection AddPnds(this IServiceCollection services)
         {
+            services.AddSingleton<IDialogMessage, DialogMessageService>();
+            services.AddSingleton<IDialogService, DialogService>();
+            services.AddSingleton<IModelessDialogService, ModelessDialogService>();
+            services.AddSingleton<IFileDialogService, FileDialogService>();
             return services;
         }
     }

@@ -21,7 +21,6 @@ using lanbenia.techbase.general.strings;
 using lanbenia.wpfbase.ioc;
 using lanbenia.wpfbase.dialogs;
 using lanbenia.wpfbase.messages.galasoft;
-using lanbenia.wpfbase.messages.wpfbase;
 using lanbenia.pnds.viewmodel.modules;
 
 namespace lanbenia.pnds.viewmodel

@@ -35,7 +35,7 @@ using lanbenia.pnds.viewmodel.application.startup;
 using lanbenia.pnds.viewmodel.application.startup.guided;
 using lanbenia.pnds.viewmodel.application.usermanagement;
 using lanbenia.pnds.viewmodel.messages;
-using lanbenia.pnds.viewmodel.messages.responses;
+using lanbenia.wpfbase.messages.responces;
 using lanbenia.pnds.viewmodel.modules;
 using lanbenia.pnds.viewmodel.modules.attributes;
 using lanbenia.pnds.viewmodel.modules.console;

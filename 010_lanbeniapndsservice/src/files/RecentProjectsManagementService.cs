@@ -2,7 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Messaging;
 using lanbenia.pnds.core;
 using lanbenia.pnds.model.files;
-using lanbenia.pnds.service.project.messages;
+using lanbenia.wpfbase.messages;
 using System.Collections.ObjectModel;
 using System.Text.Json;
 

@@ -5,7 +5,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using lanbenia.pnds.core;
 using lanbenia.pnds.model.files;
 using lanbenia.pnds.service.files.interfaces;
-using lanbenia.pnds.service.files.messages;
+using lanbenia.wpfbase.messages;
 using lanbenia.pnds.service.project;
 
 namespace lanbenia.pnds.service.files;

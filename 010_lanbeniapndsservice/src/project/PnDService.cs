@@ -5,6 +5,7 @@ using lanbenia.pnds.model.files;
 using lanbenia.pnds.service.comm;
 using lanbenia.pnds.service.od;
 using lanbenia.pnds.service.project.messages;
+using lanbenia.wpfbase.messages;
 using lanbenia.pnds.service.Properties;
 using lanbenia.pnds.service.tree;
 using lanbenia.services.nanolib.service.iface;

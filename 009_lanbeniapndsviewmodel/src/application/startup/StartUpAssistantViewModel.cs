@@ -5,6 +5,7 @@ using lanbenia.pnds.model.files;
 using lanbenia.pnds.service.files.objects;
 using lanbenia.pnds.viewmodel.files.project;
 using lanbenia.pnds.viewmodel.messages;
+using lanbenia.wpfbase.messages;
 using lanbenia.wpfbase.dialogs;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
