@@ -14,6 +14,10 @@ namespace lanbenia.wpfbase.dialogs
     {
         private readonly List<Window> _openWindows = new List<Window>();
 
+        // The view model each window was shown for, so its CloseRequested handler can be removed
+        // even when the window clears its DataContext while closing.
+        private readonly Dictionary<Window, IDialogRequestClose> _closeRequesters = new Dictionary<Window, IDialogRequestClose>();
+
         public void Show(object viewModel, bool createDialog = true, bool topMost = false, bool asChildWindow = true)
         {
             DialogDispatcher.Invoke(() =>
@@ -28,7 +32,7 @@ namespace lanbenia.wpfbase.dialogs
                     }
                     Detach(window);
                     window.DataContext = viewModel;
-                    Attach(viewModel);
+                    Attach(window, viewModel);
                 }
                 if (window != null)
                 {
@@ -42,7 +46,7 @@ namespace lanbenia.wpfbase.dialogs
                 {
                     window.Owner = DialogDispatcher.OwnerFor(window);
                 }
-                Attach(viewModel);
+                Attach(window, viewModel);
                 window.Closed += OnWindowClosed;
                 _openWindows.Add(window);
                 window.Show();
@@ -103,17 +107,18 @@ namespace lanbenia.wpfbase.dialogs
             window.Activate();
         }
 
-        private void Attach(object viewModel)
+        private void Attach(Window window, object viewModel)
         {
             if (viewModel is IDialogRequestClose requestClose)
             {
                 requestClose.CloseRequested += OnCloseRequested;
+                _closeRequesters[window] = requestClose;
             }
         }
 
         private void Detach(Window window)
         {
-            if (window.DataContext is IDialogRequestClose requestClose)
+            if (_closeRequesters.Remove(window, out IDialogRequestClose requestClose))
             {
                 requestClose.CloseRequested -= OnCloseRequested;
             }
@@ -123,7 +128,7 @@ namespace lanbenia.wpfbase.dialogs
         {
             DialogDispatcher.Invoke(() =>
             {
-                foreach (Window window in _openWindows.Where(open => ReferenceEquals(open.DataContext, sender)).ToList())
+                foreach (Window window in _closeRequesters.Where(pair => ReferenceEquals(pair.Value, sender)).Select(pair => pair.Key).ToList())
                 {
                     window.Close();
                 }
