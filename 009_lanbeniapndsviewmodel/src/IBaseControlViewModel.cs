@@ -1,6 +1,6 @@
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.dataentries;
-using lanbenia.wpfbase.interfaces;
+using lanbenia.pnds.viewmodel.modules;
 
 namespace lanbenia.pnds.viewmodel
 {

@@ -1,5 +1,5 @@
 using lanbenia.pnds.viewmodel.application.areas.navigation;
-using lanbenia.wpfbase.interfaces;
+using lanbenia.pnds.viewmodel.modules;
 
 namespace lanbenia.pnds.viewmodel
 {

@@ -1,7 +1,7 @@
 using lanbenia.wpfbase.Base;
 using System.Windows.Controls;
 using System;
-using lanbenia.wpfbase.interfaces;
+using lanbenia.pnds.viewmodel.modules;
 
 namespace lanbenia.pnds.viewmodel.application.shared
 {

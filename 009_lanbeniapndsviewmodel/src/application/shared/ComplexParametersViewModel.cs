@@ -14,7 +14,7 @@ using lanbenia.pnds.viewmodel.parameters.complex.tuning;
 using lanbenia.pnds.viewmodel.parameters.connection;
 using lanbenia.wpfbase.commands;
 using lanbenia.wpfbase.dialogs;
-using lanbenia.wpfbase.interfaces;
+using lanbenia.pnds.viewmodel.modules;
 using lanbenia.wpfbase.ioc;
 using System;
 using System.Collections.ObjectModel;

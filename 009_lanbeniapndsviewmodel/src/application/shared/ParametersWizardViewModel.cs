@@ -15,7 +15,7 @@ using lanbenia.pnds.viewmodel.modules.objectdictionary;
 using lanbenia.pnds.viewmodel.Properties;
 using lanbenia.wpfbase.commands;
 using lanbenia.wpfbase.dialogs;
-using lanbenia.wpfbase.interfaces;
+using lanbenia.pnds.viewmodel.modules;
 using lanbenia.wpfbase.messages.galasoft;
 using System.Windows.Controls;
 

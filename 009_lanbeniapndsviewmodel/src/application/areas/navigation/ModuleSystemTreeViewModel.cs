@@ -17,7 +17,7 @@ using lanbenia.pnds.viewmodel.application.visibility;
 using lanbenia.pnds.viewmodel.application.visibility.strategies.visibility;
 using lanbenia.pnds.viewmodel.messages;
 using lanbenia.wpfbase.dialogs;
-using lanbenia.wpfbase.interfaces;
+using lanbenia.pnds.viewmodel.modules;
 using Nlc;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;

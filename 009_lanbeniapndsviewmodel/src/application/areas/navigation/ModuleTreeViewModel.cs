@@ -24,7 +24,7 @@ using lanbenia.pnds.viewmodel.parameters.single;
 using lanbenia.techbase.general;
 using lanbenia.techbase.general.extentions;
 using lanbenia.wpfbase.dialogs;
-using lanbenia.wpfbase.interfaces;
+using lanbenia.pnds.viewmodel.modules;
 using lanbenia.wpfbase.ioc;
 using lanbenia.wpfbase.messages.galasoft;
 using Serilog;

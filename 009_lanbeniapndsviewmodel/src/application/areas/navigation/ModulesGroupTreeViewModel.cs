@@ -14,7 +14,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 using lanbenia.pnds.service.tree.shared;
 using lanbenia.wpfbase.dialogs;
-using lanbenia.wpfbase.interfaces;
+using lanbenia.pnds.viewmodel.modules;
 using lanbenia.wpfbase.ioc;
 using Microsoft.Extensions.DependencyInjection;
 using lanbenia.techbase.general;

@@ -27,7 +27,7 @@ using lanbenia.pnds.viewmodel.parameters.single;
 using lanbenia.pnds.viewmodel.Properties;
 using lanbenia.techbase.general;
 using lanbenia.wpfbase.dialogs;
-using lanbenia.wpfbase.interfaces;
+using lanbenia.pnds.viewmodel.modules;
 using lanbenia.wpfbase.ioc;
 using lanbenia.wpfbase.messages.galasoft;
 using Nlc;
