@@ -4,7 +4,7 @@ using System.Drawing;
 namespace lanbenia.wpfbase.converters
 {
     /// <summary>
-    /// Reads a colour from its HTML text, e.g. "#FF0000", "Red" or "#80FF0000" (with alpha).
+    /// Reads a colour from its HTML text, e.g. "#FF0000" or "Red", as ColorTranslator.ToHtml writes it.
     /// </summary>
     public static class ColorHtmlStringConverter
     {
