@@ -8,7 +8,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using lanbenia.services.nanoj.model;
 using lanbenia.services.nanoj.model.enums;
-using lanbenia.services.nanoj.model.exceptions;
 using lanbenia.techbase.reflection;
 using lanbenia.techbase.utils;
 using Serilog;

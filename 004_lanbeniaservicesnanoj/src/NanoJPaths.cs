@@ -33,32 +33,35 @@ public class NanoJPaths
         }
     }
 
+    // The toolchain executables carry ".exe" on Windows hosts only.
+    private static readonly string ExeSuffix = OperatingSystem.IsWindows() ? ".exe" : string.Empty;
+
     /// <summary>
     /// Each Local* value is joined under ProjectRootPath or ToolchainRootPath, so a rooted value
     /// here replaces the root entirely in Path.Combine.
     /// </summary>
-    public static string LocalGenPath { get; set; }
-    public static string LocalMappingTxtFilePath { get; set; }
-    public static string LocalMappingHFilePath { get; set; }
-    public static string LocalMappingCxxFilePath { get; set; }
-    public static string LocalUserLdFilePath { get; set; }
-    public static string LocalWrapperHFilePath { get; set; }
-    public static string LocalWrapperOFilePath { get; set; }
-    public static string LocalWrapperCFilePath { get; set; }
-    public static string LocalTypesHFilePath { get; set; }
-    public static string LocalMappingsPath { get; set; }
-    public static string LocalStrippedVmmCodeCppPath { get; set; }
-    public static string LocalBinPath { get; set; }
-    public static string LocalVmmCodeMapPath { get; set; }
-    public static string LocalVmmCodeLinesPath { get; set; }
-    public static string LocalVmmCodeInfoPath { get; set; }
-    public static string LocalVmmCodeElfPath { get; set; }
-    public static string LocalVmmCodeBinPath { get; set; }
-    public static string LocalToolchainFolder { get; set; }
-    public static string LocalToolchainBinFolder { get; set; }
-    public static string LocalGccPath { get; set; }
-    public static string LocalObjCopyPath { get; set; }
-    public static string LocalReadElfPath { get; set; }
+    public static string LocalGenPath { get; set; } = Path.Combine("gen");
+    public static string LocalMappingTxtFilePath { get; set; } = Path.Combine(LocalGenPath, "mapping.txt");
+    public static string LocalMappingHFilePath { get; set; } = Path.Combine(LocalGenPath, "mapping.h");
+    public static string LocalMappingCxxFilePath { get; set; } = Path.Combine(LocalGenPath, "mapping.cxx");
+    public static string LocalUserLdFilePath { get; set; } = Path.Combine(LocalGenPath, "user.ld");
+    public static string LocalWrapperHFilePath { get; set; } = Path.Combine(LocalGenPath, "wrapper.h");
+    public static string LocalWrapperOFilePath { get; set; } = Path.Combine(LocalGenPath, "wrapper.o");
+    public static string LocalWrapperCFilePath { get; set; } = Path.Combine(LocalGenPath, "wrapper.c");
+    public static string LocalTypesHFilePath { get; set; } = Path.Combine(LocalGenPath, "types.h");
+    public static string LocalMappingsPath { get; set; } = Path.Combine(LocalGenPath, "mappings");
+    public static string LocalStrippedVmmCodeCppPath { get; set; } = Path.Combine(LocalMappingsPath, "vmmcode.cpp");
+    public static string LocalBinPath { get; set; } = Path.Combine("bin");
+    public static string LocalVmmCodeMapPath { get; set; } = Path.Combine(LocalBinPath, "vmmcode.map");
+    public static string LocalVmmCodeLinesPath { get; set; } = Path.Combine(LocalBinPath, "vmmcode.lines");
+    public static string LocalVmmCodeInfoPath { get; set; } = Path.Combine(LocalBinPath, "vmmcode.info");
+    public static string LocalVmmCodeElfPath { get; set; } = Path.Combine(LocalBinPath, "vmmcode.elf");
+    public static string LocalVmmCodeBinPath { get; set; } = Path.Combine(LocalBinPath, "vmmcode.bin");
+    public static string LocalToolchainFolder { get; set; } = Path.Combine("toolchain");
+    public static string LocalToolchainBinFolder { get; set; } = Path.Combine(LocalToolchainFolder, "bin");
+    public static string LocalGccPath { get; set; } = Path.Combine(LocalToolchainBinFolder, "arm-none-eabi-gcc" + ExeSuffix);
+    public static string LocalObjCopyPath { get; set; } = Path.Combine(LocalToolchainBinFolder, "arm-none-eabi-objcopy" + ExeSuffix);
+    public static string LocalReadElfPath { get; set; } = Path.Combine(LocalToolchainBinFolder, "arm-none-eabi-readelf" + ExeSuffix);
 
 
     public string GenPath

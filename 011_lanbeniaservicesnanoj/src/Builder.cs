@@ -154,7 +154,7 @@ namespace lanbenia.services.nanoj
                 var reason = BuildElfFile(paths, linkerInformation, GetAdditionalCppFiles(paths), result);
                 foreach (var message in result.Messages)
                 {
-                    if (message.Type == MessageType.Error)
+                    if (message.Type == NanoJConsoleMessageType.Error)
                     {
                         throw new ArgumentException($"Build errors.");
                     }

@@ -1,5 +1,5 @@
 using System.Threading;
-using lanbenia.techbase.exceptions;
+using lanbenia.techbase.exceptions.ExceptionsHandling;
 
 namespace lanbenia.techbase.threading
 {
