@@ -7,7 +7,7 @@ public static class Utils
     /// E.g. valid release version tags are "3.1.4", "3.2.0-beta01", "3.2.0-beta20", "3.2.0-beta20-3e9fad02fe-1f007a7a07-20250201".
     /// "3.2.0" is returned in each case.
     /// </summary>
-    public static string? ReduceVersion(string? version)
+    public static string? ReduceVersion(this string? version)
     {
         // A null input or one without a hyphen is returned unchanged. Otherwise the text is cut at
         // the first hyphen, and "-x" gives an empty string.
