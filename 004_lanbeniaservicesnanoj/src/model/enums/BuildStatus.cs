@@ -8,4 +8,7 @@ public enum BuildStatus
     Ok,
     Error,
     Success,
+
+    // The spelling the service compares with; the same value as Success.
+    SUCCESS = Success,
 }

@@ -8,4 +8,11 @@ public enum NanoJConsoleMessageType
     Info,
     Warning,
     Error,
+
+    // Other spellings the service and view model use for the same values; declared after the
+    // first ones, so ToString still gives Info, Warning and Error.
+    INFO = Info,
+    Information = Info,
+    WARNING = Warning,
+    ERROR = Error,
 }

@@ -7,4 +7,7 @@ public enum Version
 {
     Legacy = 512,
     V3 = 768,
+
+    // The spelling the service sets; the same value as V3.
+    _v3 = V3,
 }
