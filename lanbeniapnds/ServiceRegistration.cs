@@ -1,4 +1,6 @@
 using Microsoft.Extensions.DependencyInjection;
+using lanbenia.pnds.core;
+using lanbenia.services.nanoj;
 
 namespace lanbenia.pnds
 {
@@ -10,6 +12,7 @@ namespace lanbenia.pnds
     {
         public static IServiceCollection AddPnds(this IServiceCollection services)
         {
+            services.AddSingleton(_ => { var builder = new NanoJBuilder(); builder.Initialize(AppConfig.Paths.NanoJRootFolderPath); return builder; });
             return services;
         }
     }
