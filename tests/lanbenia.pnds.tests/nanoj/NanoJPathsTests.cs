@@ -2,6 +2,8 @@ using lanbenia.services.nanoj;
 
 namespace lanbenia.pnds.tests.nanoj;
 
+// Shares the static Local* paths with NanoJBuilderTests, so the two do not run side by side.
+[Collection("NanoJPaths statics")]
 public class NanoJPathsTests
 {
     [Fact]

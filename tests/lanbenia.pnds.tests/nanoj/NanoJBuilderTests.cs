@@ -1,0 +1,52 @@
+using lanbenia.services.nanoj;
+using lanbenia.services.nanoj.model;
+using lanbenia.services.nanoj.model.enums;
+using Version = lanbenia.services.nanoj.model.enums.Version;
+
+namespace lanbenia.pnds.tests.nanoj;
+
+[Collection("NanoJPaths statics")]
+public class NanoJBuilderTests
+{
+    [Theory]
+    [InlineData(Version.V3, 0x03)] // links the start code from wrapper.c
+    [InlineData(Version.Legacy, 0x02)] // links the prebuilt wrapper.o
+    public void ProgramWithMappingsBuildsIntoAUsrFile(Version version, byte deviceType)
+    {
+        string project = Directory.CreateTempSubdirectory().FullName;
+        string toolchain = Directory.CreateTempSubdirectory().FullName;
+        string gcc = NanoJPaths.LocalGccPath, objcopy = NanoJPaths.LocalObjCopyPath, readelf = NanoJPaths.LocalReadElfPath;
+        try
+        {
+            // Debian's gcc-arm-none-eabi stands in for the bundled toolchain.
+            NanoJPaths.LocalGccPath = "/usr/bin/arm-none-eabi-gcc";
+            NanoJPaths.LocalObjCopyPath = "/usr/bin/arm-none-eabi-objcopy";
+            NanoJPaths.LocalReadElfPath = "/usr/bin/arm-none-eabi-readelf";
+            string main = Path.Combine(project, "main.cpp");
+            File.WriteAllText(main, NanoJBuilder.GetDefaultProgramText().Replace("void user()\n{\n}",
+                "map U32 Position as input 0x6064:00\nmap S32 Target as output 0x607A:00\nvoid user()\n{\n    Out.Target = In.Position;\n}"));
+            var builder = new NanoJBuilder();
+            builder.Initialize(toolchain);
+            var paths = new NanoJPaths(project, toolchain, main, "main V3.usr");
+
+            BuildResult result = builder.Build(paths, new LinkerInformation { Version = version }, 0, []);
+
+            Assert.True(result.Status == BuildStatus.Success, string.Join(Environment.NewLine, result.Messages.Select(m => m.Message)));
+            byte[] usr = File.ReadAllBytes(paths.UsrFilePath);
+            Assert.Equal("NVMM"u8.ToArray(), usr[..4]);
+            Assert.Equal(deviceType, usr[5]);
+            // One input and one output mapping, their addresses packed as index, subindex, bit width.
+            Assert.Equal(1, BitConverter.ToInt32(usr, 12));
+            Assert.Equal(1, BitConverter.ToInt32(usr, 16));
+            Assert.Equal(0x60640020u, BitConverter.ToUInt32(usr, 32));
+            Assert.Equal(0x607A0020u, BitConverter.ToUInt32(usr, 36));
+            Assert.Contains("in;$60640020;", File.ReadAllText(paths.MappingTxtFilePath));
+        }
+        finally
+        {
+            NanoJPaths.LocalGccPath = gcc; NanoJPaths.LocalObjCopyPath = objcopy; NanoJPaths.LocalReadElfPath = readelf;
+            Directory.Delete(project, true);
+            Directory.Delete(toolchain, true);
+        }
+    }
+}
