@@ -1,3 +1,5 @@
+using lanbenia.pnds.core;
+using lanbenia.services.nanoj;
 using lanbenia.wpfbase.dialogs;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -15,6 +17,12 @@ namespace lanbenia.pnds
             services.AddSingleton<IDialogService, DialogService>();
             services.AddSingleton<IModelessDialogService, ModelessDialogService>();
             services.AddSingleton<IFileDialogService, FileDialogService>();
+            services.AddSingleton(_ =>
+            {
+                var builder = new NanoJBuilder();
+                builder.Initialize(AppConfig.Paths.NanoJRootFolderPath);
+                return builder;
+            });
             return services;
         }
     }
