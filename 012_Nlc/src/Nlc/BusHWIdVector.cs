@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using System.Collections.Generic;
 
 /// <summary>
-/// Native vector of bus hardware ids; elements read through the indexer are borrowed from the vector.
+/// Native vector of bus hardware ids.
 /// </summary>
 public class BusHWIdVector : IDisposable, IEnumerable<BusHardwareId> {
   private HandleRef swigCPtr;
@@ -40,20 +40,6 @@ public class BusHWIdVector : IDisposable, IEnumerable<BusHardwareId> {
     }
   }
 
-  public BusHWIdVector() : this(NanolibPINVOKE.new_BusHWIdVector__SWIG_0(), true) {
-  }
-
-  /// <summary>
-  /// Copies every element of c into a new native vector.
-  /// </summary>
-  public BusHWIdVector(IEnumerable<BusHardwareId> c) : this() {
-    if (c == null)
-      throw new ArgumentNullException("c");
-    foreach (BusHardwareId element in c) {
-      this.Add(element);
-    }
-  }
-
   public int Count {
     get {
       return (int)NanolibPINVOKE.BusHWIdVector_size(swigCPtr);
@@ -61,7 +47,7 @@ public class BusHWIdVector : IDisposable, IEnumerable<BusHardwareId> {
   }
 
   /// <summary>
-  /// An index outside 0..Count-1 surfaces as ArgumentOutOfRangeException from the native side.
+  /// An index outside 0..Count-1 surfaces as ArgumentOutOfRangeException from the native side. Elements are borrowed from the vector.
   /// </summary>
   public BusHardwareId this[int index] {
     get {
@@ -69,19 +55,6 @@ public class BusHWIdVector : IDisposable, IEnumerable<BusHardwareId> {
       if (NanolibPINVOKE.SWIGPendingException.Pending) throw NanolibPINVOKE.SWIGPendingException.Retrieve();
       return ret;
     }
-  }
-
-  public void Add(BusHardwareId x) {
-    NanolibPINVOKE.BusHWIdVector_Add(swigCPtr, BusHardwareId.getCPtr(x));
-    if (NanolibPINVOKE.SWIGPendingException.Pending) throw NanolibPINVOKE.SWIGPendingException.Retrieve();
-  }
-
-  public BusHardwareId[] ToArray() {
-    BusHardwareId[] array = new BusHardwareId[Count];
-    for (int i = 0; i < array.Length; i++) {
-      array[i] = this[i];
-    }
-    return array;
   }
 
   /// <summary>

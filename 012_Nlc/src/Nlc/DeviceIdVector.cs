@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using System.Collections.Generic;
 
 /// <summary>
-/// Native vector of device ids; elements read through the indexer are borrowed from the vector.
+/// Native vector of device ids.
 /// </summary>
 public class DeviceIdVector : IDisposable, IEnumerable<DeviceId> {
   private HandleRef swigCPtr;
@@ -43,17 +43,6 @@ public class DeviceIdVector : IDisposable, IEnumerable<DeviceId> {
   public DeviceIdVector() : this(NanolibPINVOKE.new_DeviceIdVector__SWIG_0(), true) {
   }
 
-  /// <summary>
-  /// Copies every element of c into a new native vector.
-  /// </summary>
-  public DeviceIdVector(IEnumerable<DeviceId> c) : this() {
-    if (c == null)
-      throw new ArgumentNullException("c");
-    foreach (DeviceId element in c) {
-      this.Add(element);
-    }
-  }
-
   public int Count {
     get {
       return (int)NanolibPINVOKE.DeviceIdVector_size(swigCPtr);
@@ -61,7 +50,7 @@ public class DeviceIdVector : IDisposable, IEnumerable<DeviceId> {
   }
 
   /// <summary>
-  /// An index outside 0..Count-1 surfaces as ArgumentOutOfRangeException from the native side.
+  /// An index outside 0..Count-1 surfaces as ArgumentOutOfRangeException from the native side. Elements are borrowed from the vector.
   /// </summary>
   public DeviceId this[int index] {
     get {
@@ -74,14 +63,6 @@ public class DeviceIdVector : IDisposable, IEnumerable<DeviceId> {
   public void Add(DeviceId x) {
     NanolibPINVOKE.DeviceIdVector_Add(swigCPtr, DeviceId.getCPtr(x));
     if (NanolibPINVOKE.SWIGPendingException.Pending) throw NanolibPINVOKE.SWIGPendingException.Retrieve();
-  }
-
-  public DeviceId[] ToArray() {
-    DeviceId[] array = new DeviceId[Count];
-    for (int i = 0; i < array.Length; i++) {
-      array[i] = this[i];
-    }
-    return array;
   }
 
   /// <summary>

@@ -38,6 +38,23 @@ public class MacAddress : IDisposable {
       }
     }
   }
+
+  public int Count {
+    get {
+      return (int)NanolibPINVOKE.MacAddress_size(swigCPtr);
+    }
+  }
+
+  /// <summary>
+  /// An index outside 0..Count-1 surfaces as ArgumentOutOfRangeException from the native side.
+  /// </summary>
+  public byte this[int index] {
+    get {
+      byte ret = NanolibPINVOKE.MacAddress_getitemcopy(swigCPtr, index);
+      if (NanolibPINVOKE.SWIGPendingException.Pending) throw NanolibPINVOKE.SWIGPendingException.Retrieve();
+      return ret;
+    }
+  }
 }
 
 }

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using System.Collections.Generic;
 
 /// <summary>
-/// Native vector of PROFINET devices; elements read through the indexer are borrowed from the vector.
+/// Native vector of PROFINET devices.
 /// </summary>
 public class ProfinetDeviceVector : IDisposable, IEnumerable<ProfinetDevice> {
   private HandleRef swigCPtr;
@@ -43,17 +43,6 @@ public class ProfinetDeviceVector : IDisposable, IEnumerable<ProfinetDevice> {
   public ProfinetDeviceVector() : this(NanolibPINVOKE.new_ProfinetDeviceVector__SWIG_0(), true) {
   }
 
-  /// <summary>
-  /// Copies every element of c into a new native vector.
-  /// </summary>
-  public ProfinetDeviceVector(IEnumerable<ProfinetDevice> c) : this() {
-    if (c == null)
-      throw new ArgumentNullException("c");
-    foreach (ProfinetDevice element in c) {
-      this.Add(element);
-    }
-  }
-
   public int Count {
     get {
       return (int)NanolibPINVOKE.ProfinetDeviceVector_size(swigCPtr);
@@ -61,7 +50,7 @@ public class ProfinetDeviceVector : IDisposable, IEnumerable<ProfinetDevice> {
   }
 
   /// <summary>
-  /// An index outside 0..Count-1 surfaces as ArgumentOutOfRangeException from the native side.
+  /// An index outside 0..Count-1 surfaces as ArgumentOutOfRangeException from the native side. Elements are borrowed from the vector.
   /// </summary>
   public ProfinetDevice this[int index] {
     get {
@@ -74,14 +63,6 @@ public class ProfinetDeviceVector : IDisposable, IEnumerable<ProfinetDevice> {
   public void Add(ProfinetDevice x) {
     NanolibPINVOKE.ProfinetDeviceVector_Add(swigCPtr, ProfinetDevice.getCPtr(x));
     if (NanolibPINVOKE.SWIGPendingException.Pending) throw NanolibPINVOKE.SWIGPendingException.Retrieve();
-  }
-
-  public ProfinetDevice[] ToArray() {
-    ProfinetDevice[] array = new ProfinetDevice[Count];
-    for (int i = 0; i < array.Length; i++) {
-      array[i] = this[i];
-    }
-    return array;
   }
 
   /// <summary>

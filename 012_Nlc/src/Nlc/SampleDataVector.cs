@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using System.Collections.Generic;
 
 /// <summary>
-/// Native vector of sample blocks; elements read through the indexer are borrowed from the vector.
+/// Native vector of sample blocks.
 /// </summary>
 public class SampleDataVector : IDisposable, IEnumerable<SampleData> {
   private HandleRef swigCPtr;
@@ -40,20 +40,6 @@ public class SampleDataVector : IDisposable, IEnumerable<SampleData> {
     }
   }
 
-  public SampleDataVector() : this(NanolibPINVOKE.new_SampleDataVector__SWIG_0(), true) {
-  }
-
-  /// <summary>
-  /// Copies every element of c into a new native vector.
-  /// </summary>
-  public SampleDataVector(IEnumerable<SampleData> c) : this() {
-    if (c == null)
-      throw new ArgumentNullException("c");
-    foreach (SampleData element in c) {
-      this.Add(element);
-    }
-  }
-
   public int Count {
     get {
       return (int)NanolibPINVOKE.SampleDataVector_size(swigCPtr);
@@ -61,7 +47,7 @@ public class SampleDataVector : IDisposable, IEnumerable<SampleData> {
   }
 
   /// <summary>
-  /// An index outside 0..Count-1 surfaces as ArgumentOutOfRangeException from the native side.
+  /// An index outside 0..Count-1 surfaces as ArgumentOutOfRangeException from the native side. Elements are borrowed from the vector.
   /// </summary>
   public SampleData this[int index] {
     get {
@@ -69,19 +55,6 @@ public class SampleDataVector : IDisposable, IEnumerable<SampleData> {
       if (NanolibPINVOKE.SWIGPendingException.Pending) throw NanolibPINVOKE.SWIGPendingException.Retrieve();
       return ret;
     }
-  }
-
-  public void Add(SampleData x) {
-    NanolibPINVOKE.SampleDataVector_Add(swigCPtr, SampleData.getCPtr(x));
-    if (NanolibPINVOKE.SWIGPendingException.Pending) throw NanolibPINVOKE.SWIGPendingException.Retrieve();
-  }
-
-  public SampleData[] ToArray() {
-    SampleData[] array = new SampleData[Count];
-    for (int i = 0; i < array.Length; i++) {
-      array[i] = this[i];
-    }
-    return array;
   }
 
   /// <summary>

@@ -1,12 +1,11 @@
 namespace Nlc {
 using System;
 using System.Runtime.InteropServices;
-using System.Collections.Generic;
 
 /// <summary>
-/// Native vector of sampled values; elements read through the indexer are borrowed from the vector.
+/// Native vector of sampled values.
 /// </summary>
-public class SampledValueVector : IDisposable, IEnumerable<SampledValue> {
+public class SampledValueVector : IDisposable {
   private HandleRef swigCPtr;
   protected bool swigCMemOwn;
 
@@ -40,20 +39,6 @@ public class SampledValueVector : IDisposable, IEnumerable<SampledValue> {
     }
   }
 
-  public SampledValueVector() : this(NanolibPINVOKE.new_SampledValueVector__SWIG_0(), true) {
-  }
-
-  /// <summary>
-  /// Copies every element of c into a new native vector.
-  /// </summary>
-  public SampledValueVector(IEnumerable<SampledValue> c) : this() {
-    if (c == null)
-      throw new ArgumentNullException("c");
-    foreach (SampledValue element in c) {
-      this.Add(element);
-    }
-  }
-
   public int Count {
     get {
       return (int)NanolibPINVOKE.SampledValueVector_size(swigCPtr);
@@ -61,7 +46,7 @@ public class SampledValueVector : IDisposable, IEnumerable<SampledValue> {
   }
 
   /// <summary>
-  /// An index outside 0..Count-1 surfaces as ArgumentOutOfRangeException from the native side.
+  /// An index outside 0..Count-1 surfaces as ArgumentOutOfRangeException from the native side. Elements are borrowed from the vector.
   /// </summary>
   public SampledValue this[int index] {
     get {
@@ -69,32 +54,6 @@ public class SampledValueVector : IDisposable, IEnumerable<SampledValue> {
       if (NanolibPINVOKE.SWIGPendingException.Pending) throw NanolibPINVOKE.SWIGPendingException.Retrieve();
       return ret;
     }
-  }
-
-  public void Add(SampledValue x) {
-    NanolibPINVOKE.SampledValueVector_Add(swigCPtr, SampledValue.getCPtr(x));
-    if (NanolibPINVOKE.SWIGPendingException.Pending) throw NanolibPINVOKE.SWIGPendingException.Retrieve();
-  }
-
-  public SampledValue[] ToArray() {
-    SampledValue[] array = new SampledValue[Count];
-    for (int i = 0; i < array.Length; i++) {
-      array[i] = this[i];
-    }
-    return array;
-  }
-
-  /// <summary>
-  /// Walks the elements by index, reading the size anew on each step.
-  /// </summary>
-  public IEnumerator<SampledValue> GetEnumerator() {
-    for (int i = 0; i < Count; i++) {
-      yield return this[i];
-    }
-  }
-
-  System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() {
-    return GetEnumerator();
   }
 }
 

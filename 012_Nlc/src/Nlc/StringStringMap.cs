@@ -40,11 +40,8 @@ public class StringStringMap : IDisposable, IEnumerable<KeyValuePair<string, str
     }
   }
 
-  public StringStringMap() : this(NanolibPINVOKE.new_StringStringMap__SWIG_0(), true) {
-  }
-
   /// <summary>
-  /// A missing key surfaces as KeyNotFoundException from the native side.
+  /// A missing key surfaces as the exception that native code reports for it.
   /// </summary>
   public string this[string key] {
     get {
@@ -58,17 +55,6 @@ public class StringStringMap : IDisposable, IEnumerable<KeyValuePair<string, str
     get {
       return (int)NanolibPINVOKE.StringStringMap_size(swigCPtr);
     }
-  }
-
-  public bool ContainsKey(string key) {
-    bool ret = NanolibPINVOKE.StringStringMap_ContainsKey(swigCPtr, key);
-    if (NanolibPINVOKE.SWIGPendingException.Pending) throw NanolibPINVOKE.SWIGPendingException.Retrieve();
-    return ret;
-  }
-
-  public void Add(string key, string value) {
-    NanolibPINVOKE.StringStringMap_Add(swigCPtr, key, value);
-    if (NanolibPINVOKE.SWIGPendingException.Pending) throw NanolibPINVOKE.SWIGPendingException.Retrieve();
   }
 
   /// <summary>
