@@ -55,10 +55,10 @@ public class DeviceId : IDisposable {
   }
 
   /// <summary>
-  /// Borrowed: valid while this id lives.
+  /// Returns a copy that the caller owns.
   /// </summary>
   public BusHardwareId getBusHardwareId() {
-    return new BusHardwareId(NanolibPINVOKE.DeviceId_getBusHardwareId(swigCPtr), false);
+    return new BusHardwareId(NanolibPINVOKE.DeviceId_getBusHardwareId(swigCPtr), true);
   }
 
   public uint getDeviceId() {
@@ -70,10 +70,10 @@ public class DeviceId : IDisposable {
   }
 
   /// <summary>
-  /// Borrowed: valid while this id lives.
+  /// Returns a copy that the caller owns.
   /// </summary>
   public ByteVector getExtraId() {
-    return new ByteVector(NanolibPINVOKE.DeviceId_getExtraId(swigCPtr), false);
+    return new ByteVector(NanolibPINVOKE.DeviceId_getExtraId(swigCPtr), true);
   }
 
   public string getExtraStringId() {
