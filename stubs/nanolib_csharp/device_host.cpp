@@ -134,12 +134,19 @@ void DeviceHost::read(AddedDevice &dev, OdIndex at, Result &result, OdValue &out
 
 void DeviceHost::write(AddedDevice &dev, OdIndex at, const OdValue &value) { dev.device->od[key(at)] = value; }
 
+// The callbacks below run without the host lock held, so a C# handler may call back in from any thread.
+
 ResultDeviceIds DeviceHost::scan(const BusHardwareId &bus, NlcScanBusCallback *callback) {
     ResultDeviceIds result;
-    int i = busIndex(bus);
-    if (i < 0 || !busOpen[i]) {
-        result.fail(BusUnavailable, "Bus hardware " + bus.toString() + " is not open");
-        return result;
+    DeviceId device;
+    {
+        std::lock_guard<std::recursive_mutex> guard(lock);
+        int i = busIndex(bus);
+        if (i < 0 || !busOpen[i]) {
+            result.fail(BusUnavailable, "Bus hardware " + bus.toString() + " is not open");
+            return result;
+        }
+        device = devices[i].id;
     }
     std::vector<DeviceId> found;
     auto report = [&](int info, int data) { return callback == nullptr || !callback->callback(info, found, data).error; };
@@ -147,7 +154,7 @@ ResultDeviceIds DeviceHost::scan(const BusHardwareId &bus, NlcScanBusCallback *c
         result.fail(OperationAborted, "Scan aborted");
         return result;
     }
-    found.push_back(devices[i].id);
+    found.push_back(device);
     if (!report(ScanFoundDevice, 100) || !report(ScanFinished, 100)) {
         result.fail(OperationAborted, "Scan aborted");
         return result;
@@ -158,8 +165,10 @@ ResultDeviceIds DeviceHost::scan(const BusHardwareId &bus, NlcScanBusCallback *c
 
 ResultVoid DeviceHost::upload(DeviceHandle handle, const std::vector<uint8_t> &data, NlcDataTransferCallback *callback, int target) {
     ResultVoid result;
-    AddedDevice *dev = device(handle, result, true);
-    if (dev == nullptr) return result;
+    {
+        std::lock_guard<std::recursive_mutex> guard(lock);
+        if (device(handle, result, true) == nullptr) return result;
+    }
     if (data.empty()) {
         result.fail(InvalidArguments, "No data to upload");
         return result;
@@ -173,49 +182,52 @@ ResultVoid DeviceHost::upload(DeviceHandle handle, const std::vector<uint8_t> &d
     for (int percent = 10; percent <= 100; percent += 10) {
         if (!report(TransferProgress, percent)) return result;
     }
-    if (target == UploadNanoJ) {
-        dev->device->nanoJ = data;
-    } else {
-        (target == UploadFirmware ? dev->device->firmware : dev->device->bootloader) = data;
-        if (!report(TransferReboot, 100)) return result;
+    {
+        std::lock_guard<std::recursive_mutex> guard(lock);
+        AddedDevice *dev = device(handle, result, true);
+        if (dev == nullptr) return result;
+        (target == UploadNanoJ ? dev->device->nanoJ : target == UploadFirmware ? dev->device->firmware : dev->device->bootloader) = data;
     }
+    if (target != UploadNanoJ && !report(TransferReboot, 100)) return result;
     report(TransferFinished, 100);
     return result;
 }
 
 ResultVoid DeviceHost::startSampler(DeviceHandle handle, SamplerNotify *notify, int64_t applicationData) {
     ResultVoid result;
-    AddedDevice *dev = device(handle, result, true);
-    if (dev == nullptr) return result;
-    if (dev->samplerState == SamplerUnconfigured) {
-        result.fail(InvalidOperation, "The sampler is not configured");
-        return result;
-    }
-    // The samples of one run: each configured object, read from the device, per period.
-    const SamplerConfiguration &config = dev->samplerConfig;
-    uint32_t period = config.periodMilliseconds == 0 ? 1 : config.periodMilliseconds;
-    uint32_t count = std::min<uint32_t>(std::max<uint32_t>(config.durationMilliseconds / period, 1), 1000);
-    SampleData data;
-    data.iterationNumber = 0;
-    for (uint32_t n = 0; n < count; n++) {
-        for (const OdIndex &at : config.trackedAddresses) {
-            auto it = dev->device->od.find(key(at));
-            SampledValue v;
-            v.value = it == dev->device->od.end() ? 0 : it->second.number;
-            v.collectTimeMsec = uint64_t(n) * period;
-            data.sampledValues.push_back(v);
+    std::vector<SampleData> samples;
+    int state;
+    {
+        std::lock_guard<std::recursive_mutex> guard(lock);
+        AddedDevice *dev = device(handle, result, true);
+        if (dev == nullptr) return result;
+        if (dev->samplerState == SamplerUnconfigured) {
+            result.fail(InvalidOperation, "The sampler is not configured");
+            return result;
         }
+        // The samples of one run: each configured object, read from the device, per period.
+        const SamplerConfiguration &config = dev->samplerConfig;
+        uint32_t period = config.periodMilliseconds == 0 ? 1 : config.periodMilliseconds;
+        uint32_t count = std::min<uint32_t>(std::max<uint32_t>(config.durationMilliseconds / period, 1), 1000);
+        SampleData data;
+        data.iterationNumber = 0;
+        for (uint32_t n = 0; n < count; n++) {
+            for (const OdIndex &at : config.trackedAddresses) {
+                auto it = dev->device->od.find(key(at));
+                SampledValue v;
+                v.value = it == dev->device->od.end() ? 0 : it->second.number;
+                v.collectTimeMsec = uint64_t(n) * period;
+                data.sampledValues.push_back(v);
+            }
+        }
+        dev->samples.assign(1, data);
+        dev->samplerLastError = ResultVoid();
+        // A normal run ends at once; repetitive and continuous runs go on until stopped.
+        dev->samplerState = config.mode == ModeNormal ? SamplerCompleted : SamplerRunning;
+        samples = dev->samples;
+        state = dev->samplerState;
     }
-    dev->samples.assign(1, data);
-    dev->samplerLastError = ResultVoid();
-    // A normal run ends at once; repetitive and continuous runs go on until stopped.
-    dev->samplerState = config.mode == ModeNormal ? SamplerCompleted : SamplerRunning;
-    if (notify != nullptr) {
-        std::vector<SampleData> samples = dev->samples;
-        ResultVoid lastError = dev->samplerLastError;
-        int state = dev->samplerState;
-        notify->notify(lastError, state, samples, applicationData);
-    }
+    if (notify != nullptr) notify->notify(ResultVoid(), state, samples, applicationData);
     return result;
 }
 

@@ -595,7 +595,7 @@ EXPORT void EP(delete_NlcCallback)(void *p) { delete static_cast<NlcCallback *>(
 EXPORT void EP(NlcCallback_director_connect)(void *p, void *(*delegate0)()) { self<NlcCallback>(p)->delegate0 = delegate0; }
 EXPORT void *EP(NlcCallback_callback)(void *p) { return new ResultVoid(); }
 
-// NlcLoggingCallback: receives the log lines of the host at or above the logging level.
+// NlcLoggingCallback: for the log lines of the host; the stand-in writes none, so it only keeps it.
 struct NlcLoggingCallback {
     using Delegate = void (*)(const char *payload, const char *formatted, const char *loggerName, unsigned int level, uint64_t timeSinceEpoch, uint64_t threadId);
     Delegate delegate0 = nullptr;
@@ -682,8 +682,7 @@ EXPORT void *EP(NanoLibAccessor_setBusState)(void *p, void *bus, const char *sta
 }
 
 EXPORT void *EP(NanoLibAccessor_scanDevices)(void *p, void *bus, void *callback) {
-    HOST;
-    return new ResultDeviceIds(host.scan(*self<BusHardwareId>(bus), static_cast<NlcScanBusCallback *>(callback)));
+    return new ResultDeviceIds(DeviceHost::instance().scan(*self<BusHardwareId>(bus), static_cast<NlcScanBusCallback *>(callback)));
 }
 
 EXPORT void *EP(NanoLibAccessor_addDevice)(void *p, void *deviceId) {
@@ -905,8 +904,7 @@ static std::vector<uint8_t> fileBytes(const char *path, Result &r) {
 }
 
 static void *upload(DeviceHandle handle, const std::vector<uint8_t> &data, void *callback, int target) {
-    HOST;
-    return new ResultVoid(host.upload(handle, data, static_cast<NlcDataTransferCallback *>(callback), target));
+    return new ResultVoid(DeviceHost::instance().upload(handle, data, static_cast<NlcDataTransferCallback *>(callback), target));
 }
 static void *uploadFile(DeviceHandle handle, const char *path, void *callback, int target) {
     ResultVoid r;
@@ -1117,8 +1115,7 @@ EXPORT void *EP(SamplerInterface_configure)(void *p, DeviceHandle handle, void *
 }
 
 EXPORT void *EP(SamplerInterface_start)(void *p, DeviceHandle handle, void *notify, int64_t applicationData) {
-    HOST;
-    return new ResultVoid(host.startSampler(handle, static_cast<SamplerNotify *>(notify), applicationData));
+    return new ResultVoid(DeviceHost::instance().startSampler(handle, static_cast<SamplerNotify *>(notify), applicationData));
 }
 
 EXPORT void *EP(SamplerInterface_stop)(void *p, DeviceHandle handle) {
