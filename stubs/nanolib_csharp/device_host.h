@@ -75,7 +75,7 @@ struct DeviceId {
     BusHardwareId busHardwareId;
     uint32_t deviceId = 0;
     std::string description;
-    std::vector<int64_t> extraId;
+    std::vector<uint8_t> extraId;
     std::string extraStringId;
     bool operator==(const DeviceId &o) const { return busHardwareId == o.busHardwareId && deviceId == o.deviceId; }
     std::string toString() const { return description + " (" + std::to_string(deviceId) + ") on " + busHardwareId.toString(); }
@@ -98,12 +98,10 @@ struct SamplerTrigger {
 };
 
 struct SamplerConfiguration {
-    uint32_t version = 1;
     int mode = ModeNormal;
     unsigned int usingSoftwareImplementation = 0;
     uint16_t periodMilliseconds = 1;
     uint32_t durationMilliseconds = 100;
-    uint16_t preTriggerNumberOfSamples = 0;
     SamplerTrigger startTrigger, stopTrigger;
     std::vector<OdIndex> trackedAddresses;
 };
@@ -121,7 +119,6 @@ struct SampleData {
 using ResultVoid = ResultOf<char>;
 using ResultInt = ResultOf<int64_t>;
 using ResultString = ResultOf<std::string>;
-using ResultArrayInt = ResultOf<std::vector<int64_t>>;
 using ResultArrayByte = ResultOf<std::vector<uint8_t>>;
 using ResultBusHwIds = ResultOf<std::vector<BusHardwareId>>;
 using ResultDeviceId = ResultOf<DeviceId>;

@@ -10,13 +10,12 @@
 //   SamplerNotify) connect a delegate with X_director_connect, which C++ then calls;
 // - errors of wrapper-level misuse become pending C# exceptions through the registered exception
 //   callbacks; device errors are Result objects.
+// Only the entry points the wrapper's classes call are here.
 #include "device_host.h"
 
 #include <algorithm>
 #include <cstdlib>
 #include <cstring>
-#include <fstream>
-#include <iterator>
 
 using namespace standin;
 
@@ -112,136 +111,55 @@ PCAN(1) PCAN(2) PCAN(3) PCAN(4) PCAN(5) PCAN(6) PCAN(7) PCAN(8) PCAN(9) PCAN(10)
 // ---- Result objects ---------------------------------------------------------------------------
 
 EXPORT void EP(delete_Result)(void *p) { delete static_cast<Result *>(p); }
-EXPORT unsigned int EP(Result_hasError)(void *p) { return self<Result>(p) != nullptr && static_cast<Result *>(p)->error; }
-EXPORT char *EP(Result_getError)(void *p) { return str(p == nullptr ? "" : self<Result>(p)->message); }
-EXPORT int EP(Result_getErrorCode)(void *p) { return p == nullptr ? 0 : self<Result>(p)->code; }
-EXPORT unsigned int EP(Result_getExErrorCode)(void *p) { return p == nullptr ? 0 : self<Result>(p)->exCode; }
+EXPORT unsigned int EP(Result_hasError)(void *p) { return self<Result>(p)->error; }
+EXPORT char *EP(Result_getError)(void *p) { return str(self<Result>(p)->message); }
+EXPORT int EP(Result_getErrorCode)(void *p) { return self<Result>(p)->code; }
+EXPORT unsigned int EP(Result_getExErrorCode)(void *p) { return self<Result>(p)->exCode; }
 
-template <class R> static void *failed(int code, uint32_t exCode, const char *text) {
-    R *r = new R();
-    r->fail(code, arg(text));
-    r->exCode = exCode;
-    return r;
-}
-template <class R> static void *copyOf(void *p) {
-    R *other = self<R>(p);
-    return other == nullptr ? nullptr : new R(*other);
-}
-
-// Upcast, delete and the error constructors every Result type shares (string; code, string;
-// code, extended code, string; copy).
-#define RESULT_COMMON(R)                                                                                  \
-    EXPORT void *EP(R##_SWIGUpcast)(void *p) { return static_cast<Result *>(static_cast<R *>(p)); }     \
+#define RESULT_COMMON(R)                                                                              \
+    EXPORT void *EP(R##_SWIGUpcast)(void *p) { return static_cast<Result *>(static_cast<R *>(p)); } \
     EXPORT void EP(delete_##R)(void *p) { delete static_cast<R *>(p); }
-#define RESULT_ERROR_CTORS(R, S_STR, S_CODE, S_EX, S_COPY)                                                            \
-    EXPORT void *EP(new_##R##__SWIG_##S_STR)(const char *text) { return failed<R>(GeneralError, 0, text); }           \
-    EXPORT void *EP(new_##R##__SWIG_##S_CODE)(int code, const char *text) { return failed<R>(code, 0, text); }        \
-    EXPORT void *EP(new_##R##__SWIG_##S_EX)(int code, unsigned int ex, const char *text) { return failed<R>(code, ex, text); } \
-    EXPORT void *EP(new_##R##__SWIG_##S_COPY)(void *p) { return copyOf<R>(p); }
-// Same, for the types whose error constructors take the string first.
-#define RESULT_ERROR_CTORS_TEXT_FIRST(R, S_EX, S_CODE, S_STR)                                                          \
-    EXPORT void *EP(new_##R##__SWIG_##S_STR)(const char *text) { return failed<R>(GeneralError, 0, text); }           \
-    EXPORT void *EP(new_##R##__SWIG_##S_CODE)(const char *text, int code) { return failed<R>(code, 0, text); }        \
-    EXPORT void *EP(new_##R##__SWIG_##S_EX)(const char *text, int code, unsigned int ex) { return failed<R>(code, ex, text); }
+// Results holding an object: getResult returns a fresh copy the wrapper owns.
+#define RESULT_OF_OBJECT(R, V) \
+    RESULT_COMMON(R)           \
+    EXPORT void *EP(R##_getResult)(void *p) { return new V(self<R>(p)->value); }
 
 RESULT_COMMON(ResultVoid)
 EXPORT void *EP(new_ResultVoid__SWIG_0)() { return new ResultVoid(); }
-RESULT_ERROR_CTORS(ResultVoid, 1, 2, 3, 4)
-
-RESULT_COMMON(ResultInt)
-EXPORT void *EP(new_ResultInt__SWIG_0)(int64_t value) { auto *r = new ResultInt(); r->value = value; return r; }
-RESULT_ERROR_CTORS(ResultInt, 1, 2, 3, 4)
-EXPORT int64_t EP(ResultInt_getResult)(void *p) { return self<ResultInt>(p)->value; }
-
-RESULT_COMMON(ResultString)
-// The flag marks the string as an error text.
-EXPORT void *EP(new_ResultString__SWIG_0)(const char *value, unsigned int isError) {
-    auto *r = new ResultString();
-    if (isError) r->fail(GeneralError, arg(value)); else r->value = arg(value);
+EXPORT void *EP(new_ResultVoid__SWIG_1)(const char *text) {
+    auto *r = new ResultVoid();
+    r->fail(GeneralError, arg(text));
     return r;
 }
-EXPORT void *EP(new_ResultString__SWIG_1)(int code, const char *text) { return failed<ResultString>(code, 0, text); }
-EXPORT void *EP(new_ResultString__SWIG_2)(int code, unsigned int ex, const char *text) { return failed<ResultString>(code, ex, text); }
-EXPORT void *EP(new_ResultString__SWIG_3)(void *p) { return copyOf<ResultString>(p); }
+RESULT_COMMON(ResultInt)
+EXPORT int64_t EP(ResultInt_getResult)(void *p) { return self<ResultInt>(p)->value; }
+RESULT_COMMON(ResultString)
 EXPORT char *EP(ResultString_getResult)(void *p) { return str(self<ResultString>(p)->value); }
-
-// Results holding an object: the value constructor copies it, getResult returns a fresh copy.
-#define RESULT_OF_OBJECT(R, V)                                                                       \
-    RESULT_COMMON(R)                                                                                 \
-    EXPORT void *EP(new_##R##__SWIG_0)(void *value) { auto *r = new R(); r->value = *self<V>(value); return r; } \
-    EXPORT void *EP(R##_getResult)(void *p) { return new V(self<R>(p)->value); }
-
-RESULT_OF_OBJECT(ResultArrayInt, std::vector<int64_t>)
-RESULT_ERROR_CTORS(ResultArrayInt, 1, 2, 3, 4)
-RESULT_OF_OBJECT(ResultArrayByte, std::vector<uint8_t>)
-RESULT_ERROR_CTORS(ResultArrayByte, 1, 2, 3, 4)
-RESULT_OF_OBJECT(ResultBusHwIds, std::vector<BusHardwareId>)
-RESULT_ERROR_CTORS(ResultBusHwIds, 1, 2, 3, 4)
-RESULT_OF_OBJECT(ResultDeviceId, DeviceId)
-RESULT_ERROR_CTORS(ResultDeviceId, 1, 2, 3, 4)
-RESULT_OF_OBJECT(ResultDeviceIds, std::vector<DeviceId>)
-RESULT_ERROR_CTORS(ResultDeviceIds, 1, 2, 3, 4)
-RESULT_OF_OBJECT(ResultProfinetDevices, std::vector<ProfinetDevice>)
-EXPORT void *EP(new_ResultProfinetDevices__SWIG_1)(void *p) { return copyOf<ResultProfinetDevices>(p); }
-RESULT_ERROR_CTORS_TEXT_FIRST(ResultProfinetDevices, 2, 3, 4)
-RESULT_COMMON(ResultSampleDataArray)
-EXPORT void *EP(new_ResultSampleDataArray__SWIG_0)() { return new ResultSampleDataArray(); }
-EXPORT void *EP(new_ResultSampleDataArray__SWIG_1)(void *value) { auto *r = new ResultSampleDataArray(); r->value = *self<std::vector<SampleData>>(value); return r; }
-EXPORT void *EP(ResultSampleDataArray_getResult)(void *p) { return new std::vector<SampleData>(self<ResultSampleDataArray>(p)->value); }
-EXPORT void *EP(new_ResultSampleDataArray__SWIG_5)(void *p) { return copyOf<ResultSampleDataArray>(p); }
-RESULT_ERROR_CTORS_TEXT_FIRST(ResultSampleDataArray, 2, 3, 4)
-
 RESULT_COMMON(ResultDeviceHandle)
-EXPORT void *EP(new_ResultDeviceHandle__SWIG_0)(DeviceHandle *value) { auto *r = new ResultDeviceHandle(); r->value = *value; return r; }
-RESULT_ERROR_CTORS(ResultDeviceHandle, 1, 2, 3, 4)
 EXPORT DeviceHandle EP(ResultDeviceHandle_getResult)(void *p) { return self<ResultDeviceHandle>(p)->value; }
-
 RESULT_COMMON(ResultConnectionState)
-EXPORT void *EP(new_ResultConnectionState__SWIG_0)(int value) { auto *r = new ResultConnectionState(); r->value = value; return r; }
-RESULT_ERROR_CTORS(ResultConnectionState, 1, 2, 3, 4)
 EXPORT int EP(ResultConnectionState_getResult)(void *p) { return self<ResultConnectionState>(p)->value; }
-
 RESULT_COMMON(ResultSamplerState)
-EXPORT void *EP(new_ResultSamplerState__SWIG_0)(int value) { auto *r = new ResultSamplerState(); r->value = value; return r; }
-RESULT_ERROR_CTORS_TEXT_FIRST(ResultSamplerState, 1, 2, 3)
-EXPORT void *EP(new_ResultSamplerState__SWIG_4)(void *p) { return copyOf<ResultSamplerState>(p); }
-EXPORT void *EP(new_ResultSamplerState__SWIG_5)(void *p) { return copyOf<ResultSamplerState>(p); }
 EXPORT int EP(ResultSamplerState_getResult)(void *p) { return self<ResultSamplerState>(p)->value; }
+RESULT_OF_OBJECT(ResultArrayByte, std::vector<uint8_t>)
+RESULT_OF_OBJECT(ResultBusHwIds, std::vector<BusHardwareId>)
+RESULT_OF_OBJECT(ResultDeviceId, DeviceId)
+RESULT_OF_OBJECT(ResultDeviceIds, std::vector<DeviceId>)
+RESULT_OF_OBJECT(ResultProfinetDevices, std::vector<ProfinetDevice>)
+RESULT_OF_OBJECT(ResultSampleDataArray, std::vector<SampleData>)
 
 // ---- BusHardwareId, BusHardwareOptions, DeviceId ------------------------------------------------
 
-EXPORT void *EP(new_BusHardwareId__SWIG_0)(const char *busHardware, const char *protocol, const char *specifier, const char *name) {
-    return new BusHardwareId{arg(busHardware), arg(protocol), arg(specifier), "", arg(name)};
-}
-EXPORT void *EP(new_BusHardwareId__SWIG_1)(const char *busHardware, const char *protocol, const char *specifier, const char *extraSpecifier, const char *name) {
-    return new BusHardwareId{arg(busHardware), arg(protocol), arg(specifier), arg(extraSpecifier), arg(name)};
-}
 EXPORT void *EP(new_BusHardwareId__SWIG_2)(void *p) { return new BusHardwareId(*self<BusHardwareId>(p)); }
-EXPORT void *EP(new_BusHardwareId__SWIG_3)() { return new BusHardwareId(); }
 EXPORT void EP(delete_BusHardwareId)(void *p) { delete static_cast<BusHardwareId *>(p); }
 EXPORT char *EP(BusHardwareId_getBusHardware)(void *p) { return str(self<BusHardwareId>(p)->busHardware); }
 EXPORT char *EP(BusHardwareId_getProtocol)(void *p) { return str(self<BusHardwareId>(p)->protocol); }
-EXPORT char *EP(BusHardwareId_getHardwareSpecifier)(void *p) { return str(self<BusHardwareId>(p)->hardwareSpecifier); }
-EXPORT char *EP(BusHardwareId_getExtraHardwareSpecifier)(void *p) { return str(self<BusHardwareId>(p)->extraHardwareSpecifier); }
 EXPORT char *EP(BusHardwareId_getName)(void *p) { return str(self<BusHardwareId>(p)->name); }
-EXPORT unsigned int EP(BusHardwareId_equals)(void *p, void *other) { return *self<BusHardwareId>(p) == *self<BusHardwareId>(other); }
-EXPORT char *EP(BusHardwareId_toString)(void *p) { return str(self<BusHardwareId>(p)->toString()); }
 
 EXPORT void *EP(new_BusHardwareOptions__SWIG_0)() { return new BusHardwareOptions(); }
-EXPORT void *EP(new_BusHardwareOptions__SWIG_1)(void *map) {
-    auto *o = new BusHardwareOptions();
-    o->options = *self<std::map<std::string, std::string>>(map);
-    return o;
-}
 EXPORT void EP(delete_BusHardwareOptions)(void *p) { delete static_cast<BusHardwareOptions *>(p); }
 EXPORT void EP(BusHardwareOptions_addOption)(void *p, const char *key, const char *value) { self<BusHardwareOptions>(p)->options[arg(key)] = arg(value); }
 EXPORT void *EP(BusHardwareOptions_getOptions)(void *p) { return new std::map<std::string, std::string>(self<BusHardwareOptions>(p)->options); }
-EXPORT unsigned int EP(BusHardwareOptions_equals)(void *p, void *other) { return self<BusHardwareOptions>(p)->options == self<BusHardwareOptions>(other)->options; }
-EXPORT char *EP(BusHardwareOptions_toString)(void *p) {
-    std::string s;
-    for (auto &kv : self<BusHardwareOptions>(p)->options) s += (s.empty() ? "" : ", ") + kv.first + "=" + kv.second;
-    return str(s);
-}
 
 EXPORT void *EP(new_DeviceId__SWIG_0)(void *bus, unsigned int deviceId, const char *description) {
     auto *d = new DeviceId();
@@ -252,30 +170,28 @@ EXPORT void *EP(new_DeviceId__SWIG_0)(void *bus, unsigned int deviceId, const ch
 }
 EXPORT void *EP(new_DeviceId__SWIG_1)(void *bus, unsigned int deviceId, const char *description, void *extraId, const char *extraStringId) {
     auto *d = static_cast<DeviceId *>(EP(new_DeviceId__SWIG_0)(bus, deviceId, description));
-    d->extraId = *self<std::vector<int64_t>>(extraId);
+    d->extraId = *self<std::vector<uint8_t>>(extraId);
     d->extraStringId = arg(extraStringId);
     return d;
 }
 EXPORT void *EP(new_DeviceId__SWIG_2)(void *p) { return new DeviceId(*self<DeviceId>(p)); }
-EXPORT void *EP(new_DeviceId__SWIG_3)() { return new DeviceId(); }
 EXPORT void EP(delete_DeviceId)(void *p) { delete static_cast<DeviceId *>(p); }
 EXPORT void *EP(DeviceId_getBusHardwareId)(void *p) { return new BusHardwareId(self<DeviceId>(p)->busHardwareId); }
 EXPORT unsigned int EP(DeviceId_getDeviceId)(void *p) { return self<DeviceId>(p)->deviceId; }
 EXPORT char *EP(DeviceId_getDescription)(void *p) { return str(self<DeviceId>(p)->description); }
-EXPORT void *EP(DeviceId_getExtraId)(void *p) { return new std::vector<int64_t>(self<DeviceId>(p)->extraId); }
+EXPORT void *EP(DeviceId_getExtraId)(void *p) { return new std::vector<uint8_t>(self<DeviceId>(p)->extraId); }
 EXPORT char *EP(DeviceId_getExtraStringId)(void *p) { return str(self<DeviceId>(p)->extraStringId); }
 EXPORT char *EP(DeviceId_toString)(void *p) { return str(self<DeviceId>(p)->toString()); }
-EXPORT unsigned int EP(DeviceId_equals)(void *p, void *other) { return *self<DeviceId>(p) == *self<DeviceId>(other); }
 
 // ---- default bus hardware options and state names -------------------------------------------------
 // Plain structs of constant strings; X_member_get of a nested struct returns a pointer into X.
 
 struct CanBaudRate {
-    std::string BAUD_RATE_1000K = "1000k", BAUD_RATE_800K = "800k", BAUD_RATE_500K = "500k", BAUD_RATE_250K = "250k", BAUD_RATE_125K = "125k",
-                BAUD_RATE_100K = "100k", BAUD_RATE_50K = "50k", BAUD_RATE_20K = "20k", BAUD_RATE_10K = "10k", BAUD_RATE_5K = "5k";
+    std::string BAUD_RATE_1000K = "1000k", BAUD_RATE_500K = "500k", BAUD_RATE_250K = "250k", BAUD_RATE_125K = "125k", BAUD_RATE_50K = "50k",
+                BAUD_RATE_20K = "20k", BAUD_RATE_10K = "10k";
 };
 struct IxxatAdapterBusNumber {
-    std::string BUS_NUMBER_0_DEFAULT = "0", BUS_NUMBER_1 = "1", BUS_NUMBER_2 = "2", BUS_NUMBER_3 = "3";
+    std::string BUS_NUMBER_0_DEFAULT = "0";
 };
 struct Ixxat {
     std::string ADAPTER_BUS_NUMBER_OPTIONS_NAME = "adapter bus number";
@@ -301,13 +217,7 @@ struct SerialBaudRate {
                 BAUD_RATE_56000 = "56000", BAUD_RATE_57600 = "57600", BAUD_RATE_115200 = "115200", BAUD_RATE_128000 = "128000", BAUD_RATE_256000 = "256000";
 };
 struct SerialParity {
-    std::string NONE = "none", ODD = "odd", EVEN = "even", MARK = "mark", SPACE = "space";
-};
-struct Serial {
-    std::string BAUD_RATE_OPTIONS_NAME = "serial baud rate";
-    SerialBaudRate baudRate;
-    std::string PARITY_OPTIONS_NAME = "serial parity";
-    SerialParity parity;
+    std::string NONE = "none", ODD = "odd", EVEN = "even";
 };
 // A named option with its default (BusHwOption<unsigned int>); the C# side only passes it on.
 struct BusHwOptionUInt {
@@ -320,7 +230,11 @@ struct ModbusSerialTimeoutOptions {
     BusHwOptionUInt nominalTimeout{NOMINAL_TIMEOUT_OPTION_NAME, DEFAULT_NOMINAL_TIMEOUT}, minimumTimeout{MINIMUM_TIMEOUT_OPTION_NAME, DEFAULT_MINIMUM_TIMEOUT};
 };
 struct ModbusSerialRetryOptions {};
-struct ModbusSerialBus : Serial {
+struct ModbusSerialBus {
+    std::string BAUD_RATE_OPTIONS_NAME = "serial baud rate";
+    SerialBaudRate baudRate;
+    std::string PARITY_OPTIONS_NAME = "serial parity";
+    SerialParity parity;
     ModbusSerialTimeoutOptions timeoutOptions;
     ModbusSerialRetryOptions retryOptions;
 };
@@ -348,35 +262,14 @@ struct ProfinetDcpBus {
     ProfinetDcpTimeoutOptions timeoutOptions;
     ProfinetDcpRetryOptions retryOptions;
 };
-struct RESTfulBus {
-    std::string CONNECT_TIMEOUT_OPTION_NAME = "connect timeout", REQUEST_TIMEOUT_OPTION_NAME = "request timeout", RESPONSE_TIMEOUT_OPTION_NAME = "response timeout";
-    uint32_t DEFAULT_CONNECT_TIMEOUT = 200, DEFAULT_REQUEST_TIMEOUT = 200, DEFAULT_RESPONSE_TIMEOUT = 750;
-};
-struct EtherCATBus {
-    std::string NETWORK_FIRMWARE_STATE_OPTION_NAME = "network firmware state", DEFAULT_NETWORK_FIRMWARE_STATE = "PRE_OPERATIONAL",
-                EXCLUSIVE_LOCK_TIMEOUT_OPTION_NAME = "exclusive lock timeout", SHARED_LOCK_TIMEOUT_OPTION_NAME = "shared lock timeout",
-                READ_TIMEOUT_OPTION_NAME = "read timeout", WRITE_TIMEOUT_OPTION_NAME = "write timeout",
-                READ_WRITE_ATTEMPTS_OPTION_NAME = "read write attempts", CHANGE_NETWORK_STATE_ATTEMPTS_OPTION_NAME = "change network state attempts",
-                PDO_IO_ENABLED_OPTION_NAME = "pdo io enabled", DEFAULT_PDO_IO_ENABLED = "false";
-    uint32_t DEFAULT_EXCLUSIVE_LOCK_TIMEOUT = 500, DEFAULT_SHARED_LOCK_TIMEOUT = 250, DEFAULT_READ_TIMEOUT = 700, DEFAULT_WRITE_TIMEOUT = 200,
-             DEFAULT_READ_WRITE_ATTEMPTS = 5, DEFAULT_CHANGE_NETWORK_STATE_ATTEMPTS = 10;
-};
 struct BusHwOptionsDefault {
     CanBus canBus;
-    Serial serial;
     ModbusSerialBus modbusSerialBus;
-    RESTfulBus restfulBus;
-    EtherCATBus ethercatBus;
 };
-struct CanOpenNmtState {
-    std::string STOPPED = "STOPPED", PRE_OPERATIONAL = "PRE_OPERATIONAL", OPERATIONAL = "OPERATIONAL", INITIALIZATION = "INITIALIZATION", UNKNOWN = "UNKNOWN";
-};
-struct CanOpenNmtService {
-    std::string START = "START", STOP = "STOP", PRE_OPERATIONAL = "PRE_OPERATIONAL", RESET = "RESET", RESET_COMMUNICATION = "RESET_COMMUNICATION";
-};
-struct EtherCATState {
-    std::string NONE = "NONE", INIT = "INIT", PRE_OPERATIONAL = "PRE_OPERATIONAL", BOOT = "BOOT", SAFE_OPERATIONAL = "SAFE_OPERATIONAL", OPERATIONAL = "OPERATIONAL";
-};
+// The wrapper reads no member of these state tables, it only holds them.
+struct CanOpenNmtState {};
+struct CanOpenNmtService {};
+struct EtherCATState {};
 
 #define STRUCT_LIFE(T) \
     EXPORT void *EP(new_##T)() { return new T(); } \
@@ -389,13 +282,11 @@ struct EtherCATState {
     EXPORT void *EP(T##_##m##_get)(void *p) { return &self<T>(p)->m; }
 
 STRUCT_LIFE(CanBaudRate)
-STRING_MEMBER(CanBaudRate, BAUD_RATE_1000K) STRING_MEMBER(CanBaudRate, BAUD_RATE_800K) STRING_MEMBER(CanBaudRate, BAUD_RATE_500K)
-STRING_MEMBER(CanBaudRate, BAUD_RATE_250K) STRING_MEMBER(CanBaudRate, BAUD_RATE_125K) STRING_MEMBER(CanBaudRate, BAUD_RATE_100K)
-STRING_MEMBER(CanBaudRate, BAUD_RATE_50K) STRING_MEMBER(CanBaudRate, BAUD_RATE_20K) STRING_MEMBER(CanBaudRate, BAUD_RATE_10K)
-STRING_MEMBER(CanBaudRate, BAUD_RATE_5K)
+STRING_MEMBER(CanBaudRate, BAUD_RATE_1000K) STRING_MEMBER(CanBaudRate, BAUD_RATE_500K) STRING_MEMBER(CanBaudRate, BAUD_RATE_250K)
+STRING_MEMBER(CanBaudRate, BAUD_RATE_125K) STRING_MEMBER(CanBaudRate, BAUD_RATE_50K) STRING_MEMBER(CanBaudRate, BAUD_RATE_20K)
+STRING_MEMBER(CanBaudRate, BAUD_RATE_10K)
 STRUCT_LIFE(IxxatAdapterBusNumber)
-STRING_MEMBER(IxxatAdapterBusNumber, BUS_NUMBER_0_DEFAULT) STRING_MEMBER(IxxatAdapterBusNumber, BUS_NUMBER_1)
-STRING_MEMBER(IxxatAdapterBusNumber, BUS_NUMBER_2) STRING_MEMBER(IxxatAdapterBusNumber, BUS_NUMBER_3)
+STRING_MEMBER(IxxatAdapterBusNumber, BUS_NUMBER_0_DEFAULT)
 STRUCT_LIFE(Ixxat)
 STRING_MEMBER(Ixxat, ADAPTER_BUS_NUMBER_OPTIONS_NAME) STRUCT_MEMBER(Ixxat, adapterBusNumber)
 STRUCT_LIFE(PeakAdapterBusNumber)
@@ -415,9 +306,7 @@ STRING_MEMBER(SerialBaudRate, BAUD_RATE_19200) STRING_MEMBER(SerialBaudRate, BAU
 STRING_MEMBER(SerialBaudRate, BAUD_RATE_57600) STRING_MEMBER(SerialBaudRate, BAUD_RATE_115200) STRING_MEMBER(SerialBaudRate, BAUD_RATE_128000)
 STRING_MEMBER(SerialBaudRate, BAUD_RATE_256000)
 STRUCT_LIFE(SerialParity)
-STRING_MEMBER(SerialParity, NONE) STRING_MEMBER(SerialParity, ODD) STRING_MEMBER(SerialParity, EVEN) STRING_MEMBER(SerialParity, MARK) STRING_MEMBER(SerialParity, SPACE)
-STRUCT_LIFE(Serial)
-STRING_MEMBER(Serial, BAUD_RATE_OPTIONS_NAME) STRUCT_MEMBER(Serial, baudRate) STRING_MEMBER(Serial, PARITY_OPTIONS_NAME) STRUCT_MEMBER(Serial, parity)
+STRING_MEMBER(SerialParity, NONE) STRING_MEMBER(SerialParity, ODD) STRING_MEMBER(SerialParity, EVEN)
 STRUCT_LIFE(ModbusSerialTimeoutOptions)
 STRING_MEMBER(ModbusSerialTimeoutOptions, NOMINAL_TIMEOUT_OPTION_NAME) UINT_MEMBER(ModbusSerialTimeoutOptions, DEFAULT_NOMINAL_TIMEOUT)
 STRUCT_MEMBER(ModbusSerialTimeoutOptions, nominalTimeout) STRING_MEMBER(ModbusSerialTimeoutOptions, MINIMUM_TIMEOUT_OPTION_NAME)
@@ -442,31 +331,11 @@ UINT_MEMBER(ProfinetDcpTimeoutOptions, DEFAULT_RESPONSE_TIMEOUT_MSEC) STRUCT_MEM
 STRUCT_LIFE(ProfinetDcpRetryOptions)
 STRUCT_LIFE(ProfinetDcpBus)
 STRUCT_MEMBER(ProfinetDcpBus, timeoutOptions) STRUCT_MEMBER(ProfinetDcpBus, retryOptions)
-STRUCT_LIFE(RESTfulBus)
-STRING_MEMBER(RESTfulBus, CONNECT_TIMEOUT_OPTION_NAME) UINT_MEMBER(RESTfulBus, DEFAULT_CONNECT_TIMEOUT)
-STRING_MEMBER(RESTfulBus, REQUEST_TIMEOUT_OPTION_NAME) UINT_MEMBER(RESTfulBus, DEFAULT_REQUEST_TIMEOUT)
-STRING_MEMBER(RESTfulBus, RESPONSE_TIMEOUT_OPTION_NAME) UINT_MEMBER(RESTfulBus, DEFAULT_RESPONSE_TIMEOUT)
-STRUCT_LIFE(EtherCATBus)
-STRING_MEMBER(EtherCATBus, NETWORK_FIRMWARE_STATE_OPTION_NAME) STRING_MEMBER(EtherCATBus, DEFAULT_NETWORK_FIRMWARE_STATE)
-STRING_MEMBER(EtherCATBus, EXCLUSIVE_LOCK_TIMEOUT_OPTION_NAME) UINT_MEMBER(EtherCATBus, DEFAULT_EXCLUSIVE_LOCK_TIMEOUT)
-STRING_MEMBER(EtherCATBus, SHARED_LOCK_TIMEOUT_OPTION_NAME) UINT_MEMBER(EtherCATBus, DEFAULT_SHARED_LOCK_TIMEOUT)
-STRING_MEMBER(EtherCATBus, READ_TIMEOUT_OPTION_NAME) UINT_MEMBER(EtherCATBus, DEFAULT_READ_TIMEOUT)
-STRING_MEMBER(EtherCATBus, WRITE_TIMEOUT_OPTION_NAME) UINT_MEMBER(EtherCATBus, DEFAULT_WRITE_TIMEOUT)
-STRING_MEMBER(EtherCATBus, READ_WRITE_ATTEMPTS_OPTION_NAME) UINT_MEMBER(EtherCATBus, DEFAULT_READ_WRITE_ATTEMPTS)
-STRING_MEMBER(EtherCATBus, CHANGE_NETWORK_STATE_ATTEMPTS_OPTION_NAME) UINT_MEMBER(EtherCATBus, DEFAULT_CHANGE_NETWORK_STATE_ATTEMPTS)
-STRING_MEMBER(EtherCATBus, PDO_IO_ENABLED_OPTION_NAME) STRING_MEMBER(EtherCATBus, DEFAULT_PDO_IO_ENABLED)
 STRUCT_LIFE(BusHwOptionsDefault)
-STRUCT_MEMBER(BusHwOptionsDefault, canBus) STRUCT_MEMBER(BusHwOptionsDefault, serial) STRUCT_MEMBER(BusHwOptionsDefault, modbusSerialBus)
-STRUCT_MEMBER(BusHwOptionsDefault, restfulBus) STRUCT_MEMBER(BusHwOptionsDefault, ethercatBus)
+STRUCT_MEMBER(BusHwOptionsDefault, canBus) STRUCT_MEMBER(BusHwOptionsDefault, modbusSerialBus)
 STRUCT_LIFE(CanOpenNmtState)
-STRING_MEMBER(CanOpenNmtState, STOPPED) STRING_MEMBER(CanOpenNmtState, PRE_OPERATIONAL) STRING_MEMBER(CanOpenNmtState, OPERATIONAL)
-STRING_MEMBER(CanOpenNmtState, INITIALIZATION) STRING_MEMBER(CanOpenNmtState, UNKNOWN)
 STRUCT_LIFE(CanOpenNmtService)
-STRING_MEMBER(CanOpenNmtService, START) STRING_MEMBER(CanOpenNmtService, STOP) STRING_MEMBER(CanOpenNmtService, PRE_OPERATIONAL)
-STRING_MEMBER(CanOpenNmtService, RESET) STRING_MEMBER(CanOpenNmtService, RESET_COMMUNICATION)
 STRUCT_LIFE(EtherCATState)
-STRING_MEMBER(EtherCATState, NONE) STRING_MEMBER(EtherCATState, INIT) STRING_MEMBER(EtherCATState, PRE_OPERATIONAL)
-STRING_MEMBER(EtherCATState, BOOT) STRING_MEMBER(EtherCATState, SAFE_OPERATIONAL) STRING_MEMBER(EtherCATState, OPERATIONAL)
 
 // The global instances (Nanolib.canOpenNmtState, ...), borrowed by the C# side.
 EXPORT void *EP(canOpenNmtState_get)() { static CanOpenNmtState v; return &v; }
@@ -476,77 +345,46 @@ EXPORT void *EP(busHwOptionsDefaults_get)() { static BusHwOptionsDefault v; retu
 
 // ---- std::vector and std::map wrappers (SWIG std_vector.i / std_map.i) -------------------------------
 
-template <class V> static bool inRange(V *v, int index, int count = 1) {
-    if (v == nullptr) return false;
-    if (index < 0 || count < 0 || size_t(index) + size_t(count) > v->size()) {
-        pending(ExIndexOutOfRange, "Index out of range");
-        return false;
-    }
-    return true;
+template <class V> static bool inRange(V *v, int index) {
+    if (index >= 0 && size_t(index) < v->size()) return true;
+    pending(ExIndexOutOfRange, "Index out of range");
+    return false;
 }
 
-// Entries every vector has; T is the element, A the element as it crosses (value or pointer),
-// VAL(a) the element behind an A.
-#define VECTOR_COMMON(NAME, T, A, VAL)                                                                        \
-    EXPORT void *EP(new_##NAME##__SWIG_0)() { return new std::vector<T>(); }                                \
-    EXPORT void *EP(new_##NAME##__SWIG_1)(void *other) { return new std::vector<T>(*self<std::vector<T>>(other)); } \
-    EXPORT void *EP(new_##NAME##__SWIG_2)(int capacity) { auto *v = new std::vector<T>(); v->reserve(std::max(capacity, 0)); return v; } \
-    EXPORT void EP(delete_##NAME)(void *p) { delete static_cast<std::vector<T> *>(p); }                     \
-    EXPORT void EP(NAME##_Clear)(void *p) { self<std::vector<T>>(p)->clear(); }                             \
-    EXPORT void EP(NAME##_Add)(void *p, A x) { self<std::vector<T>>(p)->push_back(VAL(T, x)); }                \
-    EXPORT unsigned int EP(NAME##_size)(void *p) { return unsigned(self<std::vector<T>>(p)->size()); }      \
-    EXPORT unsigned int EP(NAME##_capacity)(void *p) { return unsigned(self<std::vector<T>>(p)->capacity()); } \
-    EXPORT void EP(NAME##_reserve)(void *p, unsigned int n) { self<std::vector<T>>(p)->reserve(n); }        \
-    EXPORT void EP(NAME##_setitem)(void *p, int i, A x) { auto *v = self<std::vector<T>>(p); if (inRange(v, i)) (*v)[i] = VAL(T, x); } \
-    EXPORT void EP(NAME##_AddRange)(void *p, void *o) { auto *v = self<std::vector<T>>(p); auto *w = self<std::vector<T>>(o); v->insert(v->end(), w->begin(), w->end()); } \
-    EXPORT void *EP(NAME##_GetRange)(void *p, int i, int n) { auto *v = self<std::vector<T>>(p); if (!inRange(v, i, n)) return nullptr; return new std::vector<T>(v->begin() + i, v->begin() + i + n); } \
-    EXPORT void EP(NAME##_Insert)(void *p, int i, A x) { auto *v = self<std::vector<T>>(p); if (i == int(v->size()) || inRange(v, i)) v->insert(v->begin() + i, VAL(T, x)); } \
-    EXPORT void EP(NAME##_InsertRange)(void *p, int i, void *o) { auto *v = self<std::vector<T>>(p); auto *w = self<std::vector<T>>(o); if (i == int(v->size()) || inRange(v, i)) v->insert(v->begin() + i, w->begin(), w->end()); } \
-    EXPORT void EP(NAME##_RemoveAt)(void *p, int i) { auto *v = self<std::vector<T>>(p); if (inRange(v, i)) v->erase(v->begin() + i); } \
-    EXPORT void EP(NAME##_RemoveRange)(void *p, int i, int n) { auto *v = self<std::vector<T>>(p); if (inRange(v, i, n)) v->erase(v->begin() + i, v->begin() + i + n); } \
-    EXPORT void *EP(NAME##_Repeat)(A x, int n) { return new std::vector<T>(size_t(std::max(n, 0)), VAL(T, x)); } \
-    EXPORT void EP(NAME##_Reverse__SWIG_0)(void *p) { auto *v = self<std::vector<T>>(p); std::reverse(v->begin(), v->end()); } \
-    EXPORT void EP(NAME##_Reverse__SWIG_1)(void *p, int i, int n) { auto *v = self<std::vector<T>>(p); if (inRange(v, i, n)) std::reverse(v->begin() + i, v->begin() + i + n); } \
-    EXPORT void EP(NAME##_SetRange)(void *p, int i, void *o) { auto *v = self<std::vector<T>>(p); auto *w = self<std::vector<T>>(o); if (inRange(v, i, int(w->size()))) std::copy(w->begin(), w->end(), v->begin() + i); }
-
-#define BY_VALUE(T, x) (x)
-#define BY_POINTER(T, x) (*static_cast<T *>(x))
-
-// Vectors of numbers: items cross by value, plus the search entries.
-#define VECTOR_OF_NUMBERS(NAME, T)                                                                             \
-    VECTOR_COMMON(NAME, T, T, BY_VALUE)                                                                        \
-    EXPORT T EP(NAME##_getitemcopy)(void *p, int i) { auto *v = self<std::vector<T>>(p); return inRange(v, i) ? (*v)[i] : T(); } \
-    EXPORT T EP(NAME##_getitem)(void *p, int i) { auto *v = self<std::vector<T>>(p); return inRange(v, i) ? (*v)[i] : T(); } \
-    EXPORT unsigned int EP(NAME##_Contains)(void *p, T x) { auto *v = self<std::vector<T>>(p); return std::find(v->begin(), v->end(), x) != v->end(); } \
-    EXPORT int EP(NAME##_IndexOf)(void *p, T x) { auto *v = self<std::vector<T>>(p); auto it = std::find(v->begin(), v->end(), x); return it == v->end() ? -1 : int(it - v->begin()); } \
-    EXPORT int EP(NAME##_LastIndexOf)(void *p, T x) { auto *v = self<std::vector<T>>(p); auto it = std::find(v->rbegin(), v->rend(), x); return it == v->rend() ? -1 : int(v->rend() - it - 1); } \
-    EXPORT unsigned int EP(NAME##_Remove)(void *p, T x) { auto *v = self<std::vector<T>>(p); auto it = std::find(v->begin(), v->end(), x); if (it == v->end()) return 0; v->erase(it); return 1; }
-
-// Vectors of objects: items cross as pointers; getitem points into the vector, getitemcopy is owned.
-#define VECTOR_OF_OBJECTS(NAME, T)                                                                             \
-    VECTOR_COMMON(NAME, T, void *, BY_POINTER)                                                                    \
-    EXPORT void *EP(NAME##_getitemcopy)(void *p, int i) { auto *v = self<std::vector<T>>(p); return inRange(v, i) ? new T((*v)[i]) : nullptr; } \
+#define VECTOR_LIFE(NAME, T) \
+    EXPORT void EP(delete_##NAME)(void *p) { delete static_cast<std::vector<T> *>(p); } \
+    EXPORT unsigned int EP(NAME##_size)(void *p) { return unsigned(self<std::vector<T>>(p)->size()); }
+// Vectors of objects: getitem points into the vector, Add copies the item in.
+#define VECTOR_OF_OBJECTS(NAME, T) \
+    VECTOR_LIFE(NAME, T)           \
     EXPORT void *EP(NAME##_getitem)(void *p, int i) { auto *v = self<std::vector<T>>(p); return inRange(v, i) ? &(*v)[i] : nullptr; }
 
-VECTOR_OF_NUMBERS(ByteVector, uint8_t)
-VECTOR_OF_NUMBERS(IntVector, int64_t)
+VECTOR_LIFE(ByteVector, uint8_t)
+EXPORT void *EP(new_ByteVector__SWIG_0)() { return new std::vector<uint8_t>(); }
+EXPORT void EP(ByteVector_Add)(void *p, uint8_t x) { self<std::vector<uint8_t>>(p)->push_back(x); }
+EXPORT uint8_t EP(ByteVector_getitemcopy)(void *p, int i) { auto *v = self<std::vector<uint8_t>>(p); return inRange(v, i) ? (*v)[i] : 0; }
+
 VECTOR_OF_OBJECTS(BusHWIdVector, BusHardwareId)
 VECTOR_OF_OBJECTS(DeviceIdVector, DeviceId)
+EXPORT void *EP(new_DeviceIdVector__SWIG_0)() { return new std::vector<DeviceId>(); }
+EXPORT void EP(DeviceIdVector_Add)(void *p, void *x) { self<std::vector<DeviceId>>(p)->push_back(*self<DeviceId>(x)); }
 VECTOR_OF_OBJECTS(ProfinetDeviceVector, ProfinetDevice)
+EXPORT void *EP(new_ProfinetDeviceVector__SWIG_0)() { return new std::vector<ProfinetDevice>(); }
+EXPORT void EP(ProfinetDeviceVector_Add)(void *p, void *x) { self<std::vector<ProfinetDevice>>(p)->push_back(*self<ProfinetDevice>(x)); }
 VECTOR_OF_OBJECTS(SampleDataVector, SampleData)
 VECTOR_OF_OBJECTS(SampledValueVector, SampledValue)
-// OdIndex items cross by reference (ref OdIndex) and are copied out by value.
-VECTOR_COMMON(OdIndexVector, OdIndex, OdIndex *, BY_POINTER)
-EXPORT OdIndex EP(OdIndexVector_getitemcopy)(void *p, int i) { auto *v = self<std::vector<OdIndex>>(p); return inRange(v, i) ? (*v)[i] : OdIndex{0, 0}; }
-EXPORT void *EP(OdIndexVector_getitem)(void *p, int i) { auto *v = self<std::vector<OdIndex>>(p); return inRange(v, i) ? &(*v)[i] : nullptr; }
+
+EXPORT void *EP(new_OdIndexVector__SWIG_2)(int capacity) {
+    auto *v = new std::vector<OdIndex>();
+    v->reserve(std::max(capacity, 0));
+    return v;
+}
+EXPORT void EP(delete_OdIndexVector)(void *p) { delete static_cast<std::vector<OdIndex> *>(p); }
+EXPORT void EP(OdIndexVector_Add)(void *p, OdIndex *x) { self<std::vector<OdIndex>>(p)->push_back(*x); }
 
 typedef std::map<std::string, std::string> StringStringMap;
-EXPORT void *EP(new_StringStringMap__SWIG_0)() { return new StringStringMap(); }
-EXPORT void *EP(new_StringStringMap__SWIG_1)(void *other) { return new StringStringMap(*self<StringStringMap>(other)); }
 EXPORT void EP(delete_StringStringMap)(void *p) { delete static_cast<StringStringMap *>(p); }
 EXPORT unsigned int EP(StringStringMap_size)(void *p) { return unsigned(self<StringStringMap>(p)->size()); }
-EXPORT unsigned int EP(StringStringMap_empty)(void *p) { return self<StringStringMap>(p)->empty(); }
-EXPORT void EP(StringStringMap_Clear)(void *p) { self<StringStringMap>(p)->clear(); }
 EXPORT char *EP(StringStringMap_getitem)(void *p, const char *key) {
     auto *m = self<StringStringMap>(p);
     auto it = m->find(arg(key));
@@ -556,12 +394,6 @@ EXPORT char *EP(StringStringMap_getitem)(void *p, const char *key) {
     }
     return str(it->second);
 }
-EXPORT void EP(StringStringMap_setitem)(void *p, const char *key, const char *value) { (*self<StringStringMap>(p))[arg(key)] = arg(value); }
-EXPORT unsigned int EP(StringStringMap_ContainsKey)(void *p, const char *key) { return self<StringStringMap>(p)->count(arg(key)) > 0; }
-EXPORT void EP(StringStringMap_Add)(void *p, const char *key, const char *value) {
-    if (!self<StringStringMap>(p)->emplace(arg(key), arg(value)).second) pending(ExApplication, "key already exists");
-}
-EXPORT unsigned int EP(StringStringMap_Remove)(void *p, const char *key) { return self<StringStringMap>(p)->erase(arg(key)) > 0; }
 EXPORT void *EP(StringStringMap_create_iterator_begin)(void *p) { return new StringStringMap::iterator(self<StringStringMap>(p)->begin()); }
 EXPORT char *EP(StringStringMap_get_next_key)(void *p, void *iterator) {
     auto *it = static_cast<StringStringMap::iterator *>(iterator);
@@ -667,12 +499,6 @@ EXPORT void *EP(NanoLibAccessor_closeBusHardware)(void *p, void *bus) {
     return r;
 }
 
-EXPORT unsigned int EP(NanoLibAccessor_isBusHardwareOpen)(void *p, void *bus) {
-    HOST;
-    int i = host.busIndex(*self<BusHardwareId>(bus));
-    return i >= 0 && host.busOpen[i];
-}
-
 EXPORT void *EP(NanoLibAccessor_setBusState)(void *p, void *bus, const char *state) {
     HOST;
     auto *r = new ResultVoid();
@@ -715,13 +541,6 @@ EXPORT void *EP(NanoLibAccessor_getDeviceId)(void *p, DeviceHandle handle) {
     return r;
 }
 
-EXPORT void *EP(NanoLibAccessor_getDeviceIds)(void *p) {
-    HOST;
-    auto *r = new ResultDeviceIds();
-    for (auto &kv : host.added) r->value.push_back(kv.second.id);
-    return r;
-}
-
 EXPORT void *EP(NanoLibAccessor_connectDevice)(void *p, DeviceHandle handle) {
     HOST;
     auto *r = new ResultVoid();
@@ -738,13 +557,6 @@ EXPORT void *EP(NanoLibAccessor_disconnectDevice)(void *p, DeviceHandle handle) 
     HOST;
     auto *r = new ResultVoid();
     if (AddedDevice *dev = host.device(handle, *r, false)) dev->connected = false;
-    return r;
-}
-
-EXPORT void *EP(NanoLibAccessor_rebootDevice)(void *p, DeviceHandle handle) {
-    HOST;
-    auto *r = new ResultVoid();
-    host.device(handle, *r, true);
     return r;
 }
 
@@ -816,21 +628,6 @@ EXPORT void *EP(NanoLibAccessor_readBytes)(void *p, DeviceHandle handle, OdIndex
     return r;
 }
 
-EXPORT void *EP(NanoLibAccessor_readNumberArray)(void *p, DeviceHandle handle, uint16_t index) {
-    HOST;
-    auto *r = new ResultArrayInt();
-    AddedDevice *dev = host.device(handle, *r, true);
-    if (dev == nullptr) return r;
-    OdValue count;
-    host.read(*dev, OdIndex{index, 0}, *r, count);
-    for (int sub = 1; !r->error && sub <= asNumber(count); sub++) {
-        OdValue v;
-        host.read(*dev, OdIndex{index, uint8_t(sub)}, *r, v);
-        r->value.push_back(asNumber(v));
-    }
-    return r;
-}
-
 EXPORT void *EP(NanoLibAccessor_writeNumber)(void *p, DeviceHandle handle, int64_t value, OdIndex at, unsigned int bitLength) {
     HOST;
     auto *r = new ResultVoid();
@@ -897,32 +694,16 @@ EXPORT void *EP(NanoLibAccessor_getDeviceUid)(void *p, DeviceHandle handle) {
 }
 
 // Uploads: the bytes are taken, progress goes to the callback to the end.
-static std::vector<uint8_t> fileBytes(const char *path, Result &r) {
-    std::ifstream in(arg(path), std::ios::binary);
-    if (!in) r.fail(ResourceNotFound, "Cannot open " + arg(path));
-    return std::vector<uint8_t>(std::istreambuf_iterator<char>(in), std::istreambuf_iterator<char>());
-}
 
 static void *upload(DeviceHandle handle, const std::vector<uint8_t> &data, void *callback, int target) {
     return new ResultVoid(DeviceHost::instance().upload(handle, data, static_cast<NlcDataTransferCallback *>(callback), target));
-}
-static void *uploadFile(DeviceHandle handle, const char *path, void *callback, int target) {
-    ResultVoid r;
-    std::vector<uint8_t> data = fileBytes(path, r);
-    return r.error ? new ResultVoid(r) : upload(handle, data, callback, target);
 }
 
 EXPORT void *EP(NanoLibAccessor_uploadFirmware)(void *p, DeviceHandle handle, void *data, void *callback) {
     return upload(handle, *self<std::vector<uint8_t>>(data), callback, UploadFirmware);
 }
-EXPORT void *EP(NanoLibAccessor_uploadFirmwareFromFile)(void *p, DeviceHandle handle, const char *path, void *callback) {
-    return uploadFile(handle, path, callback, UploadFirmware);
-}
 EXPORT void *EP(NanoLibAccessor_uploadBootloader)(void *p, DeviceHandle handle, void *data, void *callback) {
     return upload(handle, *self<std::vector<uint8_t>>(data), callback, UploadBootloader);
-}
-EXPORT void *EP(NanoLibAccessor_uploadBootloaderFromFile)(void *p, DeviceHandle handle, const char *path, void *callback) {
-    return uploadFile(handle, path, callback, UploadBootloader);
 }
 EXPORT void *EP(NanoLibAccessor_uploadBootloaderFirmware)(void *p, DeviceHandle handle, void *bootloader, void *firmware, void *callback) {
     auto *r = static_cast<ResultVoid *>(upload(handle, *self<std::vector<uint8_t>>(bootloader), callback, UploadBootloader));
@@ -930,17 +711,8 @@ EXPORT void *EP(NanoLibAccessor_uploadBootloaderFirmware)(void *p, DeviceHandle 
     delete r;
     return upload(handle, *self<std::vector<uint8_t>>(firmware), callback, UploadFirmware);
 }
-EXPORT void *EP(NanoLibAccessor_uploadBootloaderFirmwareFromFile)(void *p, DeviceHandle handle, const char *bootloaderPath, const char *firmwarePath, void *callback) {
-    auto *r = static_cast<ResultVoid *>(uploadFile(handle, bootloaderPath, callback, UploadBootloader));
-    if (r->error) return r;
-    delete r;
-    return uploadFile(handle, firmwarePath, callback, UploadFirmware);
-}
 EXPORT void *EP(NanoLibAccessor_uploadNanoJ)(void *p, DeviceHandle handle, void *data, void *callback) {
     return upload(handle, *self<std::vector<uint8_t>>(data), callback, UploadNanoJ);
-}
-EXPORT void *EP(NanoLibAccessor_uploadNanoJFromFile)(void *p, DeviceHandle handle, const char *path, void *callback) {
-    return uploadFile(handle, path, callback, UploadNanoJ);
 }
 
 static ProfinetDCP profinetDCP;
@@ -952,10 +724,6 @@ EXPORT void *EP(NanoLibAccessor_getSamplerInterface)(void *p) { return &samplerI
 // Answers on the REST bus hardware, where it finds the one simulated device.
 
 EXPORT void EP(delete_ProfinetDCP)(void *p) {}
-EXPORT unsigned int EP(ProfinetDCP_getScanTimeout)(void *p) { return 2000; }
-EXPORT void EP(ProfinetDCP_setScanTimeout)(void *p, unsigned int value) {}
-EXPORT unsigned int EP(ProfinetDCP_getResponseTimeout)(void *p) { return 1000; }
-EXPORT void EP(ProfinetDCP_setResponseTimeout)(void *p, unsigned int value) {}
 
 static void dcpBus(void *bus, Result &r) {
     HOST;
@@ -1016,32 +784,14 @@ EXPORT unsigned int EP(ProfinetDevice_defaultGateway_get)(void *p) { return self
 struct MacAddress {
     uint8_t bytes[6] = {0, 0, 0, 0, 0, 0};
 };
-EXPORT void *EP(new_MacAddress__SWIG_0)() { return new MacAddress(); }
-EXPORT void *EP(new_MacAddress__SWIG_1)(void *other) { return new MacAddress(*self<MacAddress>(other)); }
 EXPORT void EP(delete_MacAddress)(void *p) { delete static_cast<MacAddress *>(p); }
 EXPORT unsigned int EP(MacAddress_size)(void *p) { return 6; }
-EXPORT unsigned int EP(MacAddress_empty)(void *p) { return 0; }
-EXPORT void EP(MacAddress_Fill)(void *p, uint8_t v) { std::fill(self<MacAddress>(p)->bytes, self<MacAddress>(p)->bytes + 6, v); }
-EXPORT void EP(MacAddress_Swap)(void *p, void *other) { std::swap(*self<MacAddress>(p), *self<MacAddress>(other)); }
 static bool macIndex(int i) {
     if (i >= 0 && i < 6) return true;
     pending(ExIndexOutOfRange, "Index out of range");
     return false;
 }
 EXPORT uint8_t EP(MacAddress_getitemcopy)(void *p, int i) { return macIndex(i) ? self<MacAddress>(p)->bytes[i] : 0; }
-EXPORT uint8_t EP(MacAddress_getitem)(void *p, int i) { return macIndex(i) ? self<MacAddress>(p)->bytes[i] : 0; }
-EXPORT void EP(MacAddress_setitem)(void *p, int i, uint8_t v) { if (macIndex(i)) self<MacAddress>(p)->bytes[i] = v; }
-static void reverseMac(void *p, int i, int n) {
-    MacAddress *m = self<MacAddress>(p);
-    if (m == nullptr) return;
-    if (i < 0 || n < 0 || i + n > 6) {
-        pending(ExIndexOutOfRange, "Index out of range");
-        return;
-    }
-    for (int a = i, b = i + n - 1; a < b; a++, b--) std::swap(m->bytes[a], m->bytes[b]);
-}
-EXPORT void EP(MacAddress_Reverse__SWIG_0)(void *p) { reverseMac(p, 0, 6); }
-EXPORT void EP(MacAddress_Reverse__SWIG_1)(void *p, int i, int n) { reverseMac(p, i, n); }
 
 // ---- sampler ------------------------------------------------------------------------------------------
 
@@ -1057,10 +807,7 @@ EXPORT unsigned int EP(SamplerTrigger_value_get)(void *p) { return self<SamplerT
 static const unsigned int MAX_TRACKED_ADDRESSES = 12;
 EXPORT void *EP(new_SamplerConfiguration)() { return new SamplerConfiguration(); }
 EXPORT void EP(delete_SamplerConfiguration)(void *p) { delete static_cast<SamplerConfiguration *>(p); }
-EXPORT unsigned int EP(SamplerConfiguration_SAMPLER_CONFIGURATION_VERSION_get)() { return 1; }
 EXPORT unsigned int EP(SamplerConfiguration_MAX_TRACKED_ADDRESSES_get)() { return MAX_TRACKED_ADDRESSES; }
-EXPORT void EP(SamplerConfiguration_version_set)(void *p, unsigned int v) { self<SamplerConfiguration>(p)->version = v; }
-EXPORT unsigned int EP(SamplerConfiguration_version_get)(void *p) { return self<SamplerConfiguration>(p)->version; }
 EXPORT void EP(SamplerConfiguration_mode_set)(void *p, int v) { self<SamplerConfiguration>(p)->mode = v; }
 EXPORT int EP(SamplerConfiguration_mode_get)(void *p) { return self<SamplerConfiguration>(p)->mode; }
 EXPORT void EP(SamplerConfiguration_usingSoftwareImplementation_set)(void *p, unsigned int v) { self<SamplerConfiguration>(p)->usingSoftwareImplementation = v; }
@@ -1069,8 +816,6 @@ EXPORT void EP(SamplerConfiguration_periodMilliseconds_set)(void *p, uint16_t v)
 EXPORT uint16_t EP(SamplerConfiguration_periodMilliseconds_get)(void *p) { return self<SamplerConfiguration>(p)->periodMilliseconds; }
 EXPORT void EP(SamplerConfiguration_durationMilliseconds_set)(void *p, unsigned int v) { self<SamplerConfiguration>(p)->durationMilliseconds = v; }
 EXPORT unsigned int EP(SamplerConfiguration_durationMilliseconds_get)(void *p) { return self<SamplerConfiguration>(p)->durationMilliseconds; }
-EXPORT void EP(SamplerConfiguration_preTriggerNumberOfSamples_set)(void *p, uint16_t v) { self<SamplerConfiguration>(p)->preTriggerNumberOfSamples = v; }
-EXPORT uint16_t EP(SamplerConfiguration_preTriggerNumberOfSamples_get)(void *p) { return self<SamplerConfiguration>(p)->preTriggerNumberOfSamples; }
 EXPORT void EP(SamplerConfiguration_startTrigger_set)(void *p, void *v) { self<SamplerConfiguration>(p)->startTrigger = *self<SamplerTrigger>(v); }
 EXPORT void *EP(SamplerConfiguration_startTrigger_get)(void *p) { return &self<SamplerConfiguration>(p)->startTrigger; }
 EXPORT void EP(SamplerConfiguration_stopTrigger_set)(void *p, void *v) { self<SamplerConfiguration>(p)->stopTrigger = *self<SamplerTrigger>(v); }
@@ -1078,21 +823,17 @@ EXPORT void *EP(SamplerConfiguration_stopTrigger_get)(void *p) { return &self<Sa
 EXPORT void EP(SamplerConfiguration_trackedAddresses_set)(void *p, void *v) { self<SamplerConfiguration>(p)->trackedAddresses = *self<std::vector<OdIndex>>(v); }
 EXPORT void *EP(SamplerConfiguration_trackedAddresses_get)(void *p) { return &self<SamplerConfiguration>(p)->trackedAddresses; }
 
-EXPORT void *EP(new_SampledValue)() { return new SampledValue(); }
 EXPORT void EP(delete_SampledValue)(void *p) { delete static_cast<SampledValue *>(p); }
 EXPORT void EP(SampledValue_value_set)(void *p, int64_t v) { self<SampledValue>(p)->value = v; }
 EXPORT int64_t EP(SampledValue_value_get)(void *p) { return self<SampledValue>(p)->value; }
 EXPORT void EP(SampledValue_collectTimeMsec_set)(void *p, uint64_t v) { self<SampledValue>(p)->collectTimeMsec = v; }
 EXPORT uint64_t EP(SampledValue_collectTimeMsec_get)(void *p) { return self<SampledValue>(p)->collectTimeMsec; }
 
-EXPORT void *EP(new_SampleData)() { return new SampleData(); }
 EXPORT void EP(delete_SampleData)(void *p) { delete static_cast<SampleData *>(p); }
 EXPORT void EP(SampleData_iterationNumber_set)(void *p, uint64_t v) { self<SampleData>(p)->iterationNumber = v; }
 EXPORT uint64_t EP(SampleData_iterationNumber_get)(void *p) { return self<SampleData>(p)->iterationNumber; }
 EXPORT void EP(SampleData_sampledValues_set)(void *p, void *v) { self<SampleData>(p)->sampledValues = *self<std::vector<SampledValue>>(v); }
 EXPORT void *EP(SampleData_sampledValues_get)(void *p) { return &self<SampleData>(p)->sampledValues; }
-
-EXPORT void *EP(new_ResultSampleDataArray__SWIG_6)(void *p) { return copyOf<ResultSampleDataArray>(p); }
 
 EXPORT void EP(delete_SamplerInterface)(void *p) {}
 
