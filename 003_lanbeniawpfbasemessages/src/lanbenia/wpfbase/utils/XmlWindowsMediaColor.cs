@@ -1,4 +1,4 @@
-using System.Windows.Media;
+using Color = System.Windows.Media.Color;
 
 namespace lanbenia.wpfbase.utils
 {
