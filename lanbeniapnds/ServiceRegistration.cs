@@ -1,4 +1,6 @@
 using lanbenia.pnds.core;
+using lanbenia.pnds.service.settings;
+using lanbenia.pnds.service.translate;
 using lanbenia.services.nanoj;
 using lanbenia.wpfbase.dialogs;
 using Microsoft.Extensions.DependencyInjection;
@@ -23,6 +25,9 @@ namespace lanbenia.pnds
                 builder.Initialize(AppConfig.Paths.NanoJRootFolderPath);
                 return builder;
             });
+            // Service 010, section A: communication, object dictionary, operations, project services
+            services.AddSingleton<SettingsService>();
+            services.AddSingleton<INanolibTranslationService, NanolibTranslationService>();
             return services;
         }
     }

@@ -1045,7 +1045,7 @@ namespace lanbenia.pnds.service.comm
 
                 if (DeviceDictionary.IsObjectExist(OdAddress.SupportedDriveModes_x6502_x00.Index, OdAddress.SupportedDriveModes_x6502_x00.SubIndex))
                 {
-                    Nlc.StringStringMap values = DeviceDictionary.GetObject(
+                    var values = DeviceDictionary.GetObject(
                         OdAddress.SupportedDriveModes_x6502_x00.Index,
                         OdAddress.SupportedDriveModes_x6502_x00.SubIndex).DefaultValues;
 
