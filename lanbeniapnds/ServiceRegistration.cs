@@ -1,6 +1,8 @@
 using lanbenia.pnds.core;
+using lanbenia.pnds.service.notification;
 using lanbenia.pnds.service.settings;
 using lanbenia.pnds.service.translate;
+using lanbenia.pnds.service.usermanagement;
 using lanbenia.services.nanoj;
 using lanbenia.wpfbase.dialogs;
 using Microsoft.Extensions.DependencyInjection;
@@ -28,6 +30,8 @@ namespace lanbenia.pnds
             // Service 010, section A: communication, object dictionary, operations, project services
             services.AddSingleton<SettingsService>();
             services.AddSingleton<INanolibTranslationService, NanolibTranslationService>();
+            services.AddSingleton<IUserLevelService, UserLevelService>();
+            services.AddSingleton<NotificationService>();
             return services;
         }
     }

@@ -74,7 +74,7 @@ public class ObjectDictionary
         List<uint> result = new();
         foreach (string text in GetDefaultValues(OdAddress.ProductCode__x1018_x02).Values)
         {
-            if (TryParseNumber(text, out long value))
+            if (TryParseNumber(text, false, out long value))
             {
                 result.Add((uint)value);
             }
@@ -91,7 +91,7 @@ public class ObjectDictionary
 
     private void AddEntry(ObjectDictionaryEntry xmlEntry)
     {
-        if (!TryParseNumber(xmlEntry.Index, out long index))
+        if (!TryParseNumber(xmlEntry.Index, true, out long index))
         {
             return;
         }
@@ -101,7 +101,7 @@ public class ObjectDictionary
             xmlEntry.MaxSubIndex, xmlEntry.Description, xmlEntry.Saveable, subEntries);
         foreach (ObjectDictionaryEntrySubEntry xmlSub in xmlEntry.SubEntry ?? Array.Empty<ObjectDictionaryEntrySubEntry>())
         {
-            if (!TryParseNumber(xmlSub.Subindex, out long subIndex))
+            if (!TryParseNumber(xmlSub.Subindex, true, out long subIndex))
             {
                 continue;
             }
@@ -128,9 +128,10 @@ public class ObjectDictionary
     }
 
     /// <summary>
-    /// Reads "0x1A00", "1A00h" or plain hex digits as hex, other digits as decimal.
+    /// Reads "0x1A00" and "1A00h" as hex, plain digits as hex where hex is the rule (indices,
+    /// type codes), else as decimal.
     /// </summary>
-    private static bool TryParseNumber(string text, out long value)
+    private static bool TryParseNumber(string text, bool hex, out long value)
     {
         value = 0;
         if (string.IsNullOrWhiteSpace(text))
@@ -149,8 +150,7 @@ public class ObjectDictionary
             return long.TryParse(text[..^1], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out value);
         }
 
-        return long.TryParse(text, NumberStyles.Integer, CultureInfo.InvariantCulture, out value)
-            || long.TryParse(text, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out value);
+        return long.TryParse(text, hex ? NumberStyles.HexNumber : NumberStyles.Integer, CultureInfo.InvariantCulture, out value);
     }
 
     private static Dictionary<string, string> ParseDefaultValues(string text)
@@ -199,7 +199,7 @@ public class ObjectDictionary
             "UNSIGNED32" => ObjectEntryDataType.U32,
             "VISIBLE_STRING" => ObjectEntryDataType.VS,
             "OCTET_STRING" => ObjectEntryDataType.OS,
-            _ when TryParseNumber(text, out long code) && Enum.IsDefined((ObjectEntryDataType)code) => (ObjectEntryDataType)code,
+            _ when TryParseNumber(text, true, out long code) && Enum.IsDefined((ObjectEntryDataType)code) => (ObjectEntryDataType)code,
             _ => ObjectEntryDataType.U32,
         };
     }

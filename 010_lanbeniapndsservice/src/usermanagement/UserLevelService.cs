@@ -56,4 +56,45 @@ namespace lanbenia.pnds.service.usermanagement
         /// </summary>
         bool HaveAccesTo(UserRoles userRole, UserRoles desidesireRole);
     }
+
+    /// <summary>
+    /// The current user level. A level reaches an item whose role is the same or narrower
+    /// (Expert reaches all, Mechanic only Mechanic items); the start is Expert.
+    /// </summary>
+    public class UserLevelService : IUserLevelService
+    {
+        public event UserRoleChangedHandler UserRoleChanged;
+
+        public event PropertyChangedEventHandler PropertyChanged;
+
+        public UserRoles CurrentUserRole { get; private set; } = UserRoles.Expert;
+
+        public bool IsExpert => CurrentUserRole == UserRoles.Expert;
+
+        public bool IsEngineer => CurrentUserRole == UserRoles.Engineer;
+
+        public bool IsMechanic => CurrentUserRole == UserRoles.Mechanic;
+
+        public bool IsVisible(UserRoles userRole) => HaveAccesTo(CurrentUserRole, userRole);
+
+        public bool IsEditable(UserRoles userRole) => HaveAccesTo(CurrentUserRole, userRole);
+
+        public bool HaveAccesTo(UserRoles userRole, UserRoles desidesireRole) => userRole.CompareTo(desidesireRole) <= 0;
+
+        public void SetUserRole(UserRoles userRole)
+        {
+            if (CurrentUserRole == userRole)
+            {
+                return;
+            }
+
+            CurrentUserRole = userRole;
+            foreach (string name in new[] { nameof(CurrentUserRole), nameof(IsExpert), nameof(IsEngineer), nameof(IsMechanic) })
+            {
+                PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+            }
+
+            UserRoleChanged?.Invoke(userRole);
+        }
+    }
 }
