@@ -1,10 +1,13 @@
 // Stand-in for the device host library "nanolib_csharp" (not the real library): the simulated
 // devices. One bus hardware entry per protocol, one device found on each, an in-memory object
-// dictionary per device (defaults from a small table, then what is written is read back),
-// connection state, the sampler and uploads that take the bytes and report their progress.
+// dictionary per device (defaults from a small table, then what is written is read back), a plain
+// CiA 402 drive, connection state, the sampler and uploads that take the bytes and report their
+// progress.
 #include "device_host.h"
 
 #include <algorithm>
+#include <cmath>
+#include <thread>
 
 namespace standin {
 
@@ -43,40 +46,64 @@ static OdValue text(const std::string &value) {
     return v;
 }
 
+static OdValue readOnly(OdValue v) {
+    v.readOnly = true;
+    return v;
+}
+
 static SimDevice makeDevice(const BusHardwareId &bus, uint32_t deviceId, uint32_t serial) {
     SimDevice d;
     d.id.busHardwareId = bus;
     d.id.deviceId = deviceId;
     d.id.description = "Stand-in drive";
-    d.od[key({0x1000, 0})] = number(0x00020192, 32);  // device type
-    d.od[key({0x1008, 0})] = text("Stand-in drive");   // device name
-    d.od[key({0x1009, 0})] = text("HW-1.0");           // hardware version
-    d.od[key({0x100A, 0})] = text("FW-STANDIN-0001");  // software version
-    d.od[key({0x1018, 0})] = number(4, 8);             // identity
-    d.od[key({0x1018, 1})] = number(LANBENIA_VENDOR_ID, 32);
-    d.od[key({0x1018, 2})] = number(0x00000001, 32);   // product code
-    d.od[key({0x1018, 3})] = number(0x00010000, 32);   // revision
-    d.od[key({0x1018, 4})] = number(serial, 32);       // serial number
-    d.od[key({0x4042, 1})] = number(0x00050000, 32);   // firmware version
-    d.od[key({0x6040, 0})] = number(0, 16);            // control word
-    d.od[key({0x6041, 0})] = number(0x0250, 16);       // status word
+    d.od[key({0x1000, 0})] = readOnly(number(0x00020192, 32));  // device type
+    d.od[key({0x1008, 0})] = readOnly(text("Stand-in drive"));   // device name
+    d.od[key({0x1009, 0})] = readOnly(text("HW-1.0"));           // hardware version
+    d.od[key({0x100A, 0})] = readOnly(text("FW-STANDIN-0001"));  // software version
+    d.od[key({0x1018, 0})] = readOnly(number(4, 8));             // identity
+    d.od[key({0x1018, 1})] = readOnly(number(LANBENIA_VENDOR_ID, 32));
+    d.od[key({0x1018, 2})] = readOnly(number(0x00000001, 32));   // product code
+    d.od[key({0x1018, 3})] = readOnly(number(0x00010000, 32));   // revision
+    d.od[key({0x1018, 4})] = readOnly(number(serial, 32));       // serial number
+    d.od[key({0x4042, 1})] = number(0x00050000, 32);             // firmware version
+    d.od[key({0x2301, 0})] = readOnly(number(0, 32));            // NanoJ status
+    d.od[key({0x2500, 0x20})] = number(0, 32);                   // NanoJ output: active moving test step
+    d.od[key({0x603F, 0})] = readOnly(number(0, 16));            // error code
+    d.od[key({0x6040, 0})] = number(0, 16);                      // control word
+    d.od[key({0x6041, 0})] = readOnly(number(0x0250, 16));       // status word, set by the drive
+    d.od[key({0x6060, 0})] = number(0, 8);                       // modes of operation
+    d.od[key({0x6061, 0})] = readOnly(number(0, 8));             // modes of operation display
+    d.od[key({0x6064, 0})] = readOnly(number(0, 32));            // position actual value
+    d.od[key({0x606C, 0})] = readOnly(number(0, 32));            // velocity actual value
+    d.od[key({0x6071, 0})] = number(0, 16);                      // target torque
+    d.od[key({0x6072, 0})] = number(1000, 16);                   // max torque
+    d.od[key({0x607A, 0})] = number(0, 32);                      // target position
+    d.od[key({0x6081, 0})] = number(1000, 32);                   // profile velocity (units per second here)
+    d.od[key({0x6083, 0})] = number(1000, 32);                   // profile acceleration
+    d.od[key({0x6084, 0})] = number(1000, 32);                   // profile deceleration
+    d.od[key({0x6087, 0})] = number(1000, 32);                   // torque slope
+    d.od[key({0x60FF, 0})] = number(0, 32);                      // target velocity (units per second here)
     return d;
 }
 
 DeviceHost &DeviceHost::instance() {
-    static DeviceHost host;
-    return host;
+    // Never destroyed, so a sampler thread still waiting at process exit finds its host.
+    static DeviceHost *host = new DeviceHost();
+    return *host;
 }
 
 DeviceHost::DeviceHost() {
+    // Listed as a host lists them, not grouped by protocol; the loopback interface offers REST
+    // but no PROFINET DCP.
     busHardware = {
-        {BUS_HARDWARE_ID_IXXAT, BUS_HARDWARE_ID_PROTOCOL_CANOPEN, "0", "", "Stand-in CAN adapter"},
-        {BUS_HARDWARE_ID_SERIAL_PORT, BUS_HARDWARE_ID_PROTOCOL_MODBUS_RTU, "/dev/ttyS0", "", "Stand-in serial port"},
-        {BUS_HARDWARE_ID_USB_BUS, BUS_HARDWARE_ID_PROTOCOL_MODBUS_VCP, "/dev/ttyACM0", "", "Stand-in USB (VCP)"},
-        {BUS_HARDWARE_ID_USB_BUS, BUS_HARDWARE_ID_PROTOCOL_MSC, "/media/standin", "", "Stand-in USB (MSC)"},
-        {BUS_HARDWARE_ID_NETWORK, BUS_HARDWARE_ID_PROTOCOL_MODBUS_TCP, "eth0", "", "Stand-in network (Modbus TCP)"},
-        {BUS_HARDWARE_ID_NETWORK, BUS_HARDWARE_ID_PROTOCOL_RESTFULL_API, "eth0", "", "Stand-in network (REST)"},
         {BUS_HARDWARE_ID_NETWORK, BUS_HARDWARE_ID_PROTOCOL_ETHERCAT, "eth1", "", "Stand-in network (EtherCAT)"},
+        {BUS_HARDWARE_ID_NETWORK, BUS_HARDWARE_ID_PROTOCOL_RESTFULL_API, "eth0", "", "Stand-in network (REST)"},
+        {BUS_HARDWARE_ID_USB_BUS, BUS_HARDWARE_ID_PROTOCOL_MSC, "/media/standin", "", "Stand-in USB (MSC)"},
+        {BUS_HARDWARE_ID_IXXAT, BUS_HARDWARE_ID_PROTOCOL_CANOPEN, "0", "", "Stand-in CAN adapter"},
+        {BUS_HARDWARE_ID_NETWORK, BUS_HARDWARE_ID_PROTOCOL_MODBUS_TCP, "eth0", "", "Stand-in network (Modbus TCP)"},
+        {BUS_HARDWARE_ID_USB_BUS, BUS_HARDWARE_ID_PROTOCOL_MODBUS_VCP, "/dev/ttyACM0", "", "Stand-in USB (VCP)"},
+        {BUS_HARDWARE_ID_NETWORK, BUS_HARDWARE_ID_PROTOCOL_RESTFULL_API, "lo", "", "Stand-in loopback (REST)"},
+        {BUS_HARDWARE_ID_SERIAL_PORT, BUS_HARDWARE_ID_PROTOCOL_MODBUS_RTU, "/dev/ttyS0", "", "Stand-in serial port"},
     };
     busOpen.assign(busHardware.size(), false);
     busState.assign(busHardware.size(), "");
@@ -121,18 +148,102 @@ AddedDevice *DeviceHost::device(DeviceHandle handle, Result &result, bool needCo
     return &it->second;
 }
 
-void DeviceHost::read(AddedDevice &dev, OdIndex at, Result &result, OdValue &out) {
-    auto it = dev.device->od.find(key(at));
-    if (it == dev.device->od.end()) {
-        char text[64];
-        snprintf(text, sizeof text, "Object 0x%04X:%02X does not exist", at.index, at.subIndex);
-        result.fail(ODDoesNotExist, text);
-        return;
-    }
-    out = it->second;
+// CiA 301 abort codes the callers tell the refusals apart by.
+static const uint32_t ABORT_WRITE_READ_ONLY = 0x06010002, ABORT_NO_OBJECT = 0x06020000, ABORT_NO_SUB_INDEX = 0x06090011;
+
+static bool missing(SimDevice &d, OdIndex at, Result &result) {
+    if (d.od.count(key(at))) return false;
+    auto next = d.od.lower_bound(key({at.index, 0}));
+    bool indexThere = next != d.od.end() && (next->first >> 8) == at.index;
+    char text[64];
+    snprintf(text, sizeof text, "Object 0x%04X:%02X does not exist", at.index, at.subIndex);
+    result.fail(ODDoesNotExist, text);
+    result.exCode = indexThere ? ABORT_NO_SUB_INDEX : ABORT_NO_OBJECT;
+    return true;
 }
 
-void DeviceHost::write(AddedDevice &dev, OdIndex at, const OdValue &value) { dev.device->od[key(at)] = value; }
+void DeviceHost::read(AddedDevice &dev, OdIndex at, Result &result, OdValue &out) {
+    advance(*dev.device);
+    if (!missing(*dev.device, at, result)) out = dev.device->od[key(at)];
+}
+
+void DeviceHost::write(AddedDevice &dev, OdIndex at, const OdValue &value, Result &result) {
+    SimDevice &d = *dev.device;
+    if (missing(d, at, result)) return;
+    OdValue &to = d.od[key(at)];
+    if (to.readOnly) {
+        char text[64];
+        snprintf(text, sizeof text, "Object 0x%04X:%02X is read only", at.index, at.subIndex);
+        result.fail(ODInvalidAccess, text);
+        result.exCode = ABORT_WRITE_READ_ONLY;
+        return;
+    }
+    to = value;
+    if (at.index == 0x6060) d.od[key({0x6061, 0})].number = value.number; // the mode is taken at once
+    if (at.index == 0x6040) command(d, value.number);
+}
+
+// ---- the drive ----------------------------------------------------------------------------------
+// Control word commands (CiA 402): disable voltage (xxxx xx0x) and quick stop (xxxx x01x) lead to
+// "switch on disabled", shutdown (xxxx x110) to "ready to switch on", switch on (xxxx 0111) to
+// "switched on", enable operation (xxxx 1111) to "operation enabled". Leaving operation enabled
+// stops the motor at once. In operation enabled a rising bit 4 starts the mode's job: in profile
+// position (mode 1) a move to 0x607A (relative to the position when bit 6 is set) at the profile
+// velocity 0x6081, in auto setup (mode 254, -2 as the signed byte) a measurement run that
+// completes after two seconds. Profile velocity (mode 3) runs at 0x60FF.
+
+static const uint16_t STATUS_WORDS[] = {0x0250, 0x0231, 0x0233, 0x0237}; // by DriveState
+static const uint16_t TARGET_REACHED = 1 << 10, AUTOSETUP_DONE = 1 << 12;
+
+static int64_t mode(SimDevice &d) { return int8_t(d.od[key({0x6060, 0})].number); }
+
+void DeviceHost::advance(SimDevice &d) {
+    Drive &m = d.drive;
+    auto now = std::chrono::steady_clock::now();
+    double seconds = std::chrono::duration<double>(now - m.lastUpdate).count();
+    m.lastUpdate = now;
+    uint16_t status = STATUS_WORDS[m.state];
+    if (m.state == OperationEnabled) {
+        if (mode(d) == 1 && m.moving) {
+            double speed = std::max<double>(std::abs(double(d.od[key({0x6081, 0})].number)), 1), step = speed * seconds;
+            double left = m.target - m.position;
+            m.moving = std::abs(left) > step;
+            m.position = m.moving ? m.position + std::copysign(step, left) : m.target;
+            m.velocity = m.moving ? std::copysign(speed, left) : 0;
+        } else if (mode(d) == 3) {
+            m.velocity = double(d.od[key({0x60FF, 0})].number);
+            m.position += m.velocity * seconds;
+        }
+        if (!m.moving) status |= TARGET_REACHED;
+        if (mode(d) == -2 && m.autosetupStarted && now >= m.autosetupEnd) status |= AUTOSETUP_DONE;
+    } else {
+        m.velocity = 0;
+        m.moving = m.autosetupStarted = false;
+    }
+    d.od[key({0x6041, 0})].number = status;
+    d.od[key({0x6064, 0})].number = std::llround(m.position);
+    d.od[key({0x606C, 0})].number = std::llround(m.velocity);
+}
+
+void DeviceHost::command(SimDevice &d, int64_t controlWord) {
+    Drive &m = d.drive;
+    advance(d);
+    bool newSetPoint = (controlWord & 0x10) && !(m.controlWord & 0x10);
+    m.controlWord = controlWord;
+    if ((controlWord & 0x02) == 0 || (controlWord & 0x06) == 0x02) m.state = SwitchOnDisabled;
+    else if ((controlWord & 0x07) == 0x06) m.state = ReadyToSwitchOn;
+    else if ((controlWord & 0x0F) == 0x07 && m.state != SwitchOnDisabled) m.state = SwitchedOn;
+    else if ((controlWord & 0x0F) == 0x0F && m.state != SwitchOnDisabled) m.state = OperationEnabled;
+    if (m.state == OperationEnabled && newSetPoint && mode(d) == 1) {
+        double target = double(d.od[key({0x607A, 0})].number);
+        m.target = (controlWord & 0x40) ? m.position + target : target;
+        m.moving = m.target != m.position;
+    } else if (m.state == OperationEnabled && newSetPoint && mode(d) == -2) {
+        m.autosetupStarted = true;
+        m.autosetupEnd = std::chrono::steady_clock::now() + std::chrono::seconds(2);
+    }
+    advance(d);
+}
 
 // The callbacks below run without the host lock held, so a C# handler may call back in from any thread.
 
@@ -193,42 +304,74 @@ ResultVoid DeviceHost::upload(DeviceHandle handle, const std::vector<uint8_t> &d
     return result;
 }
 
+// The sampler runs on its own thread: at each period it reads the tracked objects as they are then
+// and hands the samples on in batches through the notify callback (host lock released). A normal
+// run ends after its duration, a repetitive one starts again after each duration, a continuous one
+// goes on; repetitive and continuous runs end when stopped.
 ResultVoid DeviceHost::startSampler(DeviceHandle handle, SamplerNotify *notify, int64_t applicationData) {
     ResultVoid result;
-    std::vector<SampleData> samples;
-    int state;
-    {
-        std::lock_guard<std::recursive_mutex> guard(lock);
-        AddedDevice *dev = device(handle, result, true);
-        if (dev == nullptr) return result;
-        if (dev->samplerState == SamplerUnconfigured) {
-            result.fail(InvalidOperation, "The sampler is not configured");
-            return result;
-        }
-        // The samples of one run: each configured object, read from the device, per period.
-        const SamplerConfiguration &config = dev->samplerConfig;
-        uint32_t period = config.periodMilliseconds == 0 ? 1 : config.periodMilliseconds;
-        uint32_t count = std::min<uint32_t>(std::max<uint32_t>(config.durationMilliseconds / period, 1), 1000);
-        SampleData data;
-        data.iterationNumber = 0;
-        for (uint32_t n = 0; n < count; n++) {
-            for (const OdIndex &at : config.trackedAddresses) {
-                auto it = dev->device->od.find(key(at));
-                SampledValue v;
-                v.value = it == dev->device->od.end() ? 0 : it->second.number;
-                v.collectTimeMsec = uint64_t(n) * period;
-                data.sampledValues.push_back(v);
-            }
-        }
-        dev->samples.assign(1, data);
-        dev->samplerLastError = ResultVoid();
-        // A normal run ends at once; repetitive and continuous runs go on until stopped.
-        dev->samplerState = config.mode == ModeNormal ? SamplerCompleted : SamplerRunning;
-        samples = dev->samples;
-        state = dev->samplerState;
+    std::unique_lock<std::recursive_mutex> guard(lock);
+    AddedDevice *dev = device(handle, result, true);
+    if (dev == nullptr) return result;
+    if (dev->samplerState == SamplerUnconfigured) {
+        result.fail(InvalidOperation, "The sampler is not configured");
+        return result;
     }
-    if (notify != nullptr) notify->notify(ResultVoid(), state, samples, applicationData);
+    stopSampler(guard, *dev);
+    dev->samples.clear();
+    dev->samplerLastError = ResultVoid();
+    dev->samplerState = SamplerRunning;
+    dev->samplerRun = std::make_shared<SamplerRun>();
+    std::thread(&DeviceHost::sample, this, handle.value, dev->samplerRun, notify, applicationData).detach();
     return result;
+}
+
+// The run whose thread this is (none on other threads).
+static thread_local SamplerRun *currentRun = nullptr;
+
+void DeviceHost::stopSampler(std::unique_lock<std::recursive_mutex> &guard, AddedDevice &dev) {
+    std::shared_ptr<SamplerRun> run = dev.samplerRun;
+    if (run == nullptr) return;
+    run->stop = true;
+    run->wake.notify_all();
+    // From the sampler's own thread (a notify handler that stops it) there is nothing to wait for.
+    if (run.get() != currentRun) run->wake.wait(guard, [&] { return run->done; });
+}
+
+void DeviceHost::sample(uint32_t handle, std::shared_ptr<SamplerRun> run, SamplerNotify *notify, int64_t applicationData) {
+    std::unique_lock<std::recursive_mutex> guard(lock);
+    currentRun = run.get();
+    AddedDevice &dev = added.at(handle); // removeDevice stops the run before it erases the device
+    const SamplerConfiguration config = dev.samplerConfig;
+    uint32_t period = std::max<uint32_t>(config.periodMilliseconds, 1);
+    uint32_t perRun = std::max<uint32_t>(config.durationMilliseconds / period, 1), perBatch = std::max<uint32_t>(50 / period, 1);
+    auto start = std::chrono::steady_clock::now();
+    SampleData fresh; // taken since the last notify
+    for (uint64_t n = 0;; n++) {
+        if (run->wake.wait_until(guard, start + std::chrono::milliseconds(n * period), [&] { return run->stop; })) break;
+        if (config.mode == ModeRepetitive && n % perRun == 0) dev.samples.clear(); // keeps the latest pass
+        fresh.iterationNumber = config.mode == ModeRepetitive ? n / perRun : 0;
+        advance(*dev.device);
+        for (const OdIndex &at : config.trackedAddresses) {
+            auto it = dev.device->od.find(key(at));
+            fresh.sampledValues.push_back({it == dev.device->od.end() ? 0 : it->second.number, n * period});
+        }
+        bool passEnds = (n + 1) % perRun == 0, ends = config.mode == ModeNormal && passEnds;
+        if (!passEnds && (n + 1) % perBatch != 0) continue;
+        if (ends) dev.samplerState = SamplerCompleted;
+        if (config.mode != ModeContinuous) dev.samples.push_back(fresh);
+        std::vector<SampleData> handOn(1, fresh);
+        fresh = SampleData();
+        int state = dev.samplerState;
+        guard.unlock();
+        if (notify != nullptr) notify->notify(ResultVoid(), state, handOn, applicationData);
+        guard.lock();
+        if (ends) break;
+    }
+    if (dev.samplerState == SamplerRunning) dev.samplerState = SamplerCancelled;
+    run->done = true;
+    currentRun = nullptr;
+    run->wake.notify_all();
 }
 
 ResultVoid NlcScanBusCallback::callback(int info, const std::vector<DeviceId> &devicesFound, int data) {

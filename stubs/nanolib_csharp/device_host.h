@@ -3,11 +3,15 @@
 // machines have neither it nor the hardware. This file holds the plain data types that the
 // exported entry points (exports.cpp) hand to the C# wrapper in namespace Nlc, and the simulated
 // device host (device_host.cpp): a fixed list of bus hardware, one device per bus, an in-memory
-// object dictionary per device, connection state, a sampler and upload targets.
+// object dictionary per device, a plain CiA 402 drive behind it, connection state, a sampler and
+// upload targets.
 #pragma once
 
+#include <chrono>
+#include <condition_variable>
 #include <cstdint>
 #include <map>
+#include <memory>
 #include <mutex>
 #include <string>
 #include <vector>
@@ -32,6 +36,7 @@ enum ErrorCode : int {
     BusUnavailable = 100,
     CommunicationError = 200,
     ODDoesNotExist = 400,
+    ODInvalidAccess = 401,
     ODTypeMismatch = 402,
     OperationAborted = 500,
     InvalidOperation = 601,
@@ -158,13 +163,36 @@ struct OdValue {
     int64_t number = 0;
     uint32_t bitLength = 32;
     std::vector<uint8_t> bytes; // string and byte objects
+    bool readOnly = false;      // written only by the device itself
 };
 
-// A simulated device: what was written is what is read back.
+// CiA 402 states of the drive (status word patterns in device_host.cpp).
+enum DriveState { SwitchOnDisabled, ReadyToSwitchOn, SwitchedOn, OperationEnabled };
+
+// The drive of a simulated device: its state follows the control word (0x6040) and shows in the
+// status word (0x6041); while operation is enabled, position and velocity move towards their
+// targets as time passes.
+struct Drive {
+    int state = SwitchOnDisabled;
+    int64_t controlWord = 0;
+    double position = 0, velocity = 0, target = 0;
+    bool moving = false;
+    bool autosetupStarted = false;
+    std::chrono::steady_clock::time_point lastUpdate = std::chrono::steady_clock::now(), autosetupEnd;
+};
+
+// A simulated device: what was written is what is read back, except what the drive sets.
 struct SimDevice {
     DeviceId id;
     std::map<uint32_t, OdValue> od; // key: index << 8 | subIndex
+    Drive drive;
     std::vector<uint8_t> firmware, bootloader, nanoJ;
+};
+
+// One run of a device's sampler, on its own thread; stop waits until the thread is done.
+struct SamplerRun {
+    bool stop = false, done = false;
+    std::condition_variable_any wake;
 };
 
 struct AddedDevice {
@@ -177,6 +205,7 @@ struct AddedDevice {
     int samplerState = SamplerUnconfigured;
     std::vector<SampleData> samples;
     ResultVoid samplerLastError;
+    std::shared_ptr<SamplerRun> samplerRun;
 };
 
 // The simulated host: fixed bus hardware, one device on each, the added devices by handle.
@@ -201,14 +230,20 @@ public:
     AddedDevice *device(DeviceHandle handle, Result &result, bool needConnected);
 
     void read(AddedDevice &dev, OdIndex at, Result &result, OdValue &out);
-    void write(AddedDevice &dev, OdIndex at, const OdValue &value);
+    // Refuses objects never there and read-only ones, as a device does.
+    void write(AddedDevice &dev, OdIndex at, const OdValue &value, Result &result);
     // Takes the bytes of an upload and reports its progress to the end.
     ResultVoid upload(DeviceHandle handle, const std::vector<uint8_t> &data, NlcDataTransferCallback *callback, int target);
     ResultDeviceIds scan(const BusHardwareId &bus, NlcScanBusCallback *callback);
     ResultVoid startSampler(DeviceHandle handle, SamplerNotify *notify, int64_t applicationData);
+    // Ends a running sampler and waits for its thread (the host lock must be held once).
+    void stopSampler(std::unique_lock<std::recursive_mutex> &guard, AddedDevice &dev);
 
 private:
     DeviceHost();
+    void advance(SimDevice &d);
+    void command(SimDevice &d, int64_t controlWord);
+    void sample(uint32_t handle, std::shared_ptr<SamplerRun> run, SamplerNotify *notify, int64_t applicationData);
 };
 
 enum UploadTarget { UploadFirmware, UploadBootloader, UploadNanoJ };

@@ -528,9 +528,13 @@ EXPORT void *EP(NanoLibAccessor_addDevice)(void *p, void *deviceId) {
 }
 
 EXPORT void *EP(NanoLibAccessor_removeDevice)(void *p, DeviceHandle handle) {
-    HOST;
+    DeviceHost &host = DeviceHost::instance();
+    std::unique_lock<std::recursive_mutex> guard(host.lock);
     auto *r = new ResultVoid();
-    if (host.device(handle, *r, false) != nullptr) host.added.erase(handle.value);
+    if (AddedDevice *dev = host.device(handle, *r, false)) {
+        host.stopSampler(guard, *dev);
+        host.added.erase(handle.value);
+    }
     return r;
 }
 
@@ -634,7 +638,7 @@ EXPORT void *EP(NanoLibAccessor_writeNumber)(void *p, DeviceHandle handle, int64
     OdValue v;
     v.number = value;
     v.bitLength = bitLength;
-    if (AddedDevice *dev = host.device(handle, *r, true)) host.write(*dev, at, v);
+    if (AddedDevice *dev = host.device(handle, *r, true)) host.write(*dev, at, v, *r);
     return r;
 }
 
@@ -645,7 +649,7 @@ EXPORT void *EP(NanoLibAccessor_writeBytes)(void *p, DeviceHandle handle, void *
     v.isNumber = false;
     v.bytes = *self<std::vector<uint8_t>>(bytes);
     v.bitLength = uint32_t(v.bytes.size() * 8);
-    if (AddedDevice *dev = host.device(handle, *r, true)) host.write(*dev, at, v);
+    if (AddedDevice *dev = host.device(handle, *r, true)) host.write(*dev, at, v, *r);
     return r;
 }
 
@@ -721,14 +725,15 @@ EXPORT void *EP(NanoLibAccessor_getProfinetDCP)(void *p) { return &profinetDCP; 
 EXPORT void *EP(NanoLibAccessor_getSamplerInterface)(void *p) { return &samplerInterface; }
 
 // ---- PROFINET DCP ---------------------------------------------------------------------------------------
-// Answers on the REST bus hardware, where it finds the one simulated device.
+// Answers on the REST bus hardware of a network interface (not the loopback), where it finds the
+// one simulated device.
 
 EXPORT void EP(delete_ProfinetDCP)(void *p) {}
 
 static void dcpBus(void *bus, Result &r) {
     HOST;
     int i = host.busIndex(*self<BusHardwareId>(bus));
-    if (i < 0 || host.busHardware[i].protocol != BUS_HARDWARE_ID_PROTOCOL_RESTFULL_API)
+    if (i < 0 || host.busHardware[i].protocol != BUS_HARDWARE_ID_PROTOCOL_RESTFULL_API || host.busHardware[i].hardwareSpecifier == "lo")
         r.fail(ResourceNotFound, "PROFINET DCP is not available on " + self<BusHardwareId>(bus)->toString());
 }
 
@@ -754,6 +759,8 @@ EXPORT void *EP(ProfinetDCP_setupProfinetDevice)(void *p, void *bus, void *devic
         host.profinetDevice.ipAddress = d.ipAddress;
         host.profinetDevice.netMask = d.netMask;
         host.profinetDevice.defaultGateway = d.defaultGateway;
+        // The REST device answers at its new address (its device id is its IP address).
+        host.devices[host.busIndex(*self<BusHardwareId>(bus))].id.deviceId = d.ipAddress;
     }
     return r;
 }
@@ -860,10 +867,10 @@ EXPORT void *EP(SamplerInterface_start)(void *p, DeviceHandle handle, void *noti
 }
 
 EXPORT void *EP(SamplerInterface_stop)(void *p, DeviceHandle handle) {
-    HOST;
+    DeviceHost &host = DeviceHost::instance();
+    std::unique_lock<std::recursive_mutex> guard(host.lock);
     auto *r = new ResultVoid();
-    AddedDevice *dev = host.device(handle, *r, false);
-    if (dev != nullptr && dev->samplerState == SamplerRunning) dev->samplerState = SamplerCancelled;
+    if (AddedDevice *dev = host.device(handle, *r, false)) host.stopSampler(guard, *dev);
     return r;
 }
 

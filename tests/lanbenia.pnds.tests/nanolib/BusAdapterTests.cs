@@ -1,4 +1,3 @@
-using System.Text;
 using lanbenia.services.nanolib.service.iface;
 using lanbenia.services.nanolib.service.impl;
 using Nlc;
@@ -11,13 +10,13 @@ namespace lanbenia.pnds.tests.nanolib;
 [Collection("nanolib")]
 public class BusAdapterTests
 {
-    private static IBusAdapter Adapter(BusType type) =>
-        new ComProvider("off").ScanForAdapters().Single(adapter => adapter.AdapterType == type);
+    internal static IBusAdapter Adapter(BusType type) =>
+        new ComProvider("off").ScanForAdapters().First(adapter => adapter.AdapterType == type);
 
     private static ResultVoid Continue(object sender, BusScanInfo info, DeviceIdVector devicesFound, int data) => new ResultVoid();
 
     // Opens the bus, adds and connects the device a scan finds, runs the job, then closes the bus.
-    private static void WithConnectedDevice(BusType type, Action<IBusAdapter, DeviceHandle> job)
+    internal static void WithConnectedDevice(BusType type, Action<IBusAdapter, DeviceHandle> job)
     {
         IBusAdapter adapter = Adapter(type);
         Assert.True(adapter.Connect());
@@ -36,17 +35,17 @@ public class BusAdapterTests
     }
 
     [Fact]
-    public void AdaptersAreListedOnePerProtocolInGroupOrder()
+    public void AdaptersAreGroupedByProtocolAndPROFINETOnlyWhereDCPIsAvailable()
     {
-        // USB joins its serial (VCP) and storage (MSC) entries into one adapter; PROFINET is
-        // offered beside REST where the DCP service is available.
+        // The host lists its hardware in its own order; ComProvider groups it, joins USB's serial
+        // (VCP) and storage (MSC) entries into one adapter, and adds PROFINET beside a REST entry
+        // only where the DCP service answers (not on the loopback interface).
         Assert.Equal(
-            new[] { BusType.CAN_BUS, BusType.MODBUS_RTU, BusType.USB, BusType.MODBUS_TCP, BusType.RESTFUL, BusType.PROFINET, BusType.ETHERCAT },
+            new[] { BusType.CAN_BUS, BusType.MODBUS_RTU, BusType.USB, BusType.MODBUS_TCP, BusType.RESTFUL, BusType.RESTFUL, BusType.PROFINET, BusType.ETHERCAT },
             new ComProvider("off").ScanForAdapters().Select(adapter => adapter.AdapterType));
     }
 
     [Theory]
-    [InlineData(BusType.CAN_BUS)]
     [InlineData(BusType.USB)]
     [InlineData(BusType.PROFINET)]
     public void ScanFindsTheDeviceAndConnectDisconnectChangeItsState(BusType type)
@@ -80,65 +79,56 @@ public class BusAdapterTests
     }
 
     [Fact]
+    public void APROFINETDeviceGivenANewAddressIsFoundAndConnectedThere()
+    {
+        var adapter = (BusAdapterProfinet)Adapter(BusType.PROFINET);
+        Assert.True(adapter.Connect());
+        try
+        {
+            adapter.ScanProfinetDevices();
+            ProfinetDevice device = Assert.Single(adapter.ProfinetDevices);
+            uint newAddress = device.ipAddress + 1;
+            device.ipAddress = newAddress;
+            adapter.SetupProfinetDevice(device, false);
+
+            DeviceId found = Assert.Single(adapter.ScanBus(Continue));
+            Assert.Equal(newAddress, found.getDeviceId());
+            Assert.Equal("Stand-in drive", found.getDescription());
+        }
+        finally
+        {
+            adapter.Disconnect();
+        }
+    }
+
+    [Fact]
     public void WrittenObjectsReadBackAndAMissingObjectIsAPnDCommException()
     {
         WithConnectedDevice(BusType.MODBUS_TCP, (adapter, handle) =>
         {
-            adapter.WriteObject(handle, 0x2031, 0x01, -123456, 32);
-            adapter.WriteBytes(handle, 0x2032, 0x00, Encoding.ASCII.GetBytes("axis one"));
-            adapter.WriteBytes(handle, 0x2033, 0x00, new byte[] { 0x00, 0x7F, 0xFF });
+            adapter.WriteObject(handle, 0x607A, 0x00, -123456, 32);
 
-            Assert.Equal(-123456, adapter.ReadObject(handle, 0x2031, 0x01));
-            Assert.Equal("axis one", adapter.ReadString(handle, 0x2032, 0x00));
-            Assert.Equal(new byte[] { 0x00, 0x7F, 0xFF }, adapter.ReadBytes(handle, 0x2033, 0x00));
-
+            Assert.Equal(-123456, adapter.ReadObject(handle, 0x607A, 0x00));
+            Assert.Equal("Stand-in drive", adapter.ReadString(handle, 0x1008, 0x00));
             var missing = Assert.Throws<PnDCommException>(() => adapter.ReadObject(handle, 0x2FFF, 0x05));
             Assert.Equal(NlcErrorCode.ODDoesNotExist, missing.ErrorCode);
         });
     }
 
     [Fact]
-    public void ASamplerRunReturnsSamplesOfTheConfiguredObject()
-    {
-        WithConnectedDevice(BusType.CAN_BUS, (adapter, handle) =>
-        {
-            adapter.WriteObject(handle, 0x2034, 0x00, 77, 16);
-            var tracked = new OdIndexVector(1);
-            tracked.Add(new OdIndex(0x2034, 0x00));
-            var configuration = new SamplerConfiguration { mode = SamplerMode.Normal, periodMilliseconds = 1, durationMilliseconds = 10 };
-            configuration.trackedAddresses = tracked;
-            var notified = new List<SamplerState>();
-
-            IDeviceSampler sampler = adapter.GetDeviceSampler(handle);
-            sampler.SetNotificationContext((context, error, state, data) => notified.Add(state), null);
-            sampler.Configure(configuration);
-            sampler.Start();
-
-            Assert.Equal(SamplerState.Completed, Assert.Single(notified));
-            Assert.False(sampler.Running);
-            SampledValueVector values = Assert.Single(sampler.GetData()).sampledValues;
-            Assert.Equal(10, values.Count);
-            Assert.All(Enumerable.Range(0, values.Count), i => Assert.Equal(77, values[i].value));
-        });
-    }
-
-    [Fact]
-    public void ANanoJUploadReportsProgressToItsEnd()
+    public void AnUploadEndsWithAPnDCommExceptionWhenItsHandlerRefusesToGoOn()
     {
         WithConnectedDevice(BusType.USB, (adapter, handle) =>
         {
-            var reported = new List<(DataTransferInfo Info, int Data)>();
-            adapter.UploadNanoJ(handle, new byte[256], (sender, info, data) =>
+            var reported = new List<DataTransferInfo>();
+            var refused = Assert.Throws<PnDCommException>(() => adapter.UploadNanoJ(handle, new byte[256], (sender, info, data) =>
             {
-                reported.Add((info, data));
-                return new ResultVoid();
-            });
+                reported.Add(info);
+                return info == DataTransferInfo.Progress ? new ResultVoid("cancelled by the user") : new ResultVoid();
+            }));
 
-            Assert.Equal(DataTransferInfo.Init, reported.First().Info);
-            Assert.Equal((DataTransferInfo.Finished, 100), reported.Last());
-            List<int> progress = reported.Where(r => r.Info == DataTransferInfo.Progress).Select(r => r.Data).ToList();
-            Assert.Equal(progress.Order(), progress);
-            Assert.Equal(100, progress.Last());
+            Assert.Equal(NlcErrorCode.OperationAborted, refused.ErrorCode);
+            Assert.Equal(DataTransferInfo.Progress, reported.Last());
         });
     }
 }
