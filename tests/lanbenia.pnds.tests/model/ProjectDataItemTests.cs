@@ -43,7 +43,7 @@ public class ProjectDataItemTests
             }
         };
         var can = new CanSettingsModuleEntryDataItem { Name = "CAN", DeviceId = 5, CanBusBaudrate = CanBusBaudrate.Baudrate_500K };
-        var modbus = new ModbusRtuSettingsModuleEntryDataItem { Name = "Modbus", DeviceId = 7 };
+        var modbus = new ModbusRtuSettingsModuleEntryDataItem { Name = "Modbus", DeviceId = 7, Parity = ModbusRtuParity.Odd };
         var script = new ScriptingDataItem
         {
             Name = "Script", Type = ModuleEntryType.Scripting,
@@ -100,7 +100,7 @@ public class ProjectDataItemTests
         // The CAN entry keeps its old tag, which another data item class also bears.
         Assert.Contains("\"$type\":\"ObjectDictionaryMaskedListDataItem\"", json);
         Assert.Equal(5u, Assert.IsType<CanSettingsModuleEntryDataItem>(group.CommunicationControls[0]).DeviceId);
-        Assert.Equal(ModbusRtuParity.Even, Assert.IsType<ModbusRtuSettingsModuleEntryDataItem>(group.CommunicationControls[1]).Parity);
+        Assert.Equal(ModbusRtuParity.Odd, Assert.IsType<ModbusRtuSettingsModuleEntryDataItem>(group.CommunicationControls[1]).Parity);
         ScriptingButtonDefinition button = Assert.IsType<ScriptingDataItem>(group.ComplexControls[0]).ButtonDefinitions[0];
         Assert.IsType<ScriptingCommand>(Assert.Single(button.ScriptGroups[0].Elements));
         Assert.Equal(ModuleEntryType.NanoJ, Assert.IsType<NanoJComplexParameterDataItem>(group.ComplexControls[1]).Type);

@@ -1,6 +1,6 @@
 using lanbenia.pnds.core;
 
-namespace lanbenia.pnds.tests.techbase;
+namespace lanbenia.pnds.tests.core;
 
 public class CoreVersionTests
 {
