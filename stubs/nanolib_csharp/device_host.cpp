@@ -66,7 +66,14 @@ static SimDevice makeDevice(const BusHardwareId &bus, uint32_t deviceId, uint32_
     d.od[key({0x1018, 3})] = readOnly(number(0x00010000, 32));   // revision
     d.od[key({0x1018, 4})] = readOnly(number(serial, 32));       // serial number
     d.od[key({0x4042, 1})] = number(0x00050000, 32);             // firmware version
-    d.od[key({0x2301, 0})] = readOnly(number(0, 32));            // NanoJ status
+    d.od[key({0x1001, 0})] = readOnly(number(0, 8));             // error register
+    d.od[key({0x1003, 0})] = number(0, 8);                       // number of errors in the error field
+    d.od[key({0x2300, 0})] = number(0, 32);                      // NanoJ control
+    d.od[key({0x2301, 0})] = readOnly(number(0, 32));            // NanoJ status, follows the control
+    d.od[key({0x2302, 0})] = readOnly(number(0, 32));            // NanoJ error code
+    d.od[key({0x2800, 0})] = readOnly(number(2, 8));             // reboot settings
+    d.od[key({0x2800, 1})] = number(0, 32);                      // reboot command
+    d.od[key({0x2800, 2})] = number(0, 32);                      // reboot delay in ms
     d.od[key({0x2500, 0x20})] = number(0, 32);                   // NanoJ output: active moving test step
     d.od[key({0x603F, 0})] = readOnly(number(0, 16));            // error code
     d.od[key({0x6040, 0})] = number(0, 16);                      // control word
@@ -181,6 +188,8 @@ void DeviceHost::write(AddedDevice &dev, OdIndex at, const OdValue &value, Resul
     to = value;
     if (at.index == 0x6060) d.od[key({0x6061, 0})].number = value.number; // the mode is taken at once
     if (at.index == 0x6040) command(d, value.number);
+    // NanoJ control bit 0 runs the uploaded program (status bit 0); without one it is an error (bit 2).
+    if (at.index == 0x2300) d.od[key({0x2301, 0})].number = (value.number & 1) == 0 ? 0 : d.nanoJ.empty() ? 4 : 1;
 }
 
 // ---- the drive ----------------------------------------------------------------------------------
