@@ -5,7 +5,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using lanbenia.pnds.model.persistance;
 using lanbenia.pnds.model.persistance.shared;
-using lanbenia.pnds.service.tree.factory;
 using lanbenia.pnds.service.tree.helpers;
 using lanbenia.pnds.service.tree.interfaces;
 using lanbenia.pnds.service.tree.shared;

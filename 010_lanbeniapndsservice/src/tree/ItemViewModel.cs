@@ -1,4 +1,3 @@
-using Lanbenia.PnDS.Model;
 using lanbenia.pnds.model.enums;
 using lanbenia.pnds.model.persistance;
 using lanbenia.pnds.service.tree.interfaces;

@@ -10,7 +10,6 @@ using System.Xml;
 using lanbenia.pnds.model;
 using lanbenia.pnds.model.enums;
 using lanbenia.pnds.model.persistance.tree;
-using lanbenia.pnds.service.services;
 using lanbenia.pnds.service.tree.dataentries;
 using lanbenia.pnds.service.tree.interfaces;
 using lanbenia.pnds.service.tree.moduleentries;

@@ -2,6 +2,7 @@ using lanbenia.pnds.model.enums;
 using lanbenia.pnds.service.tree.dataentries;
 using lanbenia.pnds.service.tree.interfaces;
 using Nlc;
+using ObjectEntryDataType = lanbenia.pnds.model.enums.ObjectEntryDataType;
 
 namespace lanbenia.pnds.service.tree
 {
@@ -39,28 +40,25 @@ namespace lanbenia.pnds.service.tree
             ulong addOn = 0;
             switch (dataType)
             {
-                case ObjectEntryDataType.INTEGER8:
+                case ObjectEntryDataType.I8:
                     // Only values above the type's positive maximum and within its unsigned range
-                    // get high bits set. For INTEGER8, raw 128..255 are widened, while 127 and 256
+                    // get high bits set. For I8, raw 128..255 are widened, while 127 and 256
                     // stay as they are.
                     if (value <= byte.MaxValue && (value > (byte.MaxValue >> 1)))
                     {
                         addOn = 18446744073709551360;
                     }
                     break;
-                case ObjectEntryDataType.INTEGER16:
-                case ObjectEntryDataType.SHORT:
-                case ObjectEntryDataType.UNSIGNED16:
-                case ObjectEntryDataType.WORD:
+                case ObjectEntryDataType.I16:
+                case ObjectEntryDataType.U16:
                     // The same rule applies to the 16-bit types listed, covering raw 32768..65535.
                     if (value <= ushort.MaxValue && (value > (ushort.MaxValue >> 1)))
                     {
                         addOn = 18446744073709486080;
                     }
                     break;
-                case ObjectEntryDataType.INTEGER32:
-                case ObjectEntryDataType.INTEGER:
-                case ObjectEntryDataType.DOUBLEWORD:
+                case ObjectEntryDataType.I32:
+                case ObjectEntryDataType.U32:
                     // 32-bit types cover raw 2147483648..4294967295. Values that are already
                     // negative fail the lower bound and stay unchanged.
                     if (value <= uint.MaxValue && (value > (uint.MaxValue >> 1)))

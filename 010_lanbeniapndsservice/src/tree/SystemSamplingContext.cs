@@ -9,11 +9,9 @@ using lanbenia.pnds.model.enums;
 using lanbenia.pnds.service.Properties;
 using lanbenia.pnds.service.tree.dataentries;
 using lanbenia.pnds.service.tree.interfaces;
-using lanbenia.pnds.service.tree.trees;
 using Nlc;
 using PnDComm.Constants;
 using Serilog;
-using TcfLib.Tools;
 
 namespace lanbenia.pnds.service.tree
 {

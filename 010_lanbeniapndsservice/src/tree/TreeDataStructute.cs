@@ -1,14 +1,10 @@
-using lanbenia.pnds.model.dependency;
-using lanbenia.pnds.model.languageSupport;
 using lanbenia.pnds.model.persistance;
-using lanbenia.pnds.runtime;
 using lanbenia.pnds.service.Properties;
 using lanbenia.pnds.service.notification;
 using lanbenia.pnds.service.tree.interfaces;
 using lanbenia.techbase.interfaces;
 using lanbenia.wpfbase.converters;
 using lanbenia.wpfbase.interfaces;
-using lanbenia.wpfbase.threading;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

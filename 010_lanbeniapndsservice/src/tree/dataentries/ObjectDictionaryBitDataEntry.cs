@@ -2,7 +2,6 @@ using lanbenia.pnds.model.persistance;
 using lanbenia.pnds.model.persistance.tree.data;
 using lanbenia.pnds.service.tree.interfaces;
 using lanbenia.pnds.service.tree.shared;
-using lanbenia.pnds.service.utils.helpers;
 using lanbenia.techbase.interfaces;
 using System.Xml.Serialization;
 

@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using lanbenia.pnds.model.enums;
-using lanbenia.pnds.model.extensions;
 using lanbenia.pnds.model.persistance;
 using lanbenia.pnds.model.persistance.tree.data;
 using lanbenia.pnds.model.persistance.tree.module;
@@ -18,6 +17,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Reflection;
 using System.Xml.Serialization;
+using Media = System.Windows.Media;
 
 namespace lanbenia.pnds.service.tree.dataentries
 {

@@ -1,22 +1,15 @@
 using lanbenia.pnds.model.enums;
 using lanbenia.pnds.model.persistance.tree.data;
-using lanbenia.pnds.model.serialized;
 using lanbenia.pnds.service.od;
 using lanbenia.pnds.service.tree.interfaces;
 using lanbenia.pnds.model;
-using lanbenia.pnds.model.datatypes;
-using lanbenia.pnds.service.helpers;
-using lanbenia.pnds.service.interfaces;
-using lanbenia.pnds.service.SDO;
 using lanbenia.techbase.numeric;
 using lanbenia.techbase.utils;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using lanbenia.pnds.model.tree.data;
 using lanbenia.pnds.service.Properties;
 using Serilog;
-using lanbenia.techbase.utils.extensions;
 
 namespace lanbenia.pnds.service.tree.dataentries;
 

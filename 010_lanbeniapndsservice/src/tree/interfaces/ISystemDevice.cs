@@ -6,7 +6,6 @@ using lanbenia.services.nanolib.service.iface;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using Nlc = Lanbenia.Nanolib;
 
 namespace lanbenia.pnds.service.tree.interfaces
 {

@@ -1,19 +1,3 @@
-using System.Xml.Serialization;
-using lanbenia.pnds.model.can;
-using lanbenia.pnds.model.enums;
-using lanbenia.pnds.model.persistance.system;
-using lanbenia.pnds.service.criteria;
-using lanbenia.pnds.service.device;
-using lanbenia.pnds.service.nanoj;
-using lanbenia.pnds.service.od.data;
-using lanbenia.pnds.service.od.device;
-using lanbenia.pnds.service.od.interfaces;
-using lanbenia.pnds.service.tree.dataentries;
-using lanbenia.pnds.service.tree.facility;
-using lanbenia.pnds.service.tree.interfaces;
-using lanbenia.pnds.service.tree.moduleentries;
-using lanbenia.techbase.interfaces;
-
 namespace lanbenia.pnds.service.tree.interfaces;
 
 /// <summary>
@@ -32,3 +16,23 @@ public class SystemConnectionChangedEventArgs
     /// </summary>
     public bool Connected { get; set; }
 }
+
+/// <summary>
+/// The connection moves through Connecting and Disconnecting between its stable states. The
+/// firmware and bootloader states are kept apart because the device answers differently in
+/// each.
+/// </summary>
+public enum SystemConnectionState
+{
+    Disconnected,
+    Connecting,
+    ConnectedToFirmware,
+    ConnectedToBootloader,
+    Disconnecting
+}
+/// <summary>
+/// Delegate for handling system connection change events.
+/// </summary>
+/// <param name="sender"></param>
+/// <param name="e"></param>
+public delegate void SystemConnectionChangedEventHandler(object sender, SystemConnectionChangedEventArgs e);

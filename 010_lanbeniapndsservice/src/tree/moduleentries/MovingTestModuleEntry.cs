@@ -1,4 +1,3 @@
-using lanbenia.pnds.core.extensions;
 using lanbenia.pnds.model.persistance;
 using lanbenia.pnds.model.persistance.tree.complex;
 using lanbenia.pnds.model.persistance.tree.data;
