@@ -24,10 +24,12 @@ public interface ISystemTemplatesCloudService
 /// monitor service.
 /// </summary>
 public sealed record SystemTemplateCloudEntry(
-    string Id,
+    string Identifier,
     string Name,
     string Product,
-    List<SystemTemplateCloudItem> Items);
+    List<SystemTemplateCloudItem> Items,
+    string Description = null,
+    SystemTemplateExportDocument Template = null);
 
 /// <summary>
 /// One initial request item inside a system template.

@@ -4,6 +4,7 @@ using lanbenia.pnds.core;
 using lanbenia.pnds.model.files;
 using lanbenia.wpfbase.messages;
 using System.Collections.ObjectModel;
+using System.IO;
 using System.Text.Json;
 
 namespace lanbenia.pnds.service.files;

@@ -4,7 +4,6 @@ using System.Linq;
 using CommunityToolkit.Mvvm.Messaging;
 using lanbenia.pnds.core;
 using lanbenia.pnds.model.files;
-using lanbenia.pnds.service.files.interfaces;
 using lanbenia.wpfbase.messages;
 using lanbenia.pnds.service.project;
 

@@ -15,7 +15,7 @@ public static class OscilloscopeColorHelper
     /// Static initialiser order matters: this calls OscilloscopeColorToColor, which reads no other
     /// static field, so it is safe to run first.
     /// </summary>
-    private static Color _defaultOscilloscopeColor = OscilloscopeColorToColor(OscilloscopeColor.RedSilKrEp11050Smd);
+    private static Color _defaultOscilloscopeColor = OscilloscopeColorToColor(OscilloscopeColor.Color1);
 
     public static Color DefaultOscilloscopeColor => _defaultOscilloscopeColor;
 

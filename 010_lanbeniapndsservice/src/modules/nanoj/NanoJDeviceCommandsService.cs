@@ -72,13 +72,13 @@ namespace lanbenia.pnds.service.modules.nanoj
 
         /// <summary>
         /// Only one start thread at a time; a second call while one is alive reports
-        /// NANOJCONTROL_EXISTS.
+        /// NanoJProgramAlreadyRunning.
         /// </summary>
         public void RunNanoJProgram(ISystemDevice system)
         {
             if (_startThread != null && _startThread.IsAlive)
             {
-                OnRaiseNanoJHasError(NanoJProgramStatus.NANOJCONTROL_EXISTS);
+                OnRaiseNanoJHasError(NanoJProgramStatus.NanoJProgramAlreadyRunning);
                 return;
             }
 
@@ -92,12 +92,12 @@ namespace lanbenia.pnds.service.modules.nanoj
                 // an already running program ends the thread before any write.
                 if ((system.NanoJStatus & 0x4) > 0)
                 {
-                    this.OnRaiseNanoJHasError(NanoJProgramStatus.APP_ERROR_FLAG);
+                    this.OnRaiseNanoJHasError(NanoJProgramStatus.IsInErrorState);
                     return;
                 }
                 else if ((system.NanoJStatus & 0x1) > 0)
                 {
-                    this.OnRaiseNanoJHasError(NanoJProgramStatus.NANOJCONTROL_EXISTS);
+                    this.OnRaiseNanoJHasError(NanoJProgramStatus.NanoJProgramAlreadyRunning);
                     return;
                 }
 
@@ -115,7 +115,7 @@ namespace lanbenia.pnds.service.modules.nanoj
                     if ((system.NanoJStatus & 0x4) > 0)
                     {
                         resultSuccess = false;
-                        this.OnRaiseNanoJHasError(NanoJProgramStatus.APP_ERROR_FLAG);
+                        this.OnRaiseNanoJHasError(NanoJProgramStatus.IsInErrorState);
                         return;
                     }
 
@@ -135,7 +135,7 @@ namespace lanbenia.pnds.service.modules.nanoj
                 {
                     system.WriteObject(OdAddress.NanoJControl_x2300_x00.Index,
                     OdAddress.NanoJControl_x2300_x00.SubIndex, (long)0);
-                    this.OnRaiseNanoJHasError(NanoJProgramStatus.UNDEF);
+                    this.OnRaiseNanoJHasError(NanoJProgramStatus.MultipleStart);
                     return;
                 }
 
@@ -153,7 +153,7 @@ namespace lanbenia.pnds.service.modules.nanoj
                     {
                         if ((system.NanoJStatus & 0x4) > 0)
                         {
-                            this.OnRaiseNanoJHasError(NanoJProgramStatus.APP_ERROR_FLAG);
+                            this.OnRaiseNanoJHasError(NanoJProgramStatus.IsInErrorState);
                             return;
                         }
                         else if ((system.NanoJStatus & 0x1) == 0)
@@ -167,7 +167,7 @@ namespace lanbenia.pnds.service.modules.nanoj
                     catch (Exception e)
                     {
                         resultSuccess = false;
-                        this.OnRaiseNanoJHasError(NanoJProgramStatus.APP_ERROR_FLAG);
+                        this.OnRaiseNanoJHasError(NanoJProgramStatus.IsInErrorState);
                         Log.Error("NanoJ status unknown. The following error occured: {0}", e.Message);
                     }
                 }
@@ -204,7 +204,7 @@ namespace lanbenia.pnds.service.modules.nanoj
                 // raised without writing to the drive.
                 if ((val & 0x4) > 0)
                 {
-                    this.OnRaiseNanoJHasError(NanoJProgramStatus.APP_ERROR_FLAG);
+                    this.OnRaiseNanoJHasError(NanoJProgramStatus.IsInErrorState);
                     return;
                 }
                 else if((val & 0x1) == 0)
@@ -221,14 +221,14 @@ namespace lanbenia.pnds.service.modules.nanoj
                 var watch = new Stopwatch();
                 watch.Start();
                 // Polls up to 5 s for the running bit to clear; if it never clears,
-                // COMMAND_TIMEOUT is reported.
+                // UnableToStop is reported.
                 while (resultSuccess && watch.ElapsedMilliseconds < timeout)
                 {
                     val = (int)system.ReadObject(OdAddress.NanoJStatus_x2301_x00.Index,
                         OdAddress.NanoJStatus_x2301_x00.SubIndex);
                     if ((val & 0x4) > 0)
                     {
-                        this.OnRaiseNanoJHasError(NanoJProgramStatus.APP_ERROR_FLAG);
+                        this.OnRaiseNanoJHasError(NanoJProgramStatus.IsInErrorState);
                         return;
                     }
                     else if ((val & 0x1) == 0)
@@ -242,7 +242,7 @@ namespace lanbenia.pnds.service.modules.nanoj
 
                 if (resultSuccess)
                 {
-                    this.OnRaiseNanoJHasError(NanoJProgramStatus.COMMAND_TIMEOUT);
+                    this.OnRaiseNanoJHasError(NanoJProgramStatus.UnableToStop);
                 }
 
                 return;
