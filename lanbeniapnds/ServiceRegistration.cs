@@ -1,7 +1,11 @@
 using lanbenia.pnds.core;
+using lanbenia.pnds.service.epim;
+using lanbenia.pnds.service.files;
 using lanbenia.services.nanoj;
 using lanbenia.wpfbase.dialogs;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Serilog;
 
 namespace lanbenia.pnds
 {
@@ -23,6 +27,22 @@ namespace lanbenia.pnds
                 builder.Initialize(AppConfig.Paths.NanoJRootFolderPath);
                 return builder;
             });
+
+            // Service section C: files, templates, cloud, help, NanoJ
+            services.AddLogging(logging => logging.AddSerilog());
+            string dataStoreAddress = CloudApiConstants.DataStoreUrl + "/";
+            services.AddSingleton<ISystemTemplatesCloudService>(sp => new SystemTemplatesCloudClient(
+                sp.GetRequiredService<ILogger<SystemTemplatesCloudClient>>(),
+                CloudApiConstants.CreateHttpClient(dataStoreAddress, SystemTemplatesCloudClient.RequestTimeout, SystemTemplatesCloudClient.MaxResponseBytes)));
+            services.AddSingleton<IEpimAssetService>(sp => new EpimAssetServiceClient(
+                sp.GetRequiredService<ILogger<EpimAssetServiceClient>>(),
+                CloudApiConstants.CreateHttpClient(dataStoreAddress, EpimAssetServiceClient.RequestTimeout, EpimAssetServiceClient.MaxResponseBytes)));
+            services.AddSingleton<IDataStoreService>(_ => new DataStoreService(
+                CloudApiConstants.CreateHttpClient(dataStoreAddress, EpimAssetServiceClient.RequestTimeout, EpimAssetServiceClient.MaxResponseBytes)));
+            services.AddSingleton<SystemTemplatesService>();
+            services.AddSingleton<SystemTemplateOverrideService>();
+            services.AddSingleton<RecentProjectsManagementService>();
+            services.AddSingleton<IRecentProjectsManagementService>(sp => sp.GetRequiredService<RecentProjectsManagementService>());
             return services;
         }
     }

@@ -46,7 +46,7 @@ public class EpimAssetServiceClient : IEpimAssetService
 
     private readonly ILogger<EpimAssetServiceClient> _logger;
     private readonly HttpClient _httpClient;
-    private readonly string _assetBaseUrl = $@"https://assets.example/";
+    private readonly string _assetBaseUrl = lanbenia.pnds.service.files.CloudApiConstants.Resolve($@"https://assets.example/");
     /// <summary>
     /// Relative request URIs such as "graphql" resolve against the HttpClient's BaseAddress, so it
     /// must be set.

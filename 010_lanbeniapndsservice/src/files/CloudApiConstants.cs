@@ -1,3 +1,5 @@
+using System.Net.Http;
+
 namespace lanbenia.pnds.service.files;
 
 /// <summary>
@@ -24,4 +26,35 @@ public static class CloudApiConstants
 
     /// <summary>Base URL for the datastore endpoint (templates, nanojexamples, products).</summary>
     public const string DataStoreUrl = "https://cloud-api.example/datastore";
+
+    /// <summary>
+    /// The setting (an environment variable) that points every cloud address at another server,
+    /// e.g. "http://127.0.0.1:5080/" for the replacement server in stubs/cloud.
+    /// </summary>
+    public const string BaseAddressSetting = "PNDS_CLOUD_BASE_ADDRESS";
+
+    /// <summary>
+    /// Scheme, host and port that replace those of every cloud address; null keeps the addresses
+    /// the code names.
+    /// </summary>
+    public static string? BaseAddress { get; set; } = Environment.GetEnvironmentVariable(BaseAddressSetting);
+
+    /// <summary>
+    /// The address itself, or its path on <see cref="BaseAddress"/> when that is set.
+    /// </summary>
+    public static string Resolve(string address)
+    {
+        return string.IsNullOrEmpty(BaseAddress) ? address : new Uri(new Uri(BaseAddress), new Uri(address).PathAndQuery).ToString();
+    }
+
+    /// <summary>
+    /// An HttpClient for a cloud address (resolved through <see cref="BaseAddress"/>) that sends
+    /// the subscription key, with the request time and response size a client allows.
+    /// </summary>
+    public static HttpClient CreateHttpClient(string baseAddress, TimeSpan timeout, long maxResponseBytes)
+    {
+        var client = new HttpClient { BaseAddress = new Uri(Resolve(baseAddress)), Timeout = timeout, MaxResponseContentBufferSize = maxResponseBytes };
+        client.DefaultRequestHeaders.Add(SubscriptionKeyHeader, SubscriptionKey);
+        return client;
+    }
 }

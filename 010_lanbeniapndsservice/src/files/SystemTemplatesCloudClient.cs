@@ -15,7 +15,7 @@ public class SystemTemplatesCloudClient : ISystemTemplatesCloudService
     /// </summary>
     public const long MaxResponseBytes = 64L * 1024 * 1024;
 
-    private const string SystemTemplatesUrl = "https://products.example/pnds/systemtemplates";
+    private readonly string SystemTemplatesUrl = CloudApiConstants.Resolve("https://products.example/pnds/systemtemplates");
 
     private readonly ILogger<SystemTemplatesCloudClient> _logger;
     private readonly HttpClient _httpClient;
