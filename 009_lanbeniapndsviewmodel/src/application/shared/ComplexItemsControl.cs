@@ -1,4 +1,3 @@
-using lanbenia.wpfbase.Base;
 using System.Windows.Controls;
 using System;
 using lanbenia.pnds.viewmodel.modules;

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using lanbenia.pnds.model.device.info;
 using lanbenia.pnds.service.comm;
 using lanbenia.pnds.service.epim;
 using lanbenia.pnds.viewmodel.Properties;
@@ -26,7 +25,7 @@ public partial class AutoscanViewModel : ObservableRecipient, IRecipient<GuidedS
     private readonly EpimDeviceQueryService _epimDeviceQueryService;
 
     /// <summary>
-    /// This is every adapter type except the "All" entry, which stands for BusType.NONE.
+    /// This is every adapter type except the "All" entry, which stands for BusType.UNKNOWN.
     /// </summary>
     public IEnumerable<ObservableMultiselectData<BusType>> BusAdapterTypes =>
         AdapterTypes.Where(x => x.Key != "All");
@@ -175,7 +174,7 @@ public partial class AutoscanViewModel : ObservableRecipient, IRecipient<GuidedS
     }
 
     /// <summary>
-    /// Each BusType value maps to one chip. NONE becomes "All", starting selected and enabled. An
+    /// Each BusType value maps to one chip. UNKNOWN becomes "All", starting selected and enabled. An
     /// unlisted enum value throws, so a new bus type cannot appear without a label.
     /// </summary>
     private static List<ObservableMultiselectData<BusType>> GenerateAdapterTypes()
@@ -185,7 +184,7 @@ public partial class AutoscanViewModel : ObservableRecipient, IRecipient<GuidedS
         {
             switch (type)
             {
-                case BusType.CAN:
+                case BusType.CAN_BUS:
                     entries.Add(new ObservableMultiselectData<BusType>(type, "CANopen", false, false));
                     break;
                 case BusType.MODBUS_RTU:
@@ -197,7 +196,7 @@ public partial class AutoscanViewModel : ObservableRecipient, IRecipient<GuidedS
                 case BusType.USB:
                     entries.Add(new ObservableMultiselectData<BusType>(type, "USB", false, false));
                     break;
-                case BusType.REST:
+                case BusType.RESTFUL:
                     entries.Add(new ObservableMultiselectData<BusType>(type, "Ethernet (REST)", false, false));
                     break;
                 case BusType.PROFINET:
@@ -206,7 +205,7 @@ public partial class AutoscanViewModel : ObservableRecipient, IRecipient<GuidedS
                 case BusType.ETHERCAT:
                     entries.Add(new ObservableMultiselectData<BusType>(type, "EtherCAT", false, false));
                     break;
-                case BusType.NONE:
+                case BusType.UNKNOWN:
                     entries.Add(new ObservableMultiselectData<BusType>(type, "All", true, true));
                     break;
                 default:
@@ -514,7 +513,7 @@ public partial class AutoscanViewModel : ObservableRecipient, IRecipient<GuidedS
     /// </summary>
     private string DisplayNameOf(BusType busType)
     {
-        // Falls back to the enum name when no chip exists. NONE always falls back, because it is
+        // Falls back to the enum name when no chip exists. UNKNOWN always falls back, because it is
         // excluded from BusAdapterTypes.
         var chip = BusAdapterTypes.FirstOrDefault(x => x.Value == busType);
         return chip?.Key ?? busType.ToString();
@@ -532,7 +531,7 @@ public partial class AutoscanViewModel : ObservableRecipient, IRecipient<GuidedS
             var result = _communicationService.GetAllAdapters().GroupBy(x => x.AdapterType).ToList();
 
             var selectedAdapterTypes =
-                AdapterTypes.Where(x => x.Value != BusType.NONE && x.IsSelected).Select(x => x.Value).ToList();
+                AdapterTypes.Where(x => x.Value != BusType.UNKNOWN && x.IsSelected).Select(x => x.Value).ToList();
 
             // If no concrete type is selected, the filter is skipped and every adapter the comm
             // service reports is scanned.

@@ -19,12 +19,3 @@ public enum MotorSelectionKind
     ThirdPartyMotor,
     NoMotor,
 }
-
-public enum TemplateStructureNodeKind
-{
-    System,
-    ModuleGroup,
-    Module,
-    ControlGroup,
-    Parameter,
-}
