@@ -16,5 +16,13 @@ namespace lanbenia.pnds.viewmodel.modules
         {
             OnDeactivated();
         }
+
+        /// <summary>
+        /// Called when the window showing this view model closes; a view model that can be shown in
+        /// a separate window resets its tab state here.
+        /// </summary>
+        public virtual void HandleWindowClosing()
+        {
+        }
     }
 }

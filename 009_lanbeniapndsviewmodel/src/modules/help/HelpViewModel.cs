@@ -3,12 +3,10 @@ using System.ComponentModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using lanbenia.pnds.model.constants;
 using lanbenia.pnds.service.help;
 using lanbenia.pnds.service.project;
 using lanbenia.pnds.service.ui;
 using lanbenia.wpfbase.messages.galasoft;
-using lanbenia.wpfbase.viewmodels;
 
 namespace lanbenia.pnds.viewmodel.modules.help;
 

@@ -1,7 +1,6 @@
 using System.Windows.Controls;
 using CommunityToolkit.Mvvm.ComponentModel;
 using lanbenia.pnds.core;
-using lanbenia.wpfbase.viewmodels;
 
 namespace lanbenia.pnds.viewmodel.modules.help;
 

@@ -2,11 +2,10 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Win32;
-using lanbenia.pnds.core.interfaces;
 using lanbenia.pnds.service.project;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.dataentries;
-using lanbenia.pnds.viewmodel.modules.dialogs.actualvalues;
+using lanbenia.pnds.viewmodel.messages;
 using lanbenia.wpfbase.ioc;
 using lanbenia.wpfbase.messages;
 using lanbenia.wpfbase.messages.galasoft;
@@ -130,7 +129,7 @@ public class ActualValuesViewModel : BaseErrorWarningReporterViewModel
     {
         WindowStateMessage msg = new WindowStateMessage()
         {
-            State = WindowStateInformation.Closing,
+            State = WindowStateInformation.Closed,
             WindowType = this.GetType()
         };
         WeakReferenceMessenger.Default.Send<WindowStateMessage>(msg);

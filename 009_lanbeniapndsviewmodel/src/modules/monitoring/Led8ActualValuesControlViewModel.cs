@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
-using lanbenia.pnds.core.interfaces;
 using lanbenia.pnds.model.enums;
 using lanbenia.pnds.service.od;
 using lanbenia.pnds.service.operations;

@@ -12,7 +12,6 @@ using lanbenia.pnds.service.project;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.viewmodel.Properties;
 using lanbenia.wpfbase.dialogs;
-using lanbenia.wpfbase.extensions;
 using lanbenia.wpfbase.controls.icon;
 using lanbenia.wpfbase.ioc;
 

@@ -16,7 +16,6 @@ using lanbenia.pnds.service.tree.interfaces;
 using lanbenia.pnds.service.tree.shared;
 using lanbenia.pnds.viewmodel.application.general;
 using lanbenia.pnds.viewmodel.application.shared;
-using lanbenia.pnds.viewmodel.services.application.undoservices;
 using lanbenia.pnds.viewmodel.services.wizard;
 using lanbenia.services.nanolib;
 using lanbenia.techbase.general;

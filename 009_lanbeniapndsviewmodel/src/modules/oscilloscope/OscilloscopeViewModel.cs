@@ -22,6 +22,7 @@ using lanbenia.pnds.view.style;
 using lanbenia.pnds.viewmodel.Properties;
 using lanbenia.techbase.filesystem;
 using lanbenia.wpfbase.dialogs;
+using lanbenia.pnds.viewmodel.messages;
 using lanbenia.wpfbase.ioc;
 using lanbenia.wpfbase.messages;
 using lanbenia.wpfbase.messages.galasoft;
@@ -902,7 +903,7 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 	{
 		WeakReferenceMessenger.Default.Send(new WindowStateMessage
 		{
-			State = WindowStateInformation.TabOscilloscopeIsNotFloating,
+			State = WindowStateInformation.Integrated,
 			WindowType = GetType()
 		});
 	}

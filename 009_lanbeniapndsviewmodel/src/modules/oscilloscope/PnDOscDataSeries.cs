@@ -131,7 +131,7 @@ namespace lanbenia.pnds.viewmodel.modules.oscilloscope
             /// </summary>
             public PnDOscDataSample Value => _linkedListNode.Value[_valueIndex];
 
-            public ref PnDOscDataSample ValueRef => ref _linkedListNode.Value[_valueIndex];
+            public ref readonly PnDOscDataSample ValueRef => ref _linkedListNode.Value[_valueIndex];
 
             public IPnDOscDataSeries DataSeries => _parent;
 

@@ -3,8 +3,6 @@ using Microsoft.Extensions.DependencyInjection;
 using lanbenia.pnds.service.project;
 using lanbenia.wpfbase.ioc;
 using lanbenia.wpfbase.utils;
-using lanbenia.wpfbase.viewmodel;
-using lanbenia.wpfbase.viewmodel.interfaces;
 using Serilog;
 using System;
 using System.Buffers;
@@ -26,7 +24,7 @@ namespace lanbenia.pnds.viewmodel.modules.tracelog
 		static readonly string _csvSeparator = ";";
 
 		private readonly object _lockCallback = new();
-		private readonly Timer _timer;
+		private readonly System.Timers.Timer _timer;
 
 		private bool _isDisposed = false;
 		private bool _isTaskListeningStarting = false;
@@ -85,7 +83,7 @@ namespace lanbenia.pnds.viewmodel.modules.tracelog
 			_traceLogService.LogItemsChanged += TraceLogService_LogItemsChanged;
 
 			// Trigger the log filtering at frequency schedule
-			_timer = new Timer(1000);
+			_timer = new System.Timers.Timer(1000);
 			_timer.Elapsed += _timer_Elapsed;
 			_timer.Start();
         }
