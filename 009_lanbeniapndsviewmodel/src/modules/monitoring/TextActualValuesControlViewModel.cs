@@ -1,4 +1,3 @@
-using lanbenia.pnds.model;
 using lanbenia.pnds.model.enums;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.ui;

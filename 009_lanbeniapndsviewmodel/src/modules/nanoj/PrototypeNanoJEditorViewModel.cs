@@ -1,7 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using GongSolutions.Wpf.DragDrop.Utilities;
 using Nlc;
 using lanbenia.pnds.core;
 using lanbenia.pnds.service.modules.nanoj;

@@ -7,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Messaging;
-using GongSolutions.Wpf.DragDrop;
 using Microsoft.Extensions.DependencyInjection;
 using lanbenia.pnds.model.enums;
 using lanbenia.pnds.service.tree;
