@@ -1,8 +1,8 @@
-using GalaSoft.MvvmLight;
+using CommunityToolkit.Mvvm.ComponentModel;
 
 namespace lanbenia.pnds.viewmodel.module
 {
-    public class ScriptViewModel : ViewModelBase
+    public class ScriptViewModel : ObservableObject
     {
         public ScriptViewModel() 
         {
@@ -20,7 +20,7 @@ namespace lanbenia.pnds.viewmodel.module
             set
             {
                 result = value;
-                RaisePropertyChanged(nameof(Result));
+                OnPropertyChanged(nameof(Result));
             }
         }
 

@@ -5,9 +5,7 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
 using Nlc;
-using lanbenia.pnds.core.localization;
 using lanbenia.pnds.model.enums;
-using lanbenia.pnds.model.project.info;
 using lanbenia.pnds.service.comm;
 using lanbenia.pnds.service.project;
 using lanbenia.pnds.service.tree;
@@ -18,7 +16,6 @@ using lanbenia.services.nanolib.service.iface;
 using lanbenia.techbase.validation;
 using lanbenia.wpfbase.dialogs;
 using lanbenia.wpfbase.ioc;
-using lanbenia.wpfbase.mvvm;
 
 namespace lanbenia.pnds.viewmodel.parameters.connection
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
-using lanbenia.pnds.core.localization;
 using lanbenia.pnds.model.od;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.moduleentries;

@@ -13,7 +13,6 @@ using lanbenia.pnds.service.tree.interfaces;
 using lanbenia.pnds.service.tree.moduleentries;
 using lanbenia.pnds.viewmodel.Properties;
 using lanbenia.pnds.viewmodel.application.areas.navigation;
-using lanbenia.pnds.viewmodel.view.dialog;
 using lanbenia.wpfbase.dialogs;
 using lanbenia.wpfbase.ioc;
 

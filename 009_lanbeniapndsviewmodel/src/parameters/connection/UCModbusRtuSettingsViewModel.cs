@@ -12,7 +12,6 @@ using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.moduleentries;
 using lanbenia.pnds.viewmodel.Properties;
 using lanbenia.pnds.viewmodel.application.areas.navigation;
-using lanbenia.pnds.viewmodel.view.dialog;
 using lanbenia.services.nanolib.enums;
 using lanbenia.wpfbase.dialogs;
 using lanbenia.wpfbase.ioc;

@@ -12,7 +12,6 @@ using lanbenia.pnds.viewmodel.modules;
 using lanbenia.pnds.viewmodel.parameters.connection.pdo;
 
 using lanbenia.wpfbase.ioc;
-using lanbenia.wpfbase.mvvm.tree;
 using Nlc;
 using System;
 using System.Collections.Generic;

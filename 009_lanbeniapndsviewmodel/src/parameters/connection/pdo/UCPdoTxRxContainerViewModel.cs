@@ -8,7 +8,6 @@ using System.Text;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
 using lanbenia.pnds.model.enums;
-using lanbenia.pnds.model.helper;
 using lanbenia.pnds.service.od;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.dataentries;

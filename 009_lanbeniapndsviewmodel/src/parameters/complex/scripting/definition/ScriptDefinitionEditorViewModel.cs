@@ -11,6 +11,7 @@ using Microsoft.Extensions.DependencyInjection;
 using lanbenia.pnds.model.enums;
 using lanbenia.pnds.model.persistance.tree.data;
 using lanbenia.pnds.service.ui;
+using lanbenia.pnds.viewmodel.modules;
 using lanbenia.pnds.viewmodel.parameters.complex.scripting.graph;
 using lanbenia.wpfbase.commands;
 using lanbenia.wpfbase.dialogs;
@@ -1340,12 +1341,12 @@ public class ScriptDefinitionEditorViewModel : BaseDetachableViewModel, IDialogR
         // parameters.
         List<string> loadedArguments = ScriptDefinition.SelectedCommandType switch
         {
-            ScriptingCommandType.EXIT => new List<string>() { ScriptDefinition.ExitScope },
-            ScriptingCommandType.SOD => new List<string>() { ScriptDefinition.Parameter1, ScriptDefinition.Parameter2, ScriptDefinition.ParameterBitTarget },
-            ScriptingCommandType.ASSIGN => new List<string>() { ScriptDefinition.Parameter1, ScriptDefinition.Parameter2 },
-            ScriptingCommandType.ADD => new List<string>() { ScriptDefinition.Parameter1, ScriptDefinition.Parameter2},
-            ScriptingCommandType.MCW => new List<string>() { ScriptDefinition.Parameter1 },
-            ScriptingCommandType.WFC => [ScriptDefinition.Parameter1, ScriptDefinition.CompareItem, ScriptDefinition.Parameter2, ScriptDefinition.ParameterTimeout, ScriptDefinition.ParameterBitTarget, .. LoadTimeOutFlag()],
+            ScriptingCommandType.Exit => new List<string>() { ScriptDefinition.ExitScope },
+            ScriptingCommandType.WriteOd => new List<string>() { ScriptDefinition.Parameter1, ScriptDefinition.Parameter2, ScriptDefinition.ParameterBitTarget },
+            ScriptingCommandType.ReadOd => new List<string>() { ScriptDefinition.Parameter1, ScriptDefinition.Parameter2 },
+            ScriptingCommandType.CalculateFormula => new List<string>() { ScriptDefinition.Parameter1, ScriptDefinition.Parameter2},
+            ScriptingCommandType.Sleep => new List<string>() { ScriptDefinition.Parameter1 },
+            ScriptingCommandType.WaitFor => [ScriptDefinition.Parameter1, ScriptDefinition.CompareItem, ScriptDefinition.Parameter2, ScriptDefinition.ParameterTimeout, ScriptDefinition.ParameterBitTarget, .. LoadTimeOutFlag()],
             _ => new List<string>() { ScriptDefinition.Parameter1, ScriptDefinition.Parameter2 }
         };
 
@@ -1911,7 +1912,7 @@ public class ScriptDefinitionEditorViewModel : BaseDetachableViewModel, IDialogR
         // The editor fields are reset before the mutation because AddNewCommand, through
         // BuildCommand, reads the new command's type, format and arguments from them. The command
         // therefore starts as ASSIGN with two empty arguments.
-        ScriptDefinition.SelectedCommandType = ScriptingCommandType.ASSIGN;
+        ScriptDefinition.SelectedCommandType = ScriptingCommandType.ReadOd;
         ScriptDefinition.Parameter1 = string.Empty;
         ScriptDefinition.Parameter2 = string.Empty;
 
@@ -2244,7 +2245,7 @@ public class ScriptDefinitionEditorViewModel : BaseDetachableViewModel, IDialogR
         // reset editor fields to populate data
         ScriptDefinition.SetKnownVariables(GetVariablesDefinedBefore(null));
         ScriptDefinition.OdDataType = (ObjectEntryDataType)ushort.MaxValue;
-        ScriptDefinition.SelectedCommandType = ScriptingCommandType.ASSIGN;
+        ScriptDefinition.SelectedCommandType = ScriptingCommandType.ReadOd;
         ScriptDefinition.Parameter1 = string.Empty;
         ScriptDefinition.Parameter2 = string.Empty;
 

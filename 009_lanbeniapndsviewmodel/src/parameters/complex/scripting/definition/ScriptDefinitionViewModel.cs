@@ -14,11 +14,11 @@ public class ScriptDefinitionViewModel : ObservableRecipient
         Commands = [];
     }
 
-    public ScriptDefinitionViewModel(ScriptingScript script)
+    public ScriptDefinitionViewModel(ScriptingButtonDefinition script)
     {
-        Name = script.Name;
+        Name = script.ScriptName;
         // The list is shared, not copied, so edits here also change the stored script's commands.
-        Commands = script.Commands;
+        Commands = script.ScriptCode;
     }
 
     public string Name
@@ -34,12 +34,12 @@ public class ScriptDefinitionViewModel : ObservableRecipient
 
     public List<ScriptingCommand> Commands { get; set; }
 
-    public ScriptingScript ToScript()
+    public ScriptingButtonDefinition ToScript()
     {
-        return new ScriptingScript
+        return new ScriptingButtonDefinition
         {
-            Name = Name, 
-            Commands = Commands
+            ScriptName = Name, 
+            ScriptCode = Commands
         }; 
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using lanbenia.pnds.model.persistance.tree.data;
-using lanbenia.wpfbase.mvvm;
 
 namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition;
 

@@ -9,6 +9,7 @@ using lanbenia.pnds.service.od;
 using lanbenia.pnds.service.operations;
 using lanbenia.pnds.service.tree.interfaces;
 using lanbenia.pnds.viewmodel.application.shared;
+using lanbenia.pnds.viewmodel.modules;
 using lanbenia.services.nanolib;
 using lanbenia.wpfbase.dialogs;
 using lanbenia.wpfbase.ioc;
@@ -368,18 +369,18 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
 
     public string Parameter1Requirements => SelectedCommandType switch
     {
-      ScriptingCommandType.Assignment or ScriptingCommandType.Equation =>
+      ScriptingCommandType.ReadOd or ScriptingCommandType.CalculateFormula =>
         Properties.Resources.ScriptingModule_ScriptingCommandDefinitionViewModel_Requirements_VariableName,
-      ScriptingCommandType.Wait =>
+      ScriptingCommandType.Sleep =>
         Properties.Resources.ScriptingModule_ScriptingCommandDefinitionViewModel_Requirements_DelayMs,
       _ => string.Empty
     };
 
     public string Parameter2Requirements => SelectedCommandType switch
     {
-      ScriptingCommandType.OdWrite or ScriptingCommandType.WaitForOd =>
+      ScriptingCommandType.WriteOd or ScriptingCommandType.WaitFor =>
         Properties.Resources.ScriptingModule_ScriptingCommandDefinitionViewModel_Requirements_TargetValue,
-      ScriptingCommandType.Equation =>
+      ScriptingCommandType.CalculateFormula =>
         Properties.Resources.ScriptingModule_ScriptingCommandDefinitionViewModel_Requirements_Equation,
       _ => string.Empty
     };
@@ -480,7 +481,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
     /// Indicates whether the delay value contains a variable name that is not currently defined (warning only).
     /// </summary>
     public bool HasParameter1Warning =>
-      SelectedCommandType == ScriptingCommandType.Wait
+      SelectedCommandType == ScriptingCommandType.Sleep
       && IsValidParameter1
       && IsUndefinedVariable(_parameter1);
 
@@ -500,7 +501,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
     /// Indicates whether the timeout value contains an undefined variable name (warning only).
     /// </summary>
     public bool HasTimeoutWarning =>
-      SelectedCommandType == ScriptingCommandType.WaitForOd
+      SelectedCommandType == ScriptingCommandType.WaitFor
       && IsValidParameterTimeout
       && IsUndefinedVariable(_parameterTimeout);
 
@@ -525,8 +526,8 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
 
       List<string> undefined = SelectedCommandType switch
       {
-        ScriptingCommandType.Equation => GetUndefinedFormulaVariables(_parameter2),
-        ScriptingCommandType.OdWrite or ScriptingCommandType.WaitForOd => IsUndefinedVariable(_parameter2)
+        ScriptingCommandType.CalculateFormula => GetUndefinedFormulaVariables(_parameter2),
+        ScriptingCommandType.WriteOd or ScriptingCommandType.WaitFor => IsUndefinedVariable(_parameter2)
           ? new List<string>(1) { _parameter2! }
           : new List<string>(),
         _ => new List<string>()
@@ -581,7 +582,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
           // WaitForOd arguments are 0 OD address, 1 comparison, 2 target value, 3 timeout, 4 bit
           // target and 5 timeout flag. A missing comparison becomes an empty string rather than
           // the first compare item.
-          case ScriptingCommandType.WaitForOd:
+          case ScriptingCommandType.WaitFor:
             Parameter1 = cmd.Arguments.Count > 0 ? cmd.Arguments[0] : string.Empty;
             CompareItem = cmd.Arguments.Count > 1 ? cmd.Arguments[1] : string.Empty;
             Parameter2 = cmd.Arguments.Count > 2 ? cmd.Arguments[2] : string.Empty;
@@ -614,7 +615,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
             {
               ParseBitTargetArgument(cmd.Arguments[2]);
             }
-            if (SelectedCommandType == ScriptingCommandType.OdWrite)
+            if (SelectedCommandType == ScriptingCommandType.WriteOd)
             {
               IsUsedOdActualValue = string.IsNullOrEmpty(Parameter2);
             }
@@ -879,7 +880,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
     {
       if (_isVisibleNumberFormat)
       {
-        if (_selectedCommandType == ScriptingCommandType.WaitForOd)
+        if (_selectedCommandType == ScriptingCommandType.WaitFor)
         {
           _parameter1 = ConvertTextBoxValue(_parameter1, _odDataType);
           _parameter2 = ConvertTextBoxValue(_parameter2, _odDataType);
@@ -1079,7 +1080,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
     /// name once trimmed. This check is not part of IsValidCommand, so OnApply is where it blocks.
     /// </summary>
     public bool IsValidParameterTimeoutFlag =>
-      SelectedCommandType != ScriptingCommandType.WaitForOd || !_isUsedTimeoutFlag
+      SelectedCommandType != ScriptingCommandType.WaitFor || !_isUsedTimeoutFlag
       || (!string.IsNullOrWhiteSpace(_parameterTimeoutFlag)
         && ScriptValidationHelper.IsVariable(_parameterTimeoutFlag.Trim()));
 
@@ -1191,23 +1192,23 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
       {
         switch (SelectedCommandType)
         {
-          case ScriptingCommandType.Assignment:
+          case ScriptingCommandType.ReadOd:
             if (ScriptValidationHelper.Regex_ExactVariableName.IsMatch(_parameter1))
               return true;
             break;
-          case ScriptingCommandType.OdWrite:
+          case ScriptingCommandType.WriteOd:
             if (IsValidOdOutput)
               return true;
             break;
-          case ScriptingCommandType.Equation:
+          case ScriptingCommandType.CalculateFormula:
             if (ScriptValidationHelper.Regex_ExactVariableName.IsMatch(_parameter1))
               return true;
             break;
-          case ScriptingCommandType.Wait:
+          case ScriptingCommandType.Sleep:
             if (IsValidMilliseconds(_parameter1, 1))
               return true;
             break;
-          case ScriptingCommandType.WaitForOd:
+          case ScriptingCommandType.WaitFor:
             if (IsValidOdOutput)
               return true;
             break;
@@ -1260,28 +1261,28 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
         // their own checks.
         if (string.IsNullOrEmpty(_parameter2))
         {
-          if ((SelectedCommandType == ScriptingCommandType.OdWrite) || (SelectedCommandType == ScriptingCommandType.WaitForOd))
+          if ((SelectedCommandType == ScriptingCommandType.WriteOd) || (SelectedCommandType == ScriptingCommandType.WaitFor))
             return true;
         }
 
         switch (SelectedCommandType)
         {
-          case ScriptingCommandType.Assignment:
+          case ScriptingCommandType.ReadOd:
             // Assignment validity comes from IsValidOdInput, which the Parameter2 setter updates.
             if (IsValidOdInput)
               return true;
             break;
-          case ScriptingCommandType.OdWrite:
+          case ScriptingCommandType.WriteOd:
             if (IsNumericOrVariable(_parameter2))
               return true;
             break;
-          case ScriptingCommandType.Equation:
+          case ScriptingCommandType.CalculateFormula:
             if (!string.IsNullOrWhiteSpace(_parameter2) && ScriptValidationHelper.TryValidateFormulaSyntax(_parameter2, out _))
               return true;
             break;
-          case ScriptingCommandType.Wait:
+          case ScriptingCommandType.Sleep:
             return true;
-          case ScriptingCommandType.WaitForOd:
+          case ScriptingCommandType.WaitFor:
             if (IsNumericOrVariable(_parameter2))
               return true;
             break;
@@ -1310,8 +1311,8 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
         // Bit number or variable name
         switch (SelectedCommandType)
         {
-          case ScriptingCommandType.OdWrite:
-          case ScriptingCommandType.WaitForOd:
+          case ScriptingCommandType.WriteOd:
+          case ScriptingCommandType.WaitFor:
             // An empty bit number or an active mask skips the check. A number must lie in [0,
             // length-1], so with no known data type every number fails. Text that does not parse
             // as an sbyte falls back to the variable-name check.
@@ -1349,8 +1350,8 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
         // Hexadecimal mask value or variable name
         switch (SelectedCommandType)
         {
-          case ScriptingCommandType.OdWrite:
-          case ScriptingCommandType.WaitForOd:
+          case ScriptingCommandType.WriteOd:
+          case ScriptingCommandType.WaitFor:
             // Enforced only for OdWrite and WaitForOd with the mask in use; an empty mask is
             // accepted. A mask must parse as "0x<hex>" and fit the entry width, so 0x1FFFF fails
             // for 16 bits. With no known width, only 0x0 passes.
@@ -1463,7 +1464,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
       get
       {
         // Integer or variable
-        if (SelectedCommandType == ScriptingCommandType.WaitForOd)
+        if (SelectedCommandType == ScriptingCommandType.WaitFor)
         {
           // Only WaitForOd has a timeout. Empty is allowed; otherwise the value must be a number
           // of milliseconds from 0 or a variable name.
@@ -1537,14 +1538,14 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
 
       switch (SelectedCommandType)
       {
-        case ScriptingCommandType.Assignment:
+        case ScriptingCommandType.ReadOd:
           IsVisibleParameterOutput = true;
           IsVisibleOdInput = true;
           IsVisibleNumberFormat = true;
           ParameterOneCaption = Properties.Resources.ScriptingModule_ScriptingCommandDefinitionViewModel_ParameterCaption_Definition;
           ParameterTwoCaption = Properties.Resources.ScriptingModule_ScriptingCommandDefinitionViewModel_ParameterCaption_OdAddress;
           break;
-        case ScriptingCommandType.OdWrite:
+        case ScriptingCommandType.WriteOd:
           IsVisibleParameterInput = true;
           IsVisibleOdOutput = true;
           IsAllowedBitNumber = true;
@@ -1552,21 +1553,21 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
           ParameterOneCaption = Properties.Resources.ScriptingModule_ScriptingCommandDefinitionViewModel_ParameterCaption_OdAddress;
           ParameterTwoCaption = Properties.Resources.ScriptingModule_ScriptingCommandDefinitionViewModel_ParameterCaption_TargetValue;
           break;
-        case ScriptingCommandType.Equation:
+        case ScriptingCommandType.CalculateFormula:
           IsVisibleParameterOutput = true;
           IsVisibleParameterInput = true;
           IsVisibleNumberFormat = false;
           ParameterOneCaption = Properties.Resources.ScriptingModule_ScriptingCommandDefinitionViewModel_ParameterCaption_Variable;
           ParameterTwoCaption = Properties.Resources.ScriptingModule_ScriptingCommandDefinitionViewModel_ParameterCaption_Equation;
           break;
-        case ScriptingCommandType.Wait:
+        case ScriptingCommandType.Sleep:
           IsVisibleParameterOutput = true;
           IsVisibleNumberFormat = false;
           ParameterOneCaption = Properties.Resources.ScriptingModule_ScriptingCommandDefinitionViewModel_ParameterCaption_DelayMs;
           // Wait has no second input, and Parameter2 is always valid for it.
           ParameterTwoCaption = string.Empty;
           break;
-        case ScriptingCommandType.WaitForOd:
+        case ScriptingCommandType.WaitFor:
           IsVisibleOdOutput = true;
           IsAllowedBitNumber = true;
           IsVisibleComparison = true;

@@ -8,6 +8,7 @@ using Microsoft.Extensions.DependencyInjection;
 using lanbenia.pnds.model.persistance.tree;
 using lanbenia.pnds.model.persistance.tree.data;
 using lanbenia.pnds.service.operations;
+using lanbenia.pnds.viewmodel.modules;
 using lanbenia.pnds.viewmodel.Properties;
 using lanbenia.wpfbase.dialogs;
 using lanbenia.wpfbase.ioc;

@@ -227,7 +227,7 @@ public static partial class ScriptValidationHelper
         // forbidden as a timeout flag, regardless of order or branch.
         var usedTimeoutFlags = new HashSet<string>(
             elements.OfType<ScriptingCommand>()
-                .Where(command => command.CommandType is ScriptingCommandType.ReadNumericEntry or ScriptingCommandType.CalculateFormula)
+                .Where(command => command.CommandType is ScriptingCommandType.ReadOd or ScriptingCommandType.CalculateFormula)
                 .Select(command => command.Arguments.ElementAtOrDefault(0)?.Trim())
                 .Where(name => !string.IsNullOrEmpty(name)));
 
@@ -298,7 +298,7 @@ public static partial class ScriptValidationHelper
             case ScriptingCommand { Arguments: not null } scriptingCommand:
                 var writtenIndex = scriptingCommand.CommandType switch
                 {
-                    ScriptingCommandType.ReadNumericEntry or ScriptingCommandType.CalculateFormula => 0,
+                    ScriptingCommandType.ReadOd or ScriptingCommandType.CalculateFormula => 0,
                     ScriptingCommandType.WaitFor => 5,
                     _ => -1
                 };
@@ -504,7 +504,7 @@ public static partial class ScriptValidationHelper
                 {
                     // Only readNumericEntry and calculateFormula define variables here; waitFor
                     // timeout flags do not enter this scope set.
-                    if (scriptingCommand.CommandType is not (ScriptingCommandType.ReadNumericEntry or ScriptingCommandType.CalculateFormula))
+                    if (scriptingCommand.CommandType is not (ScriptingCommandType.ReadOd or ScriptingCommandType.CalculateFormula))
                     {
                         continue;
                     }
@@ -562,7 +562,7 @@ public static partial class ScriptValidationHelper
             // the argument position that defines a variable
             var definingArgumentIndex = scriptingCommand.CommandType switch
             {
-                ScriptingCommandType.ReadNumericEntry or ScriptingCommandType.CalculateFormula => 0,
+                ScriptingCommandType.ReadOd or ScriptingCommandType.CalculateFormula => 0,
                 ScriptingCommandType.WaitFor => 5,
                 _ => -1
             };
@@ -651,7 +651,7 @@ public static partial class ScriptValidationHelper
     {
         switch (scriptingCommand.CommandType)
         {
-            case ScriptingCommandType.ReadNumericEntry:
+            case ScriptingCommandType.ReadOd:
                 if (string.IsNullOrWhiteSpace(scriptingCommand.Arguments.ElementAtOrDefault(1)))
                 {
                     return Error_ReadOd_AddressMissing;
@@ -765,7 +765,7 @@ public static partial class ScriptValidationHelper
         // For sleep only non-empty arguments count.
         var isValidArgumentCount = scriptingCommand.CommandType switch
         {
-            ScriptingCommandType.WriteObject => argumentCount is >= 2 and <= 3,
+            ScriptingCommandType.WriteOd => argumentCount is >= 2 and <= 3,
             ScriptingCommandType.Sleep => nonEmptyArgumentCount == 1,
             ScriptingCommandType.WaitFor => argumentCount is >= 3 and <= 6,
             _ => true
@@ -780,7 +780,7 @@ public static partial class ScriptValidationHelper
         ScriptingCommand scriptingCommand, HashSet<string> variablesList) =>
         scriptingCommand.CommandType switch
         {
-            ScriptingCommandType.WriteObject =>
+            ScriptingCommandType.WriteOd =>
                 CollectWriteOdArguments(scriptingCommand, variablesList),
             ScriptingCommandType.Sleep =>
                 (CollectSleepArguments(scriptingCommand), string.Empty),

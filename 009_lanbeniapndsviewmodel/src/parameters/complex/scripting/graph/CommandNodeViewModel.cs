@@ -49,9 +49,9 @@ public class CommandNodeViewModel : ScriptNodeBaseViewModel
 	/// </summary>
 	public bool ShowFormat => Command.CommandType switch
 	{
-		ScriptingCommandType.Assignment => true,
-		ScriptingCommandType.InlineExpression => true,
-		ScriptingCommandType.Comparison => true,
+		ScriptingCommandType.ReadOd => true,
+		ScriptingCommandType.WriteOd => true,
+		ScriptingCommandType.WaitFor => true,
 		_ => false,
 	};
 
