@@ -3,9 +3,13 @@ using lanbenia.pnds.service.notification;
 using lanbenia.pnds.service.settings;
 using lanbenia.pnds.service.translate;
 using lanbenia.pnds.service.usermanagement;
+using lanbenia.pnds.service.epim;
+using lanbenia.pnds.service.files;
 using lanbenia.services.nanoj;
 using lanbenia.wpfbase.dialogs;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Serilog;
 
 namespace lanbenia.pnds
 {
@@ -32,6 +36,22 @@ namespace lanbenia.pnds
             services.AddSingleton<INanolibTranslationService, NanolibTranslationService>();
             services.AddSingleton<IUserLevelService, UserLevelService>();
             services.AddSingleton<NotificationService>();
+
+            // Service section C: files, templates, cloud, help, NanoJ
+            services.AddLogging(logging => logging.AddSerilog());
+            string dataStoreAddress = CloudApiConstants.DataStoreUrl + "/";
+            services.AddSingleton<ISystemTemplatesCloudService>(sp => new SystemTemplatesCloudClient(
+                sp.GetRequiredService<ILogger<SystemTemplatesCloudClient>>(),
+                CloudApiConstants.CreateHttpClient(dataStoreAddress, SystemTemplatesCloudClient.RequestTimeout, SystemTemplatesCloudClient.MaxResponseBytes)));
+            services.AddSingleton<IEpimAssetService>(sp => new EpimAssetServiceClient(
+                sp.GetRequiredService<ILogger<EpimAssetServiceClient>>(),
+                CloudApiConstants.CreateHttpClient(dataStoreAddress, EpimAssetServiceClient.RequestTimeout, EpimAssetServiceClient.MaxResponseBytes)));
+            services.AddSingleton<IDataStoreService>(_ => new DataStoreService(
+                CloudApiConstants.CreateHttpClient(dataStoreAddress, EpimAssetServiceClient.RequestTimeout, EpimAssetServiceClient.MaxResponseBytes)));
+            services.AddSingleton<SystemTemplatesService>();
+            services.AddSingleton<SystemTemplateOverrideService>();
+            services.AddSingleton<RecentProjectsManagementService>();
+            services.AddSingleton<IRecentProjectsManagementService>(sp => sp.GetRequiredService<RecentProjectsManagementService>());
             return services;
         }
     }

@@ -1269,24 +1269,24 @@ namespace lanbenia.pnds.service.comm
                 // => shifted so the datatype is aligned with the LSB
                 // so there usable combinations:
                 // ----TTTT
-                {0x01, ObjectEntryDataType.Boolean}, // type
-                {0x02, ObjectEntryDataType.Integer8}, // type
-                {0x03, ObjectEntryDataType.Integer16}, // type
-                {0x04, ObjectEntryDataType.Integer32}, // type
-                {0x05, ObjectEntryDataType.Unsigned8}, // type
-                {0x06, ObjectEntryDataType.Unsigned16}, // type
-                {0x07, ObjectEntryDataType.Unsigned32}, // type
-                {0x08, ObjectEntryDataType.Real32}, // type
-                {0x09, ObjectEntryDataType.VisibleString}, // type
-                {0x0a, ObjectEntryDataType.OctetString}, // type
-                {0x0f, ObjectEntryDataType.Domain}, // type
+                {0x01, ObjectEntryDataType.U8}, // type
+                {0x02, ObjectEntryDataType.I8}, // type
+                {0x03, ObjectEntryDataType.I16}, // type
+                {0x04, ObjectEntryDataType.I32}, // type
+                {0x05, ObjectEntryDataType.U8}, // type
+                {0x06, ObjectEntryDataType.U16}, // type
+                {0x07, ObjectEntryDataType.U32}, // type
+                {0x08, ObjectEntryDataType.REAL32}, // type
+                {0x09, ObjectEntryDataType.VS}, // type
+                {0x0a, ObjectEntryDataType.OS}, // type
+                {0x0f, ObjectEntryDataType.DOMAIN}, // type
             };
 
             private ObjectEntryDataType GetOdDataType(ushort bits8to23)
             {
                 if (!this.OdDataTypes.TryGetValue(bits8to23, out var dataType))
                 {
-                    dataType = ObjectEntryDataType.Invalid;
+                    dataType = default;
                 }
 
                 return dataType;
@@ -1311,7 +1311,7 @@ namespace lanbenia.pnds.service.comm
 
                     // A failed read falls back to Unsigned32 unless the caller asked for the
                     // exception. The caller then gets a 32-bit guess rather than an error.
-                    return ObjectEntryDataType.Unsigned32;
+                    return ObjectEntryDataType.U32;
                 }
             }
 
@@ -2144,11 +2144,11 @@ namespace lanbenia.pnds.service.comm
                             object nanolibValue = null;
                             switch (dataType)
                             {
-                                case ObjectEntryDataType.VisibleString:
+                                case ObjectEntryDataType.VS:
                                     nanolibValue = ReadString(index, subIndex);
                                     break;
-                                case ObjectEntryDataType.OctetString:
-                                case ObjectEntryDataType.Domain:
+                                case ObjectEntryDataType.OS:
+                                case ObjectEntryDataType.DOMAIN:
                                     nanolibValue = ReadBytes(index, subIndex);
                                     break;
                                 default:
@@ -2166,11 +2166,11 @@ namespace lanbenia.pnds.service.comm
                             {
                                 switch (dataType)
                                 {
-                                    case ObjectEntryDataType.VisibleString:
+                                    case ObjectEntryDataType.VS:
                                         ((CommObjectEntry<string>)commObject).Value = (string)nanolibValue;
                                         break;
-                                    case ObjectEntryDataType.OctetString:
-                                    case ObjectEntryDataType.Domain:
+                                    case ObjectEntryDataType.OS:
+                                    case ObjectEntryDataType.DOMAIN:
                                         ((CommObjectEntry<byte[]>)commObject).Value = (byte[])nanolibValue;
                                         break;
                                     default:
@@ -2218,9 +2218,9 @@ namespace lanbenia.pnds.service.comm
                         {
                             switch (commObject.DataType)
                             {
-                                case ObjectEntryDataType.OctetString:
-                                case ObjectEntryDataType.VisibleString:
-                                case ObjectEntryDataType.Domain:
+                                case ObjectEntryDataType.OS:
+                                case ObjectEntryDataType.VS:
+                                case ObjectEntryDataType.DOMAIN:
                                     // String and byte data types are rejected for queued writes.
                                     // The catch below logs this and passes it to
                                     // HandleCommunicationException, which treats it as non-fatal.

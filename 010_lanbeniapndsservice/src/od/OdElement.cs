@@ -4,9 +4,7 @@ using lanbenia.pnds.model.enums;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.dataentries;
 using lanbenia.pnds.service.tree.interfaces;
-using lanbenia.pnds.service.tree.interfaces.ObjectDictionaryListViewModel;
 using lanbenia.techbase.utils;
-using lanbenia.pnds.service.tree.ObjectDictionaryListViewModel;
 
 namespace lanbenia.pnds.service.od;
 
@@ -49,8 +47,8 @@ public class OdElement : OdItem, ICloneable
         DataEntry.Name = SubEntry.Name;
         DataEntry.IsVisible = true;
         DataEntry.IsEditable = true;
-        DataEntry.Accessibility = UserRoles.Readonly;
-        DataEntry.Editability = UserRoles.Readonly;
+        DataEntry.Accessibility = UserRoles.Mechanic;
+        DataEntry.Editability = UserRoles.Mechanic;
         DataEntry.ValueType = SubEntry.DataType;
         ((IObjectDictionaryElement)DataEntry).Index = Entry.Index;
         DataEntry.DataEntryType = DataEntryType.ObjectDictionary;

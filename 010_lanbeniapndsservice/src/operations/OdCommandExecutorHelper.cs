@@ -16,7 +16,7 @@ public static class OdCommandExecutorHelper
 
     public static string GetReadOdValueAsString(long valueAsInteger,ScriptingFormat numberFormat)
     {
-        return GetReadOdValueAsString(valueAsInteger,numberFormat,ObjectEntryDataType.INTEGER32);
+        return GetReadOdValueAsString(valueAsInteger,numberFormat,ObjectEntryDataType.I32);
     }
 
     public static string GetReadOdValueAsString(long valueAsInteger,ScriptingFormat numberFormat,
@@ -67,15 +67,15 @@ public static class OdCommandExecutorHelper
         // 0xFF as INTEGER8 gives -1 and 0x1FFFF as UNSIGNED16 gives 65535.
         return dataType switch
         {
-            ObjectEntryDataType.INTEGER8 =>
+            ObjectEntryDataType.I8 =>
                 unchecked((sbyte)(byte)value),
-            ObjectEntryDataType.BITARR8 or ObjectEntryDataType.BOOLEAN =>
+            ObjectEntryDataType.U8 =>
                 unchecked((byte)value),
-            ObjectEntryDataType.INTEGER16 or ObjectEntryDataType.INTERPRET_I16 =>
+            ObjectEntryDataType.I16 =>
                 unchecked((short)(ushort)value),
-            ObjectEntryDataType.BITARR16 or ObjectEntryDataType.UNSIGNED16 or ObjectEntryDataType.INTERPRET_16 =>
+            ObjectEntryDataType.U16 =>
                 unchecked((ushort)value),
-            ObjectEntryDataType.BITARR32 or ObjectEntryDataType.UNSIGNED32 =>
+            ObjectEntryDataType.U32 =>
                 unchecked((uint)value),
             _ =>
                 unchecked((int)(uint)value)
@@ -86,8 +86,8 @@ public static class OdCommandExecutorHelper
     {
         return dataType switch
         {
-            ObjectEntryDataType.INTEGER8 or ObjectEntryDataType.BITARR8 or ObjectEntryDataType.BOOLEAN => "X2",
-            ObjectEntryDataType.INTEGER16 or ObjectEntryDataType.BITARR16 or ObjectEntryDataType.UNSIGNED16 or ObjectEntryDataType.INTERPRET_16 or ObjectEntryDataType.INTERPRET_I16 => "X4",
+            ObjectEntryDataType.I8 or ObjectEntryDataType.U8 => "X2",
+            ObjectEntryDataType.I16 or ObjectEntryDataType.U16 => "X4",
             _ =>
                 "X8"
         };
@@ -109,7 +109,7 @@ public static class OdCommandExecutorHelper
 
     public static string GetOdValueToWriteAsString(string numberAsString,ScriptingFormat numberFormat)
     {
-        return GetOdValueToWriteAsString(numberAsString,numberFormat,ObjectEntryDataType.INTEGER32,out _);
+        return GetOdValueToWriteAsString(numberAsString,numberFormat,ObjectEntryDataType.I32,out _);
     }
 
     public static string GetOdValueToWriteAsString(string numberAsString,ScriptingFormat numberFormat,

@@ -1,3 +1,4 @@
+using lanbenia.pnds.core;
 using lanbenia.pnds.model.persistance;
 using lanbenia.pnds.model.persistance.tree;
 using lanbenia.pnds.model.persistance.tree.module;
@@ -30,6 +31,22 @@ public class JsonFilePersistenceService : IPersistenceService
     /// Set and read by callers; not used inside this class.
     /// </summary>
     public bool IsProjectMigrated { get; set; }
+
+    /// <summary>
+    /// Writes the structure into the data folder, one file per structure named after its ID;
+    /// recreate deletes the file first.
+    /// </summary>
+    public void Export(DataStructure dataStructure, bool recreate = false)
+    {
+        Directory.CreateDirectory(AppConfig.Paths.DbFolder);
+        string fileName = Path.Combine(AppConfig.Paths.DbFolder, dataStructure.DataObject.ID + ".json");
+        if (recreate && File.Exists(fileName))
+        {
+            File.Delete(fileName);
+        }
+
+        ExportToFile(dataStructure, fileName);
+    }
 
     public void ExportToFile(DataStructure dataStructure, string fileName, bool cloneStructure = false)
     {

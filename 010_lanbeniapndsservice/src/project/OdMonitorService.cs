@@ -888,7 +888,7 @@ namespace lanbenia.pnds.service.project
         /// Returns null when either version string is missing, or when both match after trimming,
         /// ignoring case.
         /// </summary>
-        public (string Default, string Device)? GetFirmwareMismatch()
+        public (string FileVersion, string DeviceVersion)? GetFirmwareMismatch()
         {
             ControllerObject? versionOd = _deviceOdValues.FirstOrDefault(static obj =>
                 obj.Index == OdAddress.ManufacturerSoftwareVersion_x100A_x00.Index

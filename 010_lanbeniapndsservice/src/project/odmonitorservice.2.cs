@@ -1,18 +1,11 @@
 using lanbenia.pnds.model.od;
+using lanbenia.pnds.service.od;
 using lanbenia.pnds.service.tree;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Threading.Tasks;
 
 namespace lanbenia.pnds.service.project;
-
-/// <summary>
-/// refreshAll set to false means only a part of the view needs to be refreshed.
-/// </summary>
-public delegate void RefreshOdMonitorEventHandler(object sender, bool refreshAll);
-
-/// <summary>Reports operation progress (0-100) to the odmonitor view's progress bar.</summary>
-public delegate void TaskProgressOdMonitorEventHandler(int progress);
 
 /// <summary>
 /// Service that links the <see cref="OdMonitorViewModel" />
