@@ -63,7 +63,7 @@ namespace lanbenia.pnds.service.comm
         private const uint DefaultReconnectTime = 5u;
         private const uint SlowerReconnectTime = 15u;
 
-        private BusType selectedBusType = BusType.BUS_TYPE_CAN;
+        private BusType selectedBusType = BusType.CAN_BUS;
 
         /// <summary>
         /// Starts one below the threshold, so the first tick with a disconnected device already
@@ -95,7 +95,7 @@ namespace lanbenia.pnds.service.comm
             // Adapters are scanned before the bus type is set, because the setter filters the
             // scanned list.
             ScanAllAdapters();
-            SelectedBusType = BusType.BUS_TYPE_CAN;
+            SelectedBusType = BusType.CAN_BUS;
         }
 
         public event PropertyChangedEventHandler PropertyChanged;
@@ -223,23 +223,19 @@ namespace lanbenia.pnds.service.comm
             {
                 switch (selectedBusType)
                 {
-                    case BusType.BUS_TYPE_CAN:
+                    case BusType.CAN_BUS:
                         (Adapter as BusAdapterCanOpen).Baudrate = CanBusBaudrate;
                         break;
-                    case BusType.BUS_TYPE_MODBUS_RTU:
+                    case BusType.MODBUS_RTU:
                         (Adapter as BusAdapterModbusRtu).Baudrate = ModbusRtuBaudrate;
                         (Adapter as BusAdapterModbusRtu).Parity = ModbusRtuParity;
                         break;
-                    case BusType.BUS_TYPE_PCAN_USB:
-                        break;
-                    case BusType.BUS_TYPE_REST:
+                    case BusType.RESTFUL:
                         // REST adapters are rescanned and given the timeout options from settings
                         // before connecting.
                         SelectAdapter(AddAdditionalHardwareOptions(Adapter, _settingsService.NanolibTimeoutsMappings.Rest));
                         break;
-                    case BusType.BUS_TYPE_MODBUS_TCP:
-                        break;
-                    case BusType.BUS_TYPE_MODBUS_SIO:
+                    case BusType.MODBUS_TCP:
                         break;
                 }
 
@@ -443,7 +439,7 @@ namespace lanbenia.pnds.service.comm
                         _reconnectTimeTicks++;
                         uint reconnectTime = DefaultReconnectTime;
                         // REST and Modbus TCP devices wait for 15 ticks instead of 5.
-                        if (_systemDevice.Id.BusType == BusType.BUS_TYPE_REST || _systemDevice.Id.BusType == BusType.BUS_TYPE_MODBUS_TCP)
+                        if (_systemDevice.Id.BusType == BusType.RESTFUL || _systemDevice.Id.BusType == BusType.MODBUS_TCP)
                         {
                             reconnectTime = SlowerReconnectTime;
                         }
@@ -488,7 +484,7 @@ namespace lanbenia.pnds.service.comm
                         // block.
                         Task.Run(() =>
                         {
-                            if (_systemDevice.CheckDeviceConnectionState() != Nlc.DeviceConnectionStateInfo.BootloaderConnected)
+                            if (_systemDevice.CheckDeviceConnectionState() != Nlc.DeviceConnectionStateInfo.ConnectedBootloader)
                             {
                                 _systemDevice.DisconnectPrivate(false);
                             }
@@ -517,7 +513,7 @@ namespace lanbenia.pnds.service.comm
         {
             // Only an IO error drops the whole adapter. Other device errors are left to the
             // device's own handling.
-            if (exception is PnDCommException pnDCommException && pnDCommException.ErrorCode == Nlc.NlcErrorCode.IO_ERROR)
+            if (exception is PnDCommException pnDCommException && pnDCommException.ErrorCode == Nlc.NlcErrorCode.BusUnavailable)
             {
                 Serilog.Log.Logger.Information(Resources.CommService_OnDeviceCommException_Adapter_not_available);
                 adapterDisconnection = true;
@@ -682,20 +678,20 @@ namespace lanbenia.pnds.service.comm
         {
             switch (info)
             {
-                case Nlc.BusScanInfo.STARTED:
+                case Nlc.BusScanInfo.Start:
                     Application.Current.Dispatcher.BeginInvoke(
                         new Action(() => { scannedBusIds.Clear(); }),
                         new object[] { });
                     ScanStarted?.Invoke();
                     break;
 
-                case Nlc.BusScanInfo.PROGRESS:
+                case Nlc.BusScanInfo.Progress:
                     Application.Current.Dispatcher.BeginInvoke(
                         new Action(() => { ScanBusProgressUpdated?.Invoke(this, new ProgressChangedEventArgs(data, null)); }),
                         new object[] { });
                     break;
 
-                case Nlc.BusScanInfo.DEVICE_FOUND:
+                case Nlc.BusScanInfo.FoundDevice:
                     // Make a copy of devices to show them in UI.
                     Collection<ScannedDeviceBusId> devicesFoundCopy = new();
                     for (int i = 0; i < devicesFound.Count; ++i)
@@ -706,9 +702,8 @@ namespace lanbenia.pnds.service.comm
                         // A 6-byte extra id on these bus types is shown as a MAC address;
                         // otherwise the secondary id is empty.
                         if (
-                            (Adapter.AdapterType == BusType.BUS_TYPE_REST
-                             || Adapter.AdapterType == BusType.BUS_TYPE_MODBUS_TCP
-                             || Adapter.AdapterType == BusType.BUS_TYPE_MODBUS_SIO)
+                            (Adapter.AdapterType == BusType.RESTFUL
+                             || Adapter.AdapterType == BusType.MODBUS_TCP)
                             && extraId.Length == 6)
                         {
                             scannedDeviceBusId = new ScannedDeviceBusId(
@@ -734,7 +729,7 @@ namespace lanbenia.pnds.service.comm
                         new object[] { });
                     break;
 
-                case Nlc.BusScanInfo.FINISHED:
+                case Nlc.BusScanInfo.Finished:
                     // not used
                     break;
                 default: break;
@@ -777,7 +772,7 @@ namespace lanbenia.pnds.service.comm
             }
             catch (PnDCommException commException)
             {
-                if (commException.ErrorCode == Nlc.NlcErrorCode.IO_ERROR)
+                if (commException.ErrorCode == Nlc.NlcErrorCode.BusUnavailable)
                 {
                     ioError = true;
                 }
@@ -792,9 +787,8 @@ namespace lanbenia.pnds.service.comm
                     ScannedDeviceBusId scannedDeviceBusId;
                     byte[] extraId = devicesFound[i].getExtraId().ToArray();
                     if (
-                        (Adapter.AdapterType == BusType.BUS_TYPE_REST
-                        || Adapter.AdapterType == BusType.BUS_TYPE_MODBUS_TCP
-                        || Adapter.AdapterType == BusType.BUS_TYPE_MODBUS_SIO)
+                        (Adapter.AdapterType == BusType.RESTFUL
+                        || Adapter.AdapterType == BusType.MODBUS_TCP)
                         && extraId.Length == 6)
                     {
                         scannedDeviceBusId = new ScannedDeviceBusId(
@@ -1071,7 +1065,7 @@ namespace lanbenia.pnds.service.comm
             {
                 // Reboot only applies to a device connected to firmware. Any write failure inside
                 // returns false rather than throwing.
-                if (ConnectionState != Nlc.DeviceConnectionStateInfo.FirmwareConnected)
+                if (ConnectionState != Nlc.DeviceConnectionStateInfo.Connected)
                 {
                     return false;
                 }
@@ -1332,7 +1326,7 @@ namespace lanbenia.pnds.service.comm
                 {
                     // Only the unsupported-object error means the object is absent. Other errors
                     // are rethrown.
-                    if (ex.ErrorCode == Nlc.NlcErrorCode.COE_ERROR_ACCESS_UNSUPPORTED_OBJECT)
+                    if (ex.ErrorCode == Nlc.NlcErrorCode.ODDoesNotExist)
                     {
                         return false;
                     }
@@ -1461,7 +1455,7 @@ namespace lanbenia.pnds.service.comm
 
                 // REST targets get the byte order reversed in place, which also changes the
                 // caller's array.
-                if (Id.BusType == BusType.BUS_TYPE_REST)
+                if (Id.BusType == BusType.RESTFUL)
                 {
                     // The reversal is copied into a separate list first, because the loop below
                     // overwrites the same array it is read from.
@@ -1640,7 +1634,7 @@ namespace lanbenia.pnds.service.comm
                         // The long branch locks _lock while the byte branch locks _adaptorLock.
                         lock (_lock)
                         {
-                            _adapter.WriteObject(deviceHandle, elm.Index, elm.SubIndex, longValue, (uint)elm.ValueType.BitLength());
+                            _adapter.WriteObject(deviceHandle, elm.Index, elm.SubIndex, longValue, (uint)ValueConverter.GetDataTypeLength(elm.ValueType));
                         }
                     }
                     else if (value is byte[] bytes)
@@ -1662,7 +1656,7 @@ namespace lanbenia.pnds.service.comm
                 {
                     // A volatile-OD error means the stored value type may be outdated, so it is
                     // re-read from the device before the error is reported.
-                    if (exception.ErrorCode == Nlc.NlcErrorCode.COE_ERROR_ACCESS_VOLATILE_OD)
+                    if (exception.ErrorCode == Nlc.NlcErrorCode.ODTypeMismatch)
                     {
                         // Refresh the data type from the device.
                         elm.ValueType = ReadDataType(elm.Index);
@@ -1701,7 +1695,8 @@ namespace lanbenia.pnds.service.comm
             {
                 lock (schedulerLock)
                 {
-                    while (_readQueue.TryDequeue(out CommObjectEntryCollection collection))
+                    CommObjectEntryCollection collection;
+                    while (_readQueue.TryDequeue(out collection))
                     {
                         collection.OperationCompleted();
                     }
@@ -1980,11 +1975,11 @@ namespace lanbenia.pnds.service.comm
 
                 switch (nanolibError.ErrorCode)
                 {
-                    case Nlc.NlcErrorCode.COE_ERROR_ACCESS_UNSUPPORTED_OBJECT:
+                    case Nlc.NlcErrorCode.ODDoesNotExist:
                         warning = PnDWarningType.OdObjectNotSupported;
                         break;
 
-                    case Nlc.NlcErrorCode.COE_ERROR_WRITE_RO_OBJECT:
+                    case Nlc.NlcErrorCode.ODInvalidAccess:
                         // ExErrorCode refines this NanoLib error into a warning, a read-only error
                         // or a general protocol error. Codes other than the two listed become a
                         // protocol error.
@@ -2003,11 +1998,11 @@ namespace lanbenia.pnds.service.comm
 
                         break;
 
-                    case Nlc.NlcErrorCode.COE_ERROR_ACCESS_VOLATILE_OD:
+                    case Nlc.NlcErrorCode.ODTypeMismatch:
                         error = PnDErrorType.OdAccessVolatileOd;
                         break;
 
-                    case Nlc.NlcErrorCode.COE_ERROR_PARAMETER_VALUE_IMMUTABLE:
+                    case Nlc.NlcErrorCode.AccessDenied:
                         // A zero extended code is left without an error or warning. Such a failure
                         // is then neither logged nor marked on the element here.
                         if (nanolibError.ExErrorCode != 0)
@@ -2069,7 +2064,7 @@ namespace lanbenia.pnds.service.comm
                     lock (_adaptorLock)
                     {
                         _adapter.WriteObject(deviceHandle, commObject.Index, commObject.SubIndex, commObject.GetValueAsInt(),
-                            (uint)commObject.DataType.BitLength());
+                            (uint)ValueConverter.GetDataTypeLength(commObject.DataType));
                     }
                 }
                 catch (Exception e)
@@ -2254,7 +2249,7 @@ namespace lanbenia.pnds.service.comm
                 {
                     if (exception is PnDCommException pnDCommException)
                     {
-                        if (pnDCommException.ErrorCode == Nlc.NlcErrorCode.IO_ERROR)
+                        if (pnDCommException.ErrorCode == Nlc.NlcErrorCode.BusUnavailable)
                         {
                             // Lost connection with the host.
 
@@ -2268,7 +2263,7 @@ namespace lanbenia.pnds.service.comm
 
                             return true;
                         }
-                        else if (pnDCommException.ErrorCode == Nlc.NlcErrorCode.COM_ERROR_TIMEOUT || pnDCommException.ErrorCode == Nlc.NlcErrorCode.COM_ERROR_PROTOCOL)
+                        else if (pnDCommException.ErrorCode == Nlc.NlcErrorCode.TimeoutError || pnDCommException.ErrorCode == Nlc.NlcErrorCode.ProtocolError)
                         {
                             // The counter is shared by reads and writes. The third consecutive
                             // timeout or protocol error, with the counter above 2, disconnects the
@@ -2422,11 +2417,11 @@ namespace lanbenia.pnds.service.comm
 
                 switch (nanolibError.ErrorCode)
                 {
-                    case Nlc.NlcErrorCode.COE_ERROR_ACCESS_UNSUPPORTED_OBJECT:
+                    case Nlc.NlcErrorCode.ODDoesNotExist:
                         warning = PnDWarningType.OdObjectNotSupported;
                         break;
 
-                    case Nlc.NlcErrorCode.COE_ERROR_WRITE_RO_OBJECT:
+                    case Nlc.NlcErrorCode.ODInvalidAccess:
                         // Unlike the read path, a write never maps to the not-null-terminated
                         // warning, because only one extended code is distinguished here.
                         if (nanolibError.ExErrorCode == 0x06010002u)
@@ -2440,11 +2435,11 @@ namespace lanbenia.pnds.service.comm
 
                         break;
 
-                    case Nlc.NlcErrorCode.COE_ERROR_ACCESS_VOLATILE_OD:
+                    case Nlc.NlcErrorCode.ODTypeMismatch:
                         error = PnDErrorType.OdAccessVolatileOd;
                         break;
 
-                    case Nlc.NlcErrorCode.COE_ERROR_PARAMETER_VALUE_IMMUTABLE:
+                    case Nlc.NlcErrorCode.AccessDenied:
                         if (nanolibError.ExErrorCode != 0)
                         {
                             error = PnDErrorType.OdParameterValueImmutable;
@@ -2570,34 +2565,32 @@ namespace lanbenia.pnds.service.comm
                 {
                     switch (_adapter.AdapterType)
                     {
-                        case BusType.BUS_TYPE_CAN:
+                        case BusType.CAN_BUS:
                             logModule = Nlc.LogModule.NanolibCANopen;
                             break;
 
-                        case BusType.BUS_TYPE_USB:
+                        case BusType.USB:
                             // USB devices whose NanoLib id contains "modbus", in any case, log
                             // under the Modbus module.
                             logModule = _deviceIdForLogMessages.Contains("modbus", StringComparison.OrdinalIgnoreCase) ? Nlc.LogModule.NanolibModbus : Nlc.LogModule.NanolibUSB;
                             break;
 
-                        case BusType.BUS_TYPE_MODBUS_RTU:
+                        case BusType.MODBUS_RTU:
                             logModule = Nlc.LogModule.NanolibModbus;
                             break;
 
-                        case BusType.BUS_TYPE_MODBUS_TCP:
+                        case BusType.MODBUS_TCP:
                             logModule = Nlc.LogModule.NanolibModbus;
                             break;
 
-                        case BusType.BUS_TYPE_REST:
-                            logModule = Nlc.LogModule.NanolibREST;
+                        case BusType.RESTFUL:
+                            logModule = Nlc.LogModule.NanolibRest;
                             break;
 
-                        case BusType.BUS_TYPE_ETHERCAT:
+                        case BusType.ETHERCAT:
                             logModule = Nlc.LogModule.NanolibEtherCAT;
                             break;
 
-                        case BusType.BUS_TYPE_PCAN_USB:
-                        case BusType.BUS_TYPE_MODBUS_SIO:
                         default:
                             logModule = Nlc.LogModule.NanolibCore;
                             break;
@@ -2638,7 +2631,7 @@ namespace lanbenia.pnds.service.comm
                 {
                     // The accessor is static and shared by every device, so the log level and
                     // callback apply to the whole library. The last device to set or unset wins.
-                    _nanolibAccessor.setLoggingLevel(Nlc.LogLevel.TRACE);
+                    _nanolibAccessor.setLoggingLevel(Nlc.LogLevel.Trace);
                     _nanolibAccessor.setLoggingCallback(loggingCallback, logModule);
                 }
             }
@@ -2705,7 +2698,7 @@ namespace lanbenia.pnds.service.comm
             {
                 get
                 {
-                    if (ConnectionState != Nlc.DeviceConnectionStateInfo.FirmwareConnected)
+                    if (ConnectionState != Nlc.DeviceConnectionStateInfo.Connected)
                     {
                         return false;
                     }
@@ -2799,17 +2792,17 @@ namespace lanbenia.pnds.service.comm
             /// <summary>
             /// Gets is device Disconnected.
             /// </summary>
-            public bool IsDisconnected => ConnectionState == Nlc.DeviceConnectionStateInfo.NotConnected;
+            public bool IsDisconnected => ConnectionState == Nlc.DeviceConnectionStateInfo.Disconnected;
 
             /// <summary>
             /// Gets is device Connected (Firmware).
             /// </summary>
-            public bool IsConnectedFirmware => ConnectionState == Nlc.DeviceConnectionStateInfo.FirmwareConnected;
+            public bool IsConnectedFirmware => ConnectionState == Nlc.DeviceConnectionStateInfo.Connected;
 
             /// <summary>
             /// Gets is device Connected (Bootloader).
             /// </summary>
-            public bool IsConnectedBootloader => ConnectionState == Nlc.DeviceConnectionStateInfo.BootloaderConnected;
+            public bool IsConnectedBootloader => ConnectionState == Nlc.DeviceConnectionStateInfo.ConnectedBootloader;
 
             /// <summary>
             /// Gets Device Connection State.
@@ -2825,7 +2818,7 @@ namespace lanbenia.pnds.service.comm
                     // they exit.
                     _deviceConnectionStateInfo = value;
 
-                    if (_deviceConnectionStateInfo == Nlc.DeviceConnectionStateInfo.FirmwareConnected)
+                    if (_deviceConnectionStateInfo == Nlc.DeviceConnectionStateInfo.Connected)
                     {
                         StartCommunicationThreads();
                     }
@@ -2840,7 +2833,7 @@ namespace lanbenia.pnds.service.comm
                 }
             }
 
-            private Nlc.DeviceConnectionStateInfo _deviceConnectionStateInfo = Nlc.DeviceConnectionStateInfo.NotConnected;
+            private Nlc.DeviceConnectionStateInfo _deviceConnectionStateInfo = Nlc.DeviceConnectionStateInfo.Disconnected;
 
             /// <summary>
             /// Gets System Connection State.
@@ -3006,7 +2999,7 @@ namespace lanbenia.pnds.service.comm
                             // On these bus types a valid secondary id, parsed as a MAC address, is
                             // passed as the extra NanoLib id. Otherwise only the numeric id and
                             // the description are used.
-                            if (_adapter.AdapterType == BusType.BUS_TYPE_REST || _adapter.AdapterType == BusType.BUS_TYPE_MODBUS_TCP || _adapter.AdapterType == BusType.BUS_TYPE_MODBUS_SIO)
+                            if (_adapter.AdapterType == BusType.RESTFUL || _adapter.AdapterType == BusType.MODBUS_TCP)
                             {
                                 if (Id.IsValidSecondaryAddress)
                                 {
@@ -3058,7 +3051,7 @@ namespace lanbenia.pnds.service.comm
                     }
 
                     // Connect device.
-                    Nlc.DeviceConnectionStateInfo newConnectionState = Nlc.DeviceConnectionStateInfo.NotConnected;
+                    Nlc.DeviceConnectionStateInfo newConnectionState = Nlc.DeviceConnectionStateInfo.Disconnected;
                     try
                     {
                         _adapter.ConnectDevice(deviceHandle);
@@ -3085,7 +3078,7 @@ namespace lanbenia.pnds.service.comm
                         _adapter.RemoveDevice(deviceHandle);
                         // For EtherCAT the whole adapter is closed and reopened, with a fixed 3 s
                         // pause, before giving up.
-                        if (Id.BusType == BusType.BUS_TYPE_ETHERCAT)
+                        if (Id.BusType == BusType.ETHERCAT)
                         {
                             _adapter.Disconnect();
                             Thread.Sleep(3000);
@@ -3098,7 +3091,7 @@ namespace lanbenia.pnds.service.comm
                     }
 
                     // Try to read extended parameters.
-                    if (newConnectionState == Nlc.DeviceConnectionStateInfo.FirmwareConnected)
+                    if (newConnectionState == Nlc.DeviceConnectionStateInfo.Connected)
                     {
                         // Called twice bacause of bug in nanolib (x7029:00 works after this read).
                         try
@@ -3158,7 +3151,7 @@ namespace lanbenia.pnds.service.comm
 
                     // The firmware build id is only read in firmware mode and the bootloader build
                     // id only in bootloader mode. The other one keeps its Unknown placeholder.
-                    if (newConnectionState == Nlc.DeviceConnectionStateInfo.FirmwareConnected)
+                    if (newConnectionState == Nlc.DeviceConnectionStateInfo.Connected)
                     {
                         try
                         {
@@ -3170,7 +3163,7 @@ namespace lanbenia.pnds.service.comm
                         }
                     }
 
-                    if (newConnectionState == Nlc.DeviceConnectionStateInfo.BootloaderConnected)
+                    if (newConnectionState == Nlc.DeviceConnectionStateInfo.ConnectedBootloader)
                     {
                         try
                         {
@@ -3259,7 +3252,7 @@ namespace lanbenia.pnds.service.comm
                     // resets both states and drops the adapter reference.
                     if (connectionResult == ConnectionResult.Success)
                     {
-                        if (ConnectionState == Nlc.DeviceConnectionStateInfo.BootloaderConnected)
+                        if (ConnectionState == Nlc.DeviceConnectionStateInfo.ConnectedBootloader)
                         {
                             SystemConnectionState = SystemConnectionState.ConnectedToBootloader;
                         }
@@ -3279,7 +3272,7 @@ namespace lanbenia.pnds.service.comm
                         Serilog.Log.Information($"{connectionResult} - " +
                                                         "Cannot connect to device: " + Id.ToString() + ".",
                                                         "ConnectDeviceTask");
-                        ConnectionState = Nlc.DeviceConnectionStateInfo.NotConnected;
+                        ConnectionState = Nlc.DeviceConnectionStateInfo.Disconnected;
                         SystemConnectionState = SystemConnectionState.Disconnected;
                         _adapter = null;
                     }
@@ -3313,7 +3306,7 @@ namespace lanbenia.pnds.service.comm
             {
                 // NanoJVersion is forced to 0 when there is no adapter, when not in firmware mode,
                 // or when the build id contains FIR-v1650.
-                if (_adapter is null || ConnectionState != Nlc.DeviceConnectionStateInfo.FirmwareConnected || FirmwareBuildId.Contains("FIR-v1650"))
+                if (_adapter is null || ConnectionState != Nlc.DeviceConnectionStateInfo.Connected || FirmwareBuildId.Contains("FIR-v1650"))
                 {
                     NanoJVersion = 0;
                     return false;
@@ -3379,7 +3372,7 @@ namespace lanbenia.pnds.service.comm
                 // ConnectionState to NotConnected stops the polling threads and joins them.
                 _adapter.DisconnectDevice(deviceHandle);
                 _adapter.RemoveDevice(deviceHandle);
-                ConnectionState = Nlc.DeviceConnectionStateInfo.NotConnected;
+                ConnectionState = Nlc.DeviceConnectionStateInfo.Disconnected;
                 SystemConnectionState = SystemConnectionState.Disconnected;
                 // The adapter reference is cleared last, so ReadObject and similar calls made
                 // after this point fail instead of using a stale handle.
@@ -3448,7 +3441,7 @@ namespace lanbenia.pnds.service.comm
 
             public bool SetStateOperationEnable()
             {
-                if (ConnectionState != Nlc.DeviceConnectionStateInfo.FirmwareConnected)
+                if (ConnectionState != Nlc.DeviceConnectionStateInfo.Connected)
                 {
                     return false;
                 }
@@ -3457,7 +3450,7 @@ namespace lanbenia.pnds.service.comm
             }
             public bool SetStateSwitchedOn()
             {
-                if (ConnectionState != Nlc.DeviceConnectionStateInfo.FirmwareConnected)
+                if (ConnectionState != Nlc.DeviceConnectionStateInfo.Connected)
                 {
                     return false;
                 }
@@ -3490,7 +3483,7 @@ namespace lanbenia.pnds.service.comm
             /// <returns></returns>
             public bool MoveInTorqueMode(long targetTorque, long maxTorque, long torqueSlope)
             {
-                if (ConnectionState != Nlc.DeviceConnectionStateInfo.FirmwareConnected)
+                if (ConnectionState != Nlc.DeviceConnectionStateInfo.Connected)
                 {
                     return false;
                 }
@@ -3597,7 +3590,7 @@ namespace lanbenia.pnds.service.comm
             /// <returns></returns>
             public bool MoveToPosition(long targetPosition, long targetVelocity, long accleration, long deceleration, bool relative)
             {
-                if (ConnectionState != Nlc.DeviceConnectionStateInfo.FirmwareConnected)
+                if (ConnectionState != Nlc.DeviceConnectionStateInfo.Connected)
                 {
                     return false;
                 }
@@ -3664,7 +3657,7 @@ namespace lanbenia.pnds.service.comm
             // Get Statusword
             public void UpdateStatusWord()
             {
-                if (ConnectionState != Nlc.DeviceConnectionStateInfo.FirmwareConnected)
+                if (ConnectionState != Nlc.DeviceConnectionStateInfo.Connected)
                 {
                     StatusWord = 0;
                     return;
@@ -3676,7 +3669,7 @@ namespace lanbenia.pnds.service.comm
             // DriveState Transition according to the DS402 Device Profile for Drives and Motion Control.
             private bool DS402StateTransition(DS402State requiredState)
             {
-                if (ConnectionState != Nlc.DeviceConnectionStateInfo.FirmwareConnected)
+                if (ConnectionState != Nlc.DeviceConnectionStateInfo.Connected)
                 {
                     return false;
                 }
@@ -3950,7 +3943,7 @@ namespace lanbenia.pnds.service.comm
 
             public void EmergencyStopActivated()
             {
-                if (ConnectionState == Nlc.DeviceConnectionStateInfo.FirmwareConnected)
+                if (ConnectionState == Nlc.DeviceConnectionStateInfo.Connected)
                 {
                     string collectionId = GetDeviceIdAsStr("EmergencyStopActivated-");
                     CommObjectEntryCollection odWriteCommands = GetGlobalOdCollection(collectionId);

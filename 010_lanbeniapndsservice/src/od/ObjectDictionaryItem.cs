@@ -37,6 +37,8 @@ public class ObjectDictionaryItem
 
     public byte BitLength => SubEntry.BitLength;
 
+    public string Unit => SubEntry.Unit;
+
     public ObjectAccess Access => SubEntry.Access;
 
     public override string ToString() => $"{IndexStr}:{SubIndexStr} {SubEntryName}";

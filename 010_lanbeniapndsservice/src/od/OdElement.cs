@@ -4,6 +4,7 @@ using lanbenia.pnds.model.enums;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.dataentries;
 using lanbenia.pnds.service.tree.interfaces;
+using static lanbenia.pnds.service.tree.ObjectDictionaryListViewModel;
 using lanbenia.techbase.utils;
 
 namespace lanbenia.pnds.service.od;

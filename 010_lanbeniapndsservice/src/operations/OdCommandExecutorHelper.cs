@@ -22,19 +22,19 @@ public static class OdCommandExecutorHelper
     public static string GetReadOdValueAsString(long valueAsInteger,ScriptingFormat numberFormat,
         ObjectEntryDataType dataType)
     {
-        if (numberFormat == ScriptingFormat.RealGEqual9)
+        if (numberFormat == ScriptingFormat.REAL32)
         {
             return ConvertIntegerToREAL32(valueAsInteger).ToString("G9",s_cultureInfo);
         }
 
-        if (numberFormat == ScriptingFormat.Exponential)
+        if (numberFormat == ScriptingFormat.REAL32Exp)
         {
             // The value is always shown with two exponent digits and up to eight fraction digits,
             // for example 1.5E+00.
             return ConvertIntegerToREAL32(valueAsInteger).ToString("0.########E+00",s_cultureInfo);
         }
 
-        if (numberFormat == ScriptingFormat.Hexadecimal)
+        if (numberFormat == ScriptingFormat.Hex)
         {
             // The value is made decimal first, then re-parsed and printed as zero-padded hex of
             // the type width.
@@ -123,7 +123,7 @@ public static class OdCommandExecutorHelper
     {
         wasCast = false;
 
-        if (numberFormat == ScriptingFormat.RealGEqual9 || numberFormat == ScriptingFormat.Exponential)
+        if (numberFormat == ScriptingFormat.REAL32 || numberFormat == ScriptingFormat.REAL32Exp)
         {
             // Float formats skip type narrowing and wasCast, so all 32 float bits are always sent.
             return GetIntegerStringFromREAL32(numberAsString);

@@ -463,7 +463,7 @@ namespace lanbenia.pnds.service.operations
                 excelSteps1,
                 excelSteps2
             };
-            if (shape != OdListCsvShape.EntryScalar)
+            if (shape != OdListCsvShape.KeyValue)
             {
                 var colorColumn = TranslationSource.Instance[nameof(Resources.OdListCsv_ColorColumn)];
                 var boldColumn = TranslationSource.Instance[nameof(Resources.OdListCsv_BoldColumn)];

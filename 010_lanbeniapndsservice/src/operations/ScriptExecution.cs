@@ -312,7 +312,7 @@ public class ScriptExecution : IScriptExecution
                 case ScriptingCommandType.WriteOd:
                     state = await ExecuteWriteOdAsync(system, arguments, result, scriptingCommand.Format);
                     break;
-                case ScriptingCommandType.SetNameValue:
+                case ScriptingCommandType.CalculateFormula:
                     state = await ExecuteCalculateFormulaAsync(arguments, result);
                     break;
                 case ScriptingCommandType.ReadOd:
@@ -1067,7 +1067,7 @@ public class ScriptExecution : IScriptExecution
             if (arguments.Count >= 2)
             {
                 OnLog(string.Format(Resources.ScriptExecution_ExecuteCalculateFormula_ExecuteCommand,
-                    ScriptingCommand.GetRepresentation(arguments, ScriptingCommandType.SetNameValue)));
+                    ScriptingCommand.GetRepresentation(arguments, ScriptingCommandType.CalculateFormula)));
 
                 var formula = arguments[1];
 
@@ -1078,7 +1078,7 @@ public class ScriptExecution : IScriptExecution
                 if (formula.Length > MaxFormulaLength)
                 {
                     OnLog(string.Format(Resources.ScriptExecution_ExecuteCalculateFormula_FormulaTooLong,
-                        ScriptingCommand.GetRepresentation(arguments, ScriptingCommandType.SetNameValue), MaxFormulaLength));
+                        ScriptingCommand.GetRepresentation(arguments, ScriptingCommandType.CalculateFormula), MaxFormulaLength));
                     return false;
                 }
 
@@ -1099,7 +1099,7 @@ public class ScriptExecution : IScriptExecution
                     else
                     {
                         OnLog(string.Format(Resources.ScriptExecution_ExecuteCalculateFormula_MissingVariable,
-                            ScriptingCommand.GetRepresentation(arguments, ScriptingCommandType.SetNameValue), variable));
+                            ScriptingCommand.GetRepresentation(arguments, ScriptingCommandType.CalculateFormula), variable));
                         return false;
                     }
                 }
@@ -1131,7 +1131,7 @@ public class ScriptExecution : IScriptExecution
                 catch (TimeoutException)
                 {
                     OnLog(string.Format(Resources.ScriptExecution_ExecuteCalculateFormula_TimeoutReached,
-                        ScriptingCommand.GetRepresentation(arguments, ScriptingCommandType.SetNameValue)));
+                        ScriptingCommand.GetRepresentation(arguments, ScriptingCommandType.CalculateFormula)));
                     return false;
                 }
                 catch (OperationCanceledException)
@@ -1158,14 +1158,14 @@ public class ScriptExecution : IScriptExecution
             }
 
             OnLog(string.Format(Resources.ScriptExecution_ExecuteCalculateFormula_IllegalArgumentCount,
-                ScriptingCommand.GetRepresentation(arguments, ScriptingCommandType.SetNameValue)));
+                ScriptingCommand.GetRepresentation(arguments, ScriptingCommandType.CalculateFormula)));
             return false;
 
         }
         catch (Exception ex)
         {
             OnLog(string.Format(Resources.ScriptExecution_ExecuteCalculateFormula_Error,
-                ScriptingCommand.GetRepresentation(arguments, ScriptingCommandType.SetNameValue), ex.Message));
+                ScriptingCommand.GetRepresentation(arguments, ScriptingCommandType.CalculateFormula), ex.Message));
         }
 
         return false;

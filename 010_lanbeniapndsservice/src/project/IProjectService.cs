@@ -4,6 +4,7 @@ using lanbenia.pnds.service.od;
 using lanbenia.pnds.service.project.comm;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.interfaces;
+using lanbenia.pnds.service.tree.dataentries;
 using lanbenia.pnds.service.tree.moduleentries;
 using lanbenia.pnds.model.console;
 using lanbenia.pnds.model.enums;

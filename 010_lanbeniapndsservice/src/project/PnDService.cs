@@ -98,7 +98,7 @@ namespace lanbenia.pnds.service.project
         {
             get
             {
-                return (this.ProjectService.Project == null || this.ProjectService.Project.State != ProjectState.Running) &&
+                return (this.ProjectService.Project == null || this.ProjectService.Project.State != ProjectState.Activity) &&
                     this.ProjectService.HasProject;
             }
         }
