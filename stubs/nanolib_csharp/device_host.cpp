@@ -222,6 +222,9 @@ void DeviceHost::advance(SimDevice &d) {
         } else if (mode(d) == 3) {
             m.velocity = double(d.od[key({0x60FF, 0})].number);
             m.position += m.velocity * seconds;
+        } else {
+            m.velocity = 0;
+            m.moving = false;
         }
         if (!m.moving) status |= TARGET_REACHED;
         if (mode(d) == -2 && m.autosetupStarted && now >= m.autosetupEnd) status |= AUTOSETUP_DONE;
