@@ -1,3 +1,4 @@
+using System.Net.Http;
 using System.Net.Http.Json;
 using System.Text.Json.Serialization;
 using Microsoft.Extensions.Logging;
@@ -14,7 +15,7 @@ public class SystemTemplatesCloudClient : ISystemTemplatesCloudService
     /// </summary>
     public const long MaxResponseBytes = 64L * 1024 * 1024;
 
-    private const string SystemTemplatesUrl = "https://products.example/pnds/systemtemplates";
+    private readonly string SystemTemplatesUrl = CloudApiConstants.Resolve("https://products.example/pnds/systemtemplates");
 
     private readonly ILogger<SystemTemplatesCloudClient> _logger;
     private readonly HttpClient _httpClient;
