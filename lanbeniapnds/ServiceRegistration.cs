@@ -1,8 +1,10 @@
 using lanbenia.pnds.core;
+using lanbenia.pnds.service.notification;
 using lanbenia.pnds.service.settings;
 using lanbenia.pnds.service.translate;
 using lanbenia.pnds.service.epim;
 using lanbenia.pnds.service.files;
+using lanbenia.pnds.service.usermanagement;
 using lanbenia.services.nanoj;
 using lanbenia.wpfbase.dialogs;
 using Microsoft.Extensions.DependencyInjection;
@@ -48,6 +50,8 @@ namespace lanbenia.pnds
             services.AddSingleton<SystemTemplateOverrideService>();
             services.AddSingleton<RecentProjectsManagementService>();
             services.AddSingleton<IRecentProjectsManagementService>(sp => sp.GetRequiredService<RecentProjectsManagementService>());
+            services.AddSingleton<IUserLevelService, UserLevelService>();
+            services.AddSingleton<NotificationService>();
             return services;
         }
     }
