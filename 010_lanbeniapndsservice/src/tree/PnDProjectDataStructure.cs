@@ -1,5 +1,8 @@
 namespace lanbenia.pnds.service.tree;
+using Microsoft.Extensions.DependencyInjection;
 using service.od;
+using service.project;
+using wpfbase.ioc;
 using System.Collections.ObjectModel;
 using System.Xml.Serialization;
 
@@ -10,6 +13,15 @@ public class PnDProjectDataStructure : TreeDataStructute
     /// Each read returns a new empty collection, so items added to it are lost; derived classes
     /// override this to supply real entries.
     /// </summary>
+    /// <summary>
+    /// Exports this structure to the file through the persistence service.
+    /// </summary>
+    public override bool SaveToFile(string fileName)
+    {
+        IocHandler.Instance.ServiceProvider.GetRequiredService<IPersistenceService>().ExportToFile(this, fileName);
+        return true;
+    }
+
     [XmlIgnore]
     public virtual ObservableCollection<ModuleEntry> ModuleEntries => new ObservableCollection<ModuleEntry>();
 
