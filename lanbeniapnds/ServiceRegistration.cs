@@ -1,4 +1,6 @@
 using lanbenia.pnds.core;
+using lanbenia.pnds.service.settings;
+using lanbenia.pnds.service.translate;
 using lanbenia.pnds.service.epim;
 using lanbenia.pnds.service.files;
 using lanbenia.services.nanoj;
@@ -27,6 +29,9 @@ namespace lanbenia.pnds
                 builder.Initialize(AppConfig.Paths.NanoJRootFolderPath);
                 return builder;
             });
+            // Service 010, section A: communication, object dictionary, operations, project services
+            services.AddSingleton<SettingsService>();
+            services.AddSingleton<INanolibTranslationService, NanolibTranslationService>();
 
             // Service section C: files, templates, cloud, help, NanoJ
             services.AddLogging(logging => logging.AddSerilog());
