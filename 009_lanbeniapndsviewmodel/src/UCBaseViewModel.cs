@@ -14,7 +14,6 @@ using lanbenia.pnds.service.project;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.ui;
 using lanbenia.pnds.viewmodel.application.areas.navigation;
-using lanbenia.pnds.viewmodel.application.communication;
 using lanbenia.wpfbase.interfaces;
 using lanbenia.wpfbase.ioc;
 
@@ -114,7 +113,7 @@ namespace lanbenia.pnds.viewmodel
                 return;
             }
 
-            if (rx.ShowQuestion(Properties.Resources.msgAreYouSure, Properties.Resources.msgDelete))
+            if (wpfDialog.ShowQuestion(Properties.Resources.msgAreYouSure, Properties.Resources.msgDelete))
             {
                 // Removes the tree item first, then reads ModuleEntry into a local before Detach,
                 // so project removal and disposal run after this instance has stopped listening to
@@ -154,9 +153,9 @@ namespace lanbenia.pnds.viewmodel
 
         private void UpdateContextMenuVisibility()
         {
-            // Shown only while hovered and only for the Operator level, so any other level hides
+            // Shown only while hovered and only for the Expert level, so any other level hides
             // it even on hover.
-            IsContextMenuVisible = IsMouseOver && UIControlService.CurrentUserLevel == UserRoles.Operator;
+            IsContextMenuVisible = IsMouseOver && UIControlService.CurrentUserLevel == UserRoles.Expert;
         }
 
 

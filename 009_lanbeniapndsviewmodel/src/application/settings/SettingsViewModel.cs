@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Globalization;
-using GongSolutions.Wpf.DragDrop;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
@@ -10,9 +9,9 @@ using lanbenia.pnds.service.settings;
 using lanbenia.pnds.viewmodel.application.settings;
 using lanbenia.pnds.viewmodel.application.settings.visual;
 using lanbenia.pnds.viewmodel.Properties;
-using lanbenia.pnds.viewmodel.services;
 using lanbenia.wpfbase.dialogs;
 using lanbenia.wpfbase.messages;
+using lanbenia.pnds.viewmodel.messages;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -123,7 +122,7 @@ public partial class SettingsViewModel : ObservableRecipient, IRecipient<Setting
                         // 1.5 whatever the user's locale.
                         value = double.Parse(option.Value, CultureInfo.InvariantCulture);
                         break;
-                    case SettingsOptionType.Bool:
+                    case SettingsOptionType.Checkbox:
                         value = bool.Parse(option.Value);
                         break;
                     default:
@@ -159,8 +158,8 @@ public partial class SettingsViewModel : ObservableRecipient, IRecipient<Setting
         {
             foreach (SettingsOption option in settingsTreeItem.Node.Options)
             {
-                // ignore SettingsOptionType Dir and File
-                if (option.Type != SettingsOptionType.File && option.Type != SettingsOptionType.Dir)
+                // ignore SettingsOptionType Path
+                if (option.Type != SettingsOptionType.Path)
                 {
                     // Default is an object, and its ToString gives the stored string form; for
                     // example, a bool default becomes "True", which bool.Parse accepts.
@@ -261,7 +260,7 @@ public partial class SettingsViewModel : ObservableRecipient, IRecipient<Setting
     {
         // Only items of the displayed node can be found; messages for other keys are ignored.
         MenuOptionItem? item = MenuOptionItems.FirstOrDefault(x => x.Option.Key == message.Key);
-        if (item is not null && item.Type == SettingsOptionType.Bool) // only change bool value...
+        if (item is not null && item.Type == SettingsOptionType.Checkbox) // only change bool value...
         {
             item.SelectedValue = message.Value.ToString() ?? string.Empty;
         }

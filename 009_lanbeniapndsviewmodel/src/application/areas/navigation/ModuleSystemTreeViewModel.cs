@@ -719,7 +719,7 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
         private void UpdateContextMenuVisibility()
         {
             // The context menu is shown only on the selected node and only at Developer level.
-            IsContextMenuVisible = IsSelected && UIControlService.CurrentUserLevel is UserRoles.Developer;
+            IsContextMenuVisible = IsSelected && UIControlService.CurrentUserLevel is UserRoles.Expert;
         }
 
         public void Receive(PropertyChangedMessage<bool> message)

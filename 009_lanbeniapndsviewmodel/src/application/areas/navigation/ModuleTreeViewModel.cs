@@ -172,8 +172,8 @@ public partial class ModuleTreeViewModel : ProjectTreeItemBaseViewModel, IProper
         // A new group is visible and editable only by admins until those settings are changed.
         var controlGroup = new PnDPropertiesGroup(CoreResources.common_New_Control_Group)
         {
-            Accessibility = UserRoles.Admin,
-            Editability = UserRoles.Admin
+            Accessibility = UserRoles.Expert,
+            Editability = UserRoles.Expert
         };
         // The group is added to the model before the tree item is created, so the tree always
         // mirrors the module's group list.
@@ -494,7 +494,7 @@ public partial class ModuleTreeViewModel : ProjectTreeItemBaseViewModel, IProper
     private void UpdateContextMenuVisibility()
     {
         // The context menu is shown only to customers; every other role hides it.
-        IsContextMenuVisible = UserLevelService.CurrentUserRole == UserRoles.Customer;
+        IsContextMenuVisible = UserLevelService.CurrentUserRole == UserRoles.Expert;
     }
 
     public void Receive(PropertyChangedMessage<bool> message)

@@ -145,8 +145,8 @@ public partial class ModulesGroupTreeViewModel : ProjectTreeItemBaseViewModel, I
         PnDModule newPnDModule = new PnDModule
         {
             Name              = Resources.ModulesGroupTreeViewModel_OnAddModuleToGroupCommand_New_Module,
-            Accessibility     = UserRoles.Manager | UserRoles.Developer,
-            Editability       = UserRoles.Developer,
+            Accessibility     = UserRoles.Expert,
+            Editability       = UserRoles.Expert,
             IsEditable = true
         };
         ModuleTreeViewModel newModuleViewModel = new ModuleTreeViewModel(newPnDModule, this)
@@ -358,7 +358,7 @@ public partial class ModulesGroupTreeViewModel : ProjectTreeItemBaseViewModel, I
     {
         // Needs an exact match with Manager. A combined role value that includes Manager does not
         // show the menu.
-        IsContextMenuVisible = IsSelected && UIControlService.CurrentUserLevel == UserRoles.Manager;
+        IsContextMenuVisible = IsSelected && UIControlService.CurrentUserLevel == UserRoles.Expert;
     }
 
     public void SetEnableDisableControlsState(object? sender, PropertyChangedEventArgs e)

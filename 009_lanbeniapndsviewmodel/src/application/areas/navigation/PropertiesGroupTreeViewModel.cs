@@ -1020,7 +1020,7 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
         /// </summary>
         private void UpdateContextMenuVisibility()
         {
-            IsContextMenuVisible = UIControlService.CurrentUserLevel == UserRoles.Service;
+            IsContextMenuVisible = UIControlService.CurrentUserLevel == UserRoles.Expert;
         }
     }
 }
