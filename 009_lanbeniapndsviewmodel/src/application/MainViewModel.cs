@@ -2542,27 +2542,27 @@ namespace lanbenia.pnds.viewmodel.application {
 		public void Receive(WindowStateMessage message) {
 			switch (message.WindowType) {
 				case Type when message.WindowType == typeof(OscilloscopeViewModel):
-					if (message.State == WindowStateInformation.WindowClosed)
+					if (message.State == WindowStateInformation.Closed)
 						TabOscilloscopeIsVisible = false;
 					break;
 				case Type when message.WindowType == typeof(ActualValuesViewModel):
-					if (message.State == WindowStateInformation.WindowClosed)
+					if (message.State == WindowStateInformation.Closed)
 						TabMonitoringIsChecked = false;
 					break;
 				case Type when message.WindowType == typeof(PrototypeNanoJEditorViewModel):
-					if (message.State == WindowStateInformation.WindowClosed)
+					if (message.State == WindowStateInformation.Closed)
 						TabNanoJIsChecked = false;
 					break;
 				case Type when message.WindowType == typeof(SettingsViewModel):
-					if (message.State == WindowStateInformation.WindowClosed)
+					if (message.State == WindowStateInformation.Closed)
 						IsSettingsWindowClosed = true;
 					break;
 				case Type when message.WindowType == typeof(NotificationsListViewModel):
-					if (message.State == WindowStateInformation.WindowClosed)
+					if (message.State == WindowStateInformation.Closed)
 						IsNotificationsWindowClosed = true;
 					break;
 				case Type when message.WindowType == typeof(GuidedStartupViewModel):
-					if (message.State == WindowStateInformation.WindowClosed)
+					if (message.State == WindowStateInformation.Closed)
 						IsGuidedStartupWindowClosed = true;
 					break;
 			}

@@ -251,7 +251,7 @@ public partial class SettingsViewModel : ObservableRecipient, IRecipient<Setting
     public void WindowClosed()
     {
         // WindowType tells listeners which window closed.
-        WeakReferenceMessenger.Default.Send(new WindowStateMessage { State = WindowStateInformation.IsClosed, WindowType = GetType() });
+        WeakReferenceMessenger.Default.Send(new WindowStateMessage { State = WindowStateInformation.Closed, WindowType = GetType() });
     }
 
     #region Message receivers
