@@ -1,0 +1,108 @@
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.ComponentModel;
+using CommunityToolkit.Mvvm.ComponentModel;
+using Microsoft.Extensions.DependencyInjection;
+using lanbenia.pnds.model.enums;
+using lanbenia.pnds.service.comm;
+using lanbenia.pnds.service.project;
+using lanbenia.pnds.service.tree;
+using lanbenia.pnds.service.ui;
+using lanbenia.pnds.service.usermanagement;
+using lanbenia.wpfbase.dialogs;
+using lanbenia.wpfbase.ioc;
+
+namespace lanbenia.pnds.viewmodel.application.areas.navigation;
+
+/// <summary>
+/// A node of the project navigation tree (system, module group, module, properties group) over
+/// the project tree item it shows: its child nodes, its selection, its properties and the errors
+/// and warnings of its subtree.
+/// </summary>
+public abstract partial class ProjectTreeItemBaseViewModel : BasePropertiesParameter
+{
+    protected ProjectTreeItemBaseViewModel(PnDProjectDataStructure projectDataStructure, ObservableRecipient parentViewModel)
+    {
+        PnDProjectDataStructure = projectDataStructure;
+        ParentViewModel = parentViewModel;
+        Properties = projectDataStructure.Properties;
+        ProjectService = IocHandler.Instance.ServiceProvider.GetRequiredService<IProjectService>();
+        CommService = IocHandler.Instance.ServiceProvider.GetRequiredService<ICommService>();
+        UserLevelService = IocHandler.Instance.ServiceProvider.GetRequiredService<IUserLevelService>();
+        UIControlService = IocHandler.Instance.ServiceProvider.GetRequiredService<UIControlService>();
+        ModelessDialogService = IocHandler.Instance.ServiceProvider.GetRequiredService<IModelessDialogService>();
+        ModuleTreeItems.CollectionChanged += ModuleTreeItemsCollectionChanged;
+        PnDProjectDataStructure.PropertyChanged += OnTreeItemPropertyChanged;
+    }
+
+    /// <summary>
+    /// The project tree item this node shows.
+    /// </summary>
+    public PnDProjectDataStructure PnDProjectDataStructure { get; }
+
+    /// <summary>
+    /// The node above this one (the projects tree for a system).
+    /// </summary>
+    public ObservableRecipient ParentViewModel { get; }
+
+    /// <summary>
+    /// The child nodes; a properties group holds the module entry nodes.
+    /// </summary>
+    public ObservableCollection<ObservableRecipient> ModuleTreeItems { get; } = [];
+
+    [ObservableProperty] private string _projectTreeItemName = string.Empty;
+
+    /// <summary>
+    /// Selecting a node is announced to the other nodes, which answer it (context menus).
+    /// </summary>
+    [ObservableProperty]
+    [NotifyPropertyChangedRecipients]
+    private bool _isSelected;
+
+    protected IProjectService ProjectService { get; }
+
+    protected ICommService CommService { get; }
+
+    protected IUserLevelService UserLevelService { get; }
+
+    protected UIControlService UIControlService { get; }
+
+    protected IModelessDialogService ModelessDialogService { get; }
+
+    public override bool HasErrors => PnDProjectDataStructure.HasErrors;
+
+    public override bool HasWarnings => PnDProjectDataStructure.HasWarnings;
+
+    protected override IEnumerable<PnDErrorType> GetProjectTreeErrors() => PnDProjectDataStructure.CollectTreeErrors();
+
+    protected override IEnumerable<PnDWarningType> GetProjectTreeWarnings() => PnDProjectDataStructure.CollectTreeWarnings();
+
+    /// <summary>
+    /// Runs for every change of <see cref="ModuleTreeItems"/>; a node that keeps its tree item's
+    /// children in step with its child nodes overrides it.
+    /// </summary>
+    public virtual void ModuleTreeItemsCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+    {
+    }
+
+    private void OnTreeItemPropertyChanged(object? sender, PropertyChangedEventArgs e)
+    {
+        if (e.PropertyName is nameof(ItemViewModel.HasErrors) or nameof(ItemViewModel.HasWarnings))
+        {
+            OnPropertyChanged(e.PropertyName);
+            OnPropertyChanged(e.PropertyName == nameof(ItemViewModel.HasErrors) ? nameof(ErrorToolTipMessage) : nameof(WarningToolTipMessage));
+        }
+        else if (e.PropertyName == nameof(ItemViewModel.Name))
+        {
+            ProjectTreeItemName = PnDProjectDataStructure.Name;
+        }
+    }
+
+    public override void Detach()
+    {
+        ModuleTreeItems.CollectionChanged -= ModuleTreeItemsCollectionChanged;
+        PnDProjectDataStructure.PropertyChanged -= OnTreeItemPropertyChanged;
+        base.Detach();
+    }
+}
