@@ -25,7 +25,7 @@ namespace lanbenia.pnds.viewmodel.modules.monitoring
     {
         private readonly IObjectDictionaryService _objectDictionaryService = IocHandler.Instance.ServiceProvider.GetRequiredService<IObjectDictionaryService>();
 
-        private ODFormatEnum _bitMaskFormat = ODFormatEnum.hex;
+        private ODFormatEnum _bitMaskFormat = ODFormatEnum.HEX_32;
 
         #region Constructors
 
@@ -80,9 +80,9 @@ namespace lanbenia.pnds.viewmodel.modules.monitoring
                     // The mask is shown in a hex width that matches the parameter's bit length: 8
                     // or 16 bits get their own formats, and any other length or an unknown item
                     // uses plain hex.
-                    if (tempOdItem.BitLength == 8) this._bitMaskFormat = ODFormatEnum.hex8;
-                    else if (tempOdItem.BitLength == 16) this._bitMaskFormat = ODFormatEnum.hex16;
-                    else this._bitMaskFormat = ODFormatEnum.hex;
+                    if (tempOdItem.BitLength == 8) this._bitMaskFormat = ODFormatEnum.HEX_8;
+                    else if (tempOdItem.BitLength == 16) this._bitMaskFormat = ODFormatEnum.HEX_16;
+                    else this._bitMaskFormat = ODFormatEnum.HEX_32;
                 }
 
                 odeNew.SetID(((IUniqueData)odeIn).ID);

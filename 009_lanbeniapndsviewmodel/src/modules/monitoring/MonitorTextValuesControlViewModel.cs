@@ -134,9 +134,9 @@ namespace lanbenia.pnds.viewmodel.modules.monitoring
 						valueItem = odListDataEntry.ListItems.FirstOrDefault(x => x.Key.Equals(ValueAsDEC));
 						if (valueItem == null)
 						{
-							var ValueAsHEX2 = ValueConverter.FormatIntValue(lastReadValue, ODFormatEnum.HEX2);
-							var ValueAsHEX4 = ValueConverter.FormatIntValue(lastReadValue, ODFormatEnum.HEX4);
-							var ValueAsHEX8 = ValueConverter.FormatIntValue(lastReadValue, ODFormatEnum.HEX8);
+							var ValueAsHEX2 = ValueConverter.FormatIntValue(lastReadValue, ODFormatEnum.HEX_8);
+							var ValueAsHEX4 = ValueConverter.FormatIntValue(lastReadValue, ODFormatEnum.HEX_16);
+							var ValueAsHEX8 = ValueConverter.FormatIntValue(lastReadValue, ODFormatEnum.HEX_32);
 							valueItem = odListDataEntry.ListItems.FirstOrDefault(x => (x.Key.Equals(ValueAsHEX2) || x.Key.Equals(ValueAsHEX4) || x.Key.Equals(ValueAsHEX8)));
 						}
 					}
