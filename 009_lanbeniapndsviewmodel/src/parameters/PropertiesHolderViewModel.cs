@@ -219,7 +219,7 @@ namespace lanbenia.pnds.viewmodel.parameters
                                 // Only entries without AutoRefresh whose data entry is of type OD
                                 // are polled. A null DataEntry fails the type check and is
                                 // skipped.
-                                if (!moduleEntryTreeItem.ModuleEntry.AutoRefresh && moduleEntryTreeItem.ModuleEntry.DataEntry?.DataEntryType == DataEntryType.OD )
+                                if (!moduleEntryTreeItem.ModuleEntry.AutoRefresh && moduleEntryTreeItem.ModuleEntry.DataEntry?.DataEntryType == DataEntryType.ObjectDictionary )
                                     newDataEntryList.Add(moduleEntryTreeItem.ModuleEntry.DataEntry);
                             }
                         }
@@ -342,8 +342,8 @@ namespace lanbenia.pnds.viewmodel.parameters
             // New groups are visible and editable from the Advanced_User role.
             var controlGroup = new PnDPropertiesGroup(lanbenia.pnds.core.Properties.Resources.common_New_Control_Group)
             {
-                Accessibility = UserRoles.Advanced_User,
-                Editability = UserRoles.Advanced_User
+                Accessibility = UserRoles.Engineer,
+                Editability = UserRoles.Engineer
             };
 
             ProjectService.AddControlsGroup(module, controlGroup);

@@ -273,12 +273,12 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
 
         public bool IsModbusRtuSelected
         {
-            get { return ProjectService.BusType == BusType.Modbus; }
+            get { return ProjectService.BusType == BusType.MODBUS_RTU; }
         }
         public bool IsBusTypeEnabled { get { return _isBusTypeEnabled; } set { _isBusTypeEnabled = value; OnPropertyChanged(nameof(IsBusTypeEnabled)); } }
         public bool IsBaudRateRequired
         {
-            get { return ProjectService.BusType == BusType.CAN || ProjectService.BusType == BusType.Modbus; }
+            get { return ProjectService.BusType == BusType.CAN_BUS || ProjectService.BusType == BusType.MODBUS_RTU; }
         }
 
         public bool IsAdaptersEnabled { get { return _isAdaptersEnabled; } set { _isAdaptersEnabled = value; OnPropertyChanged(nameof(IsAdaptersEnabled)); } }
@@ -327,11 +327,11 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                 {
                     return 0;
                 }
-                if (ProjectService.BusType == BusType.CAN)
+                if (ProjectService.BusType == BusType.CAN_BUS)
                 {
                     return SupportedBaudRates.IndexOf(ProjectService.CanBusBaudrate.GetAsString());
                 }
-                else if (ProjectService.BusType == BusType.Modbus)
+                else if (ProjectService.BusType == BusType.MODBUS_RTU)
                 {
                     return SupportedBaudRates.IndexOf(ProjectService.ModbusRtuBaudrate.GetAsString());
                 }
@@ -346,13 +346,13 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                 {
                     return;
                 }
-                if (ProjectService.BusType == BusType.CAN)
+                if (ProjectService.BusType == BusType.CAN_BUS)
                 {
                     // GetValue throws IndexOutOfRangeException when the index is outside
                     // _enumValues, for example -1 when nothing is selected.
                     ProjectService.CanBusBaudrate = (CanBusBaudrate)_enumValues.GetValue(value);
                 }
-                else if (ProjectService.BusType == BusType.Modbus)
+                else if (ProjectService.BusType == BusType.MODBUS_RTU)
                 {
                     ProjectService.ModbusRtuBaudrate = (ModbusRtuBaudrate)_enumValues.GetValue(value);
                 }
@@ -505,7 +505,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                     var adaptadorType = CommService.Adapter.AdapterType;
                     // The DHCP controls apply only to adapters of type PnET or ModbusTcp. Every
                     // other adapter, and a null adapter, reports false.
-                    if (adaptadorType == BusType.PnET || adaptadorType == BusType.ModbusTcp)
+                    if (adaptadorType == BusType.RESTFUL || adaptadorType == BusType.MODBUS_TCP)
                     {
                         return true;
                     }
@@ -791,7 +791,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                     }
                 }
                 
-                IsProfineDevicesBoxVisible = ProjectService.BusType == BusType.Profinet;
+                IsProfineDevicesBoxVisible = ProjectService.BusType == BusType.PROFINET;
                 OnPropertyChanged(nameof(IsSupportedDhcpConfig));
                 OnPropertyChanged(nameof(IsAllowedDhcpConfig));
                 // Any bus type change stops a running DHCP server, even when the adapter stays the
@@ -806,7 +806,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
 
         public IEnumerable<string> BusTypeValues
         {
-            get { return Enum.GetValues(typeof(BusType)).Cast<BusType>().Where(x=>x!=BusType.Unknown).Select(x => BusTypeTypeExtension.AsString(x)); }
+            get { return Enum.GetValues(typeof(BusType)).Cast<BusType>().Where(x=>x!=BusType.UNKNOWN).Select(x => BusTypeTypeExtension.AsString(x)); }
         }
         public bool Scanning
         {
@@ -840,19 +840,19 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
             {
                 switch (ProjectService.BusType)
                 {
-                    case BusType.CAN:
+                    case BusType.CAN_BUS:
                         return Resources.ProjectBusSettingsViewModel_BusIdString_Node_ID;
-                    case BusType.Modbus:
+                    case BusType.MODBUS_RTU:
                         return lanbenia.pnds.core.Properties.Resources.common_Address;
-                    case BusType.EtherCAT:
+                    case BusType.ETHERCAT:
                         return Resources.ProjectBusSettingsViewModel_BusIdString_Location;
-                    case BusType.PnET:
+                    case BusType.RESTFUL:
                         return lanbenia.pnds.core.Properties.Resources.common_IpAddress;
-                    case BusType.ModbusTcp:
+                    case BusType.MODBUS_TCP:
                         return lanbenia.pnds.core.Properties.Resources.common_IpAddress;
-                    case BusType.Profinet:
+                    case BusType.PROFINET:
                         return lanbenia.pnds.core.Properties.Resources.common_IpAddress;
-                    case BusType.Unknown:
+                    case BusType.UNKNOWN:
                         return lanbenia.pnds.core.Properties.Resources.common_UNKNOWN_;
                     default:
                         return Resources.ProjectBusSettingsViewModel_BusIdString_ID;
@@ -899,7 +899,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                     }
                     else if (systemToDeviceLink.SystemIndex == 0 && systemToDeviceLink.SystemName != lanbenia.pnds.core.Properties.Resources.common_No_device_connected)
                     {
-                        systemToDeviceLink.ConnectionState = SystemConnectionState.NotConnected;
+                        systemToDeviceLink.ConnectionState = SystemConnectionState.Disconnected;
                     }
                 }
 
@@ -960,19 +960,19 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
             // so one index addresses both. Bus types without a baud rate get empty arrays.
             _enumValues = ProjectService.BusType switch
             {
-                BusType.CAN => Enum.GetValues(typeof(CanBusBaudrate)),
-                BusType.Modbus => Enum.GetValues(typeof(ModbusRtuBaudrate)),
+                BusType.CAN_BUS => Enum.GetValues(typeof(CanBusBaudrate)),
+                BusType.MODBUS_RTU => Enum.GetValues(typeof(ModbusRtuBaudrate)),
                 _ => Array.Empty<Enum>()
             };
 
             SupportedBaudRates = ProjectService.BusType switch
             {
-                BusType.CAN => Enum.GetValues(typeof(CanBusBaudrate))
+                BusType.CAN_BUS => Enum.GetValues(typeof(CanBusBaudrate))
                     .OfType<CanBusBaudrate>()
                     .Select(x => x.GetAsString())
                     .ToList(),
 
-                BusType.Modbus => Enum.GetValues(typeof(ModbusRtuBaudrate))
+                BusType.MODBUS_RTU => Enum.GetValues(typeof(ModbusRtuBaudrate))
                     .OfType<ModbusRtuBaudrate>()
                     .Select(x => x.GetAsString())
                     .ToList(),
@@ -992,7 +992,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                 OnPropertyChanged(nameof(SelectedBaudrate));
                 UpdateSupportedBaudRates();
                 OnPropertyChanged(nameof(SupportedBaudRates));
-                IsCanBusGroupBoxVisible = ProjectService.BusType != BusType.Unknown;
+                IsCanBusGroupBoxVisible = ProjectService.BusType != BusType.UNKNOWN;
                 _updatingSupportedBaudRates = false;
 
                 OnPropertyChanged(nameof(SelectedBusType));
@@ -1153,7 +1153,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
             // Whether "no devices" is shown depends on the project links in Devices, not on the
             // scanned list.
             IsNoDevisesFound = Devices.Count == 0 ? Visibility.Visible : Visibility.Collapsed;
-            if (CommService.SelectedBusType == BusType.Profinet)
+            if (CommService.SelectedBusType == BusType.PROFINET)
             {
                 UpdateProfinetDevices();
             }
@@ -1280,7 +1280,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                     else
                     {
                         // A project with no saved communication properties defaults to CAN.
-                        SelectedBusType = BusType.CAN.AsString();
+                        SelectedBusType = BusType.CAN_BUS.AsString();
                     }
                 }
                 
@@ -1289,11 +1289,11 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
 
         public void Receive(ProjectServiceMessage message)
         {
-            if (message.MessageType == ProjectServiceMessageType.ProjectCanBusAdapterSettingsCleared)
+            if (message.MessageType == ProjectServiceMessageType.ClearDevice)
             {
                 Devices.Clear();
             }
-            else if (message.MessageType == ProjectServiceMessageType.ProjectCanBusAdapterSettingsChanged)
+            else if (message.MessageType == ProjectServiceMessageType.ResetCommunicationSettings)
             {
                 // The baud rate is persisted as the list index in text form, not as the rate name.
                 ProjectService.SetCanBusAdapterSettings(

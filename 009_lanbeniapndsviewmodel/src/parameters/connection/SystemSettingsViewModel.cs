@@ -195,9 +195,9 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                                    return lanbenia.pnds.viewmodel.Properties.Resources.SystemSettingsViewModel_ConnectionButonCaption_Connect;
                               case SystemConnectionState.Connecting:
                                    return lanbenia.pnds.viewmodel.Properties.Resources.SystemSettingsViewModel_ConnectionButonCaption_Connecting___;
-                              case SystemConnectionState.ConnectedFirmware:
+                              case SystemConnectionState.ConnectedToFirmware:
                                    return lanbenia.pnds.viewmodel.Properties.Resources.SystemSettingsViewModel_ConnectionButonCaption_Disconnect;
-                              case SystemConnectionState.ConnectedAny:
+                              case SystemConnectionState.ConnectedToBootloader:
                                    return lanbenia.pnds.viewmodel.Properties.Resources.SystemSettingsViewModel_ConnectionButonCaption_Disconnect;
                               case SystemConnectionState.Disconnecting:
                                    return lanbenia.pnds.viewmodel.Properties.Resources.SystemSettingsViewModel_ConnectionButonCaption_Disconnecting___;
@@ -226,7 +226,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                get
                {
                     // With no project loaded, changing the system is disabled.
-                    return projectService.Project == null ? false : projectService.Project.State  != ProjectState.Connected;
+                    return projectService.Project == null ? false : projectService.Project.State  != ProjectState.Activity;
                }
           }
 
@@ -326,7 +326,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                get
                {
                     if (currentSystem == null) { return false; }
-                    return currentSystem.SystemDevice.Id.BusType == BusType.BUSTYPE_CAN;
+                    return currentSystem.SystemDevice.Id.BusType == BusType.CAN_BUS;
                }
           }
 
@@ -380,9 +380,9 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                get
                {
                     return
-                        currentSystem?.SystemDevice.Id.BusType == BusType.BUSTYPE_ETHERNET ||
-                        currentSystem?.SystemDevice.Id.BusType == BusType.BUSTYPE_USB_2_ETH_710_5311 ||
-                        currentSystem?.SystemDevice.Id.BusType == BusType.BUSTYPE_USB_2_ETH_736XX;
+                        currentSystem?.SystemDevice.Id.BusType == BusType.MODBUS_TCP ||
+                        currentSystem?.SystemDevice.Id.BusType == BusType.RESTFUL ||
+                        currentSystem?.SystemDevice.Id.BusType == BusType.PROFINET;
                }
           }
 
@@ -394,19 +394,19 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                     // device id.
                     switch (projectService.BusType)
                     {
-                         case BusType.BUSTYPE_CAN:
+                         case BusType.CAN_BUS:
                               return lanbenia.pnds.viewmodel.Properties.Resources.SystemSettingsViewModel_DeviceAddressLabel_Linked_Node_ID;
-                         case BusType.BUSTYPE_CANOPEN_FT2XX:
+                         case BusType.USB:
                               return lanbenia.pnds.viewmodel.Properties.Resources.SystemSettingsViewModel_DeviceAddressLabel_Linked_Port;
-                         case BusType.BUSTYPE_RS232:
+                         case BusType.MODBUS_RTU:
                               return lanbenia.pnds.viewmodel.Properties.Resources.SystemSettingsViewModel_DeviceAddressLabel_Linked_Address;
-                         case BusType.BUSTYPE_ETHERNET:
+                         case BusType.MODBUS_TCP:
                               return lanbenia.pnds.viewmodel.Properties.Resources.SystemSettingsViewModel_DeviceAddressLabel_Linked_IP_Address;
-                         case BusType.BUSTYPE_USB_2_ETH_710_5311:
+                         case BusType.RESTFUL:
                               return lanbenia.pnds.viewmodel.Properties.Resources.SystemSettingsViewModel_DeviceAddressLabel_Linked_IP_Address;
-                         case BusType.BUSTYPE_USB_2_ETH_736XX:
+                         case BusType.PROFINET:
                               return lanbenia.pnds.viewmodel.Properties.Resources.SystemSettingsViewModel_DeviceAddressLabel_Linked_IP_Address;
-                         case BusType.BUSTYPE_UNKNOWN:
+                         case BusType.UNKNOWN:
                               return lanbenia.pnds.core.Properties.Resources.common_UNKNOWN_;
                          default:
                               return lanbenia.pnds.viewmodel.Properties.Resources.SystemSettingsViewModel_DeviceAddressLabel_Linked_Address;
@@ -420,19 +420,19 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                {
                     switch (projectService.BusType)
                     {
-                         case BusType.BUSTYPE_CAN:
+                         case BusType.CAN_BUS:
                               return string.Empty;
-                         case BusType.BUSTYPE_CANOPEN_FT2XX:
+                         case BusType.USB:
                               return string.Empty;
-                         case BusType.BUSTYPE_RS232:
+                         case BusType.MODBUS_RTU:
                               return string.Empty;
-                         case BusType.BUSTYPE_ETHERNET:
+                         case BusType.MODBUS_TCP:
                               return lanbenia.pnds.core.Properties.Resources.common_MAC;
-                         case BusType.BUSTYPE_USB_2_ETH_710_5311:
+                         case BusType.RESTFUL:
                               return lanbenia.pnds.core.Properties.Resources.common_MAC;
-                         case BusType.BUSTYPE_USB_2_ETH_736XX:
+                         case BusType.PROFINET:
                               return lanbenia.pnds.core.Properties.Resources.common_MAC;
-                         case BusType.BUSTYPE_UNKNOWN:
+                         case BusType.UNKNOWN:
                               return string.Empty;
                          default:
                               return string.Empty;
@@ -504,7 +504,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
           {
                // Nothing happens unless the adapter is connected and the selected bus is CAN; no
                // message is shown in that case.
-               if (_commService.IsAdapterConnected && _commService.SelectedBusType == BusType.BUSTYPE_CAN)
+               if (_commService.IsAdapterConnected && _commService.SelectedBusType == BusType.CAN_BUS)
                {
                     try
                     {
@@ -533,7 +533,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
           /// </summary>
           private void NmtStop()
           {
-               if (_commService.IsAdapterConnected && _commService.SelectedBusType == BusType.BUSTYPE_CAN)
+               if (_commService.IsAdapterConnected && _commService.SelectedBusType == BusType.CAN_BUS)
                {
                     try
                     {

@@ -31,7 +31,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                SelectedBaudrate = (int) (ModuleEntry as CanSettingsModuleEntry).CanBusBaudrate;
                // Only the CONNECTED state enables the controls; every other connection state
                // disables them.
-               IsDeviceAccessable = ModuleEntry.GetSystemDeviceConnectionState() == Nlc.DeviceConnectionStateInfo.CONNECTED;
+               IsDeviceAccessable = ModuleEntry.GetSystemDeviceConnectionState() == Nlc.DeviceConnectionStateInfo.Connected;
           }
 
           #region IsDeviceAccessable
@@ -102,7 +102,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
           {
                if (ModuleEntry != null)
                {
-                    IsDeviceAccessable = ModuleEntry.GetSystemDeviceConnectionState() == Nlc.DeviceConnectionStateInfo.CONNECTED;
+                    IsDeviceAccessable = ModuleEntry.GetSystemDeviceConnectionState() == Nlc.DeviceConnectionStateInfo.Connected;
                }
 
                base.SetEnableDisableControlsState(sender, e);
@@ -121,32 +121,29 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
           {
                // The command does nothing unless the device is CONNECTED; no message is shown
                // otherwise.
-               if (ModuleEntry.GetSystemDeviceConnectionState() == Nlc.DeviceConnectionStateInfo.CONNECTED)
+               if (ModuleEntry.GetSystemDeviceConnectionState() == Nlc.DeviceConnectionStateInfo.Connected)
                {
                     // 136 is also the value used for 1 Mbit, so any baud rate not listed below is
                     // written as that code.
                     int num = 136;
                     switch ((ModuleEntry as CanSettingsModuleEntry).CanBusBaudrate)
                     {
-                         case CanBusBaudrate.CBR_20_kbps:
+                         case CanBusBaudrate.Baudrate_20K:
                               num = 129;
                               break;
-                         case CanBusBaudrate.CBR_50_kbps:
+                         case CanBusBaudrate.Baudrate_50K:
                               num = 130;
                               break;
-                         case CanBusBaudrate.CBR_125_kbps:
+                         case CanBusBaudrate.Baudrate_125K:
                               num = 131;
                               break;
-                         case CanBusBaudrate.CBR_250_kbps:
+                         case CanBusBaudrate.Baudrate_250K:
                               num = 132;
                               break;
-                         case CanBusBaudrate.CBR_500_kbps:
+                         case CanBusBaudrate.Baudrate_500K:
                               num = 133;
                               break;
-                         case CanBusBaudrate.CBR_800_kbps:
-                              num = 134;
-                              break;
-                         case CanBusBaudrate.CBR_1_MBit:
+                         case CanBusBaudrate.Baudrate_1M:
                               num = 136;
                               break;
                     }

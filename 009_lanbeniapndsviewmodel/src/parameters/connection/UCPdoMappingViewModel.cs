@@ -123,7 +123,7 @@ public class UCPdoMappingViewModel : UCBaseViewModel
             {
                 return false;
             }
-            return _projectService.BusType == BusType.CAN;
+            return _projectService.BusType == BusType.CAN_BUS;
         }
     }
 

@@ -166,7 +166,7 @@ public class UCBitControlViewModel : UCBaseOdViewModel, IWriteValue
 
     public void OnWriteValueCommand()
     {
-        if (ModuleEntry.GetSystemDeviceConnectionState() == Nlc.DeviceConnectionStateInfo.CONNECTED)
+        if (ModuleEntry.GetSystemDeviceConnectionState() == Nlc.DeviceConnectionStateInfo.Connected)
         {
             if (DataEntry is ObjectDictionaryBitDataEntry dataEntryBase)
                 if (IsWriteCommandAllowed())

@@ -211,7 +211,7 @@ namespace lanbenia.pnds.viewmodel.parameters.single
         public override void OnWriteValueCommand()
         {
             // GIT #310: Prevent error when moving device.
-            if (ProjectService.CurrentSystem.SystemDevice.ConnectionState == Nlc.DeviceConnectionStateInfo.Ok)
+            if (ProjectService.CurrentSystem.SystemDevice.ConnectionState == Nlc.DeviceConnectionStateInfo.Connected)
             {
                 // The connection is checked first, so a disconnected device gets a warning instead
                 // of a write attempt.

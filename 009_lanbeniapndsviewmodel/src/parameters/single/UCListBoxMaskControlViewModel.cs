@@ -48,7 +48,7 @@ public partial class UCListBoxMaskControlViewModel : UCBaseOdListViewModel {
     /// </summary>
     private string _lastReadValue = string.Empty;
 
-    private ODFormatEnum _bitMaskFormat = ODFormatEnum.Hex;
+    private ODFormatEnum _bitMaskFormat = ODFormatEnum.HEX_32;
 
     #endregion private members
 
@@ -124,13 +124,13 @@ public partial class UCListBoxMaskControlViewModel : UCBaseOdListViewModel {
             var odItem = _objectDictionaryService.LoadItem(odListDataEntry.Index, odListDataEntry.SubIndex);
             if (odItem != null) {
                 if (odItem.BitLength == 8) {
-                    _bitMaskFormat = ODFormatEnum.Hex8;
+                    _bitMaskFormat = ODFormatEnum.HEX_8;
                 }
                 else if (odItem.BitLength == 16) {
-                    _bitMaskFormat = ODFormatEnum.Hex16;
+                    _bitMaskFormat = ODFormatEnum.HEX_16;
                 }
                 else {
-                    _bitMaskFormat = ODFormatEnum.Hex;
+                    _bitMaskFormat = ODFormatEnum.HEX_32;
                 }
             }
 
@@ -205,7 +205,7 @@ public partial class UCListBoxMaskControlViewModel : UCBaseOdListViewModel {
     ///     handles items to write
     /// </summary>
     public override void OnWriteValueCommand() {
-        if (ModuleEntry.GetSystemDeviceConnectionState() == DeviceConnectionStateInfo.IsConnected) {
+        if (ModuleEntry.GetSystemDeviceConnectionState() == DeviceConnectionStateInfo.Connected) {
             if (DataEntry is ObjectDictionaryMaskedListDataEntry dataEntry)
                 if (IsWriteCommandAllowed())
                     if (!TryWriteMaskedValue(dataEntry)) //Error
@@ -265,7 +265,7 @@ public partial class UCListBoxMaskControlViewModel : UCBaseOdListViewModel {
     private void ApplyMaskedWriteValue(ObjectDictionaryMaskedListDataEntry dataEntry, int targetValue) {
         var lastReadValue = dataEntry.GetLastReadValueAsInt();
         switch (dataEntry.ValueType) {
-            case ObjectEntryDataType.Int8:
+            case ObjectEntryDataType.I8:
                 // The mask is taken again from the formatted hex string, so any edits made in the
                 // property grid apply. With an 8-bit item the string has two digits, e.g. "FF",
                 // which fits a byte. A wider mask string overflows Convert.ToByte here.
@@ -275,7 +275,7 @@ public partial class UCListBoxMaskControlViewModel : UCBaseOdListViewModel {
                 dataEntry.BitMask = unchecked((byte)dataEntry.BitMask);
                 dataEntry.BitShift = unchecked((byte)dataEntry.BitShift);
                 break;
-            case ObjectEntryDataType.Int16:
+            case ObjectEntryDataType.I16:
                 dataEntry.BitMask = Convert.ToUInt16(BitMaskHexString, 16);
                 lastReadValue = unchecked((ushort)lastReadValue);
                 targetValue = unchecked((ushort)targetValue);
@@ -302,16 +302,16 @@ public partial class UCListBoxMaskControlViewModel : UCBaseOdListViewModel {
         // Narrows the merged result to the width of the declared type. Signed types are
         // sign-extended, e.g. 0xFF as Int8 becomes -1, and unsigned types are zero-extended.
         switch (dataEntry.ValueType) {
-            case ObjectEntryDataType.UInt8:
+            case ObjectEntryDataType.U8:
                 dataEntry.Value = unchecked((byte)dataEntry.Value);
                 break;
-            case ObjectEntryDataType.UInt16:
+            case ObjectEntryDataType.U16:
                 dataEntry.Value = unchecked((ushort)dataEntry.Value);
                 break;
-            case ObjectEntryDataType.Int8:
+            case ObjectEntryDataType.I8:
                 dataEntry.Value = unchecked((sbyte)dataEntry.Value);
                 break;
-            case ObjectEntryDataType.Int16:
+            case ObjectEntryDataType.I16:
                 dataEntry.Value = unchecked((short)dataEntry.Value);
                 break;
         }

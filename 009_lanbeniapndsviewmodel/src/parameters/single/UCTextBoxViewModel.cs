@@ -27,7 +27,7 @@ namespace lanbenia.pnds.viewmodel.parameters.single
         /// </summary>
         public void OnWriteValueCommand()
         {
-            if (ModuleEntry.GetSystemDeviceConnectionState() == DeviceConnectionStateInfo.IsConnected)
+            if (ModuleEntry.GetSystemDeviceConnectionState() == DeviceConnectionStateInfo.Connected)
             {
                 if (DataEntry is IObjectDictionaryElement objectDictionaryElement && IsWriteCommandAllowed())
                 {

@@ -381,7 +381,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
 
             // Returns before any state is changed, so a run refused for lack of connection leaves
             // the system state and the button untouched and writes no timing record.
-            if (ModuleEntry.GetSystemDeviceConnectionState() != Nlc.DeviceConnectionStateInfo.ConnectedAny)
+            if (ModuleEntry.GetSystemDeviceConnectionState() != Nlc.DeviceConnectionStateInfo.Connected)
             {
                 return AutosetupResult.NotConnected;
             }

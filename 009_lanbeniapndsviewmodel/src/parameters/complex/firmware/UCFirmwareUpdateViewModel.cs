@@ -417,7 +417,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
                 if (pndSystem.SystemDevice.IsConnectedAny && pndSystem.SystemDevice.BootloaderVersion < 5 * 65536)
                 {
                     BusType busType = CommService.SelectedBusType;
-                    if (busType == BusType.BUS_TYPE_USBRESTFUL || busType == BusType.BUS_TYPE_PEAKUSBRESTFUL)
+                    if (busType == BusType.RESTFUL || busType == BusType.RESTFUL)
                     {
                         BusAdapterRestful ba = CommService.Adapter as BusAdapterRestful;
                         try
@@ -461,7 +461,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
                 if(pndSystem.SystemDevice.IsConnectedAny)
                 {
                     BusType busType = CommService.SelectedBusType;
-                    if (busType == BusType.BUS_TYPE_USB || busType == BusType.BUS_TYPE_USBRESTFUL || busType == BusType.BUS_TYPE_PEAKUSBRESTFUL)
+                    if (busType == BusType.USB || busType == BusType.RESTFUL || busType == BusType.RESTFUL)
                     {
                         if (pndSystem.SystemDevice.BootloaderVersion < 5 * 65536 && !((CommService.Adapter as BusAdapterRestful).IsNonAdminBootloaderComAvailable()))
                         {
@@ -666,10 +666,10 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
                 string version;
                 switch (pndSystem.SystemDevice.ConnectionState)
                 {
-                    case DeviceConnectionStateInfo.NETWORK_READY:
+                    case DeviceConnectionStateInfo.Connected:
                         version = pndSystem.SystemDevice.FirmwareBuildId.Replace("\"", string.Empty);
                         break;
-                    case DeviceConnectionStateInfo.BLT_READY:
+                    case DeviceConnectionStateInfo.ConnectedBootloader:
                         version = lanbenia.pnds.core.Properties.Resources.common_Unknown;
                         break;
                     default:
@@ -870,7 +870,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
                     // (327680), the .bin blob is parsed and the .fw blob is ignored.
                     // UpdateFirmware and UpdateBootloader use the same condition to choose the
                     // blob they send, so both places must stay in step.
-                    if (CommService.SelectedBusType == BusType.BUS_TYPE_USBNONADMIN && pndSystem.SystemDevice.BootloaderVersion < 5 * 65536)
+                    if (CommService.SelectedBusType == BusType.USB && pndSystem.SystemDevice.BootloaderVersion < 5 * 65536)
                     {
                         if (FirmwareUpdateModuleEntry.BinFile.Value != null)
                         {
@@ -1088,22 +1088,22 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
         {
             switch (info)
             {
-                case DataTransferInfo.FILE_TRANSFER_START:
+                case DataTransferInfo.FileOpen:
                     CurrentProgress = 0;
                     IsIndeterminate = true;
                     break;
 
-                case DataTransferInfo.FILE_TRANSFER_SEND:
+                case DataTransferInfo.Init:
                     CurrentProgress = 0;
                     IsIndeterminate = true;
                     break;
 
-                case DataTransferInfo.FILE_TRANSFER_END:
+                case DataTransferInfo.Finished:
                     CurrentProgress = 100;
                     IsIndeterminate = false;
                     break;
 
-                case DataTransferInfo.FILE_TRANSFER_DATA:
+                case DataTransferInfo.Progress:
                     CurrentProgress = data;
                     IsIndeterminate = false;
                     break;
@@ -1201,7 +1201,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
         private void UpdateFirmware()
         {
 
-            if (CommService.SelectedBusType == BusType.BUS_TYPE_USBNONADMIN && pndSystem.SystemDevice.BootloaderVersion <  5 * 65536)
+            if (CommService.SelectedBusType == BusType.USB && pndSystem.SystemDevice.BootloaderVersion <  5 * 65536)
             {
                 pndSystem.SystemDevice.UpdateFirmware(FirmwareUpdateModuleEntry.BinFile.Value, TransferUpdateHandler);
             }
@@ -1213,7 +1213,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
 
         private void UpdateBootloader()
         {
-            if (CommService.SelectedBusType == BusType.BUS_TYPE_USBNONADMIN && pndSystem.SystemDevice.BootloaderVersion < 5 * 65536)
+            if (CommService.SelectedBusType == BusType.USB && pndSystem.SystemDevice.BootloaderVersion < 5 * 65536)
             {
                 pndSystem.SystemDevice.UpdateBootloader(FirmwareUpdateModuleEntry.BinFile.Value, TransferUpdateHandler);
             }
@@ -1239,7 +1239,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
             string message = Resources.UCFirmwareUpdateViewModel_OnLoadFirmware_Exception_message__ + ex.Message;
             // This specific acknowledge error on the non-admin USB bus gets its own message
             // instead of the raw exception text.
-            if (ex is PnDCommException commException && commException.ErrorCode == PnDResultCode.InvalidProtocolAcknowledgeState && CommService.SelectedBusType == BusType.BUS_TYPE_USBNONADMIN)
+            if (ex is PnDCommException commException && commException.ErrorCode == PnDResultCode.InvalidProtocolAcknowledgeState && CommService.SelectedBusType == BusType.USB)
             {
                 message = Resources.UCFirmwareUpdateViewModel_FlashFirmware_;
             }
@@ -1290,7 +1290,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
                             // before the user is asked to confirm.
                             UpdateFirmwareData();
 
-                            if (pndSystem.SystemDevice.ConnectionState == DeviceConnectionStateInfo.NETWORK_READY)
+                            if (pndSystem.SystemDevice.ConnectionState == DeviceConnectionStateInfo.Connected)
                             {
 
                                 if (FirmwareList.Any())
@@ -1315,7 +1315,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
                                     }
                                 }
                             }
-                            else if (pndSystem.SystemDevice.ConnectionState == DeviceConnectionStateInfo.BLT_READY)
+                            else if (pndSystem.SystemDevice.ConnectionState == DeviceConnectionStateInfo.ConnectedBootloader)
                             {
                                 if (_dialogMessageService.ShowQuestion(Resources.UCFirmwareUpdateViewModel_OnDownloadFirmware_Firmware_in_device_is_up_to_date__do_you_want_to_update_, Resources.UCFirmwareUpdateViewModel_OnDownloadFirmware_Version_match))
                                 {

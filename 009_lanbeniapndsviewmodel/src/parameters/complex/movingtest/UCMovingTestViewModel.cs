@@ -2674,7 +2674,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
       {
         // Values are taken only while the device is online, so stale or empty entries do not
         // overwrite the displayed position.
-        if (MovingModuleEntry != null && MovingModuleEntry.GetSystemDeviceConnectionState() == Nlc.DeviceConnectionStateInfo.Online)
+        if (MovingModuleEntry != null && MovingModuleEntry.GetSystemDeviceConnectionState() == Nlc.DeviceConnectionStateInfo.Connected)
         {
           CurrentPosition = _commEntriesMotionTestUC[0].GetValueAsInt();
           _currentVelocity = _commEntriesMotionTestUC[1].GetValueAsInt();

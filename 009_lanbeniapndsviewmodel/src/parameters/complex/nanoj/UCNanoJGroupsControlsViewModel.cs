@@ -28,13 +28,13 @@ public class UCNanoJGroupsControlsViewModel : ObservableRecipient
             switch (variable.ControlType)
             {
                 // Address-type variables are edited as free text, not through the bit buttons.
-                case NanoJVisualComponents.For_8_Bit_Address:
+                case NanoJVisualComponents.NG_TextBox:
                     nanoJVariablesControls.Add(new UCNanoJTextBoxViewModel(variable) { Visibility = variable.Visible == 0 ? Visibility.Collapsed : Visibility.Visible, IsEnabled = variable.Enabled != 0 });
                     break;
-                case NanoJVisualComponents.For_Enumeration:
+                case NanoJVisualComponents.NG_CombBox:
                     nanoJVariablesControls.Add(new UCNanoJComboBoxViewModel(variable) { Visibility = variable.Visible == 0 ? Visibility.Collapsed : Visibility.Visible, IsEnabled = variable.Enabled != 0 });
                     break;
-                case NanoJVisualComponents.For_8_Bit:
+                case NanoJVisualComponents.NG_8Din:
                     // The bit control parses the current value as hex in its constructor, so a
                     // value that is not hex stops the whole group from being built.
                     nanoJVariablesControls.Add(new UCNanoJ8BitViewModel(variable) { Visibility = variable.Visible == 0 ? Visibility.Collapsed : Visibility.Visible, IsEnabled = variable.Enabled != 0 });

@@ -505,7 +505,7 @@ public class ScriptingViewModel : UCBaseViewModel, IControlsStateController, IDr
     }
 
     public bool IsCommandManipulationVisible =>
-        UIControlService.CurrentUserLevel == UserRoles.Setup;
+        UIControlService.CurrentUserLevel == UserRoles.Engineer;
 
     public bool IsConsoleVisible
     {

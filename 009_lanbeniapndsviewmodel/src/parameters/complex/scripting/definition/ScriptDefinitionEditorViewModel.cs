@@ -3204,7 +3204,7 @@ public class ScriptDefinitionEditorViewModel : BaseDetachableViewModel, IDialogR
     /// Indicator to manage the visibility of the Manipulate Button
     /// The manipulate button is only visible for the normal user level and while the script name is not edited
     /// </summary>
-    public bool IsCommandManipulationVisible => _uiControlService.CurrentUserLevel == UserRoles.Normal && !IsEditScriptNameEnabled;
+    public bool IsCommandManipulationVisible => _uiControlService.CurrentUserLevel == UserRoles.Engineer && !IsEditScriptNameEnabled;
 
     /// <summary>
     /// Determines whether the graph canvas (element selection) is operable: only while no
@@ -3246,19 +3246,19 @@ public class ScriptDefinitionEditorViewModel : BaseDetachableViewModel, IDialogR
     /// The user may edit a command, if a command is selected, the current user has the normal user level and the action button is enabled
     /// Disabled while the script name is being edited
     /// </summary>
-    public bool IsEditCommandEnabled => _selectedCommand is not null && _uiControlService.CurrentUserLevel == UserRoles.Normal && !IsEditScriptNameEnabled && IsActionButtonEnabled;
+    public bool IsEditCommandEnabled => _selectedCommand is not null && _uiControlService.CurrentUserLevel == UserRoles.Engineer && !IsEditScriptNameEnabled && IsActionButtonEnabled;
 
     /// <summary>
     /// The user may edit a switch, if a switch is selected, the current user has the normal user level and the action button is enabled
     /// Disabled while the script name is being edited
     /// </summary>
-    public bool IsEditSwitchEnabled => _selectedElement is ScriptingSwitch && _uiControlService.CurrentUserLevel == UserRoles.Normal && !IsEditScriptNameEnabled && IsActionButtonEnabled;
+    public bool IsEditSwitchEnabled => _selectedElement is ScriptingSwitch && _uiControlService.CurrentUserLevel == UserRoles.Engineer && !IsEditScriptNameEnabled && IsActionButtonEnabled;
 
     /// <summary>
     /// The user may delete a command, if a script element is selected, the current user has the normal user level and the action button is enabled
     /// Disabled while the script name is being edited
     /// </summary>
-    public bool IsDeleteCommandEnabled => _selectedElement is not null && _uiControlService.CurrentUserLevel == UserRoles.Normal && !IsEditScriptNameEnabled && IsActionButtonEnabled;
+    public bool IsDeleteCommandEnabled => _selectedElement is not null && _uiControlService.CurrentUserLevel == UserRoles.Engineer && !IsEditScriptNameEnabled && IsActionButtonEnabled;
 
     /// <summary>
     /// DI property changed handling (log in/out)

@@ -103,7 +103,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
       _selectedNumberFormat = _numberFormats.FirstOrDefault();
 
       _allDataTypes = Enum.GetValues<ObjectEntryDataType>().ToList();
-      OdDataType = ObjectEntryDataType.NONE;
+      OdDataType = (ObjectEntryDataType)ushort.MaxValue;
 
       _dialogService = IocHandler.Instance.ServiceProvider.GetRequiredService<IDialogService>();
       _dialogMessageService = IocHandler.Instance.ServiceProvider.GetRequiredService<IDialogMessage>();
@@ -686,7 +686,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
     private void FindOdDataType()
     {
       // In any other case reset the property
-      OdDataType = ObjectEntryDataType.NONE;
+      OdDataType = (ObjectEntryDataType)ushort.MaxValue;
 
       if (IsVisibleNumberFormat)
       {
@@ -884,7 +884,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
         {
           _parameter1 = ConvertTextBoxValue(_parameter1, _odDataType);
           _parameter2 = ConvertTextBoxValue(_parameter2, _odDataType);
-          _parameterTimeout = ConvertTextBoxValue(_parameterTimeout, ObjectEntryDataType.UNSIGNED32);
+          _parameterTimeout = ConvertTextBoxValue(_parameterTimeout, ObjectEntryDataType.U32);
         }
         else
         {

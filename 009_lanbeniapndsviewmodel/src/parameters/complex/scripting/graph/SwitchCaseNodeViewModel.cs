@@ -80,7 +80,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.graph
         {
             get
             {
-                return ScriptingNodeType.Case;
+                return ScriptingNodeType.SwitchCase;
             }
         }
 
