@@ -102,20 +102,6 @@ public class BusAdapterTests
     }
 
     [Fact]
-    public void WrittenObjectsReadBackAndAMissingObjectIsAPnDCommException()
-    {
-        WithConnectedDevice(BusType.MODBUS_TCP, (adapter, handle) =>
-        {
-            adapter.WriteObject(handle, 0x607A, 0x00, -123456, 32);
-
-            Assert.Equal(-123456, adapter.ReadObject(handle, 0x607A, 0x00));
-            Assert.Equal("Stand-in drive", adapter.ReadString(handle, 0x1008, 0x00));
-            var missing = Assert.Throws<PnDCommException>(() => adapter.ReadObject(handle, 0x2FFF, 0x05));
-            Assert.Equal(NlcErrorCode.ODDoesNotExist, missing.ErrorCode);
-        });
-    }
-
-    [Fact]
     public void AnUploadEndsWithAPnDCommExceptionWhenItsHandlerRefusesToGoOn()
     {
         WithConnectedDevice(BusType.USB, (adapter, handle) =>

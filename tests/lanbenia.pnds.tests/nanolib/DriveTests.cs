@@ -117,9 +117,9 @@ public class DriveTests
             Assert.Equal(0x06010002u, refused.ExErrorCode);
             Assert.Equal(statusword, adapter.ReadObject(handle, Statusword, 0));
 
-            // An object never there is not created by a write.
+            // An object never there is refused (CommService: OdObjectNotSupported) and not created by a write.
             Assert.Equal(NlcErrorCode.ODDoesNotExist, Assert.Throws<PnDCommException>(() => adapter.WriteObject(handle, 0x2FFF, 1, 1, 8)).ErrorCode);
-            Assert.Throws<PnDCommException>(() => adapter.ReadObject(handle, 0x2FFF, 1));
+            Assert.Equal(NlcErrorCode.ODDoesNotExist, Assert.Throws<PnDCommException>(() => adapter.ReadObject(handle, 0x2FFF, 1)).ErrorCode);
         });
     }
 }
