@@ -5,6 +5,9 @@ using lanbenia.pnds.service.translate;
 using lanbenia.pnds.service.epim;
 using lanbenia.pnds.service.files;
 using lanbenia.pnds.service.usermanagement;
+using lanbenia.pnds.service.usermanagement;
+using lanbenia.pnds.service.epim;
+using lanbenia.pnds.service.files;
 using lanbenia.services.nanoj;
 using lanbenia.wpfbase.dialogs;
 using Microsoft.Extensions.DependencyInjection;
@@ -34,6 +37,8 @@ namespace lanbenia.pnds
             // Service 010, section A: communication, object dictionary, operations, project services
             services.AddSingleton<SettingsService>();
             services.AddSingleton<INanolibTranslationService, NanolibTranslationService>();
+            services.AddSingleton<IUserLevelService, UserLevelService>();
+            services.AddSingleton<NotificationService>();
 
             // Service section C: files, templates, cloud, help, NanoJ
             services.AddLogging(logging => logging.AddSerilog());

@@ -1,8 +1,6 @@
 using lanbenia.pnds.model.enums;
 using lanbenia.pnds.service.comm;
 using lanbenia.pnds.service.comm.objects;
-using lanbenia.pnds.service.objectdictionary;
-using lanbenia.pnds.service.objectdictionary.items;
 using lanbenia.pnds.service.Properties;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.dataentries;
@@ -335,7 +333,7 @@ namespace lanbenia.pnds.service.comm
                             Index = i,
                             SubIndex = j,
                             IsSafeValue = true,
-                            ValueType = ObjectEntryDataType.INTEGER32,
+                            ValueType = ObjectEntryDataType.I32,
                             DataEntryType = DataEntryType.DataEntry,
                             Owner = mappingEntry
                         };
@@ -361,7 +359,7 @@ namespace lanbenia.pnds.service.comm
                             Index = i,
                             SubIndex = j,
                             IsSafeValue = true,
-                            ValueType = ObjectEntryDataType.INTEGER32,
+                            ValueType = ObjectEntryDataType.I32,
                             DataEntryType = DataEntryType.DataEntry,
                             Owner = mappingEntry
                         };
@@ -385,7 +383,7 @@ namespace lanbenia.pnds.service.comm
                             Index = i,
                             SubIndex = j,
                             IsSafeValue = true,
-                            ValueType = ObjectEntryDataType.INTEGER32,
+                            ValueType = ObjectEntryDataType.I32,
                             DataEntryType = DataEntryType.DataEntry,
                             Owner = mappingEntry
                         };
@@ -409,7 +407,7 @@ namespace lanbenia.pnds.service.comm
                             Index = i,
                             SubIndex = j,
                             IsSafeValue = true,
-                            ValueType = ObjectEntryDataType.INTEGER32,
+                            ValueType = ObjectEntryDataType.I32,
                             DataEntryType = DataEntryType.DataEntry,
                             Owner = mappingEntry
                         };

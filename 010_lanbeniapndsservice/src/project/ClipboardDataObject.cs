@@ -1,4 +1,3 @@
-using lanbenia.pnds.model.data;
 using lanbenia.pnds.model.enums;
 using System;
 using System.Windows;
