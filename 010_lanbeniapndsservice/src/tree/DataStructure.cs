@@ -40,21 +40,21 @@ public abstract class DataStructure : ItemViewModel, IDataStructure<ItemViewMode
     public void WriteDataItem(DataItem item)
     {
         base.WriteDataItem(item);
-        (item as DataStructureDataItem).Attributes = Attributes.Select(s => s.DataObject).Cast<KeyValuePairDataItem>().ToList();
-        (item as DataStructureDataItem).Description = Description;
-        (item as DataStructureDataItem).Properties = Properties.ToList().Select(s => s.DataObject).Cast<KeyValuePairDataItem>().ToList();
-        (item as DataStructureDataItem).Version = Version;
+        (item as DataItem).Attributes = Attributes.Select(s => s.DataObject).Cast<KeyValuePairDataItem>().ToList();
+        (item as DataItem).Description = Description;
+        (item as DataItem).Properties = Properties.ToList().Select(s => s.DataObject).Cast<KeyValuePairDataItem>().ToList();
+        (item as DataItem).Version = Version;
     }
 
     public void ReadDataItem(DataItem item)
     {
         base.ReadDataItem(item);
-        Attributes = (item as DataStructureDataItem).Attributes.Select(KeyValuePairConverter.FromDataItem).ToList();
-        Description = (item as DataStructureDataItem).Description;
+        Attributes = (item as DataItem).Attributes.Select(KeyValuePairConverter.FromDataItem).ToList();
+        Description = (item as DataItem).Description;
         // Properties whose key is not the description of a PropertyTypes value are dropped on
         // load, so unknown keys do not survive a read.
-        Properties = new ObservableCollection<PnDKeyValuePair>((item as DataStructureDataItem).Properties.Select(KeyValuePairConverter.FromDataItem).ToList().FindAll(prop => Enum.GetValues(typeof(PropertyTypes)).Cast<PropertyTypes>().Select(y => y.GetDescription()).Contains(prop.Key)));
-        Version = (item as DataStructureDataItem).Version;
+        Properties = new ObservableCollection<PnDKeyValuePair>((item as DataItem).Properties.Select(KeyValuePairConverter.FromDataItem).ToList().FindAll(prop => Enum.GetValues(typeof(PropertyTypes)).Cast<PropertyTypes>().Select(y => y.GetDescription()).Contains(prop.Key)));
+        Version = (item as DataItem).Version;
     }
 
     [XmlElement]

@@ -203,17 +203,17 @@ public static class DeviceDescriptorBusIdKeys
     /// </summary>
     public static string GetKey(BusType busType)
     {
-        // Every IP-based bus (TcpIp, NetBios, Http) uses the IpAddress key; any other bus gets the
+        // Every IP-based bus (Modbus TCP, PROFINET, RESTful) uses the IpAddress key; any other bus gets the
         // "INVALID" key rather than an exception.
         return busType switch
         {
-            BusType.CanOpen => CanOpenNodeId,
-            BusType.ModbusRTU => ModbusRtuAddress,
-            BusType.UsbHub => UsbHubPort,
-            BusType.TcpIp => IpAddress,
-            BusType.NetBios => IpAddress,
-            BusType.Http => IpAddress,
-            BusType.EtherCAT => EtherCATSlave,
+            BusType.CAN_BUS => CanOpenNodeId,
+            BusType.MODBUS_RTU => ModbusRtuAddress,
+            BusType.USB => UsbHubPort,
+            BusType.MODBUS_TCP => IpAddress,
+            BusType.PROFINET => IpAddress,
+            BusType.RESTFUL => IpAddress,
+            BusType.ETHERCAT => EtherCATSlave,
             _ => DeviceDescriptorBusIdKeys_GetKey_INVALID
         };
     }
@@ -242,9 +242,9 @@ public static class DeviceDescriptorBusIdKeys
             // "INVALID".
             return busType switch
             {
-                BusType.TcpIp => MacAddress,
-                BusType.NetBios => MacAddress,
-                BusType.Http => MacAddress,
+                BusType.MODBUS_TCP => MacAddress,
+                BusType.PROFINET => MacAddress,
+                BusType.RESTFUL => MacAddress,
                 _ => DeviceDescriptorBusIdKeys.DeviceDescriptorBusIdKeys_GetKey_INVALID
             };
         }

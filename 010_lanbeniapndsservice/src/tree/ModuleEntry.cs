@@ -610,7 +610,7 @@ namespace lanbenia.pnds.service.tree
         {
             // Value changes refresh ConvertedValue. HasErrors and HasWarnings changes are passed
             // up so that parent indicators update.
-            if (e.PropertyName == nameof(ODObjectEntry.Value))
+            if (e.PropertyName == nameof(dataentries.ObjectDictionaryDataEntry<int>.Value))
             {
                 OnDataEntryValueChanged();
             }
@@ -632,7 +632,7 @@ namespace lanbenia.pnds.service.tree
             {
                 // A null ODFormat falls back to decimal. ConvertedValue is set through its field,
                 // which avoids the parse in the setter.
-                var odFormatEnum = ODFormat != null ? EnumHelper.GetValueFromDescription<ODFormatEnum>(ODFormat) : ODFormatEnum.Decimal;
+                var odFormatEnum = ODFormat != null ? EnumHelper.GetValueFromDescription<ODFormatEnum>(ODFormat) : ODFormatEnum.DEC;
                 _convertedValue = objectDictionaryElement.GetValueAsString(odFormatEnum);
             }
             else
@@ -648,7 +648,7 @@ namespace lanbenia.pnds.service.tree
         private DataEntryBase _dataEntry;
         private ObservableCollection<PnDKeyValuePair> _properties = new ObservableCollection<PnDKeyValuePair>();
         private string _convertedValue;
-        private string _odFormat = EnumHelper.GetDescription(ODFormatEnum.Decimal);
+        private string _odFormat = EnumHelper.GetDescription(ODFormatEnum.DEC);
         private string _helpTopicIndex = string.Empty;
         private ModuleEntryDataItem _dataObject = new ModuleEntryDataItem();
         private List<DataEntryBase> _dataEntries = new List<DataEntryBase>();

@@ -107,7 +107,7 @@ namespace lanbenia.pnds.service.tree
             // object-dictionary element this throws.
             Index = (DataEntry as IObjectDictionaryElement).Index;
             Subindex = (DataEntry as IObjectDictionaryElement).SubIndex;
-            ControlType = ActualValuesControlTypeEnum.Indicator;
+            ControlType = ActualValuesControlTypeEnum.Text;
         }
 
         [XmlElement]

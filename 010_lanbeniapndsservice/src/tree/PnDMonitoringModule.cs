@@ -162,7 +162,7 @@ namespace lanbenia.pnds.service.tree
                 AddGroup(group);
                 RefreshColumns();
             }
-            else throw new ArgumentException(Properties.Resources.PnDMonitoringModule_AddActualValuesGroup_Only_Properties_groups_could_be_added_to_the_project_);
+            else throw new ArgumentException(lanbenia.pnds.service.Properties.Resources.PnDMonitoringModule_AddActualValuesGroup_Only_Properties_groups_could_be_added_to_the_project_);
         }
 
         public void InsertActualValuesGroup(int index, PnDActualValuesGroup actualValuesGroup)
@@ -172,7 +172,7 @@ namespace lanbenia.pnds.service.tree
                 InsertGroup(index, group);
                 RefreshColumns();
             }
-            else throw new ArgumentException(Properties.Resources.PnDMonitoringModule_InsertActualValuesGroup_Only_Properties_groups_could_be_included_to_the_project_);
+            else throw new ArgumentException(lanbenia.pnds.service.Properties.Resources.PnDMonitoringModule_InsertActualValuesGroup_Only_Properties_groups_could_be_included_to_the_project_);
         }
 
         public void RemoveActualValuesGroup(PnDActualValuesGroup actualValuesGroup)
@@ -182,7 +182,7 @@ namespace lanbenia.pnds.service.tree
                 RemoveNode(group);
                 RefreshColumns();
             }
-            else throw new ArgumentException(Properties.Resources.PnDMonitoringModule_RemoveActualValuesGroup_Only_Properties_groups_could_be_handled_in_the_project_);
+            else throw new ArgumentException(lanbenia.pnds.service.Properties.Resources.PnDMonitoringModule_RemoveActualValuesGroup_Only_Properties_groups_could_be_handled_in_the_project_);
         }
 
         /// <summary>

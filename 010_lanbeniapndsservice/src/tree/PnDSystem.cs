@@ -10,6 +10,8 @@ using System.Xml;
 using lanbenia.pnds.model;
 using lanbenia.pnds.model.enums;
 using lanbenia.pnds.model.persistance.tree;
+using lanbenia.pnds.model.persistance.tree.module;
+using lanbenia.pnds.service.tree.helpers;
 using lanbenia.pnds.service.tree.dataentries;
 using lanbenia.pnds.service.tree.interfaces;
 using lanbenia.pnds.service.tree.moduleentries;
@@ -992,7 +994,7 @@ namespace lanbenia.pnds.service.tree
             Guid currentID = ID;
 
             if (idAsGuidOrNull == currentID)
-                return new KeyValuePair<object, string>(currentID, $"{objectDescription.Value} ({Properties.Resources.PnDSystem_CurrentSystemName_selected})");
+                return new KeyValuePair<object, string>(currentID, $"{objectDescription.Value} ({lanbenia.pnds.service.Properties.Resources.PnDSystem_CurrentSystemName_selected})");
 
             return objectDescription;
         }
@@ -1048,7 +1050,7 @@ namespace lanbenia.pnds.service.tree
                     // Subscribing the same listener action twice is rejected.
                     if (action == listiner.CanOpenNodeIdChangeAction)
                     {
-                        throw new ArgumentException(Properties.Resources.PnDSystem_Subscribe_Already_subscribed, "listiner");
+                        throw new ArgumentException(lanbenia.pnds.service.Properties.Resources.PnDSystem_Subscribe_Already_subscribed, "listiner");
                     }
                     currentNode = currentNode.Next;
                 }
@@ -1090,7 +1092,7 @@ namespace lanbenia.pnds.service.tree
 
             // Reaching here means no live reference matched. A listener whose action was already
             // collected also ends up here.
-            throw new ArgumentException(Properties.Resources.PnDSystem_Unsubscribe_Not_subscribed, "listiner");
+            throw new ArgumentException(lanbenia.pnds.service.Properties.Resources.PnDSystem_Unsubscribe_Not_subscribed, "listiner");
         }
 
     }

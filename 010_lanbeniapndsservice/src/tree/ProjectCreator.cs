@@ -158,7 +158,7 @@ namespace lanbenia.pnds.service.tree
             string text = CreateMemoText(moduleItems.Select(obj => obj.item));
             MemoTextModuleEntry memoTextModuleEntry = new MemoTextModuleEntry();
             memoTextModuleEntry.CreateDefaultDataEntries();
-            memoTextModuleEntry.DataEntry.SetValueFromString(text, ODFormatEnum.Hex);
+            memoTextModuleEntry.DataEntry.SetValueFromString(text, ODFormatEnum.HEX_32);
             pndGroup.AddModuleEntry(memoTextModuleEntry);
 
             foreach ((OdMonitorItem item, DataEntryBase dataEntry) moduleItem in moduleItems)
@@ -229,8 +229,8 @@ namespace lanbenia.pnds.service.tree
                 {
                     // OCTET_STRING
                     // VISIBLE_STRING
-                    case ObjectEntryDataType.OCTET_STRING:
-                    case ObjectEntryDataType.VISIBLE_STRING:
+                    case ObjectEntryDataType.OS:
+                    case ObjectEntryDataType.VS:
                         // Text types keep the raw value string without parsing it.
                         return new ObjectDictionaryDataEntry<string>()
                         {
@@ -241,8 +241,7 @@ namespace lanbenia.pnds.service.tree
 
                     // BYTE
                     // UNSIGNED8
-                    case ObjectEntryDataType.BYTE:
-                    case ObjectEntryDataType.UNSIGNED8:
+                    case ObjectEntryDataType.U8:
                         // With base 10, text that is not a number throws FormatException and a
                         // value out of the type's range throws OverflowException. Both are caught
                         // below.
@@ -254,7 +253,7 @@ namespace lanbenia.pnds.service.tree
                         };
 
                     // INTEGER8
-                    case ObjectEntryDataType.INTEGER8:
+                    case ObjectEntryDataType.I8:
                         return new ObjectDictionaryDataEntry<sbyte>()
                         {
                             Index = differenceItem.Index,
@@ -264,8 +263,7 @@ namespace lanbenia.pnds.service.tree
 
                     // SHORT
                     // INTEGER16
-                    case ObjectEntryDataType.SHORT:
-                    case ObjectEntryDataType.INTEGER16:
+                    case ObjectEntryDataType.I16:
                         return new ObjectDictionaryDataEntry<short>()
                         {
                             Index = differenceItem.Index,
@@ -276,9 +274,7 @@ namespace lanbenia.pnds.service.tree
                     // WORD
                     // UNSIGNED16
                     // UNSIGNED_FLOATINGPOINT_STRUCTURE
-                    case ObjectEntryDataType.WORD:
-                    case ObjectEntryDataType.UNSIGNED16:
-                    case ObjectEntryDataType.UNSIGNED_FLOATINGPOINT_STRUCTURE:
+                    case ObjectEntryDataType.U16:
                         return new ObjectDictionaryDataEntry<ushort>()
                         {
                             Index = differenceItem.Index,
@@ -288,8 +284,7 @@ namespace lanbenia.pnds.service.tree
 
                     // INTEGER
                     // INTEGER32
-                    case ObjectEntryDataType.INTEGER:
-                    case ObjectEntryDataType.INTEGER32:
+                    case ObjectEntryDataType.I32:
                         return new ObjectDictionaryDataEntry<int>()
                         {
                             Index = differenceItem.Index,
@@ -300,9 +295,7 @@ namespace lanbenia.pnds.service.tree
                     // UNSIGNED
                     // DOUBLEWORD
                     // UNSIGNED32
-                    case ObjectEntryDataType.UNSIGNED:
-                    case ObjectEntryDataType.DOUBLEWORD:
-                    case ObjectEntryDataType.UNSIGNED32:
+                    case ObjectEntryDataType.U32:
                         return new ObjectDictionaryDataEntry<uint>()
                         {
                             Index = differenceItem.Index,

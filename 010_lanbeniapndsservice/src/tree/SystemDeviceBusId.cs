@@ -122,15 +122,15 @@ namespace lanbenia.pnds.service.tree
         {
             get
             {
-                if (this.BusType == BusType.NONE)
+                if (this.BusType == BusType.UNKNOWN)
                 {
                     return false;
                 }
 
                 // IP-based buses also require a valid secondary address.
-                if (this.BusType == BusType.ECAT ||
-                    this.BusType == BusType.TCP ||
-                    this.BusType == BusType.UDP)
+                if (this.BusType == BusType.ETHERCAT ||
+                    this.BusType == BusType.MODBUS_TCP ||
+                    this.BusType == BusType.PROFINET)
                 {
                     return this.IsValidMainAddress &&
                            this.IsValidSecondaryAddress;
@@ -147,14 +147,14 @@ namespace lanbenia.pnds.service.tree
         {
             get
             {
-                if (this.BusType == BusType.NONE)
+                if (this.BusType == BusType.UNKNOWN)
                 {
                     return false;
                 }
 
-                if (this.BusType == BusType.ECAT ||
-                    this.BusType == BusType.TCP ||
-                    this.BusType == BusType.UDP)
+                if (this.BusType == BusType.ETHERCAT ||
+                    this.BusType == BusType.MODBUS_TCP ||
+                    this.BusType == BusType.PROFINET)
                 {
                     // Only IPv4 is accepted. An IPv6 literal parses but is rejected.
                     return IPAddress.TryParse(this.BusId, out IPAddress ipAddress) &&
@@ -179,19 +179,16 @@ namespace lanbenia.pnds.service.tree
 
                 switch (this.BusType)
                 {
-                    // Ranges are inclusive: CAN 1..127, RTU 1..253, BLE 1..199. Bus types not
+                    // Ranges are inclusive: CAN 1..127, RTU 1..253. Bus types not
                     // listed are invalid even when the ID parses.
-                    case BusType.CAN:
+                    case BusType.CAN_BUS:
                         return id >= 1 && id <= 127;
 
-                    case BusType.RTU:
+                    case BusType.MODBUS_RTU:
                         return id >= 1 && id <= 253;
 
                     case BusType.USB:
                         return id >= 1;
-
-                    case BusType.BLE:
-                        return id >= 1 && id <= 199;
 
                     default:
                         return false;
@@ -206,9 +203,9 @@ namespace lanbenia.pnds.service.tree
         {
             get
             {
-                if (this.BusType == BusType.ECAT ||
-                    this.BusType == BusType.TCP ||
-                    this.BusType == BusType.UDP)
+                if (this.BusType == BusType.ETHERCAT ||
+                    this.BusType == BusType.MODBUS_TCP ||
+                    this.BusType == BusType.PROFINET)
                 {
                     bool valid = true;
 
@@ -268,14 +265,14 @@ namespace lanbenia.pnds.service.tree
         {
             busid = 0;
 
-            if (this.BusType == BusType.NONE)
+            if (this.BusType == BusType.UNKNOWN)
             {
                 return false;
             }
 
-            if (this.BusType == BusType.ECAT ||
-                this.BusType == BusType.TCP ||
-                this.BusType == BusType.UDP)
+            if (this.BusType == BusType.ETHERCAT ||
+                this.BusType == BusType.MODBUS_TCP ||
+                this.BusType == BusType.PROFINET)
             {
                 bool success = false;
 
@@ -296,7 +293,7 @@ namespace lanbenia.pnds.service.tree
             {
                 return ParseUsbLocation(this.BusId, out busid);
             }
-            else if (!uint.TryParse(this.BusId, out uint temporaryBusid))
+            if (!uint.TryParse(this.BusId, out uint temporaryBusid))
             {
                 return false;
             }

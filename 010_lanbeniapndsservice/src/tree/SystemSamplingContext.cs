@@ -31,7 +31,7 @@ namespace lanbenia.pnds.service.tree
 		private readonly object _sampledDataProcessLock = new object();
 
 		private readonly ulong _samplingSession;
-		private SamplerState _lastKnownState = SamplerState.SAMPLER_OFF;
+		private SamplerState _lastKnownState = SamplerState.Unconfigured;
 		private bool _activationNotify = false;
 
 		private readonly Dictionary<string, bool> _postponedPropertiesChanged;
@@ -192,10 +192,10 @@ namespace lanbenia.pnds.service.tree
 			}
 
 			var state = device.ConnectionState;
-			if (state != DeviceConnectionStateInfo.CONNECTED_TO_FIRMWARE_APPLICATION)
+			if (state != DeviceConnectionStateInfo.Connected)
 			{
 				var systemName = system.Name;
-				if (state == DeviceConnectionStateInfo.CONNECTED_TO_BOOTLOADER)
+				if (state == DeviceConnectionStateInfo.ConnectedBootloader)
 				{
 					throw new InvalidOperationException(string.Format(global::lanbenia.pnds.core.Properties.Resources.common_The_device_associated_with_the__0__system_is_not_in_firmware_mode_, systemName));
 				}
@@ -233,7 +233,7 @@ namespace lanbenia.pnds.service.tree
 
 			if (oscilloscope.UsingStartTrigger)
 			{
-				samplerConfiguration.startTrigger.condition = oscilloscope.StartTriggerCondition;
+				samplerConfiguration.startTrigger.condition = (SamplerTriggerCondition)oscilloscope.StartTriggerCondition;
 				samplerConfiguration.startTrigger.address = oscilloscope.StartTriggerAddress.AsIndex();
 
 				// The cast keeps the low 32 bits of the configured value, so a negative value
@@ -252,7 +252,7 @@ namespace lanbenia.pnds.service.tree
 			{
 				// Without a start trigger the condition is still set explicitly, so the sampler
 				// never keeps a condition from earlier settings.
-				samplerConfiguration.startTrigger.condition = SamplerTriggerCondition.TRIGGER_CONDITION_EXACT;
+				samplerConfiguration.startTrigger.condition = SamplerTriggerCondition.TC_EQUAL;
 			}
 
 			uint numberOfTrackedAddresses = (uint)_oscilloscopeChannels.Count;
@@ -291,7 +291,7 @@ namespace lanbenia.pnds.service.tree
 			device.Sampler.StopSampler();
 			device.Sampler.Configure(samplerConfiguration);
 
-			SetLastKnownState(SamplerState.SAMPLER_CONFIGURED);
+			SetLastKnownState(SamplerState.Configured);
 		}
 
 		private void ConfigureNormalMode(OscilloscopeSettingsDataEntry oscilloscope, SamplerConfiguration samplerConfiguration, uint numberOfTrackedAddresses)
@@ -307,7 +307,7 @@ namespace lanbenia.pnds.service.tree
 					throw new InvalidEnumArgumentException("The duration is required to calculate the number of samples");
 				}
 
-				samplerConfiguration.mode = SamplerMode.MODE_NORMAL;
+				samplerConfiguration.mode = SamplerMode.Normal;
 				samplerConfiguration.usingSoftwareImplementation = false;
 				samplerConfiguration.durationMilliseconds = oscilloscope.Duration;
 				// Stop Trigger condition
@@ -325,22 +325,22 @@ namespace lanbenia.pnds.service.tree
 					}
 
 					// Option 3 (Mode=Normal; Software=Yes; Duration=0; StopTrigger=Yes)
-					samplerConfiguration.mode = SamplerMode.MODE_NORMAL;
+					samplerConfiguration.mode = SamplerMode.Normal;
 					samplerConfiguration.usingSoftwareImplementation = true;
-					samplerConfiguration.stopTrigger.condition = oscilloscope.StopTriggerCondition;
+					samplerConfiguration.stopTrigger.condition = (SamplerTriggerCondition)oscilloscope.StopTriggerCondition;
 					samplerConfiguration.stopTrigger.address = oscilloscope.StopTriggerAddress.AsIndex();
 					samplerConfiguration.stopTrigger.value = (uint)oscilloscope.StopTriggerValue;
 				}
 				else
 				{
 					// Option 4 (Mode=Normal; Software=Yes; Duration=5sec) || Option 5 (Mode=Normal; Software=Yes; Duration=5sec; StopTrigger=Yes)
-					samplerConfiguration.mode = SamplerMode.MODE_NORMAL;
+					samplerConfiguration.mode = SamplerMode.Normal;
 					samplerConfiguration.usingSoftwareImplementation = true;
 					samplerConfiguration.durationMilliseconds = oscilloscope.Duration;
 
 					if (oscilloscope.UsingStopTrigger)
 					{
-						samplerConfiguration.stopTrigger.condition = oscilloscope.StopTriggerCondition;
+						samplerConfiguration.stopTrigger.condition = (SamplerTriggerCondition)oscilloscope.StopTriggerCondition;
 						samplerConfiguration.stopTrigger.address = oscilloscope.StopTriggerAddress.AsIndex();
 						samplerConfiguration.stopTrigger.value = (uint)oscilloscope.StopTriggerValue;
 					}
@@ -360,7 +360,7 @@ namespace lanbenia.pnds.service.tree
 				}
 
 				// Option 2 (Mode=Repetitive; Software=No; Duration=10sec)
-				samplerConfiguration.mode = SamplerMode.MODE_REPETITIVE;
+				samplerConfiguration.mode = SamplerMode.Repetitive;
 				samplerConfiguration.usingSoftwareImplementation = false;
 				samplerConfiguration.durationMilliseconds = oscilloscope.Duration;
 				// Stop Trigger configuration
@@ -370,13 +370,13 @@ namespace lanbenia.pnds.service.tree
 			{
 				// Option 3 (Mode=Repetitive; Software=Yes; Duration=10sec)
 				// Option 4 (Mode=Repetitive; Software=Yes; Duration=10sec; StopTrigger=Yes)
-				samplerConfiguration.mode = SamplerMode.MODE_REPETITIVE;
+				samplerConfiguration.mode = SamplerMode.Repetitive;
 				samplerConfiguration.usingSoftwareImplementation = true;
 				samplerConfiguration.durationMilliseconds = oscilloscope.Duration;
 
 				if (oscilloscope.UsingStopTrigger)
 				{
-					samplerConfiguration.stopTrigger.condition = oscilloscope.StopTriggerCondition;
+					samplerConfiguration.stopTrigger.condition = (SamplerTriggerCondition)oscilloscope.StopTriggerCondition;
 					samplerConfiguration.stopTrigger.address = oscilloscope.StopTriggerAddress.AsIndex();
 					samplerConfiguration.stopTrigger.value = (uint)oscilloscope.StopTriggerValue;
 				}
@@ -390,7 +390,7 @@ namespace lanbenia.pnds.service.tree
 			// Option 3 (Mode=Continuous; Software=Yes; StopTrigger=Yes)
 			// Option 4 (Mode=Continuous; Software=Yes; Duration=Yes; StopTrigger=Yes)
 			Log.Information("Continuous Mode selected, so Software implementation without duration and stop trigger is used.");
-			samplerConfiguration.mode = SamplerMode.MODE_CONTINUOUS;
+			samplerConfiguration.mode = SamplerMode.Continuous;
 			samplerConfiguration.usingSoftwareImplementation = true;
 		}
 
@@ -399,7 +399,7 @@ namespace lanbenia.pnds.service.tree
 			if (oscilloscope.UsingStopTrigger)
 			{
 				// Normal mode or Repetitive mode (Software=No, Duration=Yes, StopTrigger=Yes)
-				samplerConfiguration.stopTrigger.condition = oscilloscope.StopTriggerCondition;
+				samplerConfiguration.stopTrigger.condition = (SamplerTriggerCondition)oscilloscope.StopTriggerCondition;
 				samplerConfiguration.stopTrigger.address = oscilloscope.StopTriggerAddress.AsIndex();
 				samplerConfiguration.stopTrigger.value = (uint)oscilloscope.StopTriggerValue;
 			}
@@ -424,7 +424,7 @@ namespace lanbenia.pnds.service.tree
 					remainingSamples = SamplerConstants.SingleChannelDataBufferSize;
 				}
 
-				samplerConfiguration.stopTrigger.condition = SamplerTriggerCondition.TRIGGER_CONDITION_SAMPLES_COUNT_EXCEEDED;
+				samplerConfiguration.stopTrigger.condition = SamplerTriggerCondition.TC_GREATER;
 				samplerConfiguration.stopTrigger.address = new OdIndex(blockIndex, 0);
 				samplerConfiguration.stopTrigger.value = remainingSamples;
 			}
@@ -601,7 +601,7 @@ namespace lanbenia.pnds.service.tree
 
 			// The state is always reset to off, and the change is reported only under the same
 			// condition as Running.
-			var stateChanged = SetLastKnownState(SamplerState.SAMPLER_OFF, false);
+			var stateChanged = SetLastKnownState(SamplerState.Unconfigured, false);
 			if (notify)
 			{
 				if (stateChanged)
@@ -676,7 +676,7 @@ namespace lanbenia.pnds.service.tree
 			// running state, and again on every state that is not running.
 			SetLastKnownState(state);
 
-			var running = (state == SamplerState.SAMPLER_ARMED || state == SamplerState.SAMPLER_RUNNING);
+			var running = (state == SamplerState.Ready || state == SamplerState.Running);
 			if (running && !_activationNotify)
 			{
 				_activationNotify = true;
@@ -689,7 +689,7 @@ namespace lanbenia.pnds.service.tree
 			}
 
 			// A cancelled request counts as a normal stop and is not reported as an error.
-			if (error != null && error.hasError() && error.getErrorCode() != lanbenia.services.nanolib.service.impl.ResultCode.REQUESTCANCELED)
+			if (error != null && error.hasError() && error.getErrorCode() != NlcErrorCode.OperationAborted)
 			{
 				var errorString = string.Format(Resources.SystemSamplingContext_DeviceSamplerNotificationHandler___0____1_, error.getErrorCode(), error.getError());
 				Error = errorString;

@@ -128,7 +128,7 @@ namespace lanbenia.pnds.service.tree.dataentries
         public string GetValueAsString(ODFormatEnum dataFormat)
         {
             // REAL32 entries ignore dataFormat and always use the culture-dependent T.ToString().
-            if (this.ValueType == ObjectEntryDataType.OBJ_TYPE_REAL32)
+            if (this.ValueType == ObjectEntryDataType.REAL32)
             {
                 if (this.Value != null)
                 {
@@ -136,7 +136,7 @@ namespace lanbenia.pnds.service.tree.dataentries
                 }
                 return string.Empty;
             }
-            else if (this.ValueType == ObjectEntryDataType.OBJ_TYPE_VISIBLE_STRING)
+            else if (this.ValueType == ObjectEntryDataType.VS)
             {
                 if (this.Value != null)
                 {
@@ -213,13 +213,13 @@ namespace lanbenia.pnds.service.tree.dataentries
                         case ODFormatEnum.DEC:
                             // UNSIGNED32 is printed through uint, so bit pattern -1 shows as
                             // 4294967295 instead of -1.
-                            if (this.ValueType == ObjectEntryDataType.OBJ_TYPE_UNSIGNED32)
+                            if (this.ValueType == ObjectEntryDataType.U32)
                             {
                                 return ((uint)num2).ToString();
                             }
                             return num2.ToString();
                         case ODFormatEnum.DEC_8:
-                            if (this.ValueType == ObjectEntryDataType.OBJ_TYPE_UNSIGNED32)
+                            if (this.ValueType == ObjectEntryDataType.U32)
                             {
                                 // PadLeft only pads. A value longer than the width is never cut,
                                 // and a negative value gets its zeros to the left of the minus
@@ -228,13 +228,13 @@ namespace lanbenia.pnds.service.tree.dataentries
                             }
                             return num2.ToString().PadLeft(2, '0');
                         case ODFormatEnum.DEC_16:
-                            if (this.ValueType == ObjectEntryDataType.OBJ_TYPE_UNSIGNED32)
+                            if (this.ValueType == ObjectEntryDataType.U32)
                             {
                                 return ((uint)num2).ToString().PadLeft(4, '0');
                             }
                             return num2.ToString().PadLeft(4, '0');
                         case ODFormatEnum.HEX_32:
-                            if (this.ValueType == ObjectEntryDataType.OBJ_TYPE_UNSIGNED32)
+                            if (this.ValueType == ObjectEntryDataType.U32)
                             {
                                 return string.Format(PrepaddedHexString, ((uint)num2).ToString(StringFormat.String_Format_X).PadLeft(8, '0'));
                             }
@@ -243,14 +243,14 @@ namespace lanbenia.pnds.service.tree.dataentries
                             // The mask keeps the low byte, so -1 prints as 0xFF and not
                             // 0xFFFFFFFF.
                             num2 &= 255;
-                            if (this.ValueType == ObjectEntryDataType.OBJ_TYPE_UNSIGNED32)
+                            if (this.ValueType == ObjectEntryDataType.U32)
                             {
                                 return string.Format(PrepaddedHexString, ((uint)num2).ToString(StringFormat.String_Format_X).PadLeft(2, '0'));
                             }
                             return string.Format(PrepaddedHexString, num2.ToString(StringFormat.String_Format_X).PadLeft(2, '0'));
                         case ODFormatEnum.HEX_16:
                             num2 &= 65535;
-                            if (this.ValueType == ObjectEntryDataType.OBJ_TYPE_UNSIGNED32)
+                            if (this.ValueType == ObjectEntryDataType.U32)
                             {
                                 return string.Format(PrepaddedHexString, ((uint)num2).ToString(StringFormat.String_Format_X).PadLeft(4, '0'));
                             }
@@ -300,13 +300,13 @@ namespace lanbenia.pnds.service.tree.dataentries
             {
                 if (dataFormat == ODFormatEnum.HEX_32 || dataFormat == ODFormatEnum.HEX_8 || dataFormat == ODFormatEnum.HEX_16)
                 {
-                    ((DataEntry<byte[]>)this).Value = (from x in Enumerable.Range(0, valueStr.Length)
+                    ((DataEntry<byte[]>)(object)this).Value = (from x in Enumerable.Range(0, valueStr.Length)
                                                        where x % 2 == 0
                                                        select Convert.ToByte(valueStr.Substring(x, 2), 16)).ToArray();
                 }
                 else
                 {
-                    ((DataEntry<byte[]>)this).Value = Encoding.ASCII.GetBytes(valueStr);
+                    ((DataEntry<byte[]>)(object)this).Value = Encoding.ASCII.GetBytes(valueStr);
                 }
             }
             else
@@ -335,13 +335,13 @@ namespace lanbenia.pnds.service.tree.dataentries
                                 // 32-bit, so "FFFFFFFF" gives 4294967295.
                                 switch (ValueType)
                                 {
-                                    case ObjectEntryDataType.OBJ_TYPE_INTEGER8:
+                                    case ObjectEntryDataType.I8:
                                         num = (sbyte)num;
                                         break;
-                                    case ObjectEntryDataType.OBJ_TYPE_INTEGER16:
+                                    case ObjectEntryDataType.I16:
                                         num = (short)num;
                                         break;
-                                    case ObjectEntryDataType.OBJ_TYPE_INTEGER32:
+                                    case ObjectEntryDataType.I32:
                                         num = (int)num;
                                         break;
                                     default:
@@ -367,11 +367,11 @@ namespace lanbenia.pnds.service.tree.dataentries
                                 byte[] bytes = BitConverter.GetBytes(num2);
                                 if (Type.GetTypeCode(Value.GetType()) == TypeCode.UInt32)
                                 {
-                                    ((DataEntry<uint>)this).Value = BitConverter.ToUInt32(bytes, 0);
+                                    ((DataEntry<uint>)(object)this).Value = BitConverter.ToUInt32(bytes, 0);
                                 }
                                 else
                                 {
-                                    ((DataEntry<int>)this).Value = BitConverter.ToInt32(bytes, 0);
+                                    ((DataEntry<int>)(object)this).Value = BitConverter.ToInt32(bytes, 0);
                                 }
 
                                 break;
@@ -408,7 +408,7 @@ namespace lanbenia.pnds.service.tree.dataentries
                 {
                     // Returns the float's IEEE bits, so 1.0f gives 1065353216. This mirrors the
                     // float handling in SetValueFromInt.
-                    return BitConverter.ToInt32(BitConverter.GetBytes(((DataEntry<float>)this).Value), 0);
+                    return BitConverter.ToInt32(BitConverter.GetBytes(((DataEntry<float>)(object)this).Value), 0);
                 }
                 if (typeof(T) == typeof(uint))
                 {

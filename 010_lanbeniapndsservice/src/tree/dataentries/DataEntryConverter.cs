@@ -85,7 +85,7 @@ namespace lanbenia.pnds.service.tree.dataentries
 
             if (item.GetType() == typeof(PdoSettingsDataItem))
             {
-                PdoSettingsDataEntry data = new PdoSettingsDataEntry()
+                PdoSettingsDataEntry pdoSettings = new PdoSettingsDataEntry()
                 {
                     Access = item.Access,
                     Unit = item.Unit,
@@ -108,7 +108,7 @@ namespace lanbenia.pnds.service.tree.dataentries
                 };
                 // Each mapped object is rebuilt as a new CanAddress, so the entry's collection
                 // holds its own instances. A null MappedObjects makes Select throw.
-                data.MappedObjects = new System.Collections.ObjectModel.ObservableCollection<CanAddress>(((PdoSettingsDataItem)item).MappedObjects.Select(mo => new CanAddress()
+                pdoSettings.MappedObjects = new System.Collections.ObjectModel.ObservableCollection<CanAddress>(((PdoSettingsDataItem)item).MappedObjects.Select(mo => new CanAddress()
                 {
                     Description = mo.Description,
                     Accessable = mo.Accessable,
@@ -119,7 +119,7 @@ namespace lanbenia.pnds.service.tree.dataentries
 
                 // The COB-ID is rebuilt field by field in the same way, and OwnerID is assigned
                 // after the initializer.
-                data.CobID = new PdoCobID()
+                pdoSettings.CobID = new PdoCobID()
                 {
                     ID = ((PdoSettingsDataItem)item).CobID.ID,
                     CanID = ((PdoSettingsDataItem)item).CobID.CanID,
@@ -129,9 +129,9 @@ namespace lanbenia.pnds.service.tree.dataentries
                     Value = ((PdoSettingsDataItem)item).CobID.Value,
 
                 };
-                data.CobID.OwnerID = ((PdoSettingsDataItem)item).CobID.OwnerID;
+                pdoSettings.CobID.OwnerID = ((PdoSettingsDataItem)item).CobID.OwnerID;
 
-                return data;
+                return pdoSettings;
             }
 
             if (item.GetType() == typeof(EthernetSettingsDataItem))

@@ -159,7 +159,7 @@ public static class DataEntryFactory {
       // The value goes through its integer form, so only values that fit an int survive the change
       // of type.
       sourceValueStr = source.GetValueAsInt().ToString();
-      target.SetValueFromString(sourceValueStr, ODFormatEnum.eDefault);
+      target.SetValueFromString(sourceValueStr, ODFormatEnum.DEC);
     }
     catch (Exception e) {
       // A failed conversion is logged and the entry is still returned, holding its default value.

@@ -428,7 +428,7 @@ namespace lanbenia.pnds.service.tree.dataentries
         {
             // If the dictionary has no object at this index and subindex, the entry's access is
             // reset to NONE rather than left as it was.
-            var access = model.enums.ObjectAccess.NONE;
+            var access = model.enums.ObjectAccess.Unknown;
 
             if (objectDictionary.IsObjectExist(this.Index, this.SubIndex))
             {

@@ -1,4 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
+using Microsoft.Extensions.DependencyInjection;
 using lanbenia.pnds.model.enums;
 using lanbenia.pnds.model.persistance;
 using lanbenia.pnds.model.persistance.tree.data;
@@ -269,7 +270,7 @@ namespace lanbenia.pnds.service.tree.dataentries
     [XmlIgnore]
     public bool IsBitFormatSelected
     {
-      get => _dataFormat == OscilloscopeDataFormat.Bits;
+      get => _dataFormat == OscilloscopeDataFormat.Bit;
     }
 
     [XmlIgnore]
@@ -1000,37 +1001,31 @@ namespace lanbenia.pnds.service.tree.dataentries
       long maxRange;
       switch (objectEntryDataType)
       {
-        case ObjectEntryDataType.BOOLEAN:
-          minRange = 0;
-          maxRange = 1;
-          break;
-        case ObjectEntryDataType.UNSIGNED8:
+        case ObjectEntryDataType.U8:
           minRange = 0;
           maxRange = 255;
           break;
-        case ObjectEntryDataType.INTEGER8:
+        case ObjectEntryDataType.I8:
           minRange = -128;
           maxRange = 127;
           break;
-        case ObjectEntryDataType.UNSIGNED16:
-        case ObjectEntryDataType.OCTET_STRING:
-        case ObjectEntryDataType.BIT_STRING:
+        case ObjectEntryDataType.U16:
+        case ObjectEntryDataType.OS:
         case ObjectEntryDataType.DOMAIN:
           minRange = 0;
           maxRange = 65535;
           break;
-        case ObjectEntryDataType.INTEGER16:
+        case ObjectEntryDataType.I16:
           minRange = -32768;
           maxRange = 32767;
           break;
-        case ObjectEntryDataType.UNSIGNED32:
+        case ObjectEntryDataType.U32:
         case ObjectEntryDataType.REAL32:
-        case ObjectEntryDataType.VISIBILE_STRING:
-        case ObjectEntryDataType.TIME_OF_DAY:
+        case ObjectEntryDataType.VS:
           minRange = 0;
           maxRange = 4294967295;
           break;
-        case ObjectEntryDataType.INTEGER32:
+        case ObjectEntryDataType.I32:
           minRange = -2147483648;
           maxRange = 2147483647;
           break;
@@ -1047,25 +1042,20 @@ namespace lanbenia.pnds.service.tree.dataentries
       long maxRange;
       switch (objectEntryDataType)
       {
-        case ObjectEntryDataType.BOOLEAN:
-          maxRange = 0;
-          break;
-        case ObjectEntryDataType.INTEGER8:
-        case ObjectEntryDataType.UNSIGNED8:
+        case ObjectEntryDataType.I8:
+        case ObjectEntryDataType.U8:
           maxRange = HighBitIndex(1);
           break;
-        case ObjectEntryDataType.INTEGER16:
-        case ObjectEntryDataType.UNSIGNED16:
-        case ObjectEntryDataType.OCTET_STRING:
-        case ObjectEntryDataType.BIT_STRING:
+        case ObjectEntryDataType.I16:
+        case ObjectEntryDataType.U16:
+        case ObjectEntryDataType.OS:
         case ObjectEntryDataType.DOMAIN:
           maxRange = HighBitIndex(2);
           break;
-        case ObjectEntryDataType.INTEGER32:
-        case ObjectEntryDataType.UNSIGNED32:
+        case ObjectEntryDataType.I32:
+        case ObjectEntryDataType.U32:
         case ObjectEntryDataType.REAL32:
-        case ObjectEntryDataType.VISIBILE_STRING:
-        case ObjectEntryDataType.TIME_OF_DAY:
+        case ObjectEntryDataType.VS:
           maxRange = HighBitIndex(4);
           break;
         default:
@@ -1720,7 +1710,7 @@ namespace lanbenia.pnds.service.tree.dataentries
         }
         // In Ch1 overlap mode the auto range starts again from zero for each new curve, so the
         // axis follows only the newest curve.
-        if (_oscilloscopeService.OscilloscopeOverlap == OscilloscopeOverlap.Ch1)
+        if ((OscilloscopeOverlap)_oscilloscopeService.OscilloscopeOverlap == OscilloscopeOverlap.Ch1)
         {
           if (_ascentYAxis != _descentYAxis)
           {

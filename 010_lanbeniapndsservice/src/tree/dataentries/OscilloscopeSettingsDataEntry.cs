@@ -974,7 +974,7 @@ namespace lanbenia.pnds.service.tree.dataentries
                             if (_realtime)
                             {
                                 ISystemDevice device = channel.GetDevice();
-                                if (device != null && device.ConnectionState == Nlc.DeviceConnectionStateInfo.ConnectionStateDiscovered && !device.FirmwareSamplerSupported)
+                                if (device != null && device.ConnectionState == Nlc.DeviceConnectionStateInfo.Connected && !device.FirmwareSamplerSupported)
                                     return string.Format(Resources.SystemSamplingContext_Configure_The_device_associated_with_the__0__system_does_not_support_real_time_oscilloscope_, system.Name);
                             }
 
@@ -1637,7 +1637,7 @@ namespace lanbenia.pnds.service.tree.dataentries
             bool haveCollectedData = _channelDataEntries?.FirstOrDefault(c => c.HaveCollectedData) != null;
             // No event is raised while ClearCollectedData is running, since it raises its own
             // notification at the end.
-            SetProperty(ref _haveCollectedData, haveCollectedData, _clearingCollectedData ? SetPropertyFlag.NoEvent : SetPropertyFlag.OnPropertyChanged, nameof(HaveCollectedData));
+            SetProperty(ref _haveCollectedData, haveCollectedData, _clearingCollectedData ? SetPropertyFlag.DontOnPropertyChanged : SetPropertyFlag.OnPropertyChanged, nameof(HaveCollectedData));
         }
 
         private ObjectSubEntryBase GetTriggerAddressEntry(ODAddress triggerAddress)

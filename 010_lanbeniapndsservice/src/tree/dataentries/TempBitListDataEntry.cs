@@ -76,7 +76,7 @@ public class TempBitListDataEntry : DataEntryBase, IObjectDictionaryElement
     /// </summary>
     public void ApplyValueFromBitContainer(IBitContainerDataEntry source)
     {
-        BinaryValue = BinaryConvertor.ModifyValueWithBitMask(BinaryValue, source.GetMaskedValue, source.GetBitMask);
+        BinaryValue = BinaryConvertor.ModifyValueWithBitMask(BinaryValue, source.GetMaskedValue, source.GetBitMask, 0);
 
         combinedDataEntries.Add((IObjectDictionaryElement)source);
     }

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Globalization;
 using lanbenia.pnds.model.enums.sorting;
 using lanbenia.pnds.service.tree.shared;
+using lanbenia.techbase.numeric;
 
 namespace lanbenia.pnds.service.tree.helpers;
 

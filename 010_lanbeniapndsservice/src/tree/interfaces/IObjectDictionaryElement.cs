@@ -66,6 +66,8 @@ namespace lanbenia.pnds.service.tree.interfaces
         /// </summary>
         ItemViewModel Clone(ItemViewModel itemViewModel = null, bool newID = true);
 
+        void SetID(Guid newID);
+
         /// <summary>
         /// Checks whether to entity could be add to the OD or scans the entity for alarms
         /// </summary>

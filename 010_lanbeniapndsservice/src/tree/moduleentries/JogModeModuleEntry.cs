@@ -178,7 +178,7 @@ public class JogModeModuleEntry : ComplexModuleEntry, IPersistable
     AddDataEntry(
       new dataentries.DataEntry<uint>
       {
-        Name = Properties.Resources.JogModeModuleEntry_CreateDefaultDataEntries_Velocity_Default_Data_Entry,
+        Name = lanbenia.pnds.service.Properties.Resources.JogModeModuleEntry_CreateDefaultDataEntries_Velocity_Default_Data_Entry,
         Value = 100,
         Unit = model.enums.Unit.Qc
       },
@@ -187,7 +187,7 @@ public class JogModeModuleEntry : ComplexModuleEntry, IPersistable
     AddDataEntry(
       new dataentries.DataEntry<uint>
       {
-        Name = Properties.Resources.JogModeModuleEntry_CreateDefaultDataEntries_Velocity_Default_Data_Entry,
+        Name = lanbenia.pnds.service.Properties.Resources.JogModeModuleEntry_CreateDefaultDataEntries_Velocity_Default_Data_Entry,
         Value = 50,
         Unit = model.enums.Unit.Qc
       },

@@ -255,7 +255,7 @@ public class ModbusRtuSettingsModuleEntry : ComplexModuleEntry, IInitiiable, IPe
       {
         Name = Resources.CanSettingsModuleEntry_CreateDefaultDataEntries_Device_ID,
         Value = 127,
-        Unit = model.enums.Unit.None
+        Unit = model.enums.Unit.NoUnit
       },
       null);
 
@@ -264,7 +264,7 @@ public class ModbusRtuSettingsModuleEntry : ComplexModuleEntry, IInitiiable, IPe
       {
         Name = "Baudrate",
         Value = (int)BusAdapterModbusRtu.defaultBaudrate,
-        Unit = model.enums.Unit.None
+        Unit = model.enums.Unit.NoUnit
       },
       null);
 
@@ -273,7 +273,7 @@ public class ModbusRtuSettingsModuleEntry : ComplexModuleEntry, IInitiiable, IPe
       {
         Name = "Parity",
         Value = (int)BusAdapterModbusRtu.defaultParity,
-        Unit = model.enums.Unit.None
+        Unit = model.enums.Unit.NoUnit
       },
       null);
 

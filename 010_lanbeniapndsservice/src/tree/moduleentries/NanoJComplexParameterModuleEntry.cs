@@ -10,6 +10,7 @@ using lanbenia.pnds.model.persistance.tree.data;
 using lanbenia.pnds.service.modules.nanoj;
 using lanbenia.pnds.service.modules.nanoj.legacy;
 using lanbenia.pnds.service.modules.nanoj.objects;
+using lanbenia.pnds.service.tree.helpers;
 using lanbenia.pnds.service.tree.shared;
 using lanbenia.services.nanoj;
 using lanbenia.services.nanoj.model;
@@ -131,12 +132,12 @@ namespace lanbenia.pnds.service.tree.moduleentries
 
         public NanoJComplexParameterModuleEntry() : base()
         {
-            Type = ModuleEntryType.NanoJ_Complex;
+            Type = ModuleEntryType.NanoJ;
         }
 
         public NanoJComplexParameterModuleEntry(DataItem dataObject) : base()
         {
-            Type = ModuleEntryType.NanoJ_Complex;
+            Type = ModuleEntryType.NanoJ;
 
             DataObject = dataObject;
 
@@ -323,7 +324,7 @@ namespace lanbenia.pnds.service.tree.moduleentries
 
             foreach (var file in NanoJRootDirectory.Files)
             {
-                var filePath = Path.Combine(targetDirectoryPath, file.Name);
+                var filePath = System.IO.Path.Combine(targetDirectoryPath, file.Name);
                 if (!IsPathInsideDirectory(targetDirectoryPath, filePath))
                 {
                     return false;
@@ -338,8 +339,8 @@ namespace lanbenia.pnds.service.tree.moduleentries
 
         private static bool IsPathInsideDirectory(string baseDirectory, string path)
         {
-            var basePath = Path.TrimEndingDirectorySeparator(Path.GetFullPath(baseDirectory)) + Path.DirectorySeparatorChar;
-            var fullPath = Path.GetFullPath(path);
+            var basePath = System.IO.Path.TrimEndingDirectorySeparator(System.IO.Path.GetFullPath(baseDirectory)) + System.IO.Path.DirectorySeparatorChar;
+            var fullPath = System.IO.Path.GetFullPath(path);
             return fullPath.StartsWith(basePath, StringComparison.OrdinalIgnoreCase);
         }
 
@@ -351,10 +352,10 @@ namespace lanbenia.pnds.service.tree.moduleentries
         {
             if (!string.IsNullOrEmpty(targetProjectPath))
             {
-                var directory = Path.GetDirectoryName(targetProjectPath);
+                var directory = System.IO.Path.GetDirectoryName(targetProjectPath);
                 if (!string.IsNullOrEmpty(directory))
                 {
-                    var projectPath = Path.Combine(directory, DataObject.Name);
+                    var projectPath = System.IO.Path.Combine(directory, DataObject.Name);
                     if (!Directory.Exists(projectPath))
                     {
                         Directory.CreateDirectory(projectPath);
@@ -437,7 +438,7 @@ namespace lanbenia.pnds.service.tree.moduleentries
             Name = legacyV4NanoJProject.Name;
             DataObject.Name = legacyV4NanoJProject.Name;
 
-            var projectDirectory = Path.GetDirectoryName(targetProjectPath);
+            var projectDirectory = System.IO.Path.GetDirectoryName(targetProjectPath);
             var newProject = new NanoJDirectory(ID.ToString())
             {
                 Name = legacyV4NanoJProject.Name
@@ -446,8 +447,8 @@ namespace lanbenia.pnds.service.tree.moduleentries
             NanoJRootDirectory = newProject;
             foreach (var prohectFileName in legacyV4NanoJProject.FilesRelativeNames)
             {
-                var FileName = Path.GetFileName(prohectFileName);
-                var fileContent = File.ReadAllText(Path.Combine(projectDirectory, FileName));
+                var FileName = System.IO.Path.GetFileName(prohectFileName);
+                var fileContent = File.ReadAllText(System.IO.Path.Combine(projectDirectory, FileName));
 
                 var nanoJFile = new NanoJFile()
                 {
@@ -478,7 +479,7 @@ namespace lanbenia.pnds.service.tree.moduleentries
 
             if (FileSystemFunctions.IsFileReadable(targetFilePath))
             {
-                var importdFilename = Path.GetFileName(targetFilePath);
+                var importdFilename = System.IO.Path.GetFileName(targetFilePath);
                 var content = File.ReadAllText(targetFilePath);
 
                 if (!_reservedFileNames.Contains(importdFilename))
@@ -497,7 +498,7 @@ namespace lanbenia.pnds.service.tree.moduleentries
                         nanoJFile.Name = $"file{counter}-{importdFilename}";
                     }
 
-                    nanoJFile.Path = Path.Combine(ID.ToString(), nanoJFile.Name);
+                    nanoJFile.Path = System.IO.Path.Combine(ID.ToString(), nanoJFile.Name);
                     NanoJRootDirectory.AddFile(nanoJFile);
 
                     return nanoJFile;
@@ -566,7 +567,7 @@ namespace lanbenia.pnds.service.tree.moduleentries
                 newFile.Name = $"New File ({counter}).cpp";
             }
 
-            newFile.Path = Path.Combine(ID.ToString(), newFile.Name);
+            newFile.Path = System.IO.Path.Combine(ID.ToString(), newFile.Name);
             NanoJRootDirectory.Files.Add(newFile);
 
             return newFile;
@@ -595,7 +596,7 @@ namespace lanbenia.pnds.service.tree.moduleentries
                 && !NanoJRootDirectory.Files.Any(obj => obj.Name.Equals(fileName, StringComparison.OrdinalIgnoreCase)))
             {
                 targetFile.Name = fileName;
-                targetFile.Path = Path.Combine(ID.ToString(), fileName);
+                targetFile.Path = System.IO.Path.Combine(ID.ToString(), fileName);
 
                 return true;
             }

@@ -253,7 +253,7 @@ public class PdoMappingModuleEntry : ComplexModuleEntry, IPersistable
             {
                 MappedObjects = [],
                 CobID = new PdoCobID(),
-                Name = string.Format(Properties.Resources.PdoMappingModuleEntry_CreateDefaultDataEntries_RX_0_, i),
+                Name = string.Format(lanbenia.pnds.service.Properties.Resources.PdoMappingModuleEntry_CreateDefaultDataEntries_RX_0_, i),
                 IsRx = true
             };
             entry.IsActive = false;
@@ -263,7 +263,7 @@ public class PdoMappingModuleEntry : ComplexModuleEntry, IPersistable
             {
                 MappedObjects = [],
                 CobID = new PdoCobID(),
-                Name = string.Format(Properties.Resources.PdoMappingModuleEntry_CreateDefaultDataEntries_TX_0_, i),
+                Name = string.Format(lanbenia.pnds.service.Properties.Resources.PdoMappingModuleEntry_CreateDefaultDataEntries_TX_0_, i),
                 IsRx = false
             };
             entry.IsActive = false;

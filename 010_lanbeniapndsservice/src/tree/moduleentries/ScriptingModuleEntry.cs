@@ -99,8 +99,8 @@ public class ScriptingModuleEntry : ComplexModuleEntry, IEmergencyStoppable, IPe
 
             GetNotificationService()?.AddMessage(new NotificationMessage
             {
-                Title = Properties.Resources.ScriptingModuleEntry_InconsistentOrder_Title,
-                Content = string.Format(Properties.Resources.ScriptingModuleEntry_InconsistentOrder_Content,
+                Title = lanbenia.pnds.service.Properties.Resources.ScriptingModuleEntry_InconsistentOrder_Title,
+                Content = string.Format(lanbenia.pnds.service.Properties.Resources.ScriptingModuleEntry_InconsistentOrder_Content,
                     RemoveMarkup(definition.ScriptName)),
                 Details = details,
                 Action = NotificationMessageAction.Log,

@@ -8,6 +8,7 @@ using lanbenia.pnds.model.persistance;
 using lanbenia.pnds.model.persistance.tree.complex;
 using lanbenia.pnds.model.persistance.tree.data;
 using lanbenia.pnds.service.tree.dataentries;
+using lanbenia.pnds.service.tree.helpers;
 using lanbenia.pnds.service.tuning.objects;
 using lanbenia.techbase.filesystem;
 using lanbenia.techbase.reflection;

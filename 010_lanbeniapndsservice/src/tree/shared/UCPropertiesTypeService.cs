@@ -13,7 +13,7 @@ public class UCPropertiesTypeService: IUCPropertiesTypeService
     {
         if (targetKeyValue != null && !string.IsNullOrWhiteSpace(targetKeyValue.Key))
         {
-            return targetKeyValue.Key.GetTypeFromDescription();
+            return PropertiesTypeExtensions.GetTypeFromDescription(targetKeyValue.Key);
         }
 
         string context = "Properties View";
