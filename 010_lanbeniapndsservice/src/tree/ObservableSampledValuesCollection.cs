@@ -24,11 +24,5 @@ namespace lanbenia.pnds.service.tree
         {
             base.Add(new ObjectDictionaryEntryMeasuredValue(sampledValue));
         }
-
-        /// <summary>
-        /// Drops every handler of CollectionChanged and PropertyChanged, for a curve that is no
-        /// longer shown.
-        /// </summary>
-        public void RemoveSubscribers() => PropertyChangedPublisher.RemoveSubscribers(this);
     }
 }
