@@ -1,14 +1,11 @@
 using Microsoft.Extensions.DependencyInjection;
 using lanbenia.pnds.core;
 using lanbenia.pnds.model.enums;
-using lanbenia.pnds.model.modules.system;
 using lanbenia.pnds.model.od;
 using lanbenia.pnds.model.parameters.complex.nanoj;
 using lanbenia.pnds.service.project;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.moduleentries;
-using lanbenia.pnds.service.ui;
-using lanbenia.pnds.service.Validators.Helpers;
 using lanbenia.services.nanoj;
 using lanbenia.services.nanoj.model;
 using lanbenia.services.nanoj.model.enums;
