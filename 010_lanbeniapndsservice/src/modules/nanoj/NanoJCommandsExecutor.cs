@@ -6,6 +6,7 @@ using lanbenia.pnds.model.parameters.complex.nanoj;
 using lanbenia.pnds.service.project;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.moduleentries;
+using lanbenia.pnds.service.ui;
 using lanbenia.services.nanoj;
 using lanbenia.services.nanoj.model;
 using lanbenia.services.nanoj.model.enums;
