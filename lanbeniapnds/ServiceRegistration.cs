@@ -48,6 +48,12 @@ namespace lanbenia.pnds
             services.AddSingleton<SystemTemplateOverrideService>();
             services.AddSingleton<RecentProjectsManagementService>();
             services.AddSingleton<IRecentProjectsManagementService>(sp => sp.GetRequiredService<RecentProjectsManagementService>());
+
+            // View model 009, section A: application, start-up and base classes
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.settings.SettingsViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.areas.notification.NotificationsListViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.files.project.RecentFilesViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.startup.guided.SystemTemplateSelectionViewModel>();
             return services;
         }
     }
