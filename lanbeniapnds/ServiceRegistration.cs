@@ -59,6 +59,8 @@ namespace lanbenia.pnds
             services.AddSingleton<lanbenia.pnds.viewmodel.application.settings.SettingsViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.application.areas.notification.NotificationsListViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.files.project.RecentFilesViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.files.project.NewsViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.files.project.ReleaseInformationViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.application.startup.guided.SystemTemplateSelectionViewModel>();
             return services;
         }
