@@ -22,7 +22,6 @@ using lanbenia.pnds.service.usermanagement;
 using lanbenia.pnds.viewmodel.messages;
 using lanbenia.pnds.viewmodel.parameters.single;
 using lanbenia.techbase.general;
-using lanbenia.techbase.general.extentions;
 using lanbenia.wpfbase.dialogs;
 using lanbenia.pnds.viewmodel.modules;
 using lanbenia.wpfbase.ioc;

@@ -10,7 +10,6 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 using lanbenia.pnds.core;
-using lanbenia.pnds.core.properties;
 using lanbenia.pnds.model.enums;
 using lanbenia.pnds.service.project;
 using lanbenia.pnds.service.tree;
