@@ -59,6 +59,14 @@ namespace lanbenia.pnds
             services.AddSingleton<IRecentProjectsManagementService>(sp => sp.GetRequiredService<RecentProjectsManagementService>());
             services.AddSingleton<IUserLevelService, UserLevelService>();
             services.AddSingleton<NotificationService>();
+
+            // View model 009, section A: application, start-up and base classes
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.settings.SettingsViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.areas.notification.NotificationsListViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.files.project.RecentFilesViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.files.project.NewsViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.files.project.ReleaseInformationViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.startup.guided.SystemTemplateSelectionViewModel>();
             return services;
         }
     }
