@@ -23,7 +23,6 @@ using System.Windows.Threading;
 using lanbenia.pnds.viewmodel.parameters.complex.nanoj;
 using Microsoft.Extensions.DependencyInjection;
 using lanbenia.pnds.service.modules;
-using lanbenia.pnds.service.shared;
 using lanbenia.services.nanolib;
 using System.Windows.Controls;
 using System.Windows.Forms;
