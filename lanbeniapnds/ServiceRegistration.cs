@@ -54,6 +54,9 @@ namespace lanbenia.pnds
             services.AddSingleton<IRecentProjectsManagementService>(sp => sp.GetRequiredService<RecentProjectsManagementService>());
             services.AddSingleton<IUserLevelService, UserLevelService>();
             services.AddSingleton<NotificationService>();
+
+            // View model 009, section B: modules (and the code editor view model BellaDex resolves)
+            services.AddSingleton<BellaDex.ViewModel.CodeEditorViewModel>();
             return services;
         }
     }
