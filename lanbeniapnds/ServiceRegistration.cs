@@ -67,6 +67,8 @@ namespace lanbenia.pnds
             services.AddSingleton<lanbenia.pnds.viewmodel.files.project.NewsViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.files.project.ReleaseInformationViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.application.startup.guided.SystemTemplateSelectionViewModel>();
+            // View model 009, section B: modules (and the code editor view model BellaDex resolves)
+            services.AddSingleton<BellaDex.ViewModel.CodeEditorViewModel>();
             return services;
         }
     }
