@@ -2,6 +2,8 @@ namespace lanbenia.pnds.model.enums;
 
 /// <summary>
 /// What a system of the project is doing. Count closes the list and counts as no activity.
+/// Autosetup and SystemUpdating (a firmware or bootloader update) are the states the autosetup and
+/// firmware update controls set while they run; a moving test sets Running.
 /// </summary>
 public enum SystemState
 {
@@ -13,5 +15,7 @@ public enum SystemState
     Error,
     TestModus,
     NanoJProgram,
+    Autosetup,
+    SystemUpdating,
     Count,
 }

@@ -925,7 +925,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                 {
                     // The scan button stays disabled while any project system is in the Updating
                     // state.
-                    isUpdating = isUpdating || s.State == SystemState.Updating;
+                    isUpdating = isUpdating || s.State == SystemState.SystemUpdating;
                 }
             }
             IsScanButonEnabled = !isUpdating;

@@ -211,7 +211,7 @@ public class UCPdoMappingViewModel : UCBaseViewModel
 
             // Reading or writing needs a system that is neither scanning nor offline and a device
             // that reports Connected. A null system or device leaves the button disabled.
-            if (_moduleEntry.GetPnDSystem() != null && _moduleEntry.GetPnDSystem().State != SystemState.Scanning && _moduleEntry.GetPnDSystem().State != SystemState.Offline)
+            if (_moduleEntry.GetPnDSystem() != null && _moduleEntry.GetPnDSystem().State != SystemState.Running && _moduleEntry.GetPnDSystem().State != SystemState.Undefined)
             {
                 if (_moduleEntry.GetPnDSystem()?.SystemDevice?.ConnectionState == DeviceConnectionStateInfo.Connected)
                 {
@@ -231,7 +231,7 @@ public class UCPdoMappingViewModel : UCBaseViewModel
         get
         {
 
-            if (_moduleEntry.GetPnDSystem() != null && _moduleEntry.GetPnDSystem().State != SystemState.Scanning && _moduleEntry.GetPnDSystem().State != SystemState.Offline)
+            if (_moduleEntry.GetPnDSystem() != null && _moduleEntry.GetPnDSystem().State != SystemState.Running && _moduleEntry.GetPnDSystem().State != SystemState.Undefined)
             {
                 return _moduleEntry.GetPnDSystem()?.SystemDevice?.ConnectionState == DeviceConnectionStateInfo.Connected;
             }

@@ -215,7 +215,7 @@ namespace lanbenia.pnds.viewmodel.parameters.single
     /// <summary>
     /// Gets a value indicating whether the send command is enabled.
     /// </summary>
-    public bool IsSendEnabled => _moduleEntry?.GetPnDSystem() != null && _moduleEntry.GetPnDSystem().State != SystemState.Running && _moduleEntry.GetPnDSystem().State != SystemState.Bootloader && _moduleEntry.GetPnDSystem()?.SystemDevice?.ConnectionState == DeviceConnectionStateInfo.Connected && !DataEntry.HasLocalWarning(PnDWarningType.DictionaryNotSupported);
+    public bool IsSendEnabled => _moduleEntry?.GetPnDSystem() != null && _moduleEntry.GetPnDSystem().State != SystemState.Running && _moduleEntry.GetPnDSystem().State != SystemState.SystemUpdating && _moduleEntry.GetPnDSystem()?.SystemDevice?.ConnectionState == DeviceConnectionStateInfo.Connected && !DataEntry.HasLocalWarning(PnDWarningType.DictionaryNotSupported);
 
     /// <summary>
     /// Gets or sets a value indicating whether the current help index is shown.

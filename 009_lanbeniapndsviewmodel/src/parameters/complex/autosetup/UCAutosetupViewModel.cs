@@ -144,7 +144,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
             _autoSetupEditabilityContext = new AutoSetupEditabilityContext(this.ModuleEntry, this.UserLevelService);
             _autoSetupEditabilityContext.SetEditabilityStrategy(new StandardAutoSetupEditabilityStrategy());
             IsEnabled = _autoSetupEditabilityContext.CheckEditability();
-            IsContextMenuEditable = moduleEntry.GetPnDSystem().State != SystemState.AUTOSETUP;
+            IsContextMenuEditable = moduleEntry.GetPnDSystem().State != SystemState.Autosetup;
             _projectService = IocHandler.Instance.ServiceProvider.GetRequiredService<IProjectService>();
             // Removed before it is added so the handler is never registered twice for this
             // instance.
@@ -188,7 +188,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
         /// </value>
         public bool IsAutosetupEnabled =>
             _projectService.CurrentSystem != null
-            && _projectService.CurrentSystem.State == SystemState.NONE
+            && _projectService.CurrentSystem.State == SystemState.TestModus
             && !_projectService.CurrentSystem.IsNanoJProgramRunning
             && _isAutosetupEnabled;
 
@@ -214,10 +214,10 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
                 }
                 return system.State switch
                 {
-                    SystemState.MOTION_TEST => Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_Moving_test_running,
-                    SystemState.FIRMWARE_UPDATE => Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_Firmware_update_running,
-                    SystemState.NANO_J_STATE => Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_NanoJ_upload_running,
-                    SystemState.AUTOSETUP => Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_Autosetup_running_elsewhere,
+                    SystemState.Running => Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_Moving_test_running,
+                    SystemState.SystemUpdating => Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_Firmware_update_running,
+                    SystemState.NanoJProgram => Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_NanoJ_upload_running,
+                    SystemState.Autosetup => Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_Autosetup_running_elsewhere,
                     _ when system.IsNanoJProgramRunning => Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_NanoJ_program_running,
                     _ => Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_Another_function_active,
                 };
@@ -338,7 +338,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
             // of its system, so other controls of the same system do not overwrite it.
             if (_moduleEntry != null && UIControlService.ActivatedModuleEntry.FirstOrDefault(x => x?.GetPnDSystem() == ModuleEntry.GetPnDSystem()) == _moduleEntry)
             {
-                IsContextMenuEditable = _moduleEntry.GetPnDSystem().State != SystemState.AUTOSETUP;
+                IsContextMenuEditable = _moduleEntry.GetPnDSystem().State != SystemState.Autosetup;
             }
             base.SetEnableDisableControlsState(sender, e);
         }
@@ -402,7 +402,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
                 // Cleared before the state change and the notifications, so the button and the
                 // busy hint are already disabled when the UI re-reads them.
                 _isAutosetupEnabled = false;
-                _runSystem.SetSystemState(_runModuleEntry, SystemState.AUTOSETUP);
+                _runSystem.SetSystemState(_runModuleEntry, SystemState.Autosetup);
                 OnPropertyChanged(nameof(AutosetupButtonTooltip));
                 NotifyAutosetupAvailabilityChanged();
                 AutosetupProgressText = FormatProgress(TimeSpan.Zero);
@@ -647,7 +647,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
             _isAutosetupEnabled = true;
             // Uses the captured entry and system, so the run is ended on the system it was started
             // on even if the shared module entry has changed since.
-            _runSystem!.SetSystemState(_runModuleEntry!, SystemState.NONE);
+            _runSystem!.SetSystemState(_runModuleEntry!, SystemState.TestModus);
         }
 
         /// <summary>
@@ -761,14 +761,14 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
             PnDSystem pnDSystem = ModuleEntry.GetPnDSystem();
             // Acts only when the device is connected and still in AUTOSETUP, so a stop outside a
             // run writes nothing to the drive.
-            if (pnDSystem.SystemDevice.IsConnectedAny && pnDSystem.State == SystemState.AUTOSETUP)
+            if (pnDSystem.SystemDevice.IsConnectedAny && pnDSystem.State == SystemState.Autosetup)
             {
                 // Zeroes the control word first and sets the stop flag afterwards, so the wait
                 // loop sees the stop only once the write has been sent.
                 pnDSystem.SystemDevice.WriteObject(pnDSystem.SystemDevice.DeviceSpecificControlWord, 0, 0L);
                 _isEmergencyStopPressed = true;
                 _isAutosetupEnabled = true;
-                pnDSystem.SetSystemState(AutosetupModuleEntry!, SystemState.NONE);
+                pnDSystem.SetSystemState(AutosetupModuleEntry!, SystemState.TestModus);
             }
         }
     }

@@ -1231,7 +1231,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
         {
             CurrentProgress = 0;
 
-            pndSystem.SetSystemState(FirmwareUpdateModuleEntry, SystemState.NormalState);
+            pndSystem.SetSystemState(FirmwareUpdateModuleEntry, SystemState.TestModus);
 
             Log.Logger.Error(string.Format(StringFormat.String_Format_Message_0, ex.Message),
                 string.Format(StringFormat.String_Format_Stack_Trace_0, ex.StackTrace));
@@ -1259,7 +1259,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
             ProcessRunning = true;
             
 
-            pndSystem.SetSystemState(FirmwareUpdateModuleEntry, SystemState.NormalState);
+            pndSystem.SetSystemState(FirmwareUpdateModuleEntry, SystemState.TestModus);
 
             if (CommService.IsAdapterConnected)
             {

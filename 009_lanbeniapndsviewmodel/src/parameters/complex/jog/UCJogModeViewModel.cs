@@ -62,7 +62,7 @@ public partial class UCJogModeViewModel
         jogEditabilityContext.SetEditabilityStrategy(new application.visibility.strategies.editability.StandardJogEditabilityStrategy());
         // This is the initial state only. Later updates come from SetEnableDisableControlsState,
         // which also requires the device to be connected and not in error.
-        IsJogButtonsEnabled = moduleEntry.GetPnDSystem().State == SystemState.Connected &&
+        IsJogButtonsEnabled = moduleEntry.GetPnDSystem().State == SystemState.TestModus &&
                               !moduleEntry.GetPnDSystem().IsNanoJProgramRunning;
         // Removing the handler before adding it keeps it from being subscribed twice for the same
         // handler instance.
@@ -338,7 +338,7 @@ public partial class UCJogModeViewModel
             // The null-conditional comparisons make any missing system or device count as not
             // connected, which disables the jog buttons.
             IsJogButtonsEnabled = _moduleEntry.GetPnDSystem()?.SystemDevice?.ConnectionState == Nlc.DeviceConnectionStateInfo.Connected
-               && _moduleEntry.GetPnDSystem()?.State == SystemState.Connected
+               && _moduleEntry.GetPnDSystem()?.State == SystemState.TestModus
                 && _moduleEntry.GetPnDSystem()?.DeviceIsInError == false
                 && _moduleEntry.GetPnDSystem()?.IsNanoJProgramRunning == false;
         }

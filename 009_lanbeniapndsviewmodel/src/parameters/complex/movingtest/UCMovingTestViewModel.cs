@@ -1618,7 +1618,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
     private void OnAddDataEntries()
     {
       //return if the system state shows that a motion test is running
-      if (MovingModuleEntry.GetPnDSystem().State == SystemState.MotionStepTest)
+      if (MovingModuleEntry.GetPnDSystem().State == SystemState.Running)
       {
         // Rows cannot be added while the system state shows a motion step test, because the
         // running thread indexes into these collections.
@@ -1706,7 +1706,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
       if (ActiveGridEntriesCount > 1)
       {
         //return if the system state shows that a motion test is running
-        if (MovingModuleEntry.GetPnDSystem().State == SystemState.MotionStepTest)
+        if (MovingModuleEntry.GetPnDSystem().State == SystemState.Running)
         {
           _dialogMessageService.ShowInfo(Properties.Resources.UCMovingTestViewModel_OnDeleteDataEntry_Cannot_delete_row_while_executing_Motion_Test_, "Delete item");
 
@@ -1762,7 +1762,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
       // Any running test thread is joined before the new one starts, so only one thread drives the
       // motor.
       StopThreadAndWait();
-      MovingModuleEntry.GetPnDSystem().SetSystemState(MovingModuleEntry, SystemState.MotionStepTest);
+      MovingModuleEntry.GetPnDSystem().SetSystemState(MovingModuleEntry, SystemState.Running);
       IsTestRunning = true;
       _breakMovingTestCycle = false;
       if (type == "Velocity")
@@ -1946,7 +1946,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
         IsTestRunning = false;
         SetMovingTestType();
         //set the system state
-        MovingModuleEntry.GetPnDSystem().SetSystemState(MovingModuleEntry, connectedDevice is not null ? SystemState.Idle : SystemState.Unknown);
+        MovingModuleEntry.GetPnDSystem().SetSystemState(MovingModuleEntry, connectedDevice is not null ? SystemState.TestModus : SystemState.Undefined);
       }
       ), DispatcherPriority.Send);
     }
@@ -2025,7 +2025,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
 
         StopThreadAndWait();
         IsTestRunning = true;
-        MovingModuleEntry.GetPnDSystem().SetSystemState(MovingModuleEntry, SystemState.MotionStepTest);
+        MovingModuleEntry.GetPnDSystem().SetSystemState(MovingModuleEntry, SystemState.Running);
         _breakMovingTestCycle = false;
 
         // _threadStart is kept so that a reconnect during an endless loop can restart the same
@@ -2190,7 +2190,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
 
       // An Unknown state counts as disconnected: the test thread is stopped and polling of this
       // module's values ends.
-      if (ProjectService.CurrentSystem.State == SystemState.Unknown)
+      if (ProjectService.CurrentSystem.State == SystemState.Undefined)
       {
         StopThreadAndWait();
         StopCommEntryPolling();
@@ -2207,7 +2207,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
         {
           StopThreadAndWait();
           IsTestRunning = true;
-          MovingModuleEntry.GetPnDSystem().SetSystemState(MovingModuleEntry, SystemState.MotionStepTest);
+          MovingModuleEntry.GetPnDSystem().SetSystemState(MovingModuleEntry, SystemState.Running);
           _breakMovingTestCycle = false;
           movingTestThread = SafeCallThread.Create(_threadStart);
           movingTestThread.Run();
@@ -2256,7 +2256,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
         }
         else if (e.PropertyName == "SystemConnectionState")
         {
-          IsConnected = ProjectService?.CurrentSystem?.State != SystemState.Unknown;
+          IsConnected = ProjectService?.CurrentSystem?.State != SystemState.Undefined;
           OnPropertyChanged(nameof(StartButtonTooltip));
           OnPropertyChanged(nameof(RunButtonTooltip));
           OnPropertyChanged(nameof(EditCurrentPositionTooltip));

@@ -96,10 +96,10 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
       SelectedCommandType = _availableCommandTypes.FirstOrDefault();
 
       _numberFormats = Enum.GetValues<ScriptingFormat>().ToList();
-      // The constant formats are not offered for selection; a loaded command with either is shown
-      // as DecInteger.
-      _numberFormats.Remove(ScriptingFormat.ConstInteger);
-      _numberFormats.Remove(ScriptingFormat.ConstReal32);
+      // Int and UInt, which read as decimal like Dec, are not offered for selection; a loaded
+      // command with either is shown as Dec.
+      _numberFormats.Remove(ScriptingFormat.Int);
+      _numberFormats.Remove(ScriptingFormat.UInt);
       _selectedNumberFormat = _numberFormats.FirstOrDefault();
 
       _allDataTypes = Enum.GetValues<ObjectEntryDataType>().ToList();
@@ -626,7 +626,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
         // converts the numbers for the new type, and the format assignment that follows converts
         // them again into the stored format.
         FindOdDataType();
-        SelectedNumberFormat = cmd.Format is ScriptingFormat.ConstInteger or ScriptingFormat.ConstReal32 ? ScriptingFormat.DecInteger : cmd.Format;
+        SelectedNumberFormat = cmd.Format is ScriptingFormat.Int or ScriptingFormat.UInt ? ScriptingFormat.Dec : cmd.Format;
         ShowBitNumberInfo();
       }
       finally
@@ -913,14 +913,14 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
             string valueString = OdCommandExecutorHelper.ParseNumericValue(parameter, dataType);
             // To get the proper conversion convert the input string to int
             long valueNumber = long.Parse(valueString);
-            // The decimal text from the helper is the common source for every format. Real32
-            // formats get a float literal, HexInteger gets a hex string, and the rest keep the
+            // The decimal text from the helper is the common source for every format. REAL32
+            // (and UInt) get a float literal, Hex gets a hex string, and the rest keep the
             // decimal text.
             ret = _selectedNumberFormat switch
             {
-              ScriptingFormat.ConstReal32 or ScriptingFormat.Real32 =>
+              ScriptingFormat.UInt or ScriptingFormat.REAL32 =>
                   OdCommandExecutorHelper.FormatValueAsReal32Literal(valueNumber),
-              ScriptingFormat.HexInteger =>
+              ScriptingFormat.Hex =>
                   OdCommandExecutorHelper.ConvertHexadecimalString(valueString, dataType, true),
               _ =>
                   valueString,
