@@ -601,7 +601,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
         // Any failure, including a missing entry, marks the device as incompatible. This keeps the
         // store command disabled until the next ResetKnownDeviceSettings.
         _compatibleDevice = false;
-        if (commE.ErrorCode != NlcResultCode.NlcUnableToReadTheTargetObjectEntry)
+        if (commE.ErrorCode != NlcErrorCode.ODDoesNotExist)
         {
           throw;
         }
@@ -710,7 +710,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
       {
         // Unlike ReadRequiredNumber, a missing MAC address entry leaves _compatibleDevice
         // unchanged. The store command can still be enabled when only this value is unavailable.
-        if (commE.ErrorCode != NlcResultCode.NlcUnableToReadTheTargetObjectEntry)
+        if (commE.ErrorCode != NlcErrorCode.ODDoesNotExist)
         {
           _compatibleDevice = false;
           throw;

@@ -1239,7 +1239,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
             string message = Resources.UCFirmwareUpdateViewModel_OnLoadFirmware_Exception_message__ + ex.Message;
             // This specific acknowledge error on the non-admin USB bus gets its own message
             // instead of the raw exception text.
-            if (ex is PnDCommException commException && commException.ErrorCode == PnDResultCode.InvalidProtocolAcknowledgeState && CommService.SelectedBusType == BusType.USB)
+            if (ex is PnDCommException commException && commException.ErrorCode == NlcErrorCode.ProtocolError && CommService.SelectedBusType == BusType.USB)
             {
                 message = Resources.UCFirmwareUpdateViewModel_FlashFirmware_;
             }
