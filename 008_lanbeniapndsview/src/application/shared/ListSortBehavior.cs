@@ -26,7 +26,7 @@ public static class ListSortBehavior
             "ArrangementMethod",
             typeof(ArrangementMethods),
             typeof(ListSortBehavior),
-            new PropertyMetadata(ArrangementMethods.None, OnSortCriteriaChanged));
+            new PropertyMetadata(ArrangementMethods.NoArrangement, OnSortCriteriaChanged));
 
     /// <summary>Gets or sets the secondary ordering passed into the comparer.</summary>
     public static readonly DependencyProperty SortingMethodProperty =
