@@ -1,8 +1,10 @@
 using lanbenia.pnds.core;
+using lanbenia.pnds.service.notification;
 using lanbenia.pnds.service.settings;
 using lanbenia.pnds.service.translate;
 using lanbenia.pnds.service.epim;
 using lanbenia.pnds.service.files;
+using lanbenia.pnds.service.usermanagement;
 using lanbenia.services.nanoj;
 using lanbenia.wpfbase.dialogs;
 using Microsoft.Extensions.DependencyInjection;
@@ -44,10 +46,14 @@ namespace lanbenia.pnds
                 CloudApiConstants.CreateHttpClient(dataStoreAddress, EpimAssetServiceClient.RequestTimeout, EpimAssetServiceClient.MaxResponseBytes)));
             services.AddSingleton<IDataStoreService>(_ => new DataStoreService(
                 CloudApiConstants.CreateHttpClient(dataStoreAddress, EpimAssetServiceClient.RequestTimeout, EpimAssetServiceClient.MaxResponseBytes)));
+            services.AddSingleton<ICloudAssetService>(_ => new CloudAssetService(
+                CloudApiConstants.CreateHttpClient(dataStoreAddress, TimeSpan.FromSeconds(100), SystemTemplatesCloudClient.MaxResponseBytes)));
             services.AddSingleton<SystemTemplatesService>();
             services.AddSingleton<SystemTemplateOverrideService>();
             services.AddSingleton<RecentProjectsManagementService>();
             services.AddSingleton<IRecentProjectsManagementService>(sp => sp.GetRequiredService<RecentProjectsManagementService>());
+            services.AddSingleton<IUserLevelService, UserLevelService>();
+            services.AddSingleton<NotificationService>();
             return services;
         }
     }
