@@ -98,6 +98,30 @@ namespace System.Windows.Media.Imaging
         }
 
         /// <summary>
+        /// Fills the ellipse inside the box from (x1, y1) to (x2, y2).
+        /// </summary>
+        public static void FillEllipse(this WriteableBitmap bitmap, int x1, int y1, int x2, int y2, Color color)
+        {
+            using (bitmap.GetBitmapContext())
+            {
+                int pixel = ToPixel(color);
+                double cx = (x1 + x2) / 2.0, cy = (y1 + y2) / 2.0;
+                double rx = Math.Max(Math.Abs(x2 - x1) / 2.0, 0.5), ry = Math.Max(Math.Abs(y2 - y1) / 2.0, 0.5);
+                for (int y = Math.Min(y1, y2); y <= Math.Max(y1, y2); y++)
+                {
+                    for (int x = Math.Min(x1, x2); x <= Math.Max(x1, x2); x++)
+                    {
+                        double nx = (x - cx) / rx, ny = (y - cy) / ry;
+                        if (nx * nx + ny * ny <= 1)
+                        {
+                            SetPixel(bitmap, x, y, pixel);
+                        }
+                    }
+                }
+            }
+        }
+
+        /// <summary>
         /// Draws a dotted line: dotLength pixels drawn, then dotSpace pixels left out, in turn.
         /// </summary>
         public static void DrawLineDotted(this WriteableBitmap bitmap, int x1, int y1, int x2, int y2, int dotSpace, int dotLength, Color color)

@@ -533,7 +533,7 @@ namespace lanbenia.pnds.view.modules.oscilloscope
             // The channel must be non-null. Callers return earlier when it is null.
             switch (_channel.DataFormat)
             {
-                case OscilloscopeDataFormat.Int:
+                case OscilloscopeDataFormat.Integer:
                     // Math.Round rounds midpoints to even, so 2.5 shows as 2.
                     return ((Int64)Math.Round(tickVal, 0)).ToString();
                 case OscilloscopeDataFormat.Hex:

@@ -88,14 +88,14 @@ namespace lanbenia.pnds.view.modules.oscilloscope
             var oldcollection = e.OldValue as ReadOnlyObservableCollection<ReadOnlyObservableCollection<IOscilloscopeChannelViewModel>>;
             if (oldcollection is not null)
             {
-                oldcollection.CollectionChanged -= oscilloscope.ChannelsCollectionsChanged;
+                ((INotifyCollectionChanged)oldcollection).CollectionChanged -= oscilloscope.ChannelsCollectionsChanged;
                 oscilloscope.UnsubscribeFromChannelCollections(oldcollection);
             }
 
             var newcollection = e.NewValue as ReadOnlyObservableCollection<ReadOnlyObservableCollection<IOscilloscopeChannelViewModel>>;
             if (newcollection is not null)
             {
-                newcollection.CollectionChanged += oscilloscope.ChannelsCollectionsChanged;
+                ((INotifyCollectionChanged)newcollection).CollectionChanged += oscilloscope.ChannelsCollectionsChanged;
                 oscilloscope.SubscribeToChannelCollections(newcollection);
             }
 

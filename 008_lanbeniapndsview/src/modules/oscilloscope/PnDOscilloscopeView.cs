@@ -249,8 +249,8 @@ internal class PnDOscilloscopeView : PnDOscilloscopeViewBase
 
             if (_channels != null)
             {
-                _channels.CollectionChanged -= ChannelsCollectionChanged;
-                _channels.CollectionChanged += ChannelsCollectionChanged;
+                ((System.Collections.Specialized.INotifyCollectionChanged)_channels).CollectionChanged -= ChannelsCollectionChanged;
+                ((System.Collections.Specialized.INotifyCollectionChanged)_channels).CollectionChanged += ChannelsCollectionChanged;
             }
 
             Container.SetNeedsRedraw();
