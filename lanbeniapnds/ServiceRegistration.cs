@@ -2,6 +2,9 @@ using lanbenia.pnds.core;
 using lanbenia.pnds.service.notification;
 using lanbenia.pnds.service.settings;
 using lanbenia.pnds.service.translate;
+using lanbenia.pnds.service.epim;
+using lanbenia.pnds.service.files;
+using lanbenia.pnds.service.usermanagement;
 using lanbenia.pnds.service.usermanagement;
 using lanbenia.pnds.service.epim;
 using lanbenia.pnds.service.files;
@@ -48,10 +51,24 @@ namespace lanbenia.pnds
                 CloudApiConstants.CreateHttpClient(dataStoreAddress, EpimAssetServiceClient.RequestTimeout, EpimAssetServiceClient.MaxResponseBytes)));
             services.AddSingleton<IDataStoreService>(_ => new DataStoreService(
                 CloudApiConstants.CreateHttpClient(dataStoreAddress, EpimAssetServiceClient.RequestTimeout, EpimAssetServiceClient.MaxResponseBytes)));
+            services.AddSingleton<ICloudAssetService>(_ => new CloudAssetService(
+                CloudApiConstants.CreateHttpClient(dataStoreAddress, TimeSpan.FromSeconds(100), SystemTemplatesCloudClient.MaxResponseBytes)));
             services.AddSingleton<SystemTemplatesService>();
             services.AddSingleton<SystemTemplateOverrideService>();
             services.AddSingleton<RecentProjectsManagementService>();
             services.AddSingleton<IRecentProjectsManagementService>(sp => sp.GetRequiredService<RecentProjectsManagementService>());
+            services.AddSingleton<IUserLevelService, UserLevelService>();
+            services.AddSingleton<NotificationService>();
+
+            // View model 009, section A: application, start-up and base classes
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.settings.SettingsViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.areas.notification.NotificationsListViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.files.project.RecentFilesViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.files.project.NewsViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.files.project.ReleaseInformationViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.startup.guided.SystemTemplateSelectionViewModel>();
+            // View model 009, section B: modules (and the code editor view model BellaDex resolves)
+            services.AddSingleton<BellaDex.ViewModel.CodeEditorViewModel>();
             return services;
         }
     }

@@ -22,7 +22,6 @@ using lanbenia.pnds.service.usermanagement;
 using lanbenia.pnds.viewmodel.messages;
 using lanbenia.pnds.viewmodel.parameters.single;
 using lanbenia.techbase.general;
-using lanbenia.techbase.general.extentions;
 using lanbenia.wpfbase.dialogs;
 using lanbenia.pnds.viewmodel.modules;
 using lanbenia.wpfbase.ioc;
@@ -172,8 +171,8 @@ public partial class ModuleTreeViewModel : ProjectTreeItemBaseViewModel, IProper
         // A new group is visible and editable only by admins until those settings are changed.
         var controlGroup = new PnDPropertiesGroup(CoreResources.common_New_Control_Group)
         {
-            Accessibility = UserRoles.Admin,
-            Editability = UserRoles.Admin
+            Accessibility = UserRoles.Expert,
+            Editability = UserRoles.Expert
         };
         // The group is added to the model before the tree item is created, so the tree always
         // mirrors the module's group list.
@@ -494,7 +493,7 @@ public partial class ModuleTreeViewModel : ProjectTreeItemBaseViewModel, IProper
     private void UpdateContextMenuVisibility()
     {
         // The context menu is shown only to customers; every other role hides it.
-        IsContextMenuVisible = UserLevelService.CurrentUserRole == UserRoles.Customer;
+        IsContextMenuVisible = UserLevelService.CurrentUserRole == UserRoles.Expert;
     }
 
     public void Receive(PropertyChangedMessage<bool> message)

@@ -10,7 +10,6 @@ using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using CommunityToolkit.Mvvm.Messaging.Messages;
 using lanbenia.pnds.core;
-using lanbenia.pnds.core.properties;
 using lanbenia.pnds.model.enums;
 using lanbenia.pnds.service.project;
 using lanbenia.pnds.service.tree;
@@ -1020,7 +1019,7 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
         /// </summary>
         private void UpdateContextMenuVisibility()
         {
-            IsContextMenuVisible = UIControlService.CurrentUserLevel == UserRoles.Service;
+            IsContextMenuVisible = UIControlService.CurrentUserLevel == UserRoles.Expert;
         }
     }
 }
