@@ -1,13 +1,14 @@
 using lanbenia.pnds.core;
+using lanbenia.pnds.service.autosetup;
+using lanbenia.pnds.service.device.errors;
 using lanbenia.pnds.service.notification;
+using lanbenia.pnds.service.project;
+using lanbenia.pnds.service.project.dhcp;
 using lanbenia.pnds.service.settings;
 using lanbenia.pnds.service.translate;
 using lanbenia.pnds.service.epim;
 using lanbenia.pnds.service.files;
 using lanbenia.pnds.service.usermanagement;
-using lanbenia.pnds.service.usermanagement;
-using lanbenia.pnds.service.epim;
-using lanbenia.pnds.service.files;
 using lanbenia.services.nanoj;
 using lanbenia.wpfbase.dialogs;
 using Microsoft.Extensions.DependencyInjection;
@@ -39,6 +40,10 @@ namespace lanbenia.pnds
             services.AddSingleton<INanolibTranslationService, NanolibTranslationService>();
             services.AddSingleton<IUserLevelService, UserLevelService>();
             services.AddSingleton<NotificationService>();
+            services.AddSingleton<DeviceErrorsService>();
+            services.AddSingleton<ITraceLogService, TraceLogService>();
+            services.AddSingleton<IDhcpServerService, DhcpServerService>();
+            services.AddSingleton<IAutosetupTimingLogger, AutosetupTimingLogger>();
 
             // Service section C: files, templates, cloud, help, NanoJ
             services.AddLogging(logging => logging.AddSerilog());
@@ -57,8 +62,6 @@ namespace lanbenia.pnds
             services.AddSingleton<SystemTemplateOverrideService>();
             services.AddSingleton<RecentProjectsManagementService>();
             services.AddSingleton<IRecentProjectsManagementService>(sp => sp.GetRequiredService<RecentProjectsManagementService>());
-            services.AddSingleton<IUserLevelService, UserLevelService>();
-            services.AddSingleton<NotificationService>();
 
             // View model 009, section A: application, start-up and base classes
             services.AddSingleton<lanbenia.pnds.viewmodel.application.settings.SettingsViewModel>();
