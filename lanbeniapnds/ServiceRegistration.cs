@@ -1,4 +1,5 @@
 using lanbenia.pnds.core;
+using lanbenia.pnds.service.about;
 using lanbenia.pnds.service.autosetup;
 using lanbenia.pnds.service.device.errors;
 using lanbenia.pnds.service.notification;
@@ -44,6 +45,7 @@ namespace lanbenia.pnds
             services.AddSingleton<ITraceLogService, TraceLogService>();
             services.AddSingleton<IDhcpServerService, DhcpServerService>();
             services.AddSingleton<IAutosetupTimingLogger, AutosetupTimingLogger>();
+            services.AddSingleton<IApplicationInformationService, ApplicationInformationService>();
 
             // Service section C: files, templates, cloud, help, NanoJ
             services.AddLogging(logging => logging.AddSerilog());
