@@ -5,9 +5,6 @@ using lanbenia.pnds.service.translate;
 using lanbenia.pnds.service.epim;
 using lanbenia.pnds.service.files;
 using lanbenia.pnds.service.usermanagement;
-using lanbenia.pnds.service.usermanagement;
-using lanbenia.pnds.service.epim;
-using lanbenia.pnds.service.files;
 using lanbenia.services.nanoj;
 using lanbenia.wpfbase.dialogs;
 using Microsoft.Extensions.DependencyInjection;
@@ -57,8 +54,6 @@ namespace lanbenia.pnds
             services.AddSingleton<SystemTemplateOverrideService>();
             services.AddSingleton<RecentProjectsManagementService>();
             services.AddSingleton<IRecentProjectsManagementService>(sp => sp.GetRequiredService<RecentProjectsManagementService>());
-            services.AddSingleton<IUserLevelService, UserLevelService>();
-            services.AddSingleton<NotificationService>();
 
             // View model 009, section A: application, start-up and base classes
             services.AddSingleton<lanbenia.pnds.viewmodel.application.settings.SettingsViewModel>();
