@@ -5,6 +5,9 @@ using lanbenia.pnds.service.translate;
 using lanbenia.pnds.service.epim;
 using lanbenia.pnds.service.files;
 using lanbenia.pnds.service.usermanagement;
+using lanbenia.pnds.service.usermanagement;
+using lanbenia.pnds.service.epim;
+using lanbenia.pnds.service.files;
 using lanbenia.services.nanoj;
 using lanbenia.wpfbase.dialogs;
 using Microsoft.Extensions.DependencyInjection;
@@ -34,6 +37,8 @@ namespace lanbenia.pnds
             // Service 010, section A: communication, object dictionary, operations, project services
             services.AddSingleton<SettingsService>();
             services.AddSingleton<INanolibTranslationService, NanolibTranslationService>();
+            services.AddSingleton<IUserLevelService, UserLevelService>();
+            services.AddSingleton<NotificationService>();
 
             // Service section C: files, templates, cloud, help, NanoJ
             services.AddLogging(logging => logging.AddSerilog());
@@ -62,6 +67,8 @@ namespace lanbenia.pnds
             services.AddSingleton<lanbenia.pnds.viewmodel.files.project.NewsViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.files.project.ReleaseInformationViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.application.startup.guided.SystemTemplateSelectionViewModel>();
+            // View model 009, section B: modules (and the code editor view model BellaDex resolves)
+            services.AddSingleton<BellaDex.ViewModel.CodeEditorViewModel>();
             return services;
         }
     }

@@ -1,15 +1,14 @@
 using lanbenia.pnds.service.comm;
 using lanbenia.pnds.service.files;
-using lanbenia.pnds.service.nanojSupport;
 using lanbenia.pnds.service.od;
 using lanbenia.pnds.service.project.comm;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.interfaces;
+using lanbenia.pnds.service.tree.dataentries;
 using lanbenia.pnds.service.tree.moduleentries;
 using lanbenia.pnds.model.console;
 using lanbenia.pnds.model.enums;
 using lanbenia.pnds.model.parameters.complex.nanoj;
-using lanbenia.pnds.model.startup;
 using lanbenia.pnds.model.startup.guided;
 using lanbenia.services.nanolib.enums;
 using lanbenia.services.nanolib.service.iface;

@@ -91,7 +91,7 @@ public static class MigrationManager
                 {
                     // Domain-type objects and the listed specialised int entries keep their type;
                     // only their access is updated.
-                    if (objectEntry?.DataType != model.enums.ObjectEntryDataType.DomainType && itemViewModel is ObjectDictionaryDataEntry<int> && itemViewModel is not OscilloscopeChannelDataEntry && itemViewModel is not ObjectDictionaryListDataEntry && itemViewModel is not ObjectDictionaryBitDataEntry && itemViewModel is not ObjectDictionaryMaskedDataEntry && itemViewModel is not ObjectDictionaryColorRangeDataEntry && itemViewModel is not ObjectDictionaryMaskedBitDataEntry)
+                    if (objectEntry?.DataType != model.enums.ObjectEntryDataType.DOMAIN && itemViewModel is ObjectDictionaryDataEntry<int> && itemViewModel is not OscilloscopeChannelDataEntry && itemViewModel is not ObjectDictionaryListDataEntry && itemViewModel is not ObjectDictionaryBitDataEntry && itemViewModel is not ObjectDictionaryMaskedDataEntry && itemViewModel is not ObjectDictionaryColorRangeDataEntry && itemViewModel is not ObjectDictionaryMaskedBitDataEntry)
                         result = (ItemViewModel)(object)DataEntryFactory.CreateDataEntry(itemViewModel as ObjectDictionaryDataEntry<int>, objectEntry.DataType);
 
                     (result as IObjectDictionaryElement).Access = objectEntry.Access;

@@ -1231,7 +1231,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
         {
             CurrentProgress = 0;
 
-            pndSystem.SetSystemState(FirmwareUpdateModuleEntry, SystemState.NormalState);
+            pndSystem.SetSystemState(FirmwareUpdateModuleEntry, SystemState.TestModus);
 
             Log.Logger.Error(string.Format(StringFormat.String_Format_Message_0, ex.Message),
                 string.Format(StringFormat.String_Format_Stack_Trace_0, ex.StackTrace));
@@ -1239,7 +1239,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
             string message = Resources.UCFirmwareUpdateViewModel_OnLoadFirmware_Exception_message__ + ex.Message;
             // This specific acknowledge error on the non-admin USB bus gets its own message
             // instead of the raw exception text.
-            if (ex is PnDCommException commException && commException.ErrorCode == PnDResultCode.InvalidProtocolAcknowledgeState && CommService.SelectedBusType == BusType.USB)
+            if (ex is PnDCommException commException && commException.ErrorCode == NlcErrorCode.ProtocolError && CommService.SelectedBusType == BusType.USB)
             {
                 message = Resources.UCFirmwareUpdateViewModel_FlashFirmware_;
             }
@@ -1259,7 +1259,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
             ProcessRunning = true;
             
 
-            pndSystem.SetSystemState(FirmwareUpdateModuleEntry, SystemState.NormalState);
+            pndSystem.SetSystemState(FirmwareUpdateModuleEntry, SystemState.TestModus);
 
             if (CommService.IsAdapterConnected)
             {
