@@ -435,37 +435,37 @@ public abstract class BaseControlViewModel : BasePropertiesParameter, IBaseContr
         {
             switch (odFormat)
             {
-                case ODFormatEnum.SIGNED:
+                case ODFormatEnum.DEC:
                     // FormatIsDecimal is set first, so its notification fires before FormatLength
                     // changes.
                     FormatIsDecimal = true;
                     FormatLength = 0;
                     break;
-                case ODFormatEnum.UNSIGNED:
+                case ODFormatEnum.DEC_8:
                     FormatIsDecimal = true;
                     FormatLength = 2;
                     break;
-                case ODFormatEnum.SIGNED32:
+                case ODFormatEnum.DEC_16:
                     FormatIsDecimal = true;
                     FormatLength = 4;
                     break;
-                case ODFormatEnum.HHH:
+                case ODFormatEnum.HEX_32:
                     FormatIsDecimal = false;
                     FormatLength = 8;
                     break;
-                case ODFormatEnum.HH:
+                case ODFormatEnum.HEX_8:
                     FormatIsDecimal = false;
                     FormatLength = 2;
                     break;
-                case ODFormatEnum.HHHH:
+                case ODFormatEnum.HEX_16:
                     FormatIsDecimal = false;
                     FormatLength = 4;
                     break;
-                case ODFormatEnum.MHHH:
+                case ODFormatEnum.REAL32:
                     FormatIsDecimal = true;
                     FormatLength = 100;
                     break;
-                case ODFormatEnum.XXXS:
+                case ODFormatEnum.EXP:
                     FormatIsDecimal = true;
                     FormatLength = 101;
                     break;
@@ -522,10 +522,10 @@ public abstract class BaseControlViewModel : BasePropertiesParameter, IBaseContr
 
         if (DataEntry is ObjectDictionaryListDataEntry odListDataEntry)
         {
-            // The current value is always formatted as SIGNED, so int.Parse can read it back and
+            // The current value is always formatted as DEC, so int.Parse can read it back and
             // compare it with the parsed keys.
             displayString = SimpleControlHelper.GetValueAsString(odDataEntry: odListDataEntry,
-                odFormat: ODFormatEnum.SIGNED);
+                odFormat: ODFormatEnum.DEC);
 
             foreach (var item in ((ObjectDictionaryListDataEntry)DataEntry).ListItems)
             {
@@ -568,7 +568,7 @@ public abstract class BaseControlViewModel : BasePropertiesParameter, IBaseContr
         if (DataEntry is ObjectDictionaryListDataEntry odListDataEntry)
         {
             var displayString = SimpleControlHelper.GetValueAsString(odDataEntry: odListDataEntry,
-                odFormat: ODFormatEnum.SIGNED);
+                odFormat: ODFormatEnum.DEC);
 
             // Only an unrecognised value gets the help tooltip, which embeds the raw value. A
             // recognised value returns its own display text.
@@ -580,7 +580,7 @@ public abstract class BaseControlViewModel : BasePropertiesParameter, IBaseContr
         else if (DataEntry is ObjectDictionaryColorRangeDataEntry odColorRangeDataEntry)
         {
             var displayString = SimpleControlHelper.GetValueAsString(odDataEntry: odColorRangeDataEntry,
-                odFormat: ODFormatEnum.SIGNED);
+                odFormat: ODFormatEnum.DEC);
 
             if (lastReadValue == odColorRangeDataEntry.DefaultText || lastReadValue == Properties.Resources.ucDropDown_IllegalValue)
             {

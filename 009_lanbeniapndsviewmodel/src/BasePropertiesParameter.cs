@@ -244,11 +244,11 @@ namespace lanbenia.pnds.viewmodel
                         break;
                     }
                     // When the format row is not yet a combo box, it is replaced by one preset to
-                    // None, and the value passed in is not used.
+                    // DEC, and the value passed in is not used.
                     ModuleEntry.Properties[ModuleEntry.Properties.IndexOf(foundKeyValuePair)] = new ComboBoxPropertyKeyValuePair
                     {
                         Key = key,
-                        Value = EnumHelper.GetDescription(ODFormatEnum.None),
+                        Value = EnumHelper.GetDescription(ODFormatEnum.DEC),
                         PropertyType = EnumHelper.GetDescription(PropertyTypeEnum.Combobox),
                         PropertyValue = Enum.GetNames(typeof(ODFormatEnum)).ToList(),
                         IsControlEnabled = true

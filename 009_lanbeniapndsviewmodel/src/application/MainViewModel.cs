@@ -2165,10 +2165,10 @@ namespace lanbenia.pnds.viewmodel.application {
 						if (ProjectService.Project is not null) {
 							var systems = ProjectService.Project.Systems.AsEnumerable().ToList();
 							systems.ForEach(s => { s.GetAllItems().OfType<ComplexModuleEntry>().ToList().ForEach(i => i.IsEditable = false); });
-							ProjectService.Project.State = ProjectState.Changed;
+							ProjectService.Project.State = ProjectState.NoActivity;
 						}
 					} else {
-						ProjectService.Project.State = ProjectState.Ok;
+						ProjectService.Project.State = ProjectState.NoActivity;
 					}
 					break;
 				case "Adapters":
@@ -2251,7 +2251,7 @@ namespace lanbenia.pnds.viewmodel.application {
 			bool isTraceLogActive = false;
 			if (ProjectService.Project is not null) {
 				foreach (var system in ProjectService.Project.Systems) {
-					if (system.State != SystemState.Ok && system.State != SystemState.Dummy) {
+					if (system.State != SystemState.TestModus && system.State != SystemState.Undefined && system.State != SystemState.Disconnected) {
 						if (!IsVisible)
 							IsVisible = true;
 						args.Cancel = true;
@@ -2635,13 +2635,13 @@ namespace lanbenia.pnds.viewmodel.application {
 		
 			bool isConnected = systemDevice.IsConnectedFirmware;
 
-			IsGetParamatersEnabled = isConnected && ProjectService.CurrentSystem.State != SystemState.Monitoring && ProjectService.CurrentSystem.State != SystemState.Transmitting;
-			IsSetStoreParamatersEnabled = isConnected && ProjectService.CurrentSystem.State == SystemState.Ok;
+			IsGetParamatersEnabled = isConnected && ProjectService.CurrentSystem.State != SystemState.Running && ProjectService.CurrentSystem.State != SystemState.SystemUpdating;
+			IsSetStoreParamatersEnabled = isConnected && ProjectService.CurrentSystem.State == SystemState.TestModus;
 			IsRestoreFactoryDefaultEnabled = IsSetStoreParamatersEnabled;
-			CanGetDataFromDevice = isConnected && ProjectService.CurrentSystem.State != SystemState.Dummy;
-			IsNMTCommandEnabled = UIControlService.AdapterConnected && _commService.SelectedBusType == BusType.CANopen;
+			CanGetDataFromDevice = isConnected && ProjectService.CurrentSystem.State != SystemState.Undefined;
+			IsNMTCommandEnabled = UIControlService.AdapterConnected && _commService.SelectedBusType == BusType.CAN_BUS;
 			IsConsoleVisible = ProjectService.HasProject;
-			IsUserLevelMenuEnabled = ProjectService.Project is null || ProjectService.Project.State != ProjectState.Transmitting;
+			IsUserLevelMenuEnabled = ProjectService.Project is null || ProjectService.Project.State != ProjectState.Activity;
 
 			#endregion
 			

@@ -491,47 +491,47 @@ namespace lanbenia.pnds.viewmodel.application.shared
       switch (name)
       {
         case "UCTextBox":
-          ModuleType = ModuleEntryType.textBox;
+          ModuleType = ModuleEntryType.TextBox;
           result = true;
           break;
         case "UCReadOnly":
-          ModuleType = ModuleEntryType.readOnlyTextBox;
+          ModuleType = ModuleEntryType.ReadOnly;
           result = true;
           break;
         case "UCBitControl":
-          ModuleType = ModuleEntryType.bitHex;
+          ModuleType = ModuleEntryType.BitControl;
           result = true;
           break;
         case "UCComboBox":
-          ModuleType = ModuleEntryType.comboBox;
+          ModuleType = ModuleEntryType.ComboBox;
           result = true;
           break;
         case "UCListBoxMaskControl":
-          ModuleType = ModuleEntryType.deviceControlWordListBox;
+          ModuleType = ModuleEntryType.BitControlListBoxMask;
           result = true;
           break;
         case "UCReadOnlyKeyValueListControl":
-          ModuleType = ModuleEntryType.monitorListBox;
+          ModuleType = ModuleEntryType.ReadonlyKeyValueList;
           result = true;
           break;
         case "UCColoredKeyValueListControl":
-          ModuleType = ModuleEntryType.monitorKeyValueListBox;
+          ModuleType = ModuleEntryType.KeyValueColoredList;
           result = true;
           break;
         case "TextActualValues":
-          ModuleType = ModuleEntryType.textActualValue;
+          ModuleType = ModuleEntryType.ActualValueRaw;
           result = true;
           break;
         case "Led1ActualValues":
-          ModuleType = ModuleEntryType.led1ActualValue;
+          ModuleType = ModuleEntryType.ActualValueBoolean;
           result = true;
           break;
         case "Led8ActualValues":
-          ModuleType = ModuleEntryType.led8ActualValue;
+          ModuleType = ModuleEntryType.ActualValueEnum;
           result = true;
           break;
         case "MonitorTextValuesControl":
-          ModuleType = ModuleEntryType.monitorTextBox;
+          ModuleType = ModuleEntryType.ActualValueScaled;
           result = true;
           break;
         default:
@@ -571,7 +571,7 @@ namespace lanbenia.pnds.viewmodel.application.shared
 
       // One read-only entry is enough to make the whole selection default to a read-only display;
       // only when every entry is writable is an editable text box proposed.
-      ModuleType = monitorValue ? ModuleEntryType.readOnlyTextBox : ModuleEntryType.textBox;
+      ModuleType = monitorValue ? ModuleEntryType.ReadOnly : ModuleEntryType.TextBox;
     }
 
     private void OnChangeControlCommand(object selectedControl)

@@ -355,7 +355,7 @@ public class UCNanoJVariablesControlsViewModel :
             Description = newVariableDescription,
             DataType = "int",
             Value = "0",
-            ControlType = NanoJVisualComponents.None,
+            ControlType = NanoJVisualComponents.NG_TextBox,
             Visible = 1,
             Enabled = 1
         };

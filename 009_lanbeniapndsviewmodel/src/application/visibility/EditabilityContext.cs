@@ -35,9 +35,9 @@ public class EditabilityContext
         // receives Offline.
         this.applicationMode = ApplicationMode.Offline;
         this.projectService = projectService;
-        // With no current system the state falls back to None, so a missing project is not treated
+        // With no current system the state falls back to Undefined, so a missing project is not treated
         // as an error here.
-        systemState = this.projectService.CurrentSystem is not null ? this.projectService.CurrentSystem.State : SystemState.None;
+        systemState = this.projectService.CurrentSystem is not null ? this.projectService.CurrentSystem.State : SystemState.Undefined;
     }
 
     #endregion
@@ -54,13 +54,13 @@ public class EditabilityContext
     {
         // The state is read again at each call because the current system can change or be cleared
         // after construction.
-        systemState = projectService.CurrentSystem is not null ? projectService.CurrentSystem.State : SystemState.None;
+        systemState = projectService.CurrentSystem is not null ? projectService.CurrentSystem.State : SystemState.Undefined;
         return editabilityStrategy.CheckEditability(_itemViewModel, userLevelService, systemState, applicationMode);
     }
 
     public bool CheckEditability(UserRoles userRole)
     {
-        systemState = projectService.CurrentSystem is not null ? projectService.CurrentSystem.State : SystemState.None;
+        systemState = projectService.CurrentSystem is not null ? projectService.CurrentSystem.State : SystemState.Undefined;
         // This overload checks a given role instead of the logged-in one; the strategy overload it
         // calls has a different state rule from the one above.
         return editabilityStrategy.CheckEditability(_itemViewModel, userRole, systemState, applicationMode);

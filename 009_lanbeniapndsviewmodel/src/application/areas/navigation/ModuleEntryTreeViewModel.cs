@@ -71,10 +71,10 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
                 case ModuleEntryType.JaNein:
                     ModuleEntryControl = new UCYesNoRadioGroupViewModel(ModuleEntry, this);
                     break;
-                case ModuleEntryType.Memo:
+                case ModuleEntryType.MemoText:
                     ModuleEntryControl = new UCMemoViewModel(ModuleEntry, this);
                     break;
-                case ModuleEntryType.Jog:
+                case ModuleEntryType.Jogmode:
                     // The specialised editors need the concrete entry subtype; if the entry's Type
                     // does not match its runtime class, this cast throws InvalidCastException and
                     // the node is never built.
@@ -92,7 +92,7 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
                 case ModuleEntryType.Tuning:
                     ModuleEntryControl = new UCTuningViewModel((TuningModuleEntry)ModuleEntry, this);
                     break;
-                case ModuleEntryType.Nanoj:
+                case ModuleEntryType.NanoJ:
                     ModuleEntryControl = new PrototypeNanoJControlViewModel((NanoJComplexParameterModuleEntry)ModuleEntry, this);
                     break;
                 case ModuleEntryType.CanSettings:
@@ -101,7 +101,7 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
                 case ModuleEntryType.ModbusRtuSettings:
                     ModuleEntryControl = new UCModbusRtuSettingsViewModel((ModbusRtuSettingsModuleEntry)ModuleEntry, this);
                     break;
-                case ModuleEntryType.EthernetSettings:
+                case ModuleEntryType.EthernetSettingsControl:
                     ModuleEntryControl = new UCEthernetSettingsViewModel((EthernetSettingsControlEntry)ModuleEntry, this);
                     break;
                 case ModuleEntryType.BitControl:
@@ -113,7 +113,7 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
                 case ModuleEntryType.ReadonlyKeyValueList:
                     ModuleEntryControl = new UCReadOnlyKeyValueListViewModel(ModuleEntry, this);
                     break;
-                case ModuleEntryType.PdoMapping:
+                case ModuleEntryType.PDOSettings:
                     ModuleEntryControl = new UCPdoMappingViewModel((PdoMappingModuleEntry)ModuleEntry, this);
                     break;
                 case ModuleEntryType.KeyValueColoredList:

@@ -114,7 +114,7 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
             ComboBoxPropertyKeyValuePair documentViewerProperty = new()
             {
                 Key = PropertiesType.DocumentViewerFileName.GetDescription(),
-                PropertyType = PropertyTypeEnum.ComboBox.GetDescription(),
+                PropertyType = PropertyTypeEnum.Combobox.GetDescription(),
                 Value = string.Empty
             };
 
@@ -122,7 +122,7 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
             // UpdateDocumentViewerPropertiesMessage replaces the entry instead of adding a
             // duplicate.
             PnDKeyValuePair existingDocumentViewerProperty = ModuleSystem.Properties.FirstOrDefault(x =>
-                x.Key == PropertiesType.DocumentViewerFileName.GetDescription() && x.PropertyType == PropertyTypeEnum.ComboBox.GetDescription());
+                x.Key == PropertiesType.DocumentViewerFileName.GetDescription() && x.PropertyType == PropertyTypeEnum.Combobox.GetDescription());
 
             if (existingDocumentViewerProperty is not null)
             {
@@ -577,12 +577,12 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
         }
 
         /// <summary>
-        /// Removal is allowed only when the system is NotFound or Online; every other state
+        /// Removal is allowed only when the system is Undefined or Disconnected; every other state
         /// disables the command.
         /// </summary>
         private bool CanRemoveSystemCommand()
         {
-            return ModuleSystem.State == SystemState.NotFound || ModuleSystem.State == SystemState.Online;
+            return ModuleSystem.State == SystemState.Undefined || ModuleSystem.State == SystemState.Disconnected;
         }
 
         private void UpdatePropertyValueByKey(string key, string value)

@@ -284,10 +284,10 @@ public partial class ModuleTreeViewModel : ProjectTreeItemBaseViewModel, IProper
 
     private bool CanRemoveModuleCommand()
     {
-        // A module with no system is treated as Unknown, which allows removal.
-        var moduleSystemState = Module.GetPnDSystem()?.State ?? SystemState.Unknown;
+        // A module with no system is treated as Undefined, which allows removal.
+        var moduleSystemState = Module.GetPnDSystem()?.State ?? SystemState.Undefined;
 
-        return moduleSystemState is SystemState.Init or SystemState.Unknown;
+        return moduleSystemState is SystemState.Disconnected or SystemState.Undefined;
     }
 
     private void UpdatePropertyValueByKey(string key, string value)

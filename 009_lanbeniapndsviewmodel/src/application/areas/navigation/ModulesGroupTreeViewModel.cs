@@ -191,7 +191,7 @@ public partial class ModulesGroupTreeViewModel : ProjectTreeItemBaseViewModel, I
             return true;
         }
         SystemState state = system.State;
-        return state == SystemState.Offline || state == SystemState.Unknown;
+        return state == SystemState.Disconnected || state == SystemState.Undefined;
     }
 
     private void UpdatePropertyValueByKey(string key, string value)

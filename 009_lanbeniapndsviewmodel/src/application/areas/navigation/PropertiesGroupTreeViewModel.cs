@@ -307,13 +307,13 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
         }
 
         /// <summary>
-        /// Groups can be removed only while the current system is Undefined or Draft. With no
+        /// Groups can be removed only while the current system is Undefined or Disconnected. With no
         /// current system, both checks are false and removal is disabled.
         /// </summary>
         private bool CanRemoveGroupCommand()
         {
             return ProjectService.CurrentSystem?.State is SystemState.Undefined ||
-                   ProjectService.CurrentSystem?.State is SystemState.Draft;
+                   ProjectService.CurrentSystem?.State is SystemState.Disconnected;
         }
 
         [RelayCommand]
@@ -347,10 +347,10 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
                     // then bound against the device dictionary of the group's system.
                     var objectDictionaryElement = DataEntryFactory.CreateDataEntry(dataEntryBase as IObjectDictionaryElement, (dataEntryBase as IObjectDictionaryElement).ValueType);
                     moduleEntry.AddDataEntry(objectDictionaryElement as DataEntryBase, PropertiesGroup.GetPnDSystem().SystemDevice.DeviceDictionary);
-                    // Text entries are shown in Char format.
-                    if (moduleEntry.DataEntry != null && moduleEntry.DataEntry.ValueType == ObjectEntryDataType.Text)
+                    // Text entries are shown in the plain (DEC) format.
+                    if (moduleEntry.DataEntry != null && moduleEntry.DataEntry.ValueType == ObjectEntryDataType.VS)
                     {
-                        moduleEntry.ODFormat = ODFormatEnum.Char.ToString();
+                        moduleEntry.ODFormat = ODFormatEnum.DEC.ToString();
                     }
                     // The entry is added to the model before the tree item, so
                     // AddItemsToModuleEntries finds it by ID and does not add it again.
@@ -374,7 +374,7 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
             // Otherwise a warning is shown and nothing is written.
             if (CommService.IsAdapterConnected)
             {
-                if (ProjectService.CurrentSystem.SystemDevice.ConnectionState == DeviceConnectionStateInfo.Established)
+                if (ProjectService.CurrentSystem.SystemDevice.ConnectionState == DeviceConnectionStateInfo.Connected)
                 {
                     // Only module controls that implement IWriteValue are written. All other items
                     // are skipped.
@@ -407,7 +407,7 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
         {
             if (CommService.IsAdapterConnected)
             {
-                if (ProjectService.CurrentSystem.SystemDevice.ConnectionState == DeviceConnectionStateInfo.Established)
+                if (ProjectService.CurrentSystem.SystemDevice.ConnectionState == DeviceConnectionStateInfo.Connected)
                 {
                     foreach (var item in ModuleTreeItems)
                     {

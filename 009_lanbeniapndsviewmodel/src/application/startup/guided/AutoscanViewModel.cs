@@ -229,7 +229,7 @@ public partial class AutoscanViewModel : ObservableRecipient, IRecipient<GuidedS
 
         switch (info)
         {
-            case BusScanInfo.Started:
+            case BusScanInfo.Start:
                 oa.Status = Resources.AutoscanViewModel_ScanStartedStatus;
                 break;
             case BusScanInfo.Progress:
@@ -241,7 +241,7 @@ public partial class AutoscanViewModel : ObservableRecipient, IRecipient<GuidedS
                     _oldProgress = data;
                 }
                 break;
-            case BusScanInfo.NotReady:
+            case BusScanInfo.Finished:
                 oa.Status = Resources.AutoscanViewModel_FinishedStatus;
                 break;
         }
