@@ -1,0 +1,66 @@
+using lanbenia.pnds.service.tuning.objects;
+using lanbenia.pnds.viewmodel.parameters.complex.tuning;
+
+namespace lanbenia.pnds.tests.viewmodel.parameters;
+
+// The tuning job's sliders: a drag previews the shifted value, the release applies it; of two
+// linked parameters only one takes input. The presets dialog filters the presets it offers.
+public class TuningTests
+{
+    private static TuningParameter Parameter(uint value, byte subIndex = 1, byte linkedSubIndex = 2) => new()
+    {
+        Index = 0x3210, SubIndex = subIndex, Value = value,
+        IsAllowedLinking = true, LinkedIndex = 0x3210, LinkedSubIndex = linkedSubIndex
+    };
+
+    [Fact]
+    public void DraggingPreviewsTheShiftAndReleasingAppliesIt()
+    {
+        TuningParameter parameter = Parameter(200);
+        var slider = new UCTuningSliderViewModel(parameter);
+
+        slider.ClickSliderCommand.Execute(null);
+        slider.SliderPercentage = 50;
+        slider.MoveSliderCommand.Execute(null);
+        Assert.Equal(400u, slider.SliderValue);
+        Assert.Equal(200u, parameter.Value);
+
+        slider.CalculatePercentageCommand.Execute(null);
+        Assert.Equal(400u, parameter.Value);
+        Assert.Equal(0, slider.SliderPercentage);
+        Assert.False(slider.IsSliderClicked);
+
+        // Down to a third at -100; a percentage past ±100 is ignored.
+        slider.SliderPercentage = -100;
+        slider.SliderPercentage = 101;
+        slider.CalculatePercentageCommand.Execute(null);
+        Assert.Equal(133u, parameter.Value);
+    }
+
+    [Fact]
+    public void OfTwoLinkedParametersOnlyTheOneLinkedUpwardsTakesInput()
+    {
+        var lower = new UCTuningSliderViewModel(Parameter(10, subIndex: 1, linkedSubIndex: 2));
+        var upper = new UCTuningSliderViewModel(Parameter(10, subIndex: 2, linkedSubIndex: 1));
+        Assert.True(upper.IsInputAllowed);
+
+        lower.IsLinked = true;
+        upper.IsLinked = true;
+        Assert.True(lower.IsInputAllowed);
+        Assert.False(upper.IsInputAllowed);
+    }
+
+    [Fact]
+    public void PresetsFilterOnTheirDescriptionIgnoringCase()
+    {
+        var dialog = new TuningPresetsDialogViewModel
+        {
+            AllPresets = new([new("a", "Fast Motor"), new("b", "Slow motor"), new("c", "Default")])
+        };
+
+        dialog.FilterText = "MOTOR";
+        Assert.Equal(["a", "b"], dialog.FilteredPresets.Select(p => p.Key));
+        dialog.FilterText = string.Empty;
+        Assert.Equal(3, dialog.FilteredPresets.Count);
+    }
+}
