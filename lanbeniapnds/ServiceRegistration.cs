@@ -34,6 +34,8 @@ namespace lanbenia.pnds
             // Service 010, section A: communication, object dictionary, operations, project services
             services.AddSingleton<SettingsService>();
             services.AddSingleton<INanolibTranslationService, NanolibTranslationService>();
+            services.AddSingleton<IUserLevelService, UserLevelService>();
+            services.AddSingleton<NotificationService>();
 
             // Service section C: files, templates, cloud, help, NanoJ
             services.AddLogging(logging => logging.AddSerilog());
@@ -52,8 +54,16 @@ namespace lanbenia.pnds
             services.AddSingleton<SystemTemplateOverrideService>();
             services.AddSingleton<RecentProjectsManagementService>();
             services.AddSingleton<IRecentProjectsManagementService>(sp => sp.GetRequiredService<RecentProjectsManagementService>());
-            services.AddSingleton<IUserLevelService, UserLevelService>();
-            services.AddSingleton<NotificationService>();
+
+            // View model 009, section A: application, start-up and base classes
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.settings.SettingsViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.areas.notification.NotificationsListViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.files.project.RecentFilesViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.files.project.NewsViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.files.project.ReleaseInformationViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.startup.guided.SystemTemplateSelectionViewModel>();
+            // View model 009, section B: modules (and the code editor view model BellaDex resolves)
+            services.AddSingleton<BellaDex.ViewModel.CodeEditorViewModel>();
             return services;
         }
     }

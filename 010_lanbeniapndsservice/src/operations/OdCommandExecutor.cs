@@ -40,7 +40,7 @@ public class OdCommandExecutor : IOdCommandExecutor
             (ushort indexhex,byte subindexhex) = ParseHexIndices(index,subindex);
             ControllerObject controllerObject = CreateControllerObject(system,indexhex,subindexhex);
             // With no system device, INTEGER32 is used as the default type.
-            return controllerObject?.DataType ?? ObjectEntryDataType.INTEGER32;
+            return controllerObject?.DataType ?? ObjectEntryDataType.I32;
         });
     }
 
@@ -65,7 +65,7 @@ public class OdCommandExecutor : IOdCommandExecutor
                 // A null controllerObject, which happens when there is no device, skips the access
                 // check. The write then falls back to INTEGER32.
                 if (controllerObject != null
-                    && (controllerObject.Access == ObjectAccess.RO || controllerObject.Access == ObjectAccess.CONST))
+                    && controllerObject.Access == ObjectAccess.ReadOnly)
                 {
                     throw new InvalidOperationException(
                         $"Object Dictionary entry {index}:{subindex} is not writable (Access={controllerObject.Access}).");
@@ -77,7 +77,7 @@ public class OdCommandExecutor : IOdCommandExecutor
                 {
                     // The narrowing below must use the same data type as the byte conversion in
                     // WriteIntValue, so the value is not cut twice in different ways.
-                    ObjectEntryDataType dataType = controllerObject?.DataType ?? ObjectEntryDataType.INTEGER32;
+                    ObjectEntryDataType dataType = controllerObject?.DataType ?? ObjectEntryDataType.I32;
                     string resolvedValue = OdCommandExecutorHelper.GetOdValueToWriteAsString(
                         value,format,dataType,out bool wasCast);
 
@@ -142,12 +142,12 @@ public class OdCommandExecutor : IOdCommandExecutor
         // Signed types keep their sign, so an INTEGER8 byte 0xFF is sent as -1.
         Func<byte[],long> converter = dataType switch
         {
-            ObjectEntryDataType.INTEGER8 => bytes => (sbyte)bytes[0],
-            ObjectEntryDataType.BITARR8 or ObjectEntryDataType.BOOLEAN => bytes => bytes[0],
-            ObjectEntryDataType.INTEGER16 or ObjectEntryDataType.INTERPRET_I16 => bytes => BitConverter.ToInt16(bytes,0),
-            ObjectEntryDataType.BITARR16 or ObjectEntryDataType.UNSIGNED16 or ObjectEntryDataType.INTERPRET_16 =>
+            ObjectEntryDataType.I8 => bytes => (sbyte)bytes[0],
+            ObjectEntryDataType.U8 => bytes => bytes[0],
+            ObjectEntryDataType.I16 => bytes => BitConverter.ToInt16(bytes,0),
+            ObjectEntryDataType.U16 =>
                 bytes => BitConverter.ToUInt16(bytes,0),
-            ObjectEntryDataType.BITARR32 or ObjectEntryDataType.UNSIGNED32 => bytes => BitConverter.ToUInt32(bytes,0),
+            ObjectEntryDataType.U32 => bytes => BitConverter.ToUInt32(bytes,0),
             _ => bytes => BitConverter.ToInt32(bytes,0)
         };
         return TryWriteAsDataType(system,indexhex,subindexhex,value,dataType,converter);
@@ -192,7 +192,7 @@ public class OdCommandExecutor : IOdCommandExecutor
             DataType = readDataType,
             BitLength = bitLength,
             PdoMapping = ObjectPdoMapping.NOTMAPPABLE,
-            Access = ObjectAccess.RW,
+            Access = ObjectAccess.ReadWrite,
             Name = string.Empty,
             Unit = string.Empty
         };

@@ -16,25 +16,25 @@ public static class OdCommandExecutorHelper
 
     public static string GetReadOdValueAsString(long valueAsInteger,ScriptingFormat numberFormat)
     {
-        return GetReadOdValueAsString(valueAsInteger,numberFormat,ObjectEntryDataType.INTEGER32);
+        return GetReadOdValueAsString(valueAsInteger,numberFormat,ObjectEntryDataType.I32);
     }
 
     public static string GetReadOdValueAsString(long valueAsInteger,ScriptingFormat numberFormat,
         ObjectEntryDataType dataType)
     {
-        if (numberFormat == ScriptingFormat.RealGEqual9)
+        if (numberFormat == ScriptingFormat.REAL32)
         {
             return ConvertIntegerToREAL32(valueAsInteger).ToString("G9",s_cultureInfo);
         }
 
-        if (numberFormat == ScriptingFormat.Exponential)
+        if (numberFormat == ScriptingFormat.REAL32Exp)
         {
             // The value is always shown with two exponent digits and up to eight fraction digits,
             // for example 1.5E+00.
             return ConvertIntegerToREAL32(valueAsInteger).ToString("0.########E+00",s_cultureInfo);
         }
 
-        if (numberFormat == ScriptingFormat.Hexadecimal)
+        if (numberFormat == ScriptingFormat.Hex)
         {
             // The value is made decimal first, then re-parsed and printed as zero-padded hex of
             // the type width.
@@ -67,15 +67,15 @@ public static class OdCommandExecutorHelper
         // 0xFF as INTEGER8 gives -1 and 0x1FFFF as UNSIGNED16 gives 65535.
         return dataType switch
         {
-            ObjectEntryDataType.INTEGER8 =>
+            ObjectEntryDataType.I8 =>
                 unchecked((sbyte)(byte)value),
-            ObjectEntryDataType.BITARR8 or ObjectEntryDataType.BOOLEAN =>
+            ObjectEntryDataType.U8 =>
                 unchecked((byte)value),
-            ObjectEntryDataType.INTEGER16 or ObjectEntryDataType.INTERPRET_I16 =>
+            ObjectEntryDataType.I16 =>
                 unchecked((short)(ushort)value),
-            ObjectEntryDataType.BITARR16 or ObjectEntryDataType.UNSIGNED16 or ObjectEntryDataType.INTERPRET_16 =>
+            ObjectEntryDataType.U16 =>
                 unchecked((ushort)value),
-            ObjectEntryDataType.BITARR32 or ObjectEntryDataType.UNSIGNED32 =>
+            ObjectEntryDataType.U32 =>
                 unchecked((uint)value),
             _ =>
                 unchecked((int)(uint)value)
@@ -86,8 +86,8 @@ public static class OdCommandExecutorHelper
     {
         return dataType switch
         {
-            ObjectEntryDataType.INTEGER8 or ObjectEntryDataType.BITARR8 or ObjectEntryDataType.BOOLEAN => "X2",
-            ObjectEntryDataType.INTEGER16 or ObjectEntryDataType.BITARR16 or ObjectEntryDataType.UNSIGNED16 or ObjectEntryDataType.INTERPRET_16 or ObjectEntryDataType.INTERPRET_I16 => "X4",
+            ObjectEntryDataType.I8 or ObjectEntryDataType.U8 => "X2",
+            ObjectEntryDataType.I16 or ObjectEntryDataType.U16 => "X4",
             _ =>
                 "X8"
         };
@@ -109,7 +109,7 @@ public static class OdCommandExecutorHelper
 
     public static string GetOdValueToWriteAsString(string numberAsString,ScriptingFormat numberFormat)
     {
-        return GetOdValueToWriteAsString(numberAsString,numberFormat,ObjectEntryDataType.INTEGER32,out _);
+        return GetOdValueToWriteAsString(numberAsString,numberFormat,ObjectEntryDataType.I32,out _);
     }
 
     public static string GetOdValueToWriteAsString(string numberAsString,ScriptingFormat numberFormat,
@@ -123,7 +123,7 @@ public static class OdCommandExecutorHelper
     {
         wasCast = false;
 
-        if (numberFormat == ScriptingFormat.RealGEqual9 || numberFormat == ScriptingFormat.Exponential)
+        if (numberFormat == ScriptingFormat.REAL32 || numberFormat == ScriptingFormat.REAL32Exp)
         {
             // Float formats skip type narrowing and wasCast, so all 32 float bits are always sent.
             return GetIntegerStringFromREAL32(numberAsString);
