@@ -46,6 +46,7 @@ namespace lanbenia.pnds
             services.AddSingleton<IDhcpServerService, DhcpServerService>();
             services.AddSingleton<IAutosetupTimingLogger, AutosetupTimingLogger>();
             services.AddSingleton<IApplicationInformationService, ApplicationInformationService>();
+            services.AddSingleton<IMonitoringService, MonitoringService>();
 
             // Service section C: files, templates, cloud, help, NanoJ
             services.AddLogging(logging => logging.AddSerilog());
