@@ -7,7 +7,7 @@ namespace lanbenia.pnds.service.ui;
 
 /// <summary>
 /// The state of the user interface that views and the project share: user level, commissioning
-/// mode, busy and fault flags, the adapter connection, a clipboard change and the complex module
+/// mode, busy and fault flags, the adapter connection, a built NanoJ program, a clipboard change and the complex module
 /// entry that is active on each system. Each change is raised through PropertyChanged.
 /// </summary>
 public class UIControlService : ObservableObject
@@ -18,6 +18,7 @@ public class UIControlService : ObservableObject
     private bool _adapterConnected;
     private bool _clipboardChanged;
     private bool _isSystemFault;
+    private bool _haveCompiledNanoJProgram;
 
     public UserRoles CurrentUserLevel
     {
@@ -60,6 +61,15 @@ public class UIControlService : ObservableObject
     {
         get => _isSystemFault;
         set => SetProperty(ref _isSystemFault, value);
+    }
+
+    /// <summary>
+    /// Set once a NanoJ program is built and ready for upload.
+    /// </summary>
+    public bool HaveCompiledNanoJProgram
+    {
+        get => _haveCompiledNanoJProgram;
+        set => SetProperty(ref _haveCompiledNanoJProgram, value);
     }
 
     /// <summary>
