@@ -1,0 +1,38 @@
+using lanbenia.pnds.model.enums;
+using lanbenia.pnds.service.tree.dataentries;
+
+namespace lanbenia.pnds.tests.tree;
+
+/// <summary>
+/// A value typed as text becomes the entry's value the way the device stores it.
+/// </summary>
+public class DataEntryValueTests
+{
+    [Fact]
+    public void TextInEachFormatBecomesTheDeviceValue()
+    {
+        // Hex text is sign-extended from the object's width.
+        var signed = new DataEntry<sbyte> { ValueType = ObjectEntryDataType.I8 };
+        signed.SetValueFromString("FF", ODFormatEnum.HEX_8);
+        Assert.Equal(-1, signed.Value);
+
+        var unsigned = new DataEntry<uint> { ValueType = ObjectEntryDataType.U32 };
+        unsigned.SetValueFromString("FFFFFFFF", ODFormatEnum.HEX_32);
+        Assert.Equal(uint.MaxValue, unsigned.Value);
+        Assert.Equal(-1, unsigned.GetValueAsInt());
+
+        // A real number typed for a 32-bit object is stored as its IEEE bits.
+        unsigned.SetValueFromString("1", ODFormatEnum.REAL32);
+        Assert.Equal(BitConverter.SingleToUInt32Bits(1f), unsigned.Value);
+        Assert.Equal(BitConverter.SingleToInt32Bits(1f), new DataEntry<float> { Value = 1f }.GetValueAsInt());
+
+        var bytes = new DataEntry<byte[]>();
+        bytes.SetValueFromString("0A0B", ODFormatEnum.HEX_8);
+        Assert.Equal(new byte[] { 0x0A, 0x0B }, bytes.Value);
+        bytes.SetValueFromString("AB", ODFormatEnum.DEC);
+        Assert.Equal("AB"u8.ToArray(), bytes.Value);
+
+        var number = new DataEntry<ushort>();
+        Assert.Throws<OverflowException>(() => number.SetValueFromString("70000", ODFormatEnum.DEC));
+    }
+}
