@@ -62,6 +62,7 @@ namespace lanbenia.pnds
             services.AddSingleton<SystemTemplateOverrideService>();
             services.AddSingleton<RecentProjectsManagementService>();
             services.AddSingleton<IRecentProjectsManagementService>(sp => sp.GetRequiredService<RecentProjectsManagementService>());
+            services.AddSingleton<lanbenia.pnds.service.modules.nanoj.SystemService>();
 
             // View model 009, section A: application, start-up and base classes
             services.AddSingleton<lanbenia.pnds.viewmodel.application.settings.SettingsViewModel>();
