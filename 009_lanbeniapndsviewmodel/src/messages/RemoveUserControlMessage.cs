@@ -1,4 +1,4 @@
-using lanbenia.wpfbase.ioc;
+using lanbenia.pnds.viewmodel.modules;
 
 namespace lanbenia.pnds.viewmodel.messages;
 
