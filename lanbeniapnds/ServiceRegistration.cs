@@ -1,5 +1,9 @@
 using lanbenia.pnds.core;
+using lanbenia.pnds.service.autosetup;
+using lanbenia.pnds.service.device.errors;
 using lanbenia.pnds.service.notification;
+using lanbenia.pnds.service.project;
+using lanbenia.pnds.service.project.dhcp;
 using lanbenia.pnds.service.settings;
 using lanbenia.pnds.service.translate;
 using lanbenia.pnds.service.epim;
@@ -36,6 +40,10 @@ namespace lanbenia.pnds
             services.AddSingleton<INanolibTranslationService, NanolibTranslationService>();
             services.AddSingleton<IUserLevelService, UserLevelService>();
             services.AddSingleton<NotificationService>();
+            services.AddSingleton<DeviceErrorsService>();
+            services.AddSingleton<ITraceLogService, TraceLogService>();
+            services.AddSingleton<IDhcpServerService, DhcpServerService>();
+            services.AddSingleton<IAutosetupTimingLogger, AutosetupTimingLogger>();
 
             // Service section C: files, templates, cloud, help, NanoJ
             services.AddLogging(logging => logging.AddSerilog());
