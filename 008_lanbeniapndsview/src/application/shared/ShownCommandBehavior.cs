@@ -4,8 +4,8 @@ using System.Windows.Input;
 namespace lanbenia.pnds.view.application.shared;
 
 /// <summary>
-/// Runs a view model's command each time its view is shown (becomes visible), as the guided
-/// start-up stages and the cloud examples dialog ask for with their Loaded commands.
+/// Runs a view model's Loaded or Loading command each time its view is shown (becomes visible):
+/// the guided start-up stages, the cloud examples dialog and the object dictionary tree.
 /// </summary>
 public static class ShownCommandBehavior
 {
