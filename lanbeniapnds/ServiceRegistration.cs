@@ -1,8 +1,13 @@
 using lanbenia.pnds.core;
 using lanbenia.pnds.service.about;
 using lanbenia.pnds.service.autosetup;
+using lanbenia.pnds.service.comm;
+using lanbenia.pnds.service.comm.pdo;
 using lanbenia.pnds.service.device.errors;
 using lanbenia.pnds.service.notification;
+using lanbenia.pnds.service.od;
+using lanbenia.pnds.service.od.units;
+using lanbenia.pnds.service.operations;
 using lanbenia.pnds.service.project;
 using lanbenia.pnds.service.project.dhcp;
 using lanbenia.pnds.service.settings;
@@ -47,6 +52,20 @@ namespace lanbenia.pnds
             services.AddSingleton<IAutosetupTimingLogger, AutosetupTimingLogger>();
             services.AddSingleton<IApplicationInformationService, ApplicationInformationService>();
             services.AddSingleton<IMonitoringService, MonitoringService>();
+            services.AddSingleton<ICommService, CommService>();
+            services.AddSingleton<IPersistenceService, JsonFilePersistenceService>();
+            services.AddSingleton<IObjectDictionaryService, ObjectDictionaryService>();
+            services.AddSingleton<IProjectService, ProjectService>();
+            services.AddSingleton<IOscilloscopeService, OscilloscopeService>();
+            services.AddSingleton<IPdoMappingService, PdoMappingService>();
+            services.AddSingleton<IPnDService, PnDService>();
+            services.AddSingleton<IOdMonitorService, OdMonitorService>();
+            services.AddSingleton<ISafeValuesService, SafeValuesService>();
+            services.AddSingleton<IClipboardService, ClipboardService>();
+            services.AddSingleton<IDocumentViewerService, DocumentViewerService>();
+            services.AddSingleton<IUnitService, UnitService>();
+            services.AddSingleton<IOdCommandExecutor, OdCommandExecutor>();
+            services.AddSingleton<IScriptExecution, ScriptExecution>();
 
             // Service section C: files, templates, cloud, help, NanoJ
             services.AddLogging(logging => logging.AddSerilog());
