@@ -1,10 +1,11 @@
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
-using lanbenia.pnds.service.od;
 using lanbenia.pnds.service.project;
 using lanbenia.pnds.service.settings;
+using lanbenia.pnds.service.od;
 using lanbenia.pnds.service.usermanagement;
+using lanbenia.wpfbase.dialogs;
 using lanbenia.wpfbase.ioc;
 using Microsoft.Extensions.DependencyInjection;
 
@@ -28,8 +29,10 @@ public class DocumentViewerServiceTests
 
             var settings = new SettingsService(Path.Combine(folder, "settings.json"));
             settings[SettingsOptionKeys.DocumentPath] = folder;
-            // The service takes the project service from the container while it is built.
+            // The service takes the project service from the container while it is built (the
+            // communication service, which builds a WPF timer, is left out: no system is attached).
             IocHandler.Instance.ServiceProvider = new ServiceCollection()
+                .AddSingleton<IDialogMessage, DialogMessageService>()
                 .AddSingleton<IProjectService>(new ProjectService(null, new JsonFilePersistenceService(), new ObjectDictionaryService(), new UserLevelService()))
                 .BuildServiceProvider();
             using var service = new DocumentViewerService(settings);
