@@ -130,7 +130,7 @@ public class NanoJCommandsExecutor : INanoJCommandsExecutor, INotifyPropertyChan
             var offlineLinker = new LinkerInformation();
             // When connected, the device's reported version decides the build, and the offline
             // parameters are ignored.
-            if (system.SystemDevice.ConnectionState == Nlc.DeviceConnectionStateInfo.Online)
+            if (system.SystemDevice.ConnectionState == Nlc.DeviceConnectionStateInfo.Connected)
             {
                 system.SystemDevice.ReadNanoJVersion();
 

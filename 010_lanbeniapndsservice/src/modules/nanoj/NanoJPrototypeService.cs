@@ -17,6 +17,7 @@ using lanbenia.services.nanoj.model.enums;
 using lanbenia.wpfbase.dialogs;
 using lanbenia.wpfbase.ioc;
 using Serilog;
+using System.IO;
 using System.IO.Compression;
 
 namespace lanbenia.pnds.service.modules.nanoj
@@ -497,7 +498,7 @@ namespace lanbenia.pnds.service.modules.nanoj
 				{
 					if (targetSystem.State == SystemState.NanoJProgram)
 					{
-						targetSystem.State = SystemState.Unknown;
+						targetSystem.State = SystemState.Undefined;
 					}
 				}
 			});
