@@ -66,6 +66,12 @@ namespace lanbenia.pnds
             services.AddSingleton<RecentProjectsManagementService>();
             services.AddSingleton<IRecentProjectsManagementService>(sp => sp.GetRequiredService<RecentProjectsManagementService>());
             services.AddSingleton<lanbenia.pnds.service.modules.nanoj.SystemService>();
+            services.AddSingleton<TemplateManagementService>();
+            services.AddSingleton<lanbenia.pnds.service.help.IHelpService, lanbenia.pnds.service.help.HelpServiceAdvanced>();
+            services.AddTransient<lanbenia.pnds.service.help.IHelpBitParser, lanbenia.pnds.service.help.HelpBitParser>();
+            services.AddSingleton<lanbenia.pnds.service.modules.nanoj.INanoJPrototypeService, lanbenia.pnds.service.modules.nanoj.NanoJPrototypeService>();
+            services.AddSingleton<lanbenia.pnds.service.modules.nanoj.NanoJDeviceCommandsService>();
+            services.AddSingleton<lanbenia.pnds.service.modules.nanoj.INanoJDeviceCommandsService>(sp => sp.GetRequiredService<lanbenia.pnds.service.modules.nanoj.NanoJDeviceCommandsService>());
 
             // View model 009, section A: application, start-up and base classes
             services.AddSingleton<lanbenia.pnds.viewmodel.application.settings.SettingsViewModel>();
