@@ -67,6 +67,10 @@ namespace lanbenia.pnds
             services.AddSingleton<IOdCommandExecutor, OdCommandExecutor>();
             services.AddSingleton<IScriptExecution, ScriptExecution>();
 
+            // Service 010, section B: the project tree
+            services.AddSingleton<lanbenia.pnds.service.ui.UIControlService>();
+            services.AddSingleton<lanbenia.pnds.service.tree.shared.IUCPropertiesTypeService, lanbenia.pnds.service.tree.shared.UCPropertiesTypeService>();
+
             // Service section C: files, templates, cloud, help, NanoJ
             services.AddLogging(logging => logging.AddSerilog());
             string dataStoreAddress = CloudApiConstants.DataStoreUrl + "/";
