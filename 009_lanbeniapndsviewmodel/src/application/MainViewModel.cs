@@ -67,7 +67,6 @@ using System.Globalization;
 using lanbenia.pnds.model;
 using Microsoft.Extensions.DependencyInjection;
 using System.Windows;
-using lanbenia.pnds.service.settings.control;
 using lanbenia.pnds.service.ui;
 using lanbenia.pnds.service.comm;
 using lanbenia.pnds.service.usermanagement;
@@ -75,14 +74,12 @@ using System.Threading.Tasks;
 using lanbenia.pnds.service.comm.pdo;
 using lanbenia.pnds.viewmodel.parameters.connection;
 using lanbenia.techbase.utils;
-using lanbenia.pnds.model.units;
 using lanbenia.pnds.view.style;
 using lanbenia.pnds.service.comm.objects;
 using System.Text;
 using System.Threading;
 using lanbenia.pnds.service.project.dhcp;
 using lanbenia.pnds.service.notification;
-using lanbenia.pnds.service.usermanagement.subscriptions;
 using Application = System.Windows.Application;
 
 namespace lanbenia.pnds.viewmodel.application {

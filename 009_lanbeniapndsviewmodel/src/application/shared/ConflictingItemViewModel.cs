@@ -11,7 +11,6 @@ using lanbenia.wpfbase.dialogs;
 using lanbenia.wpfbase.ioc;
 
 using Microsoft.Extensions.DependencyInjection;
-using DragDrop = GongSolutions.Wpf.DragDrop;
 
 
 namespace lanbenia.pnds.viewmodel.application.shared
