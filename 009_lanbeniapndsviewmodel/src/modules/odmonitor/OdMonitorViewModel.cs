@@ -8,6 +8,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Microsoft.Extensions.DependencyInjection;
 using lanbenia.pnds.model.od;
+using lanbenia.pnds.service.od;
 using lanbenia.pnds.service.project;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.viewmodel.Properties;
