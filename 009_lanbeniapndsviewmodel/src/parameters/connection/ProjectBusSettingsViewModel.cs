@@ -30,7 +30,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using lanbenia.pnds.service.tree.interfaces;
 using lanbenia.pnds.viewmodel.application.visibility;
-using lanbenia.pnds.viewmodel.application.visibility.interfaces;
 using lanbenia.pnds.viewmodel.application.visibility.strategies.editability;
 using lanbenia.techbase.translation;
 using lanbenia.techbase.validation;

@@ -6,15 +6,12 @@ using Microsoft.Extensions.DependencyInjection;
 using Nlc;
 
 using lanbenia.pnds.model.enums;
-using lanbenia.pnds.service.cia;
 using lanbenia.pnds.service.help;
-using lanbenia.pnds.service.messages;
 using lanbenia.pnds.service.od.units;
 using lanbenia.pnds.service.operations;
 using lanbenia.pnds.service.project;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.dataentries;
-using lanbenia.pnds.service.tree.enums;
 using lanbenia.pnds.service.tree.interfaces;
 using lanbenia.pnds.service.tree.shared;
 using lanbenia.pnds.viewmodel.application.areas;
@@ -256,8 +253,8 @@ namespace lanbenia.pnds.viewmodel.parameters.single
     /// </summary>
     public bool AutoRefreshHelp
     {
-      get => AppSettings.AutoRefreshHelp;
-      // The value always comes from AppSettings. Assigning only raises change notification so
+      get => IocHandler.Instance.ServiceProvider.GetRequiredService<IHelpService>().AutoRefreshHelp;
+      // The value always comes from the help service. Assigning only raises change notification so
       // bindings re-read the setting.
       set => OnPropertyChanged(nameof(AutoRefreshHelp));
     }
@@ -702,7 +699,7 @@ namespace lanbenia.pnds.viewmodel.parameters.single
       // The help topic is sent only when help auto-refresh is on.
       ModelessDialogService.Show(this, false, true, true);
 
-      if (AppSettings.AutoRefreshHelp)
+      if (IocHandler.Instance.ServiceProvider.GetRequiredService<IHelpService>().AutoRefreshHelp)
       {
         WeakReferenceMessenger.Default.Send<NotificationMessage<string>>(new NotificationMessage<string>(ModuleEntry.HelpTopicIndex, "ShowHelpByIndex"));
       }

@@ -10,7 +10,6 @@ using lanbenia.pnds.viewmodel.Properties;
 using lanbenia.pnds.service.bootloader;
 using lanbenia.pnds.service.factory;
 using lanbenia.pnds.service.files;
-using lanbenia.pnds.service.language.enums;
 using lanbenia.pnds.service.project;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.dataentries;
