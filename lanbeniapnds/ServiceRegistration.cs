@@ -99,6 +99,9 @@ namespace lanbenia.pnds
             services.AddSingleton<lanbenia.pnds.viewmodel.files.project.NewsViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.files.project.ReleaseInformationViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.application.startup.guided.SystemTemplateSelectionViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.files.project.CreateFromTemplateViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.startup.StartUpAssistantViewModel>();
+            services.AddTransient<lanbenia.pnds.viewmodel.application.usermanagement.UserLevelConfigurationViewModel>();
             // View model 009, section B: modules (and the code editor view model BellaDex resolves)
             services.AddSingleton<BellaDex.ViewModel.CodeEditorViewModel>();
             return services;
