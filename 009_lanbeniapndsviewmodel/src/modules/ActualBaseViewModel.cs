@@ -173,7 +173,7 @@ public partial class ActualBaseViewModel : BaseErrorWarningReporterViewModel {
         }
         // Set unconditionally, including when the cell could not be parsed.
         ProjectService.HasChanged = true;
-        OnPropertyChanged(nameof(Name));
+        OnPropertyChanged(nameof(StructureModule.Name));
     }
 
     /// <summary>
@@ -201,11 +201,11 @@ public partial class ActualBaseViewModel : BaseErrorWarningReporterViewModel {
     }
 
     /// <summary>
-    /// The menu shows only while hovering and only for the MAKER role; the initial true value holds
+    /// The menu shows only while hovering and only for the Expert role; the initial true value holds
     /// until the first recompute.
     /// </summary>
     private void UpdateContextMenuVisibility() {
-        IsContextMenuVisible = IsMouseOver && UIControlService.CurrentUserLevel == UserRoles.MAKER;
+        IsContextMenuVisible = IsMouseOver && UIControlService.CurrentUserLevel == UserRoles.Expert;
     }
 
 }

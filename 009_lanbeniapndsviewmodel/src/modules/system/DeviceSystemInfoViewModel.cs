@@ -101,7 +101,7 @@ namespace lanbenia.pnds.viewmodel.modules.system
 			get
 			{
 				var busType = _commService.SelectedBusType;
-                if (busType != lanbenia.services.nanolib.service.iface.BusType.EBT_UNKNOWN)
+                if (busType != lanbenia.services.nanolib.service.iface.BusType.UNKNOWN)
                 {
                     return busType.AsString();
                 }
@@ -257,7 +257,7 @@ namespace lanbenia.pnds.viewmodel.modules.system
 				// Configuration mode needs the Configuration user level and no commissioning mode;
 				// either one changing raises both ConfigMode properties.
 				return !userInterfaceControlService.IsCommisioningMode && 
-					userInterfaceControlService.CurrentUserLevel == UserRoles.Configuration;
+					userInterfaceControlService.CurrentUserLevel == UserRoles.Engineer;
             }
 		}
 

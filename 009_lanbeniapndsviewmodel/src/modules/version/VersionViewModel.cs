@@ -194,11 +194,11 @@ namespace lanbenia.pnds.viewmodel.modules.version
         {
             get
             {
-                return currentSystem == null || (currentSystem is not null && (currentSystem.State == model.enums.SystemState.Offline || currentSystem.State == model.enums.SystemState.NonConnectable));
+                return currentSystem == null || (currentSystem is not null && (currentSystem.State == model.enums.SystemState.Disconnected || currentSystem.State == model.enums.SystemState.Error));
             }
         }
 
-        public bool IsEnabledCloudUpdateButton => currentSystem == null || (currentSystem is not null && currentSystem.State == model.enums.SystemState.Offline);
+        public bool IsEnabledCloudUpdateButton => currentSystem == null || (currentSystem is not null && currentSystem.State == model.enums.SystemState.Disconnected);
 
         public string OdCompatibilityText
         {
@@ -208,7 +208,7 @@ namespace lanbenia.pnds.viewmodel.modules.version
             // VersionValidatedColor as a side effect.
             get
             {
-                if (currentSystem == null || currentSystem.State == model.enums.SystemState.NonConnectable)
+                if (currentSystem == null || currentSystem.State == model.enums.SystemState.Error)
                 {
                     VersionValidatedColor = 0;
 
