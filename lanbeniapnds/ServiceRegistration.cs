@@ -101,6 +101,21 @@ namespace lanbenia.pnds
             services.AddSingleton<lanbenia.pnds.viewmodel.application.startup.guided.SystemTemplateSelectionViewModel>();
             // View model 009, section B: modules (and the code editor view model BellaDex resolves)
             services.AddSingleton<BellaDex.ViewModel.CodeEditorViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.about.AboutViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.attributes.ProjectAttributesViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.attributes.SystemAttributesViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.attributes.ModuleGroupAttributesViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.attributes.ModuleAttributesViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.documentviewer.DocumentViewerViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.help.HelpViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.help.HelpViewerViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.odmonitor.OdMonitorViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.system.DeviceSystemInfoViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.system.ParameterValueTransferViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.tracelog.TraceLogViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.version.VersionViewModel>();
+            services.AddTransient<lanbenia.pnds.viewmodel.modules.nanoj.cloudexamples.NanoJCloudExamplesDialogViewModel>();
+            services.AddTransient<lanbenia.pnds.viewmodel.modules.objectdictionary.ObjectDictionaryTreeViewModel>();
             return services;
         }
     }
