@@ -105,6 +105,8 @@ namespace lanbenia.pnds
             services.AddSingleton<lanbenia.pnds.viewmodel.application.startup.guided.SystemTemplateSelectionViewModel>();
             // View model 009, section B: modules (and the code editor view model BellaDex resolves)
             services.AddSingleton<BellaDex.ViewModel.CodeEditorViewModel>();
+            // View model 009, section C: parameters (a visualization window each time one is opened)
+            services.AddTransient<lanbenia.pnds.viewmodel.parameters.complex.scripting.ScriptExecutionVisualizationViewModel>();
             return services;
         }
     }

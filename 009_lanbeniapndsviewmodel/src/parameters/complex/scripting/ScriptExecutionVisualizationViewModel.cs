@@ -34,7 +34,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting
         private ScriptNodeBaseViewModel _currentExecutingNode;
         private ScriptNodeBaseViewModel _currentSwitchCaseNode;
 
-        public ScriptGraphViewModel Graph { get; } = new ScriptGraphViewModel(visualizationMode: true);
+        public ScriptGraphViewModel Graph { get; } = new ScriptGraphViewModel(isReadOnly: true);
         internal TimeProvider Clock { get; set; } = TimeProvider.System;
 
         private ScriptNodeBaseViewModel _currentLeafNode;
