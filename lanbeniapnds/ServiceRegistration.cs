@@ -82,6 +82,7 @@ namespace lanbenia.pnds
                 CloudApiConstants.CreateHttpClient(dataStoreAddress, EpimAssetServiceClient.RequestTimeout, EpimAssetServiceClient.MaxResponseBytes)));
             services.AddSingleton<IDataStoreService>(_ => new DataStoreService(
                 CloudApiConstants.CreateHttpClient(dataStoreAddress, EpimAssetServiceClient.RequestTimeout, EpimAssetServiceClient.MaxResponseBytes)));
+            services.AddSingleton<EpimDeviceQueryService>();
             services.AddSingleton<ICloudAssetService>(_ => new CloudAssetService(
                 CloudApiConstants.CreateHttpClient(dataStoreAddress, TimeSpan.FromSeconds(100), SystemTemplatesCloudClient.MaxResponseBytes)));
             services.AddSingleton<SystemTemplatesService>();
