@@ -123,6 +123,7 @@ namespace lanbenia.pnds
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.version.VersionViewModel>();
             services.AddTransient<lanbenia.pnds.viewmodel.modules.nanoj.cloudexamples.NanoJCloudExamplesDialogViewModel>();
             services.AddTransient<lanbenia.pnds.viewmodel.modules.objectdictionary.ObjectDictionaryTreeViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.console.CanOpenConsoleViewModel>();
             // View model 009, section C: parameters (a visualization window each time one is opened)
             services.AddTransient<lanbenia.pnds.viewmodel.parameters.complex.scripting.ScriptExecutionVisualizationViewModel>();
             return services;

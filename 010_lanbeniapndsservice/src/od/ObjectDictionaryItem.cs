@@ -41,5 +41,10 @@ public class ObjectDictionaryItem
 
     public ObjectAccess Access => SubEntry.Access;
 
+    /// <summary>
+    /// The address as the console command reads it, e.g. 60A8:01.
+    /// </summary>
+    public string GetIndexSubIndex() => $"{IndexStr}:{SubIndexStr}";
+
     public override string ToString() => $"{IndexStr}:{SubIndexStr} {SubEntryName}";
 }
