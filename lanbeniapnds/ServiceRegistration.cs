@@ -12,6 +12,7 @@ using lanbenia.pnds.service.project;
 using lanbenia.pnds.service.project.dhcp;
 using lanbenia.pnds.service.settings;
 using lanbenia.pnds.service.translate;
+using lanbenia.pnds.service.tuning;
 using lanbenia.pnds.service.epim;
 using lanbenia.pnds.service.files;
 using lanbenia.pnds.service.usermanagement;
@@ -66,6 +67,7 @@ namespace lanbenia.pnds
             services.AddSingleton<IUnitService, UnitService>();
             services.AddSingleton<IOdCommandExecutor, OdCommandExecutor>();
             services.AddSingleton<IScriptExecution, ScriptExecution>();
+            services.AddSingleton<ITuningService, TuningService>();
 
             // Service 010, section B: the project tree
             services.AddSingleton<lanbenia.pnds.service.ui.UIControlService>();

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json;
 
 namespace lanbenia.pnds.service.tuning.objects
 {
@@ -9,6 +10,14 @@ namespace lanbenia.pnds.service.tuning.objects
     public class TuningGroup
     {
         public string Name { get; set; } = string.Empty;
+
+        /// <summary>
+        /// The group's name as read from the JSON.
+        /// </summary>
+        [JsonIgnore]
+        public string CategoryName => Name;
+
+        public bool IsExpanded { get; set; }
 
         public List<TuningParameter> TuningParameters { get; set; } = new();
 
