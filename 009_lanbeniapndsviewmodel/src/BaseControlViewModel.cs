@@ -58,7 +58,7 @@ public abstract class BaseControlViewModel : BasePropertiesParameter, IBaseContr
         // derived constructor body. The services above must be resolved first because the
         // visibility context needs UserLevelService.
         ModuleEntry = moduleEntry;
-        _visibilityContext = new VisibilityContext(moduleEntry: ModuleEntry, userLevelService: UserLevelService);
+        _visibilityContext = new VisibilityContext(itemViewModel: ModuleEntry, userLevelService: UserLevelService);
         _visibilityContext.SetVisibilityStrategy(strategy: new SimpleVisibilityStrategy());
 
     }
@@ -83,7 +83,7 @@ public abstract class BaseControlViewModel : BasePropertiesParameter, IBaseContr
     {
         ObjectDictionaryColorRangeDataEntry odde = new ObjectDictionaryColorRangeDataEntry()
         {
-            DefaultText = Properties.Resources.ucDropDown_IllegalValue,
+            DefaultText = lanbenia.pnds.viewmodel.Properties.Resources.ucDropDown_IllegalValue,
             DefaultColor = System.Drawing.Color.Black
         };
 
@@ -346,7 +346,7 @@ public abstract class BaseControlViewModel : BasePropertiesParameter, IBaseContr
         // not.
         if (new List<string>
             {
-                nameof(PnDNode.Description),
+                nameof(ModuleEntry.Description),
                 nameof(ModuleEntry.ODFormat),
                 nameof(ModuleEntry.HelpTopicIndex),
                 nameof(ModuleEntry.AutoRefresh)
@@ -470,7 +470,7 @@ public abstract class BaseControlViewModel : BasePropertiesParameter, IBaseContr
                     FormatLength = 101;
                     break;
                 default:
-                    throw new ArgumentException(message: Properties.Resources.ActualBaseControlsViewModel_ParseODFormat_Invalid_OD_format_);
+                    throw new ArgumentException(message: lanbenia.pnds.viewmodel.Properties.Resources.ActualBaseControlsViewModel_ParseODFormat_Invalid_OD_format_);
             }
         }
     }
@@ -554,7 +554,7 @@ public abstract class BaseControlViewModel : BasePropertiesParameter, IBaseContr
 
         // This resource text is the "no match" marker. GetTooltipForListDataEntry detects the case
         // by string comparison, so both methods must keep using the same resource.
-        return Properties.Resources.ucDropDown_IllegalValue;
+        return lanbenia.pnds.viewmodel.Properties.Resources.ucDropDown_IllegalValue;
     }
 
     protected string GetTooltipForListDataEntry(string lastReadValue)
@@ -562,7 +562,7 @@ public abstract class BaseControlViewModel : BasePropertiesParameter, IBaseContr
         // When offline, the connect prompt replaces any value text.
         if (!IsSystemConnected)
         {
-            return Properties.Resources.UCFirmwareUpdateViewModel_OnDownloadFirmware_Please_connect_the_device_first_;
+            return lanbenia.pnds.viewmodel.Properties.Resources.UCFirmwareUpdateViewModel_OnDownloadFirmware_Please_connect_the_device_first_;
         }
 
         if (DataEntry is ObjectDictionaryListDataEntry odListDataEntry)
@@ -572,9 +572,9 @@ public abstract class BaseControlViewModel : BasePropertiesParameter, IBaseContr
 
             // Only an unrecognised value gets the help tooltip, which embeds the raw value. A
             // recognised value returns its own display text.
-            if (lastReadValue == Properties.Resources.ucDropDown_IllegalValue)
+            if (lastReadValue == lanbenia.pnds.viewmodel.Properties.Resources.ucDropDown_IllegalValue)
             {
-                return $"{Properties.Resources.ucDropDown_help_tooltip_prefix} '{displayString}'. {Properties.Resources.ucDropDown_help_tooltip_suffix}.";
+                return $"{lanbenia.pnds.viewmodel.Properties.Resources.ucDropDown_help_tooltip_prefix} '{displayString}'. {lanbenia.pnds.viewmodel.Properties.Resources.ucDropDown_help_tooltip_suffix}.";
             }
         }
         else if (DataEntry is ObjectDictionaryColorRangeDataEntry odColorRangeDataEntry)
@@ -582,9 +582,9 @@ public abstract class BaseControlViewModel : BasePropertiesParameter, IBaseContr
             var displayString = SimpleControlHelper.GetValueAsString(odDataEntry: odColorRangeDataEntry,
                 odFormat: ODFormatEnum.DEC);
 
-            if (lastReadValue == odColorRangeDataEntry.DefaultText || lastReadValue == Properties.Resources.ucDropDown_IllegalValue)
+            if (lastReadValue == odColorRangeDataEntry.DefaultText || lastReadValue == lanbenia.pnds.viewmodel.Properties.Resources.ucDropDown_IllegalValue)
             {
-                return $"{Properties.Resources.ucDropDown_help_tooltip_prefix} '{displayString}'. {Properties.Resources.ucDropDown_help_tooltip_suffix}.";
+                return $"{lanbenia.pnds.viewmodel.Properties.Resources.ucDropDown_help_tooltip_prefix} '{displayString}'. {lanbenia.pnds.viewmodel.Properties.Resources.ucDropDown_help_tooltip_suffix}.";
             }
         }
 

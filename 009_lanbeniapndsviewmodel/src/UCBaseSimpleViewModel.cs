@@ -125,7 +125,7 @@ public abstract partial class UCBaseSimpleViewModel : BaseControlViewModel, IRec
                 }
                 else
                 {
-                    ShowError(Resources.ActualBaseControlsViewModel_OnCurrentCellChanged_Invalid_input_, "Cell value changed");
+                    wpfDialog.ShowError(Resources.ActualBaseControlsViewModel_OnCurrentCellChanged_Invalid_input_, "Cell value changed");
                     return;
                 }
 
@@ -192,7 +192,7 @@ public abstract partial class UCBaseSimpleViewModel : BaseControlViewModel, IRec
                     ModuleEntry.HelpTopicIndex = s;
 
                     UpdatePropertyValueByKey(EnumHelper.GetDescription(PropertiesType.HelpTopicIndex), s);
-                    if (HelpTopicIndexer.AutoRefreshHelp)
+                    if (helpService.AutoRefreshHelp)
                         WeakReferenceMessenger.Default.Send<NotificationMessage<string>>(new NotificationMessage<string>(s, "ShowHelpByIndex"));
 
                     ProjectService.HasChanged = true;
@@ -206,7 +206,7 @@ public abstract partial class UCBaseSimpleViewModel : BaseControlViewModel, IRec
             }
             catch (Exception ex) when (ex is ArgumentOutOfRangeException or NullReferenceException)
             {
-                objDictElem.Name = string.Format(Resources.ActualBaseControlsViewModel_OnCurrentCellChanged_Unknown_parameter__0_____1_, objDictElem.IndexAsHex, objDictElem.SubindexAsHex);
+                DataEntry.Name = string.Format(Resources.ActualBaseControlsViewModel_OnCurrentCellChanged_Unknown_parameter__0_____1_, objDictElem.IndexAsHex, objDictElem.SubindexAsHex);
                 ToggleEditabilityOfComboBox(EnumHelper.GetDescription(PropertiesType.ODEntryType), true);
             }
 

@@ -113,7 +113,7 @@ namespace lanbenia.pnds.viewmodel
                 return;
             }
 
-            if (wpfDialog.ShowQuestion(Properties.Resources.msgAreYouSure, Properties.Resources.msgDelete))
+            if (wpfDialog.ShowQuestion(lanbenia.pnds.viewmodel.Properties.Resources.msgAreYouSure, lanbenia.pnds.viewmodel.Properties.Resources.msgDelete))
             {
                 // Removes the tree item first, then reads ModuleEntry into a local before Detach,
                 // so project removal and disposal run after this instance has stopped listening to

@@ -2842,7 +2842,7 @@ namespace lanbenia.pnds.viewmodel.application {
 			WindowTitle = fullProjectPath;
 			RepairHelpIndexes();
 			if (Regex.Match(ProjectService.Project.PnDVersion, RegexProjectMatchStr, RegexOptions.Compiled, TimeSpan.FromMilliseconds(300)).Success && 
-				new Version(ProjectService.Project.PnDVersion.ReduceVersion()) > new Version(AppConfig.Version.ReduceVersion())) {
+				new System.Version(ProjectService.Project.PnDVersion.ReduceVersion()) > new System.Version(AppConfig.Version.ReduceVersion())) {
 				WpfApplicationInvoker.Invoke(() => {
 					_dialogMessageService.ShowWarning(string.Format(lanbenia.pnds.model.Properties.Resources.MainViewModel_RealOpenProject_This_project_was_created_by_newer_version_of_Plug___Drive_Studio____0___This_may_cause_incompatibility_issues_, ProjectService.Project.PnDVersion), lanbenia.pnds.model.Properties.Resources.MainViewModel_RealOpenProject_Project_incompatibility_warning);
 				});

@@ -290,7 +290,7 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
         public void SetEnableDisableControlsState(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
             // An event handler should in general only bother with the instance that sent the notification.
-            if (sender is not UIControlService) return;
+            if (sender is not lanbenia.pnds.service.ui.UIControlService) return;
             {
                 OnPropertyChanged(nameof(IsConnectButtonEnabled));
                 if (ModuleSystem is not null)
@@ -703,7 +703,7 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
 
         private void SystemDevicePropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            if (e.PropertyName == nameof(Device.StatusWord))
+            if (e.PropertyName == nameof(ISystemDevice.StatusWord))
             {
                 if (ModuleSystem?.SystemDevice?.ConnectionState == DeviceConnectionStateInfo.Connected)
                 {

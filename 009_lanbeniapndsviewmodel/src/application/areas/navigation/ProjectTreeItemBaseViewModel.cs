@@ -32,6 +32,7 @@ public abstract partial class ProjectTreeItemBaseViewModel : BasePropertiesParam
         UserLevelService = IocHandler.Instance.ServiceProvider.GetRequiredService<IUserLevelService>();
         UIControlService = IocHandler.Instance.ServiceProvider.GetRequiredService<UIControlService>();
         ModelessDialogService = IocHandler.Instance.ServiceProvider.GetRequiredService<IModelessDialogService>();
+        DialogService = IocHandler.Instance.ServiceProvider.GetRequiredService<IDialogService>();
         ModuleTreeItems.CollectionChanged += ModuleTreeItemsCollectionChanged;
         PnDProjectDataStructure.PropertyChanged += OnTreeItemPropertyChanged;
     }
@@ -64,11 +65,13 @@ public abstract partial class ProjectTreeItemBaseViewModel : BasePropertiesParam
 
     protected ICommService CommService { get; }
 
-    protected IUserLevelService UserLevelService { get; }
+    protected IUserLevelService UserLevelService { get; set; }
 
     protected UIControlService UIControlService { get; }
 
     protected IModelessDialogService ModelessDialogService { get; }
+
+    protected IDialogService DialogService { get; }
 
     public override bool HasErrors => PnDProjectDataStructure.HasErrors;
 

@@ -348,7 +348,7 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
                     var objectDictionaryElement = DataEntryFactory.CreateDataEntry(dataEntryBase as IObjectDictionaryElement, (dataEntryBase as IObjectDictionaryElement).ValueType);
                     moduleEntry.AddDataEntry(objectDictionaryElement as DataEntryBase, PropertiesGroup.GetPnDSystem().SystemDevice.DeviceDictionary);
                     // Text entries are shown in the plain (DEC) format.
-                    if (moduleEntry.DataEntry != null && moduleEntry.DataEntry.ValueType == ObjectEntryDataType.VS)
+                    if (moduleEntry.DataEntry != null && moduleEntry.DataEntry.ValueType == lanbenia.pnds.model.enums.ObjectEntryDataType.VS)
                     {
                         moduleEntry.ODFormat = ODFormatEnum.DEC.ToString();
                     }
@@ -918,13 +918,13 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
                         case PropertiesType.Accessibility:
                             // A change of accessibility only affects visibility, so only the level
                             // check is repeated.
-                            PropertiesGroup.Accessibility = keyValuePair.Value.GetValueFromDescription<UserRoles>();
+                            PropertiesGroup.Accessibility = EnumHelper.GetValueFromDescription<UserRoles>(keyValuePair.Value);
                             CheckLevelState();
                             break;
                         case PropertiesType.Editability:
                             // A change of editability must also be pushed down to the module
                             // entries, so the full user-level update runs.
-                            PropertiesGroup.Editability = keyValuePair.Value.GetValueFromDescription<UserRoles>();
+                            PropertiesGroup.Editability = EnumHelper.GetValueFromDescription<UserRoles>(keyValuePair.Value);
                             ChangeUserLevelProperty();
                             break;
                         default:

@@ -8,7 +8,6 @@ using lanbenia.pnds.core;
 using lanbenia.pnds.model.enums;
 using lanbenia.pnds.viewmodel.Properties;
 using lanbenia.pnds.service.bootloader;
-using lanbenia.pnds.service.factory;
 using lanbenia.pnds.service.files;
 using lanbenia.pnds.service.project;
 using lanbenia.pnds.service.tree;
