@@ -12,6 +12,7 @@ using lanbenia.pnds.service.project;
 using lanbenia.pnds.service.project.dhcp;
 using lanbenia.pnds.service.settings;
 using lanbenia.pnds.service.translate;
+using lanbenia.pnds.service.tuning;
 using lanbenia.pnds.service.epim;
 using lanbenia.pnds.service.files;
 using lanbenia.pnds.service.usermanagement;
@@ -66,6 +67,7 @@ namespace lanbenia.pnds
             services.AddSingleton<IUnitService, UnitService>();
             services.AddSingleton<IOdCommandExecutor, OdCommandExecutor>();
             services.AddSingleton<IScriptExecution, ScriptExecution>();
+            services.AddSingleton<ITuningService, TuningService>();
 
             // Service 010, section B: the project tree
             services.AddSingleton<lanbenia.pnds.service.ui.UIControlService>();
@@ -82,6 +84,7 @@ namespace lanbenia.pnds
                 CloudApiConstants.CreateHttpClient(dataStoreAddress, EpimAssetServiceClient.RequestTimeout, EpimAssetServiceClient.MaxResponseBytes)));
             services.AddSingleton<IDataStoreService>(_ => new DataStoreService(
                 CloudApiConstants.CreateHttpClient(dataStoreAddress, EpimAssetServiceClient.RequestTimeout, EpimAssetServiceClient.MaxResponseBytes)));
+            services.AddSingleton<EpimDeviceQueryService>();
             services.AddSingleton<ICloudAssetService>(_ => new CloudAssetService(
                 CloudApiConstants.CreateHttpClient(dataStoreAddress, TimeSpan.FromSeconds(100), SystemTemplatesCloudClient.MaxResponseBytes)));
             services.AddSingleton<SystemTemplatesService>();
@@ -123,6 +126,7 @@ namespace lanbenia.pnds
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.version.VersionViewModel>();
             services.AddTransient<lanbenia.pnds.viewmodel.modules.nanoj.cloudexamples.NanoJCloudExamplesDialogViewModel>();
             services.AddTransient<lanbenia.pnds.viewmodel.modules.objectdictionary.ObjectDictionaryTreeViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.console.CanOpenConsoleViewModel>();
             // View model 009, section C: parameters (a visualization window each time one is opened)
             services.AddTransient<lanbenia.pnds.viewmodel.parameters.complex.scripting.ScriptExecutionVisualizationViewModel>();
             return services;
