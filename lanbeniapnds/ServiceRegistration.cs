@@ -106,6 +106,10 @@ namespace lanbenia.pnds
             services.AddSingleton<lanbenia.pnds.viewmodel.files.project.NewsViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.files.project.ReleaseInformationViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.application.startup.guided.SystemTemplateSelectionViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.startup.guided.AutoscanViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.startup.guided.DeviceSearchViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.startup.guided.MotorSelectionViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.startup.guided.GuidedStartupViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.files.project.CreateFromTemplateViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.application.startup.StartUpAssistantViewModel>();
             services.AddTransient<lanbenia.pnds.viewmodel.application.usermanagement.UserLevelConfigurationViewModel>();
