@@ -139,52 +139,52 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
     /// <summary>
     /// The generic unavailable data string.
     /// </summary>
-    private readonly string cszUnavailable = Properties.Resources.UCEthernetSettingsViewModel_cszUnavailable_unavailable;
+    private readonly string cszUnavailable = lanbenia.pnds.viewmodel.Properties.Resources.UCEthernetSettingsViewModel_cszUnavailable_unavailable;
 
     /// <summary>
     /// The generic unable to read data string.
     /// </summary>
-    private readonly string cszUnableToRead = Properties.Resources.UCEthernetSettingsViewModel_cszUnableToRead_Unable_to_read_the_target_OD_entry_;
+    private readonly string cszUnableToRead = lanbenia.pnds.viewmodel.Properties.Resources.UCEthernetSettingsViewModel_cszUnableToRead_Unable_to_read_the_target_OD_entry_;
 
     /// <summary>
     /// The default string for the IP configuration API value.
     /// </summary>
-    private readonly string cszDefaultDeviceIPConfigDesc = Properties.Resources.UCEthernetSettingsViewModel_cszDefaultDeviceIPConfigDesc_IP_configuration;
+    private readonly string cszDefaultDeviceIPConfigDesc = lanbenia.pnds.viewmodel.Properties.Resources.UCEthernetSettingsViewModel_cszDefaultDeviceIPConfigDesc_IP_configuration;
 
     /// <summary>
     /// The default string for the IP static IP API value.
     /// </summary>
-    private readonly string cszDefaultDeviceIPDesc = Properties.Resources.UCEthernetSettingsViewModel_cszDefaultDeviceIPDesc_Static_IP_address;
+    private readonly string cszDefaultDeviceIPDesc = lanbenia.pnds.viewmodel.Properties.Resources.UCEthernetSettingsViewModel_cszDefaultDeviceIPDesc_Static_IP_address;
 
     /// <summary>
     /// The default string for the device subnet mask API value.
     /// </summary>
-    private readonly string cszDefaultDeviceSubnetMaskDesc = Properties.Resources.UCEthernetSettingsViewModel_cszDefaultDeviceSubnetMaskDesc_Static_IP_subnet_mask;
+    private readonly string cszDefaultDeviceSubnetMaskDesc = lanbenia.pnds.viewmodel.Properties.Resources.UCEthernetSettingsViewModel_cszDefaultDeviceSubnetMaskDesc_Static_IP_subnet_mask;
 
     /// <summary>
     /// The default string for the device static gateway IP.
     /// </summary>
-    private readonly string cszDefaultDeviceGatewayDesc = Properties.Resources.UCEthernetSettingsViewModel_cszDefaultDeviceGatewayDesc_Static_IP_gateway_address;
+    private readonly string cszDefaultDeviceGatewayDesc = lanbenia.pnds.viewmodel.Properties.Resources.UCEthernetSettingsViewModel_cszDefaultDeviceGatewayDesc_Static_IP_gateway_address;
 
     /// <summary>
     /// The default string for the device MAC address.
     /// </summary>
-    private readonly string cszDefaultMACAddressDesc = Properties.Resources.UCEthernetSettingsViewModel_cszDefaultMACAddressDesc_MAC_address;
+    private readonly string cszDefaultMACAddressDesc = lanbenia.pnds.viewmodel.Properties.Resources.UCEthernetSettingsViewModel_cszDefaultMACAddressDesc_MAC_address;
 
     /// <summary>
     /// The default tooltip string for the IP address field.
     /// </summary>
-    private readonly string cszIPToolTipDesc = Properties.Resources.UCEthernetSettingsViewModel_cszIPToolTipDesc_Please_enter_a_valid_IP_address_;
+    private readonly string cszIPToolTipDesc = lanbenia.pnds.viewmodel.Properties.Resources.UCEthernetSettingsViewModel_cszIPToolTipDesc_Please_enter_a_valid_IP_address_;
 
     /// <summary>
     /// The default tooltip string for the subnet mask field.
     /// </summary>
-    private readonly string cszSubnetMaskToolTipDesc = Properties.Resources.UCEthernetSettingsViewModel_cszSubnetMaskToolTipDesc_Please_enter_a_valid_Subnet_mask_;
+    private readonly string cszSubnetMaskToolTipDesc = lanbenia.pnds.viewmodel.Properties.Resources.UCEthernetSettingsViewModel_cszSubnetMaskToolTipDesc_Please_enter_a_valid_Subnet_mask_;
 
     /// <summary>
     /// The default tooltip string for the gateway field.
     /// </summary>
-    private readonly string cszGatewayToolTipDesc = Properties.Resources.UCEthernetSettingsViewModel_cszGatewayToolTipDesc_Please_enter_a_valid_Gateway_;
+    private readonly string cszGatewayToolTipDesc = lanbenia.pnds.viewmodel.Properties.Resources.UCEthernetSettingsViewModel_cszGatewayToolTipDesc_Please_enter_a_valid_Gateway_;
 
     /// <summary>
     /// The IP configuration value read from the device.
@@ -557,7 +557,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
       // Requires at least 10 characters, the resource prefix, and '-' at position 9. Anything else
       // yields 0.
       if ((firmwareVersion.Length < 10)
-          || (firmwareVersion.StartsWith(Properties.Resources.UCEthernetSettingsViewModel_ExtractFirmwareVersion_FIR_v) == false)
+          || (firmwareVersion.StartsWith(lanbenia.pnds.viewmodel.Properties.Resources.UCEthernetSettingsViewModel_ExtractFirmwareVersion_FIR_v) == false)
           || (firmwareVersion[9] != '-'))
       {
         return 0;
@@ -893,7 +893,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
       // The index is formatted as four hex digits and the sub-index as two. For example, index
       // 0x2011 with sub-index 0 gives "2011" and "00", followed by the OD name or the default
       // text.
-      return string.Format(Properties.Resources.UCEthernetSettingsViewModel_GetODDescription__0_X4___1_X2___2_, odEntryIndex, odEntrySubIndex, odEntryDescription);
+      return string.Format(lanbenia.pnds.viewmodel.Properties.Resources.UCEthernetSettingsViewModel_GetODDescription__0_X4___1_X2___2_, odEntryIndex, odEntrySubIndex, odEntryDescription);
     }
 
     /// <summary>

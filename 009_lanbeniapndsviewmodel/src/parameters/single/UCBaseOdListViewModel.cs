@@ -74,7 +74,7 @@ public abstract partial class UCBaseOdListViewModel : UCBaseOdViewModel, IDialog
         else
         {
             TooltipText = GetIllegalValueTooltip();
-            return Properties.Resources.ucDropDown_IllegalValue;
+            return lanbenia.pnds.viewmodel.Properties.Resources.ucDropDown_IllegalValue;
         }
     }
     public event EventHandler<DialogCloseRequestEventArgs>? CloseRequested;

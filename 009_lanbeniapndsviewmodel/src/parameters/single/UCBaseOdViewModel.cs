@@ -35,6 +35,7 @@ using System.ComponentModel;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
+using lanbenia.pnds.service.usermanagement;
 
 namespace lanbenia.pnds.viewmodel.parameters.single
 {

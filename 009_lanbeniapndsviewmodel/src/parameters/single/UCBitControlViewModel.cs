@@ -87,7 +87,7 @@ public class UCBitControlViewModel : UCBaseOdViewModel, IWriteValue
                 return dataEntryBase.TrueBitLabel;
             }
 
-            return Properties.Resources.UCBitControlViewModel_ToggleButtonLabel_Bit___FALSE;
+            return lanbenia.pnds.viewmodel.Properties.Resources.UCBitControlViewModel_ToggleButtonLabel_Bit___FALSE;
         }
     }
 
@@ -109,7 +109,7 @@ public class UCBitControlViewModel : UCBaseOdViewModel, IWriteValue
         {
             string entryHeader = string.Empty;
             if (DataEntry is ObjectDictionaryBitDataEntry dataEntryBase)
-                entryHeader = string.Format(Properties.Resources.UCBitControlViewModel_EntryName__0____1_____2___Bit_____3_,
+                entryHeader = string.Format(lanbenia.pnds.viewmodel.Properties.Resources.UCBitControlViewModel_EntryName__0____1_____2___Bit_____3_,
                     dataEntryBase.Name, dataEntryBase.IndexAsHex, dataEntryBase.SubindexAsHex, dataEntryBase.BitIndex);
             return entryHeader;
         }
@@ -190,7 +190,7 @@ public class UCBitControlViewModel : UCBaseOdViewModel, IWriteValue
         }
         else
         {
-            rx.ShowWarning(Properties.Resources.UCTextBoxViewModel_OnWriteValueCommand_Device_is_not_connected, Properties.Resources.UCTextBoxViewModel_OnWriteValueCommand_Write_value);
+            wpfDialog.ShowWarning(lanbenia.pnds.viewmodel.Properties.Resources.UCTextBoxViewModel_OnWriteValueCommand_Device_is_not_connected, lanbenia.pnds.viewmodel.Properties.Resources.UCTextBoxViewModel_OnWriteValueCommand_Write_value);
         }
     }
 

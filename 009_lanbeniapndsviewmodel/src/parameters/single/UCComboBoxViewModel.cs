@@ -96,9 +96,8 @@ namespace lanbenia.pnds.viewmodel.parameters.single
                 if (objectDictionaryElement is ObjectDictionaryListDataEntry && objectDictionaryListDataEntry.ListItems.Any() && objectDictionaryListDataEntry.SelectedValueItem == null)
                 {
                     // we are assuming that the list is ascending. Setting the default selected value only to first make no sense.
-                    objectDictionaryListDataEntry.SelectedValueItem = objectDictionaryListDataEntry
-                        .ListItems
-                        .Arrange(ArrangementMethod, SortingMethod)
+                    objectDictionaryListDataEntry.SelectedValueItem = ListItemsArranger
+                        .Arrange(objectDictionaryListDataEntry.ListItems, ArrangementMethod, SortingMethod)
                         .FirstOrDefault();
                 }
 
@@ -246,7 +245,7 @@ namespace lanbenia.pnds.viewmodel.parameters.single
             }
             else
             {
-                _ = rx.ShowWarning(Resources.UCTextBoxViewModel_OnWriteValueCommand_Device_is_not_connected, Resources.UCTextBoxViewModel_OnWriteValueCommand_Write_value);
+                wpfDialog.ShowWarning(Resources.UCTextBoxViewModel_OnWriteValueCommand_Device_is_not_connected, Resources.UCTextBoxViewModel_OnWriteValueCommand_Write_value);
             }
         }
         /// <summary>

@@ -265,7 +265,7 @@ public partial class UCListBoxMaskControlViewModel : UCBaseOdListViewModel {
     private void ApplyMaskedWriteValue(ObjectDictionaryMaskedListDataEntry dataEntry, int targetValue) {
         var lastReadValue = dataEntry.GetLastReadValueAsInt();
         switch (dataEntry.ValueType) {
-            case ObjectEntryDataType.I8:
+            case lanbenia.pnds.model.enums.ObjectEntryDataType.I8:
                 // The mask is taken again from the formatted hex string, so any edits made in the
                 // property grid apply. With an 8-bit item the string has two digits, e.g. "FF",
                 // which fits a byte. A wider mask string overflows Convert.ToByte here.
@@ -275,7 +275,7 @@ public partial class UCListBoxMaskControlViewModel : UCBaseOdListViewModel {
                 dataEntry.BitMask = unchecked((byte)dataEntry.BitMask);
                 dataEntry.BitShift = unchecked((byte)dataEntry.BitShift);
                 break;
-            case ObjectEntryDataType.I16:
+            case lanbenia.pnds.model.enums.ObjectEntryDataType.I16:
                 dataEntry.BitMask = Convert.ToUInt16(BitMaskHexString, 16);
                 lastReadValue = unchecked((ushort)lastReadValue);
                 targetValue = unchecked((ushort)targetValue);
@@ -302,16 +302,16 @@ public partial class UCListBoxMaskControlViewModel : UCBaseOdListViewModel {
         // Narrows the merged result to the width of the declared type. Signed types are
         // sign-extended, e.g. 0xFF as Int8 becomes -1, and unsigned types are zero-extended.
         switch (dataEntry.ValueType) {
-            case ObjectEntryDataType.U8:
+            case lanbenia.pnds.model.enums.ObjectEntryDataType.U8:
                 dataEntry.Value = unchecked((byte)dataEntry.Value);
                 break;
-            case ObjectEntryDataType.U16:
+            case lanbenia.pnds.model.enums.ObjectEntryDataType.U16:
                 dataEntry.Value = unchecked((ushort)dataEntry.Value);
                 break;
-            case ObjectEntryDataType.I8:
+            case lanbenia.pnds.model.enums.ObjectEntryDataType.I8:
                 dataEntry.Value = unchecked((sbyte)dataEntry.Value);
                 break;
-            case ObjectEntryDataType.I16:
+            case lanbenia.pnds.model.enums.ObjectEntryDataType.I16:
                 dataEntry.Value = unchecked((short)dataEntry.Value);
                 break;
         }

@@ -52,7 +52,7 @@ namespace lanbenia.pnds.viewmodel.parameters.single
             }
             else
             {
-                rx.ShowWarning(Resources.UCTextBoxViewModel_OnWriteValueCommand_Device_is_not_connected,
+                wpfDialog.ShowWarning(Resources.UCTextBoxViewModel_OnWriteValueCommand_Device_is_not_connected,
                     Resources.UCTextBoxViewModel_OnWriteValueCommand_Write_value);
             }
         }

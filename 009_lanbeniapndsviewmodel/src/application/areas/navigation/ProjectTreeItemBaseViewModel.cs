@@ -50,7 +50,19 @@ public abstract partial class ProjectTreeItemBaseViewModel : BasePropertiesParam
     /// <summary>
     /// The child nodes; a properties group holds the module entry nodes.
     /// </summary>
-    public ObservableCollection<ObservableRecipient> ModuleTreeItems { get; } = [];
+    public ObservableCollection<ObservableRecipient> ModuleTreeItems
+    {
+        get => _moduleTreeItems;
+        set
+        {
+            _moduleTreeItems.CollectionChanged -= ModuleTreeItemsCollectionChanged;
+            _moduleTreeItems = value;
+            _moduleTreeItems.CollectionChanged += ModuleTreeItemsCollectionChanged;
+            OnPropertyChanged();
+        }
+    }
+
+    private ObservableCollection<ObservableRecipient> _moduleTreeItems = [];
 
     [ObservableProperty] private string _projectTreeItemName = string.Empty;
 

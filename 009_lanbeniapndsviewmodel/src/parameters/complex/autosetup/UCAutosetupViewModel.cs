@@ -210,16 +210,16 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
                 PnDSystem? system = _projectService.CurrentSystem;
                 if (system == null)
                 {
-                    return Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_Another_function_active;
+                    return lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_Another_function_active;
                 }
                 return system.State switch
                 {
-                    SystemState.Running => Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_Moving_test_running,
-                    SystemState.SystemUpdating => Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_Firmware_update_running,
-                    SystemState.NanoJProgram => Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_NanoJ_upload_running,
-                    SystemState.Autosetup => Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_Autosetup_running_elsewhere,
-                    _ when system.IsNanoJProgramRunning => Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_NanoJ_program_running,
-                    _ => Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_Another_function_active,
+                    SystemState.Running => lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_Moving_test_running,
+                    SystemState.SystemUpdating => lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_Firmware_update_running,
+                    SystemState.NanoJProgram => lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_NanoJ_upload_running,
+                    SystemState.Autosetup => lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_Autosetup_running_elsewhere,
+                    _ when system.IsNanoJProgramRunning => lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_NanoJ_program_running,
+                    _ => lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_AutosetupWarningTooltip_Another_function_active,
                 };
             }
         }
@@ -285,7 +285,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
             {
                 if (_isEnabled)
                 {
-                    return Properties.Resources.UCAutosetupViewModel_AutosetupButtonTooltip_Start_autosetup_;
+                    return lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_AutosetupButtonTooltip_Start_autosetup_;
                 }
 
                 // With the control disabled, the tooltip tells a running or restarting autosetup
@@ -293,8 +293,8 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
                 if (!_isAutosetupEnabled)
                 {
                     return _isRestarting
-                        ? Properties.Resources.UCAutosetupViewModel_AutosetupButtonTooltip_Restarting_
-                        : Properties.Resources.UCAutosetupViewModel_AutosetupButtonTooltip_Autosetup_running_;
+                        ? lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_AutosetupButtonTooltip_Restarting_
+                        : lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_AutosetupButtonTooltip_Autosetup_running_;
                 }
 
                 return lanbenia.pnds.core.Properties.Resources.common_No_device_connected;
@@ -437,7 +437,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
             catch (Exception ex)
             {
                 EndRun();
-                Serilog.Log.Error(ex, Properties.Resources.UCAutosetupViewModel_Autosetup_Autosetup_error);
+                Serilog.Log.Error(ex, lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_Autosetup_Autosetup_error);
                 result = AutosetupResult.Error;
             }
             finally
@@ -541,7 +541,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
             ushort statusWord = _runSystem!.SystemDevice.StatusWord;
             if (BinaryConvertor.GetBit(statusWord, 3))
             {
-                throw new ArgumentException(Properties.Resources.UCAutosetupViewModel_Autosetup_Device_fault);
+                throw new ArgumentException(lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_Autosetup_Device_fault);
             }
             return BinaryConvertor.GetBit(statusWord, 12);
         }
@@ -570,10 +570,10 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
             timing.MarkDialogStart();
             // The question blocks until answered; on a timeout it carries the warning that the
             // drive may still be active, because it never reported completion.
-            bool ok = rx.ShowQuestion(
+            bool ok = wpfDialog.ShowQuestion(
                 isTimedOut
                     ? WithDriveMayBeActiveWarning(FormatTimeoutMessage())
-                    : Properties.Resources.UCAutosetupViewModel_Autosetup_,
+                    : lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_Autosetup_,
                 lanbenia.pnds.core.Properties.Resources.common_Autosetup);
             timing.MarkDialogEnd();
 
@@ -621,7 +621,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
             }
             catch (Exception ex)
             {
-                Serilog.Log.Error(ex, Properties.Resources.UCAutosetupViewModel_Autosetup_Autosetup_error);
+                Serilog.Log.Error(ex, lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_Autosetup_Autosetup_error);
                 return AutosetupResult.Error;
             }
             finally
@@ -692,18 +692,18 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
             switch (result)
             {
                 case AutosetupResult.Completed:
-                    rx.ShowInfo(Properties.Resources.UCAutosetupViewModel_Autosetup_Start_Autosetup_completed_, lanbenia.pnds.core.Properties.Resources.common_Autosetup);
+                    wpfDialog.ShowInfo(lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_Autosetup_Start_Autosetup_completed_, lanbenia.pnds.core.Properties.Resources.common_Autosetup);
                     break;
                 case AutosetupResult.NotConnected:
-                    rx.ShowInfo(Properties.Resources.UCAutosetupViewModel_Autosetup_Start_Device_not_connected_, lanbenia.pnds.core.Properties.Resources.common_Autosetup);
+                    wpfDialog.ShowInfo(lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_Autosetup_Start_Device_not_connected_, lanbenia.pnds.core.Properties.Resources.common_Autosetup);
                     break;
                 case AutosetupResult.Error:
-                    rx.ShowInfo(
-                        WithDriveMayBeActiveWarning(Properties.Resources.UCAutosetupViewModel_Autosetup_Start_),
+                    wpfDialog.ShowInfo(
+                        WithDriveMayBeActiveWarning(lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_Autosetup_Start_),
                         lanbenia.pnds.core.Properties.Resources.common_Autosetup);
                     break;
                 case AutosetupResult.Stopped:
-                    rx.ShowInfo(Properties.Resources.UCAutosetupViewModel_Autosetup_Start_Auto_setup_was_interrupted_by_Emergency_stop_, lanbenia.pnds.core.Properties.Resources.common_Autosetup);
+                    wpfDialog.ShowInfo(lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_Autosetup_Start_Auto_setup_was_interrupted_by_Emergency_stop_, lanbenia.pnds.core.Properties.Resources.common_Autosetup);
                     break;
             }
         }
@@ -734,7 +734,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
             // culture.
             return string.Format(
                 CultureInfo.CurrentCulture,
-                Properties.Resources.UCAutosetupViewModel_Autosetup_Timeout,
+                lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_Autosetup_Timeout,
                 AutosetupTimeout.TotalMinutes);
         }
 
@@ -748,7 +748,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
         /// </remarks>
         internal static string WithDriveMayBeActiveWarning(string message)
         {
-            return message + Environment.NewLine + Environment.NewLine + Properties.Resources.UCAutosetupViewModel_Autosetup_Drive_may_be_active;
+            return message + Environment.NewLine + Environment.NewLine + lanbenia.pnds.viewmodel.Properties.Resources.UCAutosetupViewModel_Autosetup_Drive_may_be_active;
         }
 
         /// <summary>

@@ -162,12 +162,12 @@ public partial class UCJogModeViewModel
     }
 
     public string LeftButtonTooltip => isJogButtonsEnabled
-        ? Properties.Resources.UCJogModeViewModel_LeftButtonTooltip_Move_left
-        : Properties.Resources.UCJogModeViewModel_LeftButtonTooltip_No_device_connected_;
+        ? lanbenia.pnds.viewmodel.Properties.Resources.UCJogModeViewModel_LeftButtonTooltip_Move_left
+        : lanbenia.pnds.viewmodel.Properties.Resources.UCJogModeViewModel_LeftButtonTooltip_No_device_connected_;
 
     public string RightButtonTooltip => isJogButtonsEnabled
-        ? Properties.Resources.UCJogModeViewModel_RightButtonTooltip_Move_right
-        : Properties.Resources.UCJogModeViewModel_LeftButtonTooltip_No_device_connected_;
+        ? lanbenia.pnds.viewmodel.Properties.Resources.UCJogModeViewModel_RightButtonTooltip_Move_right
+        : lanbenia.pnds.viewmodel.Properties.Resources.UCJogModeViewModel_LeftButtonTooltip_No_device_connected_;
 
     #endregion
     #region Pressed Command Properties
@@ -356,7 +356,7 @@ public partial class UCJogModeViewModel
         if (TargetVelocity <= TargetVelocitySlow)
         {
             _dialogMessageService.ShowInfo(
-                Properties.Resources
+                lanbenia.pnds.viewmodel.Properties.Resources
                     .UCJogModeViewModel_CheckFastSlowVelocities_The_velocity_in_slow_motion_must_be_less_than_the_velocity_in_fast_motion_,
                 "Target velocity");
             return false;
@@ -403,7 +403,7 @@ public partial class UCJogModeViewModel
         // Only OnStopJogCommand, or a failed MoveMotor, clears the flag again.
         if (CheckFastSlowVelocities() && jogActive == false && ModuleEntry.GetSystemDeviceConnectionState() == Nlc.DeviceConnectionStateInfo.Connected)
         {
-            WeakReferenceMessenger.Default.Send(new galasoft.NotificationMessage(Properties.Resources
+            WeakReferenceMessenger.Default.Send(new lanbenia.wpfbase.messages.galasoft.NotificationMessage(lanbenia.pnds.viewmodel.Properties.Resources
                 .UCJogModeViewModel_OnCounterclockwiseMouseLeftDownCommand_Moving_started));
             jogActive = true;
             // Counterclockwise is sent as a negative target velocity. With a TargetVelocity of
@@ -438,7 +438,7 @@ public partial class UCJogModeViewModel
         if (obj != null) InterruptStopIfNeeded();
         if (CheckFastSlowVelocities() && jogActive == false && ModuleEntry.GetSystemDeviceConnectionState() == Nlc.DeviceConnectionStateInfo.Connected)
         {
-            WeakReferenceMessenger.Default.Send(new galasoft.NotificationMessage(Properties.Resources
+            WeakReferenceMessenger.Default.Send(new lanbenia.wpfbase.messages.galasoft.NotificationMessage(lanbenia.pnds.viewmodel.Properties.Resources
                 .UCJogModeViewModel_OnCounterclockwiseMouseLeftDownCommand_Moving_started));
             jogActive = true;
             MoveMotor((int)TargetVelocity);
@@ -521,7 +521,7 @@ public partial class UCJogModeViewModel
         if (obj != null) InterruptStopIfNeeded();
         if (CheckFastSlowVelocities() && jogActive == false && ModuleEntry.GetSystemDeviceConnectionState() == Nlc.DeviceConnectionStateInfo.Connected)
         {
-            WeakReferenceMessenger.Default.Send(new galasoft.NotificationMessage(Properties.Resources
+            WeakReferenceMessenger.Default.Send(new lanbenia.wpfbase.messages.galasoft.NotificationMessage(lanbenia.pnds.viewmodel.Properties.Resources
                 .UCJogModeViewModel_OnCounterclockwiseMouseLeftDownCommand_Moving_started));
             jogActive = true;
             MoveMotor(-1 * (int)TargetVelocitySlow);
@@ -533,7 +533,7 @@ public partial class UCJogModeViewModel
         if (obj != null) InterruptStopIfNeeded();
         if (CheckFastSlowVelocities() && jogActive == false && ModuleEntry.GetSystemDeviceConnectionState() == Nlc.DeviceConnectionStateInfo.Connected)
         {
-            WeakReferenceMessenger.Default.Send(new galasoft.NotificationMessage(Properties.Resources
+            WeakReferenceMessenger.Default.Send(new lanbenia.wpfbase.messages.galasoft.NotificationMessage(lanbenia.pnds.viewmodel.Properties.Resources
                 .UCJogModeViewModel_OnCounterclockwiseMouseLeftDownCommand_Moving_started));
             jogActive = true;
             MoveMotor((int)TargetVelocitySlow);
@@ -568,8 +568,8 @@ public partial class UCJogModeViewModel
         }
         catch (Exception ex)
         {
-            _dialogMessageService.ShowError(string.Format(Properties.Resources.UCJogModeViewModel_MoveMotor_, ex.Message), "Unexpected error");
-            Log.Logger.Error(ex, Properties.Resources.UCJogModeViewModel_MoveMotor_Jog_movement_error);
+            _dialogMessageService.ShowError(string.Format(lanbenia.pnds.viewmodel.Properties.Resources.UCJogModeViewModel_MoveMotor_, ex.Message), "Unexpected error");
+            Log.Logger.Error(ex, lanbenia.pnds.viewmodel.Properties.Resources.UCJogModeViewModel_MoveMotor_Jog_movement_error);
             // The jog is marked as not running so the next press can start again. No stop command
             // is sent from here.
             jogActive = false; //Stop of Motor signaliesieren

@@ -54,7 +54,7 @@ public class UCMemoViewModel : UCBaseViewModel
                 return dataEntry.Value;
             }
 
-            return Properties.Resources.UCMemoViewModel_DataEntryValue_Click_to_add_text_here;
+            return lanbenia.pnds.viewmodel.Properties.Resources.UCMemoViewModel_DataEntryValue_Click_to_add_text_here;
         }
     }
 

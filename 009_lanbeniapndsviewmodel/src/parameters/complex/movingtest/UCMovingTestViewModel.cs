@@ -187,10 +187,10 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
     /// </summary>
     private ObservableCollection<KeyValuePair<MovingTestType, string>> _availableModes { get; set; } = new()
     {
-      new KeyValuePair<MovingTestType, string>(MovingTestType.PositionAbsolute, Properties.Resources.ucMovingTest_ModePosAbs),
-      new KeyValuePair<MovingTestType, string>(MovingTestType.PositionRelative, Properties.Resources.ucMovingTest_ModePosRel),
-      new KeyValuePair<MovingTestType, string>(MovingTestType.Velocity, Properties.Resources.ucMovingTest_ModeVelocity),
-      new KeyValuePair<MovingTestType, string>(MovingTestType.Torque, Properties.Resources.ucMovingTest_ModeTorque)
+      new KeyValuePair<MovingTestType, string>(MovingTestType.PositionAbsolute, lanbenia.pnds.viewmodel.Properties.Resources.ucMovingTest_ModePosAbs),
+      new KeyValuePair<MovingTestType, string>(MovingTestType.PositionRelative, lanbenia.pnds.viewmodel.Properties.Resources.ucMovingTest_ModePosRel),
+      new KeyValuePair<MovingTestType, string>(MovingTestType.Velocity, lanbenia.pnds.viewmodel.Properties.Resources.ucMovingTest_ModeVelocity),
+      new KeyValuePair<MovingTestType, string>(MovingTestType.Torque, lanbenia.pnds.viewmodel.Properties.Resources.ucMovingTest_ModeTorque)
     };
 
     /// <summary>
@@ -293,9 +293,9 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
 
     private ObservableCollection<KeyValuePair<MovingTestLoopType, string>> _availableLoopModes { get; set; } = new()
     {
-      new KeyValuePair<MovingTestLoopType, string>(MovingTestLoopType.Once, Properties.Resources.ucMovingTest_LoopOnce),
-      new KeyValuePair<MovingTestLoopType, string>(MovingTestLoopType.Endless, Properties.Resources.ucMovingTest_LoopEndless),
-      new KeyValuePair<MovingTestLoopType, string>(MovingTestLoopType.Defined, Properties.Resources.ucMovingTest_LoopCycles)
+      new KeyValuePair<MovingTestLoopType, string>(MovingTestLoopType.Once, lanbenia.pnds.viewmodel.Properties.Resources.ucMovingTest_LoopOnce),
+      new KeyValuePair<MovingTestLoopType, string>(MovingTestLoopType.Endless, lanbenia.pnds.viewmodel.Properties.Resources.ucMovingTest_LoopEndless),
+      new KeyValuePair<MovingTestLoopType, string>(MovingTestLoopType.Defined, lanbenia.pnds.viewmodel.Properties.Resources.ucMovingTest_LoopCycles)
     };
 
 
@@ -434,7 +434,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
     {
       get
       {
-        return Properties.Resources.ucMovingTest_SetPosition;
+        return lanbenia.pnds.viewmodel.Properties.Resources.ucMovingTest_SetPosition;
       }
     }
 
@@ -503,15 +503,15 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
       {
         if (!IsConnected)
         {
-          return Core.Properties.Resources.common_No_device_connected;
+          return lanbenia.pnds.core.Properties.Resources.common_No_device_connected;
         }
         if (!IsPositionTextBoxEnabled)
         {
-          return Properties.Resources.UCMotionTest_EditPositionTooltip;
+          return lanbenia.pnds.viewmodel.Properties.Resources.UCMotionTest_EditPositionTooltip;
         }
         else
         {
-          return Properties.Resources.UCMotionTest_SetPositionTooltip;
+          return lanbenia.pnds.viewmodel.Properties.Resources.UCMotionTest_SetPositionTooltip;
         }
       }
     }
@@ -525,11 +525,11 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
       {
         if (!IsConnected)
         {
-          return Core.Properties.Resources.common_No_device_connected;
+          return lanbenia.pnds.core.Properties.Resources.common_No_device_connected;
         }
         else
         {
-          return Properties.Resources.UCMotionTest_StartButtonTooltip;
+          return lanbenia.pnds.viewmodel.Properties.Resources.UCMotionTest_StartButtonTooltip;
         }
       }
     }
@@ -543,11 +543,11 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
       {
         if (!IsStopButtonEnabled)
         {
-          return Properties.Resources.UCMotionTest_StopButtonDisabledTooltip;
+          return lanbenia.pnds.viewmodel.Properties.Resources.UCMotionTest_StopButtonDisabledTooltip;
         }
         else
         {
-          return Properties.Resources.UCMotionTest_StopButtonTooltip;
+          return lanbenia.pnds.viewmodel.Properties.Resources.UCMotionTest_StopButtonTooltip;
         }
       }
     }
@@ -561,11 +561,11 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
       {
         if (!IsConnected)
         {
-          return Core.Properties.Resources.common_No_device_connected;
+          return lanbenia.pnds.core.Properties.Resources.common_No_device_connected;
         }
         else
         {
-          return Core.Properties.Resources.common_Run;
+          return lanbenia.pnds.core.Properties.Resources.common_Run;
         }
       }
     }
@@ -579,11 +579,11 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
       {
         if (!IsContextMenuEditable)
         {
-          return Properties.Resources.UCMotionTest_MotionTestInProgress;
+          return lanbenia.pnds.viewmodel.Properties.Resources.UCMotionTest_MotionTestInProgress;
         }
         else
         {
-          return Properties.Resources.contextMenu_DataGrid_AddMotionTest;
+          return lanbenia.pnds.viewmodel.Properties.Resources.contextMenu_DataGrid_AddMotionTest;
         }
       }
     }
@@ -597,11 +597,11 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
       {
         if (!IsDeleteRowAllowed)
         {
-          return Properties.Resources.UCMotionTest_MotionTestInProgress;
+          return lanbenia.pnds.viewmodel.Properties.Resources.UCMotionTest_MotionTestInProgress;
         }
         else
         {
-          return Properties.Resources.contextMenu_DataGrid_DeleteMotionTest;
+          return lanbenia.pnds.viewmodel.Properties.Resources.contextMenu_DataGrid_DeleteMotionTest;
         }
       }
     }
@@ -816,7 +816,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
     /// </summary>
     public string LoopGroupName
     {
-      get { return Properties.Resources.UCMovingTestViewModel_LoopGroupName_Loop_ + randomPartName; }
+      get { return lanbenia.pnds.viewmodel.Properties.Resources.UCMovingTestViewModel_LoopGroupName_Loop_ + randomPartName; }
     }
 
     /// <summary>
@@ -824,7 +824,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
     /// </summary>
     public string ModeGroupName
     {
-      get { return Properties.Resources.UCMovingTestViewModel_ModeGroupName_Mode_ + randomPartName; }
+      get { return lanbenia.pnds.viewmodel.Properties.Resources.UCMovingTestViewModel_ModeGroupName_Mode_ + randomPartName; }
     }
 
     /// <summary>
@@ -1622,7 +1622,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
       {
         // Rows cannot be added while the system state shows a motion step test, because the
         // running thread indexes into these collections.
-        _dialogMessageService.ShowInfo(Properties.Resources.UCMovingTestViewModel_OnAddDataEntries_Cannot_add_row_while_executing_Motion_Test_, "Add item");
+        _dialogMessageService.ShowInfo(lanbenia.pnds.viewmodel.Properties.Resources.UCMovingTestViewModel_OnAddDataEntries_Cannot_add_row_while_executing_Motion_Test_, "Add item");
 
         return;
       }
@@ -1638,7 +1638,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
         // gives "Move 4" style text, whichever grid the row goes into.
         dataEntry = new MovingTestPositioningModeDataEntry
         {
-          Name = string.Format(Properties.Resources.UCMovingTestViewModel_OnAddDataEntries_Move__0_, DataEntries.Count + 1),
+          Name = string.Format(lanbenia.pnds.viewmodel.Properties.Resources.UCMovingTestViewModel_OnAddDataEntries_Move__0_, DataEntries.Count + 1),
           IsChecked = true,
           Position = 500,
           Velocity = 50,
@@ -1658,7 +1658,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
       {
         dataEntry = new MovingTestVelocityModeDataEntry
         {
-          Name = string.Format(Properties.Resources.UCMovingTestViewModel_OnAddDataEntries_Move__0_, DataEntries.Count + 1),
+          Name = string.Format(lanbenia.pnds.viewmodel.Properties.Resources.UCMovingTestViewModel_OnAddDataEntries_Move__0_, DataEntries.Count + 1),
           IsChecked = true,
           Velocity = 50,
           Acceleration = 200,
@@ -1673,7 +1673,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
       {
         dataEntry = new MovingTestTorqueModeDataEntry
         {
-          Name = string.Format(Properties.Resources.UCMovingTestViewModel_OnAddDataEntries_Move__0_, DataEntries.Count + 1),
+          Name = string.Format(lanbenia.pnds.viewmodel.Properties.Resources.UCMovingTestViewModel_OnAddDataEntries_Move__0_, DataEntries.Count + 1),
           IsChecked = true,
           TargetTorque = 500,
           MaxTorque = 1000,
@@ -1708,7 +1708,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
         //return if the system state shows that a motion test is running
         if (MovingModuleEntry.GetPnDSystem().State == SystemState.Running)
         {
-          _dialogMessageService.ShowInfo(Properties.Resources.UCMovingTestViewModel_OnDeleteDataEntry_Cannot_delete_row_while_executing_Motion_Test_, "Delete item");
+          _dialogMessageService.ShowInfo(lanbenia.pnds.viewmodel.Properties.Resources.UCMovingTestViewModel_OnDeleteDataEntry_Cannot_delete_row_while_executing_Motion_Test_, "Delete item");
 
           return;
         }
@@ -1744,7 +1744,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
       }
       else
       {
-        _dialogMessageService.ShowInfo(Properties.Resources.UCMovingTestViewModel_OnDeleteDataEntry_Motion_Test_should_contains_at_least_one_row_, "Delete item");
+        _dialogMessageService.ShowInfo(lanbenia.pnds.viewmodel.Properties.Resources.UCMovingTestViewModel_OnDeleteDataEntry_Motion_Test_should_contains_at_least_one_row_, "Delete item");
       }
     }
 
@@ -1835,7 +1835,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
           }
           catch (Exception ex)
           {
-            Serilog.Log.Error(ex, Properties.Resources.UCMovingTestViewModel_MovingTest_Motion_Test_error_);
+            Serilog.Log.Error(ex, lanbenia.pnds.viewmodel.Properties.Resources.UCMovingTestViewModel_MovingTest_Motion_Test_error_);
           }
           finally
           {
@@ -1846,7 +1846,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
       }
       catch (Exception ex)
       {
-        Serilog.Log.Error(ex, Properties.Resources.UCMovingTestViewModel_MovingTest_Motion_Test_error_);
+        Serilog.Log.Error(ex, lanbenia.pnds.viewmodel.Properties.Resources.UCMovingTestViewModel_MovingTest_Motion_Test_error_);
       }
       finally
       {
@@ -2391,7 +2391,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
       }
       catch (Exception ex)
       {
-        Serilog.Log.Error(ex, Properties.Resources.UCMovingTestViewModel_MovingTest_Motion_Test_error_);
+        Serilog.Log.Error(ex, lanbenia.pnds.viewmodel.Properties.Resources.UCMovingTestViewModel_MovingTest_Motion_Test_error_);
         result = false;
       }
       return result;
@@ -2415,7 +2415,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
       }
       catch (Exception ex)
       {
-        Serilog.Log.Error(ex, Properties.Resources.UCMovingTestViewModel_MovingTest_Motion_Test_error_);
+        Serilog.Log.Error(ex, lanbenia.pnds.viewmodel.Properties.Resources.UCMovingTestViewModel_MovingTest_Motion_Test_error_);
         result = false;
       }
       return result;
@@ -2560,7 +2560,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
           }
           catch (Exception ex)
           {
-            Serilog.Log.Error(ex, Properties.Resources.UCMovingTestViewModel_MovingTest_Motion_Test_error_);
+            Serilog.Log.Error(ex, lanbenia.pnds.viewmodel.Properties.Resources.UCMovingTestViewModel_MovingTest_Motion_Test_error_);
           }
           finally
           {
@@ -2585,7 +2585,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
       }
       catch (Exception ex)
       {
-        Serilog.Log.Error(ex, Properties.Resources.UCMovingTestViewModel_MovingTest_Motion_Test_error_);
+        Serilog.Log.Error(ex, lanbenia.pnds.viewmodel.Properties.Resources.UCMovingTestViewModel_MovingTest_Motion_Test_error_);
       }
       finally
       {
@@ -2645,20 +2645,20 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
           }
           else
           {
-            _dialogMessageService.ShowWarning(Properties.Resources.UCMovingTestViewModel_OnSetPosition_Setting_new_home_position_fail_, "Set position");
+            _dialogMessageService.ShowWarning(lanbenia.pnds.viewmodel.Properties.Resources.UCMovingTestViewModel_OnSetPosition_Setting_new_home_position_fail_, "Set position");
             SetPosition = origPos;
           }
         }
         else
         {
-          _dialogMessageService.ShowWarning(Properties.Resources.UCMovingTestViewModel_OnSetPosition_This_operation_is_not_supported_with_the_current_firmware_, "Set position");
+          _dialogMessageService.ShowWarning(lanbenia.pnds.viewmodel.Properties.Resources.UCMovingTestViewModel_OnSetPosition_This_operation_is_not_supported_with_the_current_firmware_, "Set position");
           SetPosition = origPos;
         }
       }
       catch (Exception ex)
       {
-        _dialogMessageService.ShowError(Properties.Resources.UCMovingTestViewModel_OnSetPosition_Setting_new_home_position_fail_, "Set position");
-        Serilog.Log.Error(ex, Properties.Resources.UCMovingTestViewModel_OnSetPosition_Set_position_fail_);
+        _dialogMessageService.ShowError(lanbenia.pnds.viewmodel.Properties.Resources.UCMovingTestViewModel_OnSetPosition_Setting_new_home_position_fail_, "Set position");
+        Serilog.Log.Error(ex, lanbenia.pnds.viewmodel.Properties.Resources.UCMovingTestViewModel_OnSetPosition_Set_position_fail_);
         SetPosition = origPos;
       }
     }

@@ -176,7 +176,7 @@ public class ScriptingViewModel : UCBaseViewModel, IControlsStateController, IDr
         string candidate;
         do
         {
-            candidate = root + string.Format(Properties.Resources.ScriptingModule_ScriptingViewModel_DuplicateCaption_Suffix, i);
+            candidate = root + string.Format(lanbenia.pnds.viewmodel.Properties.Resources.ScriptingModule_ScriptingViewModel_DuplicateCaption_Suffix, i);
             i++;
         } while (existing.Contains(candidate));
         return candidate;
@@ -186,8 +186,8 @@ public class ScriptingViewModel : UCBaseViewModel, IControlsStateController, IDr
 
     private void OnDeleteButton(ScriptingButtonDefinitionViewModel buttondefinition)
     {
-        var question = string.Format(Properties.Resources.ScriptingModule_ScriptingViewModel_DeleteScript_Question, buttondefinition.ScriptName);
-        if (!_dialogMessageService.ShowQuestion(question, Properties.Resources.ScriptingModule_ScriptingViewModel_DeleteScript_Title))
+        var question = string.Format(lanbenia.pnds.viewmodel.Properties.Resources.ScriptingModule_ScriptingViewModel_DeleteScript_Question, buttondefinition.ScriptName);
+        if (!_dialogMessageService.ShowQuestion(question, lanbenia.pnds.viewmodel.Properties.Resources.ScriptingModule_ScriptingViewModel_DeleteScript_Title))
         {
             return;
         }
@@ -251,7 +251,7 @@ public class ScriptingViewModel : UCBaseViewModel, IControlsStateController, IDr
         // lets a new run begin.
         if (_runningExecutionTask is { IsCompleted: false })
         {
-            _dialogMessageService.ShowInfo(Properties.Resources.ScriptingModule_ScriptingViewModel_AnotherScriptRunning_Message, Properties.Resources.ScriptingModule_ScriptingViewModel_AnotherScriptRunning_Title);
+            _dialogMessageService.ShowInfo(lanbenia.pnds.viewmodel.Properties.Resources.ScriptingModule_ScriptingViewModel_AnotherScriptRunning_Message, lanbenia.pnds.viewmodel.Properties.Resources.ScriptingModule_ScriptingViewModel_AnotherScriptRunning_Title);
             return;
         }
         // An empty script clears the console and reports that instead of starting a run or
@@ -259,7 +259,7 @@ public class ScriptingViewModel : UCBaseViewModel, IControlsStateController, IDr
         if (!buttondefinition.GetAllElements().Any())
         {
             ConsoleOutput = string.Empty;
-            PrependConsoleLine(Properties.Resources.ScriptingModule_ScriptingViewModel_EmptyScript_Console);
+            PrependConsoleLine(lanbenia.pnds.viewmodel.Properties.Resources.ScriptingModule_ScriptingViewModel_EmptyScript_Console);
             return;
         }
         ConsoleOutput = string.Empty;
@@ -287,7 +287,7 @@ public class ScriptingViewModel : UCBaseViewModel, IControlsStateController, IDr
                 // same priority.
                 RunOnUiThread(dispatcher, () =>
                 {
-                    PrependConsoleLine(Properties.Resources.ScriptingModule_ScriptingViewModel_ExecutionStarted_Console);
+                    PrependConsoleLine(lanbenia.pnds.viewmodel.Properties.Resources.ScriptingModule_ScriptingViewModel_ExecutionStarted_Console);
                     foreach (var warning in warnings)
                     {
                         PrependConsoleLine(warning);
@@ -308,11 +308,11 @@ public class ScriptingViewModel : UCBaseViewModel, IControlsStateController, IDr
                             PrependFailureLine(failureMessage);
                             break;
                         case ScriptExecutionOutcome.Interrupted:
-                            PrependConsoleLine(Properties.Resources.ScriptingModule_ScriptingViewModel_ExecutionInterrupted_Console);
+                            PrependConsoleLine(lanbenia.pnds.viewmodel.Properties.Resources.ScriptingModule_ScriptingViewModel_ExecutionInterrupted_Console);
                             break;
                         // Any outcome other than Failed or Interrupted is reported as completed.
                         default:
-                            PrependConsoleLine(Properties.Resources.ScriptingModule_ScriptingViewModel_ExecutionCompleted_Console);
+                            PrependConsoleLine(lanbenia.pnds.viewmodel.Properties.Resources.ScriptingModule_ScriptingViewModel_ExecutionCompleted_Console);
                             break;
                     }
                 });
@@ -338,13 +338,13 @@ public class ScriptingViewModel : UCBaseViewModel, IControlsStateController, IDr
 
     private void PrependFailureLine(string message)
     {
-        PrependConsoleLine(string.Format(Properties.Resources.ScriptingModule_ScriptingViewModel_ExecutionFailed_Console, message));
+        PrependConsoleLine(string.Format(lanbenia.pnds.viewmodel.Properties.Resources.ScriptingModule_ScriptingViewModel_ExecutionFailed_Console, message));
     }
 
     private void ReportUnexpectedFailure(string message)
     {
         PrependFailureLine(message);
-        _dialogMessageService.ShowInfo(string.Format(Properties.Resources.ScriptingModule_ScriptingViewModel_ExecutionFailed_Message, message), Properties.Resources.ScriptingModule_ScriptingViewModel_ExecutionFailed_Title);
+        _dialogMessageService.ShowInfo(string.Format(lanbenia.pnds.viewmodel.Properties.Resources.ScriptingModule_ScriptingViewModel_ExecutionFailed_Message, message), lanbenia.pnds.viewmodel.Properties.Resources.ScriptingModule_ScriptingViewModel_ExecutionFailed_Title);
     }
 
     /// <summary>
@@ -370,7 +370,7 @@ public class ScriptingViewModel : UCBaseViewModel, IControlsStateController, IDr
     {
         if (_modelessDialogService.IsDialogOpen(typeof(ScriptExecutionVisualizationViewModel)))
         {
-            _dialogMessageService.ShowInfo(Properties.Resources.ScriptingModule_ScriptingViewModel_VisualizationAlreadyOpen_Message, Properties.Resources.ScriptingModule_ScriptingViewModel_VisualizationAlreadyOpen_Title);
+            _dialogMessageService.ShowInfo(lanbenia.pnds.viewmodel.Properties.Resources.ScriptingModule_ScriptingViewModel_VisualizationAlreadyOpen_Message, lanbenia.pnds.viewmodel.Properties.Resources.ScriptingModule_ScriptingViewModel_VisualizationAlreadyOpen_Title);
             return;
         }
 
@@ -417,7 +417,7 @@ public class ScriptingViewModel : UCBaseViewModel, IControlsStateController, IDr
         // at once.
         if (_modelessDialogService.IsDialogOpen(typeof(ScriptExecutionVisualizationViewModel)))
         {
-            _dialogMessageService.ShowInfo(Properties.Resources.ScriptingModule_ScriptingViewModel_EditorBlockedByVisualization_Message, Properties.Resources.ScriptingModule_ScriptingViewModel_EditorBlockedByVisualization_Title);
+            _dialogMessageService.ShowInfo(lanbenia.pnds.viewmodel.Properties.Resources.ScriptingModule_ScriptingViewModel_EditorBlockedByVisualization_Message, lanbenia.pnds.viewmodel.Properties.Resources.ScriptingModule_ScriptingViewModel_EditorBlockedByVisualization_Title);
             return;
         }
         WeakReferenceMessenger.Default.Send(new NotificationMessage<bool>(true, "ApplicationBusy"));
@@ -522,7 +522,7 @@ public class ScriptingViewModel : UCBaseViewModel, IControlsStateController, IDr
     private bool _isDeleteEnabled = true;
     private bool _isDuplicateEnabled = true;
     private string _consoleOutput = string.Empty;
-    private string _buttonCaption = Properties.Resources.ScriptingModule_ScriptingViewModel_NewButton_Caption;
+    private string _buttonCaption = lanbenia.pnds.viewmodel.Properties.Resources.ScriptingModule_ScriptingViewModel_NewButton_Caption;
     private RelayCommand _addButtonCommand;
 
     public bool IsEditEnabled

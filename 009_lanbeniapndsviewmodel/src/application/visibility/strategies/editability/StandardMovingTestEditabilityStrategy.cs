@@ -44,6 +44,11 @@ public class StandardMovingTestEditabilityStrategy
 
     public bool CheckContextMenuEditability(ModuleEntry moduleEntry, UIControlService controlService, SystemState systemState) => CanSetUp(moduleEntry, controlService, systemState);
 
+    /// <summary>
+    /// A NanoJ program running on the entry's system holds the moving test back.
+    /// </summary>
+    public static bool IsModuleEntryNanoJProgramRunning(ModuleEntry moduleEntry) => moduleEntry?.GetPnDSystem()?.IsNanoJProgramRunning ?? false;
+
     private static bool CanSetUp(ModuleEntry moduleEntry, UIControlService controlService, SystemState systemState)
     {
         return StandardEditability.CanEdit(controlService.CurrentUserLevel, moduleEntry) && !StandardEditability.IsRunning(systemState);
