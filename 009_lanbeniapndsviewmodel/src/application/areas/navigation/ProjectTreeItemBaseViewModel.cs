@@ -32,6 +32,7 @@ public abstract partial class ProjectTreeItemBaseViewModel : BasePropertiesParam
         UserLevelService = IocHandler.Instance.ServiceProvider.GetRequiredService<IUserLevelService>();
         UIControlService = IocHandler.Instance.ServiceProvider.GetRequiredService<UIControlService>();
         ModelessDialogService = IocHandler.Instance.ServiceProvider.GetRequiredService<IModelessDialogService>();
+        DialogService = IocHandler.Instance.ServiceProvider.GetRequiredService<IDialogService>();
         ModuleTreeItems.CollectionChanged += ModuleTreeItemsCollectionChanged;
         PnDProjectDataStructure.PropertyChanged += OnTreeItemPropertyChanged;
     }
@@ -49,7 +50,19 @@ public abstract partial class ProjectTreeItemBaseViewModel : BasePropertiesParam
     /// <summary>
     /// The child nodes; a properties group holds the module entry nodes.
     /// </summary>
-    public ObservableCollection<ObservableRecipient> ModuleTreeItems { get; } = [];
+    public ObservableCollection<ObservableRecipient> ModuleTreeItems
+    {
+        get => _moduleTreeItems;
+        set
+        {
+            _moduleTreeItems.CollectionChanged -= ModuleTreeItemsCollectionChanged;
+            _moduleTreeItems = value;
+            _moduleTreeItems.CollectionChanged += ModuleTreeItemsCollectionChanged;
+            OnPropertyChanged();
+        }
+    }
+
+    private ObservableCollection<ObservableRecipient> _moduleTreeItems = [];
 
     [ObservableProperty] private string _projectTreeItemName = string.Empty;
 
@@ -64,11 +77,13 @@ public abstract partial class ProjectTreeItemBaseViewModel : BasePropertiesParam
 
     protected ICommService CommService { get; }
 
-    protected IUserLevelService UserLevelService { get; }
+    protected IUserLevelService UserLevelService { get; set; }
 
     protected UIControlService UIControlService { get; }
 
     protected IModelessDialogService ModelessDialogService { get; }
+
+    protected IDialogService DialogService { get; }
 
     public override bool HasErrors => PnDProjectDataStructure.HasErrors;
 
