@@ -15,5 +15,8 @@ public enum OscilloscopeTriggerCondition : byte
     BitwiseFallingEdge = 0x13,
     BitwiseAnyEdge = 0x14,
     Manual = 0x80,
-    MotionTestActiveStepEqual = 0x81
+    MotionTestActiveStepEqual = 0x81,
+    // Any data written / any data changed: named so that the trigger selection can leave them out.
+    DataWritten = 0x82,
+    DataChanged = 0x83
 }

@@ -185,7 +185,7 @@ namespace lanbenia.pnds.service.tree
 
         /// <summary>
         /// If the value equals the field by the default comparer, the method returns false and
-        /// raises nothing. A flag other than the two named below only stores the value.
+        /// raises nothing. A flag other than the three named below only stores the value.
         /// </summary>
         protected bool SetProperty<T>(ref T field, T newValue = default, SetPropertyFlag setPropertyFlag = SetPropertyFlag.OnPropertyChanged, [CallerMemberName] string propertyName = null)
         {
@@ -204,6 +204,10 @@ namespace lanbenia.pnds.service.tree
 
                 case SetPropertyFlag.SynchronousOnPropertyChanged:
                     SynchronousOnPropertyChanged(propertyName);
+                    break;
+
+                case SetPropertyFlag.RaiseEventWithNullArgument:
+                    OnPropertyChanged(null);
                     break;
 
                 default:

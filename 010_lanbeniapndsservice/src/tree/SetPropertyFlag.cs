@@ -19,5 +19,10 @@ namespace lanbenia.pnds.service.tree
         /// Call OnPropertyChanged synchronously
         /// </summary>
         SynchronousOnPropertyChanged        = 3,
+
+        /// <summary>
+        /// Call OnPropertyChanged at once with no property name, so every binding of the object reads again
+        /// </summary>
+        RaiseEventWithNullArgument          = 4,
     };
 }

@@ -48,7 +48,7 @@ namespace lanbenia.pnds.viewmodel.modules.oscilloscope
                 _currentSystem = _projectService.CurrentSystem;
                 if (_currentSystem != null)
                 {
-                    _currentSystem.Oscilloscopes.CollectionChanged += OnSystemOscilloscopesCollectionChanged;
+                    ((INotifyCollectionChanged)_currentSystem.Oscilloscopes).CollectionChanged += OnSystemOscilloscopesCollectionChanged;
                 }
 
                 _currentProject.PropertyChanged += OnProjectPropertyChanged;
@@ -97,7 +97,7 @@ namespace lanbenia.pnds.viewmodel.modules.oscilloscope
                 _currentSystem = _projectService.CurrentSystem;
                 if (_currentSystem != null)
                 {
-                    _currentSystem.Oscilloscopes.CollectionChanged += OnSystemOscilloscopesCollectionChanged;
+                    ((INotifyCollectionChanged)_currentSystem.Oscilloscopes).CollectionChanged += OnSystemOscilloscopesCollectionChanged;
                 }
             }
 
@@ -154,13 +154,13 @@ namespace lanbenia.pnds.viewmodel.modules.oscilloscope
                 // Unsubscribing from the old system must happen before _currentSystem is replaced,
                 // or its handler could never be removed.
                 if (_currentSystem != null && _currentSystem.Oscilloscopes != null)
-                    _currentSystem.Oscilloscopes.CollectionChanged -= OnSystemOscilloscopesCollectionChanged;
+                    ((INotifyCollectionChanged)_currentSystem.Oscilloscopes).CollectionChanged -= OnSystemOscilloscopesCollectionChanged;
 
                 // A current system is taken only while a project is loaded.
                 _currentSystem = _currentProject != null ? _projectService.CurrentSystem : null;
                 if (_currentSystem != null)
                 {
-                    _currentSystem.Oscilloscopes.CollectionChanged += OnSystemOscilloscopesCollectionChanged;
+                    ((INotifyCollectionChanged)_currentSystem.Oscilloscopes).CollectionChanged += OnSystemOscilloscopesCollectionChanged;
                 }
 
                 UpdateCurrentSystemOscilloscopes();

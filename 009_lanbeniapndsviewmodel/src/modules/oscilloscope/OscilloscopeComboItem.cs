@@ -52,12 +52,11 @@ namespace lanbenia.pnds.viewmodel.modules.oscilloscope
             {
                 // This default covers every stop option not handled below.
                 uint timeout = 60000; // 60seconds
-                if (Oscilloscope.StopOption == model.enums.OscilloscopeStopOption.AlwaysStop ||
-                    Oscilloscope.StopOption == model.enums.OscilloscopeStopOption.StopOnRecordingError)
+                if (Oscilloscope.StopOption == model.enums.OscilloscopeStopOption.Timed)
                 {
                     timeout = Oscilloscope.Duration;
                 }
-                else if (Oscilloscope.StopOption == model.enums.OscilloscopeStopOption.StopWhenBufferFull)
+                else if (Oscilloscope.StopOption == model.enums.OscilloscopeStopOption.WhenBuffersAreFilled)
                 {
                     uint noEnabledChannels = (uint)Oscilloscope.EnabledChannels.Count();
                     // A buffer count of zero means the full sampler pool is in use, so the shared

@@ -181,15 +181,15 @@ public class OscilloscopeSettingsViewModel : ActualBaseViewModel, IDialogRequest
             // options.
             ResetStartOptions();
 
-            // On-device sampling offers only OnTargetTime and OnCommand; software sampling offers
-            // only OnCommand and OnAutoTest.
+            // On-device sampling offers only AsSoonAsStopped and Manually; software sampling offers
+            // only Manually and Step.
             if(DataEntry!.Realtime)
             {
-                _startOptions = _startOptions!.Where(x => x.Value == EnumHelper.Descripion(OscilloscopeStartOption.OnTargetTime) || x.Value == EnumHelper.Descripion(OscilloscopeStartOption.OnCommand)).ToList();
+                _startOptions = _startOptions!.Where(x => x.Value == EnumHelper.Descripion(OscilloscopeStartOption.AsSoonAsStopped) || x.Value == EnumHelper.Descripion(OscilloscopeStartOption.Manually)).ToList();
             }
             else
             {
-                _startOptions = _startOptions!.Where(x => x.Value == EnumHelper.Descripion(OscilloscopeStartOption.OnCommand) || x.Value == EnumHelper.Descripion(OscilloscopeStartOption.OnAutoTest)).ToList();
+                _startOptions = _startOptions!.Where(x => x.Value == EnumHelper.Descripion(OscilloscopeStartOption.Manually) || x.Value == EnumHelper.Descripion(OscilloscopeStartOption.Step)).ToList();
             }
 
             // The current start option is kept only if it is still offered for this sampler mode;
@@ -207,7 +207,7 @@ public class OscilloscopeSettingsViewModel : ActualBaseViewModel, IDialogRequest
 
     public OscilloscopeStartOption StartOption
     {
-        get => DataEntry?.StartOption ?? OscilloscopeStartOption.OnCommand;
+        get => DataEntry?.StartOption ?? OscilloscopeStartOption.Manually;
         set
         {
             if(DataEntry != null)
@@ -219,7 +219,7 @@ public class OscilloscopeSettingsViewModel : ActualBaseViewModel, IDialogRequest
         }
     }
 
-    public bool ShowStartTriggerObjectSelection => StartOption == OscilloscopeStartOption.OnTargetTime || StartOption == OscilloscopeStartOption.OnAutoTest;
+    public bool ShowStartTriggerObjectSelection => StartOption == OscilloscopeStartOption.AsSoonAsStopped || StartOption == OscilloscopeStartOption.Step;
 
     /// <summary>
     /// Built once and shared by all instances, since the list does not depend on any one
@@ -312,18 +312,18 @@ public class OscilloscopeSettingsViewModel : ActualBaseViewModel, IDialogRequest
         get
         {
             List<OscilloscopeStopOption> options = new();
-            // On-device sampling allows only OnCommand as a stop option; software sampling allows
-            // TargetTime and OnTrigger.
+            // On-device sampling allows only Manually as a stop option; software sampling allows
+            // Timed and WhenStartTriggerFalse.
             if(DataEntry!.Realtime)
             {
-                options = new() { OscilloscopeStopOption.OnCommand };
+                options = new() { OscilloscopeStopOption.Manually };
             }
             else
             {
                 options = new()
                 {
-                    OscilloscopeStopOption.TargetTime,
-                    OscilloscopeStopOption.OnTrigger
+                    OscilloscopeStopOption.Timed,
+                    OscilloscopeStopOption.WhenStartTriggerFalse
                 };
             }
 
@@ -345,7 +345,7 @@ public class OscilloscopeSettingsViewModel : ActualBaseViewModel, IDialogRequest
 
     public OscilloscopeStopOption StopOption
     {
-        get => DataEntry?.StopOption ?? OscilloscopeStopOption.TargetTime;
+        get => DataEntry?.StopOption ?? OscilloscopeStopOption.Timed;
         set
         {
             if(DataEntry != null)
@@ -359,7 +359,7 @@ public class OscilloscopeSettingsViewModel : ActualBaseViewModel, IDialogRequest
     /// The visibility comes from the stored stop option, which is the same value the StopOption
     /// getter returns while a data entry is present.
     /// </summary>
-    public bool ShowStopTriggerObjectSelection => DataEntry!.StopOption == OscilloscopeStopOption.OnTrigger;
+    public bool ShowStopTriggerObjectSelection => DataEntry!.StopOption == OscilloscopeStopOption.WhenStartTriggerFalse;
 
     public OscilloscopeSettingsDataEntry? DataEntry => StructureModule as OscilloscopeSettingsDataEntry;
 
@@ -381,10 +381,10 @@ public class OscilloscopeSettingsViewModel : ActualBaseViewModel, IDialogRequest
     public bool Active => DataEntry!.Active;
     public bool AnyTriggerEnabled => Inactive && (StartTriggerEnabled || StopTriggerEnabled);
     /// <summary>
-    /// With OnAutoTest the start trigger is taken from the test itself, so its fields stay disabled
+    /// With Step the start trigger is taken from the test itself, so its fields stay disabled
     /// even while inactive.
     /// </summary>
-    public bool StartTriggerEnabled => Inactive && DataEntry!.StartOption != OscilloscopeStartOption.OnAutoTest;
+    public bool StartTriggerEnabled => Inactive && DataEntry!.StartOption != OscilloscopeStartOption.Step;
     public bool Continuous
     {
         get => DataEntry!.Continuous;
@@ -427,7 +427,7 @@ public class OscilloscopeSettingsViewModel : ActualBaseViewModel, IDialogRequest
     /// Duration is hidden for continuous recording and for on-device recording that is stopped by
     /// command, because neither uses a fixed length.
     /// </summary>
-    public bool DurationVisible => DataEntry != null && !Continuous && !(Realtime && StopOption == OscilloscopeStopOption.OnCommand);
+    public bool DurationVisible => DataEntry != null && !Continuous && !(Realtime && StopOption == OscilloscopeStopOption.Manually);
     public bool StopTriggerEnabled => Inactive && DataEntry!.UsingStopTrigger;
     public bool StopTriggerVisible => !Continuous;
 
@@ -508,9 +508,9 @@ public class OscilloscopeSettingsViewModel : ActualBaseViewModel, IDialogRequest
     }
 
     /// <summary>
-    /// For an OnAutoTest start the value field is labelled as a step instead of a bit or value.
+    /// For a Step start the value field is labelled as a step instead of a bit or value.
     /// </summary>
-    public string StartTriggerValueLabel => GetTriggerValueLabel(DataEntry!.UsingStartTriggerBitwise, DataEntry!.StartOption == OscilloscopeStartOption.OnAutoTest);
+    public string StartTriggerValueLabel => GetTriggerValueLabel(DataEntry!.UsingStartTriggerBitwise, DataEntry!.StartOption == OscilloscopeStartOption.Step);
     public string StopTriggerValueLabel => GetTriggerValueLabel(DataEntry!.UsingStopTriggerBitwise);
 
     /// <summary>
@@ -521,7 +521,7 @@ public class OscilloscopeSettingsViewModel : ActualBaseViewModel, IDialogRequest
     {
         get
         {
-            if(DataEntry != null && (StartOption == OscilloscopeStartOption.OnAutoTest || StartOption == OscilloscopeStartOption.OnTargetTime))
+            if(DataEntry != null && (StartOption == OscilloscopeStartOption.Step || StartOption == OscilloscopeStartOption.AsSoonAsStopped))
             {
                 return DataEntry.StartTriggerValue.ToString();
             }

@@ -17,6 +17,7 @@ using lanbenia.pnds.service.files;
 using lanbenia.pnds.service.project;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.dataentries;
+using lanbenia.pnds.service.tree.helpers;
 using lanbenia.pnds.service.tree.interfaces;
 using lanbenia.pnds.view.style;
 using lanbenia.pnds.viewmodel.Properties;
@@ -370,7 +371,7 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 			OscilloscopeSettingsDataEntry oscilloscopeSettingsDataEntry = _activeOscilloscope;
 			if (oscilloscopeSettingsDataEntry != null)
 			{
-				return oscilloscopeSettingsDataEntry.StopOption == OscilloscopeStopOption.Never;
+				return oscilloscopeSettingsDataEntry.StopOption == OscilloscopeStopOption.Manually;
 			}
 			return false;
 		}
@@ -561,9 +562,9 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 			{
 				OscilloscopeSettingsDataEntry? activeOscilloscope = _activeOscilloscope;
 				// While running, clearing is allowed unless the active oscilloscope records
-				// endlessly (StopOption Never). When no active entry is known, clearing is
+				// endlessly (StopOption Manually). When no active entry is known, clearing is
 				// allowed.
-				if ((activeOscilloscope == null || activeOscilloscope.StopOption != OscilloscopeStopOption.Never) ? true : false)
+				if ((activeOscilloscope == null || activeOscilloscope.StopOption != OscilloscopeStopOption.Manually) ? true : false)
 				{
 					return true;
 				}

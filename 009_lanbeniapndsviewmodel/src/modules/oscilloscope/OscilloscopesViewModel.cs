@@ -43,7 +43,7 @@ namespace lanbenia.pnds.viewmodel.modules.oscilloscope
 
                 if (_currentSystem is not null)
                 {
-                    _currentSystem.Oscilloscopes.CollectionChanged += OnSystemOscilloscopesCollectionChanged;
+                    ((INotifyCollectionChanged)_currentSystem.Oscilloscopes).CollectionChanged += OnSystemOscilloscopesCollectionChanged;
                 }
 
                 _currentProject.PropertyChanged += OnProjectPropertyChanged;
@@ -71,7 +71,7 @@ namespace lanbenia.pnds.viewmodel.modules.oscilloscope
             {
                 if (_currentSystem.Oscilloscopes is not null)
                 {
-                    _currentSystem.Oscilloscopes.CollectionChanged -= OnSystemOscilloscopesCollectionChanged;
+                    ((INotifyCollectionChanged)_currentSystem.Oscilloscopes).CollectionChanged -= OnSystemOscilloscopesCollectionChanged;
                 }
 
                 _currentSystem = null;
@@ -105,7 +105,7 @@ namespace lanbenia.pnds.viewmodel.modules.oscilloscope
 
                 if (_currentSystem is not null)
                 {
-                    _currentSystem.Oscilloscopes.CollectionChanged += OnSystemOscilloscopesCollectionChanged;
+                    ((INotifyCollectionChanged)_currentSystem.Oscilloscopes).CollectionChanged += OnSystemOscilloscopesCollectionChanged;
                 }
             }
 
@@ -132,7 +132,7 @@ namespace lanbenia.pnds.viewmodel.modules.oscilloscope
                 // system would keep rebuilding this list.
                 if (_currentSystem is not null && _currentSystem.Oscilloscopes is not null)
                 {
-                    _currentSystem.Oscilloscopes.CollectionChanged -= OnSystemOscilloscopesCollectionChanged;
+                    ((INotifyCollectionChanged)_currentSystem.Oscilloscopes).CollectionChanged -= OnSystemOscilloscopesCollectionChanged;
                 }
 
                 // A current system is only taken while a project is loaded.
@@ -140,7 +140,7 @@ namespace lanbenia.pnds.viewmodel.modules.oscilloscope
 
                 if (_currentSystem is not null)
                 {
-                    _currentSystem.Oscilloscopes.CollectionChanged += OnSystemOscilloscopesCollectionChanged;
+                    ((INotifyCollectionChanged)_currentSystem.Oscilloscopes).CollectionChanged += OnSystemOscilloscopesCollectionChanged;
                 }
 
                 UpdateCurrentSystemOscilloscopes();

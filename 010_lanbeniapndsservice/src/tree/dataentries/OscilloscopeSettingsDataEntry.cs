@@ -1244,6 +1244,11 @@ namespace lanbenia.pnds.service.tree.dataentries
 
         public delegate void InteractiveNoOtherUnboundChannels();
 
+        /// <summary>
+        /// The system whose oscilloscope this is: the tree node it stands under.
+        /// </summary>
+        public PnDSystem SystemOwner => Parent as PnDSystem;
+
         public ObjectDictionary GetSystemOwnerObjectDictionary()
         {
             return _projectService.GlobalObjectDictionary;

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 
@@ -25,5 +26,25 @@ public static class DataCompressing
         using var output = new MemoryStream();
         input.CopyTo(output);
         return output.ToArray();
+    }
+
+    /// <summary>
+    /// Moves the files into a new zip archive (an existing one is replaced), each under its file name.
+    /// </summary>
+    public static void MoveFilesInArchive(IEnumerable<string> files, string archivePath)
+    {
+        File.Delete(archivePath);
+        using (ZipArchive archive = ZipFile.Open(archivePath, ZipArchiveMode.Create))
+        {
+            foreach (string file in files)
+            {
+                archive.CreateEntryFromFile(file, Path.GetFileName(file));
+            }
+        }
+
+        foreach (string file in files)
+        {
+            File.Delete(file);
+        }
     }
 }
