@@ -383,24 +383,24 @@ public sealed partial class PrototypeNanoJEditorViewModel : BaseDetachableViewMo
     {
         switch (info)
         {
-            case DataTransferInfo.NotRunning:
+            case DataTransferInfo.FileOpen:
                 // Every transfer state except Finished and states not listed here keeps the upload
-                // flag set, NotRunning included.
+                // flag set, FileOpen included.
                 IsUploadingNanoJ = true;
                 break;
 
-            case DataTransferInfo.Starting:
+            case DataTransferInfo.Init:
                 IsUploadingNanoJ = true;
                 _nanoJPrototypeService.AddConsoleMessage("Upload initialized", NanoJConsoleMessageType.Information);
                 break;
 
-            case DataTransferInfo.InProgress:
+            case DataTransferInfo.Progress:
                 IsUploadingNanoJ = true;
                 // data is shown as a percentage.
                 _nanoJPrototypeService.AddConsoleMessage($"└───> Upload progress {data}%", NanoJConsoleMessageType.Information);
                 break;
 
-            case DataTransferInfo.FinishedSelfRestart:
+            case DataTransferInfo.Reboot:
                 IsUploadingNanoJ = true;
                 _nanoJPrototypeService.AddConsoleMessage("└───> Rebooting", NanoJConsoleMessageType.Information);
                 break;
