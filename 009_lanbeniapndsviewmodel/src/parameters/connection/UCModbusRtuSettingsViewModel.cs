@@ -177,7 +177,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
         _moduleEntry.GetPnDSystem().SystemDevice.WriteObject(lanbenia.pnds.model.od.OdAddress.StoreParameters_Modbus_x1010_x0B.Index, lanbenia.pnds.model.od.OdAddress.StoreParameters_Modbus_x1010_x0B.SubIndex, (long)OdAddress.MagicNumber_SAVE_x65766173);
 
         // The baud rate is shown as its numeric enum value, and parity is shown by its enum name.
-        _dialogMessageService.ShowInfo(string.Format(Resources.UCModbusRtuSettingsViewModel_SetParams_, ModbusRtuSettingsModuleEntry.DeviceID, (int)ModbusRtuSettingsModuleEntry.ModbusRtuBaudrate, ModbusRtuSettingsModuleEntry.Parity));
+        _dialogMessageService.ShowInfo(string.Format(Resources.UCModbusRtuSettingsViewModel_SetParams_, ModbusRtuSettingsModuleEntry.DeviceID, (int)ModbusRtuSettingsModuleEntry.ModbusRtuBaudrate, ModbusRtuSettingsModuleEntry.Parity), "Set parameters");
       }
     }
     #endregion

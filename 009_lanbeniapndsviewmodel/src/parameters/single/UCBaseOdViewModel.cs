@@ -751,7 +751,7 @@ namespace lanbenia.pnds.viewmodel.parameters.single
 
       switch (e.PropertyName)
       {
-        case nameof(DataEntryBase.Value):
+        case nameof(DataEntry<object>.Value):
           OnPropertyChanged(nameof(ConvertedValue));
           break;
 
