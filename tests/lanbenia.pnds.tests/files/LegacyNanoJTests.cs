@@ -11,6 +11,8 @@ using Newtonsoft.Json;
 
 namespace lanbenia.pnds.tests.files;
 
+// Each of these replaces IocHandler's one container, so they run one after another.
+[Collection("IocHandler container")]
 public class LegacyNanoJTests
 {
     private static byte[] Utf8(string text) => Encoding.UTF8.GetBytes(text);

@@ -11,6 +11,8 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace lanbenia.pnds.tests.service;
 
+// Each of these replaces IocHandler's one container, so they run one after another.
+[Collection("IocHandler container")]
 public class DocumentViewerServiceTests
 {
     [Fact]

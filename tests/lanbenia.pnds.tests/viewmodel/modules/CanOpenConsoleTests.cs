@@ -9,6 +9,8 @@ using Microsoft.Extensions.DependencyInjection;
 
 namespace lanbenia.pnds.tests.viewmodel.modules;
 
+// Each of these replaces IocHandler's one container, so they run one after another.
+[Collection("IocHandler container")]
 public class CanOpenConsoleTests
 {
     private const string Xml = """
