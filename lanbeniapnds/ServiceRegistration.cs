@@ -100,6 +100,7 @@ namespace lanbenia.pnds
             services.AddSingleton<lanbenia.pnds.service.modules.nanoj.INanoJDeviceCommandsService>(sp => sp.GetRequiredService<lanbenia.pnds.service.modules.nanoj.NanoJDeviceCommandsService>());
 
             // View model 009, section A: application, start-up and base classes
+            services.AddTransient<lanbenia.pnds.viewmodel.application.shared.ParametersWizardViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.application.settings.SettingsViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.application.areas.notification.NotificationsListViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.files.project.RecentFilesViewModel>();
