@@ -266,9 +266,12 @@ struct BusHwOptionsDefault {
     CanBus canBus;
     ModbusSerialBus modbusSerialBus;
 };
-// The wrapper reads no member of these state tables, it only holds them.
+// The wrapper reads no member of these state tables, it only holds them; of the NMT services it
+// reads the names it sends to the bus.
 struct CanOpenNmtState {};
-struct CanOpenNmtService {};
+struct CanOpenNmtService {
+    std::string START = "START", PRE_OPERATIONAL = "PRE_OPERATIONAL";
+};
 struct EtherCATState {};
 
 #define STRUCT_LIFE(T) \
@@ -335,6 +338,7 @@ STRUCT_LIFE(BusHwOptionsDefault)
 STRUCT_MEMBER(BusHwOptionsDefault, canBus) STRUCT_MEMBER(BusHwOptionsDefault, modbusSerialBus)
 STRUCT_LIFE(CanOpenNmtState)
 STRUCT_LIFE(CanOpenNmtService)
+STRING_MEMBER(CanOpenNmtService, START) STRING_MEMBER(CanOpenNmtService, PRE_OPERATIONAL)
 STRUCT_LIFE(EtherCATState)
 
 // The global instances (Nanolib.canOpenNmtState, ...), borrowed by the C# side.

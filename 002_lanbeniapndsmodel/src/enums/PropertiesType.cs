@@ -58,6 +58,7 @@ public enum PropertiesType
     [Description("ObjectList")] ObjectList,
     [Description("IsListRange")] IsListRange,
     [Description("ObjectDictionaryRange")] ObjectDictionaryRange,
+    [Description("EntryRange")] EntryRange,
     [Description("ObjectDictionaryColorRangeIsListSwitch")] ObjectDictionaryColorRangeIsListSwitch,
     [Description("ObjectDictionaryColorRangeDefaultColor")] ObjectDictionaryColorRangeDefaultColor,
     [Description("ObjectDictionaryColorRangeDefaultText")] ObjectDictionaryColorRangeDefaultText,

@@ -39,9 +39,19 @@ namespace lanbenia.pnds.service.operations
         };
 
         /// <summary>
+        /// The length of the data type in bits, as <see cref="GetDataTypeLength"/> gives it.
+        /// </summary>
+        public static byte BitLength(this ObjectEntryDataType dataType) => GetDataTypeLength(dataType);
+
+        /// <summary>
+        /// The mask that covers every bit of the data type; 0 for strings and domains.
+        /// </summary>
+        public static uint BitMask(this ObjectEntryDataType dataType) => (uint)((1UL << GetDataTypeLength(dataType)) - 1);
+
+        /// <summary>
         /// True for the data types whose value is a number.
         /// </summary>
-        public static bool IsNumericDataType(ObjectEntryDataType dataType)
+        public static bool IsNumericDataType(this ObjectEntryDataType dataType)
         {
             Type type = GetCorrespondingDataType(dataType);
             return type != null && type != typeof(string) && type != typeof(byte[]);

@@ -39,6 +39,18 @@ public class CanOpenNmtService : IDisposable {
     }
   }
 
+  public string START {
+    get {
+      return NanolibPINVOKE.CanOpenNmtService_START_get(swigCPtr);
+    }
+  }
+
+  public string PRE_OPERATIONAL {
+    get {
+      return NanolibPINVOKE.CanOpenNmtService_PRE_OPERATIONAL_get(swigCPtr);
+    }
+  }
+
   public CanOpenNmtService() : this(NanolibPINVOKE.new_CanOpenNmtService(), true) {
   }
 }

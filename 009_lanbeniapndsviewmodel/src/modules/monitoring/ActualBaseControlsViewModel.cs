@@ -352,7 +352,7 @@ public partial class ActualBaseControlsViewModel : UCBaseSimpleViewModel, IActua
         {
             // Editing is allowed only in the init state or the undefined state -1; fieldbus
             // active, fieldbus inactive and a null state all lock the controls.
-            this.ModuleEntry.IsEditable = currentState is SystemState.Init or (SystemState)(-1);
+            this.ModuleEntry.IsEditable = currentState is SystemState.Undefined or (SystemState)(-1);
         }
     }
 
@@ -558,6 +558,6 @@ public partial class ActualBaseControlsViewModel : UCBaseSimpleViewModel, IActua
     /// <summary>
     /// Determines if the <see cref="ContextMenu" /> control is visible or not for the <see cref="ActualBaseControlsViewModel" />
     /// </summary>
-    private void UpdateContextMenuVisibility() => this.IsContextMenuVisible = this.IsMouseOver && this.UIControlService.CurrentUserLevel == UserRoles.Engineering;
+    private void UpdateContextMenuVisibility() => this.IsContextMenuVisible = this.IsMouseOver && this.UIControlService.CurrentUserLevel == UserRoles.Engineer;
     #endregion
 }

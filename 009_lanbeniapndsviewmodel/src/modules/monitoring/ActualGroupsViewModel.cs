@@ -276,7 +276,7 @@ public class ActualGroupsViewModel : ActualBaseViewModel, IPropertiesParameter
                     Name = Resources.ActualGroupsViewModel_OnAddActualValuesParameter_Module_Entry__1,
                     Index = (int)(item as IObjectDictionaryElement).Index,
                     Subindex = (int)(item as IObjectDictionaryElement).SubIndex,
-                    Accessibility = UserRoles.User,
+                    Accessibility = UserRoles.Engineer,
                     ControlType = type switch
                     {
                         ModuleEntryType.ActualValueBoolean => ActualValuesControlTypeEnum.CheckBox,

@@ -75,7 +75,7 @@ namespace lanbenia.pnds.viewmodel.modules.monitoring {
         /// <summary>
         /// True only when no selected entry is an octet string.
         /// </summary>
-        public bool IsVisibleControl => DataEntryCollection.ToList().Find(x => x.ValueType == ObjectEntryDataType.OctetString) == null;
+        public bool IsVisibleControl => DataEntryCollection.ToList().Find(x => x.ValueType == ObjectEntryDataType.OS) == null;
 
 
         public Type SelectedComplexControl {

@@ -11,6 +11,7 @@ using lanbenia.pnds.service.tree.dataentries;
 using lanbenia.pnds.service.tree.interfaces;
 using lanbenia.pnds.service.tree.shared;
 using lanbenia.pnds.viewmodel.Properties;
+using lanbenia.wpfbase.wpf.dotDialog.interaction;
 using lanbenia.wpfbase.commands;
 using lanbenia.wpfbase.dialogs;
 using lanbenia.wpfbase.ioc;
@@ -184,7 +185,7 @@ namespace lanbenia.pnds.viewmodel.modules.monitoring
                         }
                         catch (OverflowException oExc)
                         {
-                            rx.ShowError(oExc.Message, "Unexpected error");
+                            MTBNet.ShowError(oExc.Message, "Unexpected error");
 
                             // After an overflow the cell is reset to the stored mask, written in
                             // decimal here rather than hex.

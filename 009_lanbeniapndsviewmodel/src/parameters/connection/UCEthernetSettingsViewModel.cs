@@ -859,6 +859,36 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
     }
 
     /// <summary>
+    /// Writes the entered settings to the device (static IP or DHCP in the IP configuration, and the
+    /// static address, subnet mask and gateway), stores them there and reads them back.
+    /// </summary>
+    protected void WriteDeviceSettings()
+    {
+      ISystemDevice device = (ControlEntry.GetRealHardwareConnectivity() as PnDSystem)?.SystemDevice;
+      if (device == null)
+      {
+        return;
+      }
+
+      EthernetSettingsDataEntry dataEntry = (EthernetSettingsDataEntry)ControlEntry.DataEntry;
+      int configuration = 0;
+      ReadRequiredNumber(ref configuration, device, IPConfigurationODIndex);
+      configuration &= ~(IP_CONFIGURATION_BIT_STATIC_IP | IP_CONFIGURATION_BIT_DHCP);
+      configuration |= dataEntry.StaticIP ? IP_CONFIGURATION_BIT_STATIC_IP : IP_CONFIGURATION_BIT_DHCP;
+      EthernetSettingsDataEntry.ConvertIpv4ToUint(out uint ip, dataEntry.IP);
+      EthernetSettingsDataEntry.ConvertIpv4ToUint(out uint subnetMask, dataEntry.SubnetMask);
+      EthernetSettingsDataEntry.ConvertIpv4ToUint(out uint gateway, dataEntry.Gateway);
+
+      device.WriteObject(IPConfigurationODIndex.Index, IPConfigurationODIndex.SubIndex, configuration);
+      device.WriteObject(StaticIPODIndex.Index, StaticIPODIndex.SubIndex, ip);
+      device.WriteObject(StaticSubnetMaskODIndex.Index, StaticSubnetMaskODIndex.SubIndex, subnetMask);
+      device.WriteObject(StaticGatewayODIndex.Index, StaticGatewayODIndex.SubIndex, gateway);
+      device.WriteObject(SaveEthernetSettingsODIndex.Index, SaveEthernetSettingsODIndex.SubIndex, model.od.OdAddress.MagicNumber_SAVE_x65766173);
+
+      ReadDeviceSettings();
+    }
+
+    /// <summary>
     /// Retrieves the OD entry description if it exists or a default description if not.
     /// </summary>
     /// <param name="entry">The OD entry index (16-bit index / 8-bit sub-index pair).</param>

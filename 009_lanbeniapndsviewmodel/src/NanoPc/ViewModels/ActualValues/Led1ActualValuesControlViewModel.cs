@@ -7,6 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 using lanbenia.pnds.model.enums;
 using lanbenia.pnds.service.help;
 using lanbenia.pnds.service.od;
+using lanbenia.pnds.service.operations;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.dataentries;
 using lanbenia.pnds.service.tree.interfaces;

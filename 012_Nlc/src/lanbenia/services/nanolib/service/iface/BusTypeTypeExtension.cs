@@ -26,7 +26,7 @@ namespace lanbenia.services.nanolib.service.iface
             };
         }
 
-        public static BusType FromString(string busTypeStr)
+        public static BusType FromString(this string busTypeStr)
         {
             // Matching compares against the localized display text, so it only succeeds for
             // strings made by AsString under the same UI culture. Anything else maps to UNKNOWN.
