@@ -32,6 +32,16 @@ namespace lanbenia.pnds
     {
         public static IServiceCollection AddPnds(this IServiceCollection services)
         {
+            services.AddPndsServices();
+            return services.AddPndsViewModels();
+        }
+
+        /// <summary>
+        /// The services of the parts: these load no WPF type, so a test composes them as the
+        /// program does.
+        /// </summary>
+        public static IServiceCollection AddPndsServices(this IServiceCollection services)
+        {
             services.AddSingleton<IDialogMessage, DialogMessageService>();
             services.AddSingleton<IDialogService, DialogService>();
             services.AddSingleton<IModelessDialogService, ModelessDialogService>();
@@ -98,7 +108,14 @@ namespace lanbenia.pnds
             services.AddSingleton<lanbenia.pnds.service.modules.nanoj.INanoJPrototypeService, lanbenia.pnds.service.modules.nanoj.NanoJPrototypeService>();
             services.AddSingleton<lanbenia.pnds.service.modules.nanoj.NanoJDeviceCommandsService>();
             services.AddSingleton<lanbenia.pnds.service.modules.nanoj.INanoJDeviceCommandsService>(sp => sp.GetRequiredService<lanbenia.pnds.service.modules.nanoj.NanoJDeviceCommandsService>());
+            return services;
+        }
 
+        /// <summary>
+        /// The view models, which the views show and the parts resolve through the IocHandler.
+        /// </summary>
+        public static IServiceCollection AddPndsViewModels(this IServiceCollection services)
+        {
             // View model 009, section A: application, start-up and base classes
             services.AddTransient<lanbenia.pnds.viewmodel.application.shared.ParametersWizardViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.application.settings.SettingsViewModel>();
