@@ -824,6 +824,7 @@ namespace lanbenia.pnds.view.modules.oscilloscope
 
             public string Description { get; set; } = default!;
             public string OptionalSystemName { get; set; } = default!;
+            public string Unit { get; set; } = default!;
 
             public IPnDOscDataSeries DataSeries { get; } = new PnDOscDataSeries();
 

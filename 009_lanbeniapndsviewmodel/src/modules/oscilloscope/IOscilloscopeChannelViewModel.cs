@@ -14,6 +14,7 @@ public interface IOscilloscopeChannelViewModel
 {
     string Description { get; }
     string OptionalSystemName { get; }
+    string Unit { get; }
     IPnDOscDataSeries DataSeries { get; }
     IReadOnlyList<IPnDOscDataSeries> HistoricalDataSeries { get; }
     double Min { get; }

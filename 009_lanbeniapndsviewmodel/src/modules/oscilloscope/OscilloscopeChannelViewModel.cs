@@ -54,9 +54,17 @@ public sealed class OscilloscopeChannelViewModel : ObservableObject, IOscillosco
 
     public IReadOnlyList<IPnDOscDataSeries> HistoricalDataSeries => _historicalDataSeries;
 
-    public double Min => OscilloscopeChannel.MinYAxis;
+    public double Min
+    {
+        get => OscilloscopeChannel.MinYAxis;
+        set => OscilloscopeChannel.MinYAxis = (long)Math.Round(value);
+    }
 
-    public double Max => OscilloscopeChannel.MaxYAxis;
+    public double Max
+    {
+        get => OscilloscopeChannel.MaxYAxis;
+        set => OscilloscopeChannel.MaxYAxis = (long)Math.Round(value);
+    }
 
     public bool BoundToChannel => OscilloscopeChannel.Binding == OscilloscopeChannelBinding.IsBoundToAnotherChannel;
 
