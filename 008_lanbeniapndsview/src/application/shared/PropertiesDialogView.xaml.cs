@@ -1,5 +1,6 @@
 using System.ComponentModel;
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Input;
 
 using lanbenia.wpfbase.controls;
@@ -22,6 +23,19 @@ namespace lanbenia.pnds.view.application.shared
       {
         // Focus moves to the element after propertyDataGrid in tab order.
         propertyDataGrid.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+      }
+    }
+
+    /// <summary>
+    /// The edited pair goes to the view model's CurrentCellChanged command (bound to the grid's
+    /// Tag) once the edit has reached it, which is after this event.
+    /// </summary>
+    private void propertyDataGrid_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
+    {
+      if (e.EditAction == DataGridEditAction.Commit && propertyDataGrid.Tag is ICommand command)
+      {
+        object pair = e.Row.Item;
+        Dispatcher.BeginInvoke(() => command.Execute(pair));
       }
     }
 
