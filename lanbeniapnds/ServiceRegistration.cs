@@ -131,6 +131,9 @@ namespace lanbenia.pnds
             services.AddSingleton<lanbenia.pnds.viewmodel.files.project.CreateFromTemplateViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.application.startup.StartUpAssistantViewModel>();
             services.AddTransient<lanbenia.pnds.viewmodel.application.usermanagement.UserLevelConfigurationViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.MainViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.areas.navigation.ProjectsTreeViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.shared.ConflictsViewModel>();
             // View model 009, section B: modules (and the code editor view model BellaDex resolves)
             services.AddSingleton<BellaDex.ViewModel.CodeEditorViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.about.AboutViewModel>();
