@@ -151,6 +151,8 @@ namespace lanbenia.pnds
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.console.CanOpenConsoleViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.oscilloscope.OscilloscopeViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.nanoj.PrototypeNanoJEditorViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.nanoj.codeeditor.MonacoEditorViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.monitoring.ActualValuesViewModel>();
             // View model 009, section C: parameters (a visualization window each time one is opened)
             services.AddTransient<lanbenia.pnds.viewmodel.parameters.complex.scripting.ScriptExecutionVisualizationViewModel>();
             return services;

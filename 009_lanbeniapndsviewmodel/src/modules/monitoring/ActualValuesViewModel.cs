@@ -330,7 +330,7 @@ public class ActualValuesViewModel : BaseErrorWarningReporterViewModel
 
     private void RefreshMonitoringPanelMessage(NotificationMessage notificationMessage)
     {
-        if (notificationMessage.Notification == "RefreshMonitoringPanelMessage")
+        if (notificationMessage.Notification == "RefreshActualValuesListMessage")
         {
             OnPropertyChanged(nameof(Modules));
         }

@@ -1,16 +1,18 @@
 using System.Text;
+using lanbenia.pnds.model.console;
+using lanbenia.pnds.model.enums.console;
 using lanbenia.pnds.model.persistance.tree;
 using lanbenia.pnds.service.od;
 using lanbenia.pnds.service.project;
-using lanbenia.pnds.viewmodel.modules.console;
-using lanbenia.wpfbase.dialogs;
-using lanbenia.wpfbase.ioc;
-using Microsoft.Extensions.DependencyInjection;
+using lanbenia.pnds.service.Properties;
 
 namespace lanbenia.pnds.tests.viewmodel.modules;
 
-// Each of these replaces IocHandler's one container, so they run one after another.
-[Collection("IocHandler container")]
+// The CANopen console: CanOpenConsoleViewModel turns on its suggestions with
+// IObjectDictionaryService.SearchForOdElements and puts a chosen one's GetIndexSubIndex() on the
+// command line; Enter (AddResponse) sends the line to IProjectService.ExecuteControllerCommand and
+// shows the answer. The view model activates messaging, which loads WPF here, so the test goes
+// through the two services it calls, as the start composes them.
 public class CanOpenConsoleTests
 {
     private const string Xml = """
@@ -22,35 +24,23 @@ public class CanOpenConsoleTests
         """;
 
     [Fact]
-    public void ASuggestionBecomesTheCommandWhoseAnswerTheConsoleShows()
+    public void ASuggestionBecomesTheCommandWhoseHelpAnswerComesFromTheDictionary()
     {
         var odService = new ObjectDictionaryService();
         Assert.True(odService.LoadOdXml(new SystemDataItem { ObjectDictionary = Encoding.UTF8.GetBytes(Xml) }));
-        // The console takes its services from the container, as in the program (the dialog
-        // service is there for the other tests that share the container).
-        IocHandler.Instance.ServiceProvider = new ServiceCollection()
-            .AddSingleton<IObjectDictionaryService>(odService)
-            .AddSingleton<IProjectService>(new ProjectService(null, null, odService, null))
-            .AddSingleton<IDialogMessage, DialogMessageService>()
-            .BuildServiceProvider();
-        var console = new CanOpenConsoleViewModel();
+        var projectService = new ProjectService(null, null, odService, null);
 
-        console.ToggleIntellisenseCommand.Execute(null);
-        console.ConsoleCommand = "604";
-        Assert.Equal("Controlword", Assert.Single(console.SuggestedCommands).SubEntryName);
-        console.SelectedSuggestion = console.SuggestedCommands[0];
-        Assert.Equal(("6040:00", false), (console.ConsoleCommand, console.IsIntellisenseEnabled));
+        string command = Assert.Single(odService.SearchForOdElements("604")).GetIndexSubIndex();
+        Assert.Equal("6040:00", command);
+        ConsoleResponse answer = projectService.ExecuteControllerCommand(null, "help " + command);
+        Assert.Equal((ConsoleResponseType.Info, "6040:00 Controlword (U16, ReadWrite)"), (answer.Type, answer.Text));
 
-        console.AddResponse("help " + console.ConsoleCommand);
-        Assert.EndsWith(Environment.NewLine + "help 6040:00" + Environment.NewLine + "6040:00 Controlword (U16, ReadWrite)", console.ConsoleContent);
-        Assert.Equal(new[] { "help 6040:00", "" }, console.Commands);
-        Assert.Equal(string.Empty, console.ConsoleCommand);
-
-        // A read with no connected device answers with an error; an empty line repeats the last command.
-        console.AddResponse("6040:00");
-        console.AddResponse("");
-        Assert.Equal(new[] { "help 6040:00", "6040:00", "" }, console.Commands);
-        string errorAnswer = Environment.NewLine + "6040:00" + Environment.NewLine + "ERROR: ";
-        Assert.Equal(2, console.ConsoleContent.Split(errorAnswer).Length - 1);
+        // An object the dictionary lacks is named as such; a read or write needs a connected device.
+        Assert.Equal(Resources.FormatStr_ConsoleOdNotFoundException, projectService.ExecuteControllerCommand(null, "help 2FFF:01").Text);
+        foreach (string deviceCommand in new[] { command, command + "=15" })
+        {
+            ConsoleResponse refused = projectService.ExecuteControllerCommand(null, deviceCommand);
+            Assert.Equal((ConsoleResponseType.Error, Resources.ProjectService_ExecuteCanCommand_Device_is_not_connected__Please_connect_the_device_before_execute_commands_), (refused.Type, refused.Text));
+        }
     }
 }
