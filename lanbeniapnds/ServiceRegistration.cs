@@ -151,8 +151,14 @@ namespace lanbenia.pnds
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.console.CanOpenConsoleViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.oscilloscope.OscilloscopeViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.nanoj.PrototypeNanoJEditorViewModel>();
-            // View model 009, section C: parameters (a visualization window each time one is opened)
+            // View model 009, section C: parameters (a visualization window and a definition editor
+            // each time one is opened; the bus settings once for the main view model and once for
+            // each system settings panel, which keeps its own)
             services.AddTransient<lanbenia.pnds.viewmodel.parameters.complex.scripting.ScriptExecutionVisualizationViewModel>();
+            services.AddTransient<lanbenia.pnds.viewmodel.parameters.complex.scripting.definition.ScriptDefinitionEditorViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.parameters.PropertiesHolderViewModel>();
+            services.AddTransient<lanbenia.pnds.viewmodel.parameters.connection.ProjectBusSettingsViewModel>();
+            services.AddTransient<lanbenia.pnds.viewmodel.parameters.connection.SystemSettingsViewModel>();
             return services;
         }
     }
