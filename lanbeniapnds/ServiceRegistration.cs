@@ -156,7 +156,6 @@ namespace lanbenia.pnds
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.nanoj.PrototypeNanoJEditorViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.nanoj.codeeditor.MonacoEditorViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.monitoring.ActualValuesViewModel>();
-            // View model 009, section C: parameters (a visualization window each time one is opened)
             // View model 009, section C: parameters (a visualization window and a definition editor
             // each time one is opened; the bus settings once for the main view model and once for
             // each system settings panel, which keeps its own)
