@@ -131,6 +131,9 @@ namespace lanbenia.pnds
             services.AddSingleton<lanbenia.pnds.viewmodel.files.project.CreateFromTemplateViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.application.startup.StartUpAssistantViewModel>();
             services.AddTransient<lanbenia.pnds.viewmodel.application.usermanagement.UserLevelConfigurationViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.MainViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.areas.navigation.ProjectsTreeViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.application.shared.ConflictsViewModel>();
             // View model 009, section B: modules (and the code editor view model BellaDex resolves)
             services.AddSingleton<BellaDex.ViewModel.CodeEditorViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.about.AboutViewModel>();
@@ -151,8 +154,16 @@ namespace lanbenia.pnds
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.console.CanOpenConsoleViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.oscilloscope.OscilloscopeViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.nanoj.PrototypeNanoJEditorViewModel>();
-            // View model 009, section C: parameters (a visualization window each time one is opened)
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.nanoj.codeeditor.MonacoEditorViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.monitoring.ActualValuesViewModel>();
+            // View model 009, section C: parameters (a visualization window and a definition editor
+            // each time one is opened; the bus settings once for the main view model and once for
+            // each system settings panel, which keeps its own)
             services.AddTransient<lanbenia.pnds.viewmodel.parameters.complex.scripting.ScriptExecutionVisualizationViewModel>();
+            services.AddTransient<lanbenia.pnds.viewmodel.parameters.complex.scripting.definition.ScriptDefinitionEditorViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.parameters.PropertiesHolderViewModel>();
+            services.AddTransient<lanbenia.pnds.viewmodel.parameters.connection.ProjectBusSettingsViewModel>();
+            services.AddTransient<lanbenia.pnds.viewmodel.parameters.connection.SystemSettingsViewModel>();
             return services;
         }
     }
