@@ -93,4 +93,33 @@ public class ScriptExecutionTests
             Assert.Equal(6, adapter.ReadObject(handle, Controlword, 0));
         });
     }
+
+    [Fact]
+    public void AWaitThatTimesOutSetsItsFlagAndAStopEndsTheRunBeforeTheNextWrite()
+    {
+        BusAdapterTests.WithConnectedDevice(BusType.USB, (adapter, handle) =>
+        {
+            var execution = new ScriptExecution(new BusAdapterOdExecutor(adapter, handle));
+            // The stop button (ScriptingViewModel.OnStop) pressed while the script sleeps.
+            execution.ElementExecuting += element =>
+            {
+                if (element is ScriptingCommand { CommandType: ScriptingCommandType.Sleep })
+                    execution.Interrupt();
+            };
+
+            Dictionary<string, double> variables = execution.Execute(null, Elements(
+                Command(1, ScriptingCommandType.WriteOd, "6040:00", "6"),
+                // Operation enabled (bit 2) never comes: after a second the flag is set and the script goes on.
+                Command(2, ScriptingCommandType.WaitFor, "6041:00", "==", "", "1", BitTargetFormat.Format("2", true), "timedOut"),
+                Command(3, ScriptingCommandType.CalculateFormula, "next", "timedOut * 7"),
+                Command(4, ScriptingCommandType.WriteOd, "6040:00", "next"),
+                Command(5, ScriptingCommandType.Sleep, "10000"),
+                Command(6, ScriptingCommandType.WriteOd, "6040:00", "15"))).GetAwaiter().GetResult();
+
+            Assert.Equal(ScriptExecutionOutcome.Interrupted, execution.LastOutcome);
+            Assert.Null(execution.LastFailureMessage);
+            Assert.Equal(1, variables["timedOut"]);
+            Assert.Equal(7, adapter.ReadObject(handle, Controlword, 0));
+        });
+    }
 }
