@@ -1,3 +1,5 @@
+using lanbenia.pnds.service.tree.moduleentries;
+using lanbenia.pnds.service.tuning;
 using lanbenia.pnds.service.tuning.objects;
 using lanbenia.pnds.viewmodel.parameters.complex.tuning;
 
@@ -62,5 +64,25 @@ public class TuningTests
         Assert.Equal(["a", "b"], dialog.FilteredPresets.Select(p => p.Key));
         dialog.FilterText = string.Empty;
         Assert.Equal(3, dialog.FilteredPresets.Count);
+    }
+
+    // UCTuningViewModel.ApplyPresetAsync: the presets the tuning service offers; the one picked sets
+    // the parameters of the entry's selected set, then the sliders are rebuilt.
+    [Fact]
+    public void APickedPresetSetsTheSelectedSetsParametersAndAnUnknownOneChangesNothing()
+    {
+        var entry = new TuningModuleEntry();
+        entry.CreateDefaultDataEntries();
+        TuningParameter p = entry.SelectedTuningParameterSet.ParameterGroups[0].TuningParameters[0];
+        uint presetValue = p.Value;
+        p.Value = presetValue + 1;
+        var service = new TuningService();
+
+        Assert.False(service.ApplyPreset(entry, new("none", "none")));
+        Assert.Equal(presetValue + 1, p.Value);
+
+        KeyValuePair<string, string> preset = Assert.Single(service.GetPresetNames());
+        Assert.True(service.ApplyPreset(entry, preset));
+        Assert.Equal(presetValue, p.Value);
     }
 }
