@@ -1,46 +1,73 @@
-using CommunityToolkit.Mvvm.Messaging;
-using lanbenia.pnds.service.files;
-using lanbenia.pnds.viewmodel.application.startup.guided;
+using lanbenia.pnds.service.epim;
+using lanbenia.pnds.tests.files;
+using lanbenia.pnds.tests.nanolib;
+using lanbenia.services.nanolib.service.iface;
 using Microsoft.Extensions.Logging.Abstractions;
 
 namespace lanbenia.pnds.tests.viewmodel.application;
 
 /// <summary>
-/// The guided start-up's template step, as its view model receives the selected devices and hands
-/// the choice per device on. In the cloud collection: the templates folder it reads is shared.
+/// The guided start-up's device search, as its search step (DeviceSearchViewModelBase.SearchDevice)
+/// and the autoscan (AutoscanViewModel, by the name the found device reports) call the EPIM device
+/// query service: the variant is found by name or product number and classified from its attributes.
+/// Its view models activate messaging and so load WPF; they are followed in the closing note.
 /// </summary>
 [Collection("cloud")]
 public class GuidedStartupTests
 {
-    [Fact]
-    public void TemplateSelectionNamesEachSystemAfterItsControllerAndMotor()
+    private readonly CloudFixture _cloud;
+
+    public GuidedStartupTests(CloudFixture cloud)
     {
-        var service = new SystemTemplatesService(new SystemTemplatesCloudClient(NullLogger<SystemTemplatesCloudClient>.Instance, new HttpClient()));
-        var selection = new SystemTemplateSelectionViewModel(service);
-        var motor = new ObservableDeviceInfo { Name = "AS4118", DeviceCategory = "Motor" };
-        var controller = new ObservableDeviceInfo { Name = "C5-E", DeviceCategory = "Controller", PairedMotor = motor };
-        var thirdParty = new ObservableDeviceInfo { Name = "N5", DeviceCategory = "Controller", HasThirdPartyMotor = true };
-        var pdMotor = new ObservableDeviceInfo { Name = "PD4-C", DeviceCategory = "PD Motor" };
-        TemplateSelectionNextNavigationMessage? next = null;
-        var recipient = new object();
-        WeakReferenceMessenger.Default.Register<TemplateSelectionNextNavigationMessage>(recipient, (_, message) => next = message);
+        _cloud = cloud;
+    }
 
-        WeakReferenceMessenger.Default.Send(new TemplateSelectionMessage([controller, thirdParty, pdMotor]));
-        Assert.Equal("C5-E + AS4118", selection.SystemCustomName);
-        Assert.Equal("C5-E + AS4118", selection.TemplateStructureRoot!.Name);
-        selection.NextDeviceButtonClickCommand.Execute(null);
-        selection.SystemCustomName = "Axis 2";
-        selection.NextDeviceButtonClickCommand.Execute(null);
-        selection.NextDeviceButtonClickCommand.Execute(null);
-        WeakReferenceMessenger.Default.Unregister<TemplateSelectionNextNavigationMessage>(recipient);
+    [Fact]
+    public async Task DeviceSearchFindsTheStandInDriveAndClassifiesItAsAController()
+    {
+        _cloud.Write("datastore/graphql/en/variants.json", """
+            [ { "uniqueId": "v-1", "name": "Stand-in drive", "productNr": "SD-1" },
+              { "uniqueId": "v-2", "name": "AS4118", "productNr": "AS4118L" } ]
+            """);
+        _cloud.Write("datastore/graphql/en/attributes.json", """
+            [ { "uniqueId": "a-1", "parentUniqueId": "v-1", "name": "ProductType", "values": [ { "valueString": "" }, { "valueString": "Controller" } ] },
+              { "uniqueId": "a-2", "parentUniqueId": "v-1", "name": "BusType", "values": [ { "valueString": "USB" } ] },
+              { "uniqueId": "a-3", "parentUniqueId": "v-1", "name": "RatedCurrent", "values": [ { "valueString": "2.5" } ] },
+              { "uniqueId": "a-4", "parentUniqueId": "v-2", "name": "ProductType", "values": [ { "valueString": "Motor" } ] },
+              { "uniqueId": "a-5", "parentUniqueId": "v-2", "name": "MotorType", "values": [ { "valueString": "Stepper" } ] } ]
+            """);
+        var service = new EpimDeviceQueryService(new DataStoreService(CloudFixture.DataStoreClient()),
+            new EpimAssetServiceClient(NullLogger<EpimAssetServiceClient>.Instance, CloudFixture.DataStoreClient()));
 
-        Assert.NotNull(next);
-        var infos = next!.TemplateSelectionInfo;
-        var first = infos[controller.InstanceId.ToString()];
-        Assert.Equal(("C5-E + AS4118", "C5-E", "AS4118", SystemTemplatesService.BlankTemplateId),
-            (first.SystemName, first.ControllerDeviceName, first.MotorDeviceName, first.SelectedTemplate!.TemplateId));
-        var second = infos[thirdParty.InstanceId.ToString()];
-        Assert.Equal(("Axis 2", string.Empty), (second.SystemName, second.MotorDeviceName));
-        Assert.Equal(("PD4-C", "PD4-C"), (infos[pdMotor.InstanceId.ToString()].SystemName, infos[pdMotor.InstanceId.ToString()].MotorDeviceName));
+        var drive = Assert.Single(await service.SearchProductVariantsAsync(" SD-1 "));
+        var motor = Assert.Single(await service.SearchProductVariantsAsync("AS4118"));
+        var classes = await service.GetDeviceClassificationsAsync([drive, motor]);
+
+        Assert.Equal("Stand-in drive", drive.Name);
+        Assert.Equal(("Controller", "USB", "UNKNOWN"), (classes["v-1"].ProductType, classes["v-1"].BusType, classes["v-1"].MotorType));
+        Assert.Equal(("Motor", "Stepper"), (classes["v-2"].ProductType, classes["v-2"].MotorType));
+        Assert.Equal("Controller", (await service.GetDeviceClassificationAsync("Stand-in drive")).ProductType);
+        Assert.Empty((await service.GetDeviceClassificationAsync("Unknown drive")).ProductType);
+        Assert.Empty(await service.SearchProductVariantsAsync("  "));
+    }
+}
+
+/// <summary>
+/// The autoscan (AutoscanViewModel.StartAutoscan) through the bus adapters that CommService's
+/// GetAllAdapters hands out: each adapter is opened and scanned, and the device found is added,
+/// connected and asked for what the device list shows.
+/// </summary>
+[Collection("nanolib")]
+public class GuidedStartupScanTests
+{
+    [Fact]
+    public void AutoscanReadsTheIdentityOfTheDeviceItFinds()
+    {
+        BusAdapterTests.WithConnectedDevice(BusType.USB, (adapter, handle) =>
+        {
+            Assert.Equal("Stand-in drive", adapter.GetDeviceName(handle));
+            Assert.Equal(("FW-STANDIN-0001", "HW-1.0"), (adapter.GetDeviceFirmwareBuildId(handle), adapter.GetDeviceHardwareVersion(handle)));
+            Assert.Equal(1u, adapter.GetDeviceProductCode(handle));
+        });
     }
 }

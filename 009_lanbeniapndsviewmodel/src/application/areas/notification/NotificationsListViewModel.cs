@@ -3,6 +3,7 @@ using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
+using lanbenia.pnds.model.enums.notification;
 using lanbenia.pnds.service.notification;
 using lanbenia.pnds.viewmodel.messages;
 using lanbenia.wpfbase.utils;
@@ -47,6 +48,8 @@ public partial class NotificationsListViewModel : ObservableRecipient, IRecipien
         _notificationService.ReadMessage(message);
         RefreshMessages();
         NotificationActionTriggered?.Invoke(message.Action);
+        if (message.Action == NotificationMessageAction.NavigateToErrorList)
+            WeakReferenceMessenger.Default.Send(new OpenAreaMessage { Type = AreaType.ErrorList });
     }
 
     [RelayCommand]

@@ -210,6 +210,7 @@ public partial class GuidedStartupViewModel : ObservableRecipient,
         try
         {
             var result = await _projectService.CreateFromTemplateAsync(_templateSelectionInfo, ProjectName.Trim(), !IsFromProjectTree);
+            WeakReferenceMessenger.Default.Send(new ProjectChangedMessage());
             var notice = TemplateDefaultsNoticeBuilder.Build(result);
             if (notice != null)
             {
