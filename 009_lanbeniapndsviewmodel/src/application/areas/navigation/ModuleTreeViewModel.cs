@@ -66,6 +66,9 @@ public partial class ModuleTreeViewModel : ProjectTreeItemBaseViewModel, IProper
         // The handler ignores any notification that is not "Refresh current module" or that names
         // another module, so every tree item can listen without reacting to siblings.
         WeakReferenceMessenger.Default.Register<NotificationMessage<PnDModule>>(this, (recipient, message) => NotifyMe(message));
+        // The node of the project's current module answers who shows the module and its groups.
+        WeakReferenceMessenger.Default.Register<NotificationMessageAction<ModuleTreeViewModel>>(this, (recipient, message) => { if (ProjectService.CurrentModule == Module) message.Execute(this); });
+        WeakReferenceMessenger.Default.Register<NotificationMessageAction<ObservableCollection<PropertiesGroupTreeViewModel>>>(this, (recipient, message) => { if (ProjectService.CurrentModule == Module) message.Execute(PropertyGroup); });
 
         // Both subscriptions are removed in Detach; any item that is dropped without Detach stays
         // referenced by the user-level service and the module.

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using System.Collections.Specialized;
 using System.ComponentModel;
 using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
 using lanbenia.pnds.model.enums;
 using lanbenia.pnds.service.comm;
@@ -12,6 +13,7 @@ using lanbenia.pnds.service.ui;
 using lanbenia.pnds.service.usermanagement;
 using lanbenia.wpfbase.dialogs;
 using lanbenia.wpfbase.ioc;
+using lanbenia.wpfbase.messages.galasoft;
 
 namespace lanbenia.pnds.viewmodel.application.areas.navigation;
 
@@ -72,6 +74,31 @@ public abstract partial class ProjectTreeItemBaseViewModel : BasePropertiesParam
     [ObservableProperty]
     [NotifyPropertyChangedRecipients]
     private bool _isSelected;
+
+    /// <summary>
+    /// A selected node makes its module group or module, and its system, the project's current
+    /// ones, which the property pages and the main window's device commands act on; the attribute
+    /// pages, the main window and the module's control groups are told.
+    /// </summary>
+    partial void OnIsSelectedChanged(bool value)
+    {
+        if (!value)
+            return;
+        if (PnDProjectDataStructure is PnDModulesGroup group)
+            ProjectService.CurrentModuleGroup = group;
+        if (PnDProjectDataStructure switch { PnDSystem s => s, PnDModulesGroup g => g.GetPnDSystem(), PnDModule m => m.GetPnDSystem(), PnDPropertiesGroup p => p.GetPnDSystem(), _ => null } is { } system)
+        {
+            ProjectService.CurrentSystem = system;
+            WeakReferenceMessenger.Default.Send(new NotificationMessage<PnDSystem>(system, "AccessCurentSystemMessage"));
+        }
+        if (this is ModuleTreeViewModel moduleNode)
+        {
+            ProjectService.CurrentModule = moduleNode.Module;
+            WeakReferenceMessenger.Default.Send(new NotificationMessage<PnDModule>(moduleNode.Module, "AccessCurentModuleMessage"));
+            WeakReferenceMessenger.Default.Send(new NotificationMessage<ModuleTreeViewModel>(moduleNode, "AccessModuleTreeViewModel"));
+            WeakReferenceMessenger.Default.Send(new NotificationMessage<PnDModule>(moduleNode.Module, "Refresh current module"));
+        }
+    }
 
     protected IProjectService ProjectService { get; }
 

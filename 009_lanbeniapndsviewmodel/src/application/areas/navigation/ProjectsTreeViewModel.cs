@@ -12,6 +12,7 @@ using lanbenia.pnds.viewmodel.modules;
 using lanbenia.pnds.viewmodel.Properties;
 using lanbenia.wpfbase.dialogs;
 using lanbenia.wpfbase.messages.galasoft;
+using lanbenia.wpfbase.utils;
 
 namespace lanbenia.pnds.viewmodel.application.areas.navigation;
 
@@ -31,9 +32,10 @@ public partial class ProjectsTreeViewModel : ObservableRecipient, IRecipient<Not
         _projectService = projectService;
         _clipboard = clipboard;
         _dialogMessage = dialogMessage;
-        _projectService.ProjectLoaded += BuildTree;
-        _projectService.SystemAdded += OnSystemAdded;
-        _projectService.SystemRemoved += OnSystemRemoved;
+        // A project is loaded off the UI thread; the bound node lists change on it.
+        _projectService.ProjectLoaded += () => WpfApplicationInvoker.Invoke(BuildTree);
+        _projectService.SystemAdded += system => WpfApplicationInvoker.Invoke(() => OnSystemAdded(system));
+        _projectService.SystemRemoved += system => WpfApplicationInvoker.Invoke(() => OnSystemRemoved(system));
         IsActive = true;
         BuildTree();
     }
