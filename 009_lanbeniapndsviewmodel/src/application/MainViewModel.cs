@@ -2345,6 +2345,7 @@ namespace lanbenia.pnds.viewmodel.application {
 		private void OnUserLevelPropertyChanged(object sender, PropertyChangedEventArgs e) {
 
 			if (e.PropertyName == "CurrentUserRole") {
+				
 				UIControlService.CurrentUserLevel = _userLevelService.CurrentUserRole;
 				if (MechanicUserLevel) {
 					WeakReferenceMessenger.Default.Send(new NotificationMessage<bool>(false, "TabNanoJIsVisible"));

@@ -42,4 +42,21 @@ public class StandardEditabilityTests
         controlService.CurrentUserLevel = UserRoles.Mechanic;
         Assert.False(strategy.CheckDataGridEditability(entry, controlService, SystemState.Undefined));
     }
+
+    [Fact]
+    public void AFirmwareIsLoadedWhileNothingRunsAndWrittenToAConnectedDeviceAsAnAutoSetupRuns()
+    {
+        var entry = new ModuleEntry { Editability = UserRoles.Engineer };
+        var userLevelService = new UserLevelService();
+        var firmware = new StandardFirmwareUpdateEditabilityStrategy();
+        var autoSetup = new StandardAutoSetupEditabilityStrategy();
+
+        Assert.True(firmware.CheckLoadFromFileButtonEditability(entry, userLevelService, SystemState.Disconnected));
+        Assert.False(firmware.CheckUpdateDeviceButtonEditability(entry, userLevelService, SystemState.Disconnected));
+        Assert.True(firmware.CheckUpdateDeviceButtonEditability(entry, userLevelService, SystemState.TestModus));
+        Assert.False(firmware.CheckLoadFromCloudEditability(entry, userLevelService, SystemState.Running));
+        Assert.False(autoSetup.CheckEditability(entry, userLevelService, SystemState.Undefined));
+        Assert.True(autoSetup.CheckEditability(entry, userLevelService, SystemState.Running));
+        Assert.False(autoSetup.CheckContextMenuEditability(entry, userLevelService, SystemState.Running));
+    }
 }
