@@ -147,7 +147,7 @@ namespace lanbenia.pnds
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.tracelog.TraceLogViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.version.VersionViewModel>();
             services.AddTransient<lanbenia.pnds.viewmodel.modules.nanoj.cloudexamples.NanoJCloudExamplesDialogViewModel>();
-            services.AddTransient<lanbenia.pnds.viewmodel.modules.objectdictionary.ObjectDictionaryTreeViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.objectdictionary.ObjectDictionaryTreeViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.console.CanOpenConsoleViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.oscilloscope.OscilloscopeViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.modules.nanoj.PrototypeNanoJEditorViewModel>();
