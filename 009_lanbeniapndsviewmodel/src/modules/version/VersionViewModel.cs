@@ -614,7 +614,7 @@ namespace lanbenia.pnds.viewmodel.modules.version
             // needed for the statusbar
             OnPropertyChanged(nameof(IsButtonChangeOdAvailable));
             // needed for the statusbar
-            WeakReferenceMessenger.Default.Send(new OdXmlStatusMessage(VersionValidatedColor), nameof(VersionValidatedColor));
+            WeakReferenceMessenger.Default.Send(new NotificationMessage<OdXmlStatusMessage>(new OdXmlStatusMessage(VersionValidatedColor), nameof(VersionValidatedColor)));
         }
         private void OnChangeOdFileCommand()
         {
