@@ -42,8 +42,11 @@ namespace lanbenia.pnds
             services.AddSingleton<MainWindow>();
             IocHandler.Instance.ServiceProvider = services.BuildServiceProvider();
 
+            // The window's visibility follows MainViewModel.IsVisible: hidden while the start-up
+            // assistant, which MainViewModel opens, stands alone; shown once a project is loaded.
             MainWindow = IocHandler.Instance.ServiceProvider.GetRequiredService<MainWindow>();
-            MainWindow.Show();
+            if (MainWindow.Visibility == Visibility.Visible)
+                MainWindow.Show();
         }
 
         protected override void OnExit(ExitEventArgs e)
