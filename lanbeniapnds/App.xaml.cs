@@ -37,6 +37,11 @@ namespace lanbenia.pnds
                 lanbenia.pnds.viewmodel.Properties.Resources.ResourceManager,
             });
 
+            // The view lookups (IocHandler.LoadView, the dialog services) search the loaded
+            // assemblies, and MainViewModel opens the start-up assistant before the main window
+            // loads any view: the views' assembly is loaded first.
+            _ = typeof(lanbenia.pnds.view.modules.properties.PropertiesView).Assembly;
+
             ServiceCollection services = new ServiceCollection();
             services.AddPnds();
             services.AddSingleton<MainWindow>();
