@@ -34,6 +34,9 @@ public class CompositionTests
         IServiceCollection services = new ServiceCollection().AddPndsServices();
         using ServiceProvider provider = services.BuildServiceProvider();
         IocHandler.Instance.ServiceProvider = provider;
+        // Each of the program's own services is registered once.
+        List<Type> own = services.Select(service => service.ServiceType).Where(type => type.Namespace!.StartsWith("lanbenia")).ToList();
+        Assert.Equal(own.Distinct(), own);
         foreach (Type type in services.Select(service => service.ServiceType)
                      .Where(type => !type.IsGenericTypeDefinition && !LoadWpf.Contains(type.Name)))
         {
