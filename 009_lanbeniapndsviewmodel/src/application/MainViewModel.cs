@@ -2346,6 +2346,7 @@ namespace lanbenia.pnds.viewmodel.application {
 
 			if (e.PropertyName == "CurrentUserRole") {
 				
+				UIControlService.CurrentUserLevel = _userLevelService.CurrentUserRole;
 				if (MechanicUserLevel) {
 					WeakReferenceMessenger.Default.Send(new NotificationMessage<bool>(false, "TabNanoJIsVisible"));
 				} else {
