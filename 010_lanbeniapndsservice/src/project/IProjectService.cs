@@ -502,8 +502,8 @@ namespace lanbenia.pnds.service.project
         #endregion
         #region Unit methods
         /// <summary>
-        /// Takes every setting as a string, so each value must be parsed into the bus type, baud
-        /// rate and parity enums.
+        /// Keeps the bus settings, as the bus settings panel shows them, in the project's
+        /// communication settings.
         /// </summary>
         public void SetCanBusAdapterSettings(string adapter, string bustype, string baudrate, string mtuparity);
         #endregion

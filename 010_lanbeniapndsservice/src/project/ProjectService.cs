@@ -9,6 +9,7 @@ using lanbenia.pnds.service.files;
 using lanbenia.pnds.service.od;
 using lanbenia.pnds.service.Properties;
 using lanbenia.pnds.service.project.comm;
+using lanbenia.pnds.service.project.messages;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.dataentries;
 using lanbenia.pnds.service.tree.interfaces;
@@ -18,6 +19,7 @@ using lanbenia.services.nanolib.enums;
 using lanbenia.services.nanolib.service.iface;
 using lanbenia.wpfbase.dialogs;
 using lanbenia.wpfbase.ioc;
+using CommunityToolkit.Mvvm.Messaging;
 using Microsoft.Extensions.DependencyInjection;
 using System;
 using System.Collections.Generic;
@@ -121,6 +123,8 @@ namespace lanbenia.pnds.service.project
                 {
                     DetachSystem(system);
                 }
+
+                WeakReferenceMessenger.Default.Send(new ProjectServiceMessage(ProjectServiceMessageType.ClearDevice));
             }
 
             _project = prj;
@@ -290,30 +294,16 @@ namespace lanbenia.pnds.service.project
 
         public void SetCanBusAdapterSettings(string adapter, string bustype, string baudrate, string mtuparity)
         {
-            if (Enum.TryParse(bustype, true, out BusType busType))
+            // Kept in the project, where the bus settings panel restores them from when it opens.
+            if (_project == null)
             {
-                BusType = busType;
+                return;
             }
 
-            if (Enum.TryParse(baudrate, true, out CanBusBaudrate canBaudrate))
-            {
-                CanBusBaudrate = canBaudrate;
-            }
-            else if (Enum.TryParse(baudrate, true, out ModbusRtuBaudrate rtuBaudrate))
-            {
-                ModbusRtuBaudrate = rtuBaudrate;
-            }
-
-            if (Enum.TryParse(mtuparity, true, out ModbusRtuParity parity))
-            {
-                ModbusRtuParity = parity;
-            }
-
-            IBusAdapter busAdapter = CommService.Adapters.FirstOrDefault(a => a.Name == adapter && a.AdapterType == BusType);
-            if (busAdapter != null)
-            {
-                CommService.SelectAdapter(busAdapter);
-            }
+            _project.CommunicationsSettings["Adapter name"] = adapter;
+            _project.CommunicationsSettings["Bus type"] = bustype;
+            _project.CommunicationsSettings["Baudrate"] = baudrate;
+            _project.CommunicationsSettings["Parity"] = mtuparity;
         }
 
         #endregion
@@ -403,6 +393,9 @@ namespace lanbenia.pnds.service.project
 
         public void SaveToFile(string fileName)
         {
+            // The bus settings panels hand their adapter, bus type, baud rate and parity to
+            // SetCanBusAdapterSettings, so they are saved with the project.
+            WeakReferenceMessenger.Default.Send(new ProjectServiceMessage(ProjectServiceMessageType.ResetCommunicationSettings));
             DbManager.ExportToFile(_project, fileName);
             ProjectFileName = fileName;
             DefaultProjectFolder = Path.GetDirectoryName(Path.GetFullPath(fileName));
