@@ -37,13 +37,21 @@ namespace lanbenia.pnds
                 lanbenia.pnds.viewmodel.Properties.Resources.ResourceManager,
             });
 
+            // The view lookups (IocHandler.LoadView, the dialog services) search the loaded
+            // assemblies, and MainViewModel opens the start-up assistant before the main window
+            // loads any view: the views' assembly is loaded first.
+            _ = typeof(lanbenia.pnds.view.modules.properties.PropertiesView).Assembly;
+
             ServiceCollection services = new ServiceCollection();
             services.AddPnds();
             services.AddSingleton<MainWindow>();
             IocHandler.Instance.ServiceProvider = services.BuildServiceProvider();
 
+            // The window's visibility follows MainViewModel.IsVisible: hidden while the start-up
+            // assistant, which MainViewModel opens, stands alone; shown once a project is loaded.
             MainWindow = IocHandler.Instance.ServiceProvider.GetRequiredService<MainWindow>();
-            MainWindow.Show();
+            if (MainWindow.Visibility == Visibility.Visible)
+                MainWindow.Show();
         }
 
         protected override void OnExit(ExitEventArgs e)
