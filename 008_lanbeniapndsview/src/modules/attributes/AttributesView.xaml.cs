@@ -24,13 +24,3 @@ public partial class AttributesView : InjectedUserControl
         }
     }
 }
-
-// The view under the names the view lookup uses for each attributes view model (XViewModel -> XView).
-
-public class ProjectAttributesView : AttributesView { }
-
-public class SystemAttributesView : AttributesView { }
-
-public class ModuleGroupAttributesView : AttributesView { }
-
-public class ModuleAttributesView : AttributesView { }
