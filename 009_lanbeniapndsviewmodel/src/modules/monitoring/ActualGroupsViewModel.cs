@@ -280,9 +280,9 @@ public class ActualGroupsViewModel : ActualBaseViewModel, IPropertiesParameter
                     ControlType = type switch
                     {
                         ModuleEntryType.ActualValueBoolean => ActualValuesControlTypeEnum.CheckBox,
-                        ModuleEntryType.ActualValueScaled => ActualValuesControlTypeEnum.RunningLabel,
+                        ModuleEntryType.ActualValueScaled => ActualValuesControlTypeEnum.MonitorText,
                         ModuleEntryType.ActualValueRaw => ActualValuesControlTypeEnum.ScaledLabel,
-                        ModuleEntryType.ActualValueEnum => ActualValuesControlTypeEnum.ComboBox,
+                        ModuleEntryType.ActualValueEnum => ActualValuesControlTypeEnum.Led8,
                         _ => ActualValuesControlTypeEnum.None,
                     },
                 };
