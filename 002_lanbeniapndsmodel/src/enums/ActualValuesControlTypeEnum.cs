@@ -19,9 +19,11 @@ public enum ActualValuesControlTypeEnum
     MultipleLedControl = Led8,
     MonitorTextValuesControl = MonitorText,
 
-    // The kinds of value an added parameter shows: a boolean on one LED, numbers and enums as text.
+    // The controls the add-parameter command names after the value kind the parameters wizard
+    // gives for each control: boolean for one LED, raw for text, enum for eight LEDs, scaled for
+    // monitor text.
     CheckBox = Led1,
-    RunningLabel = Text,
     ScaledLabel = Text,
-    ComboBox = Text
+    ComboBox = Led8,
+    RunningLabel = MonitorText
 }

@@ -280,9 +280,9 @@ public class ActualGroupsViewModel : ActualBaseViewModel, IPropertiesParameter
                     ControlType = type switch
                     {
                         ModuleEntryType.ActualValueBoolean => ActualValuesControlTypeEnum.CheckBox,
-                        ModuleEntryType.ActualValueScaled => ActualValuesControlTypeEnum.MonitorText,
+                        ModuleEntryType.ActualValueScaled => ActualValuesControlTypeEnum.RunningLabel,
                         ModuleEntryType.ActualValueRaw => ActualValuesControlTypeEnum.ScaledLabel,
-                        ModuleEntryType.ActualValueEnum => ActualValuesControlTypeEnum.Led8,
+                        ModuleEntryType.ActualValueEnum => ActualValuesControlTypeEnum.ComboBox,
                         _ => ActualValuesControlTypeEnum.None,
                     },
                 };
