@@ -1,8 +1,8 @@
 // Stand-in for the device host library "nanolib_csharp" (not the real library): the simulated
 // devices. One bus hardware entry per protocol, one device found on each, an in-memory object
-// dictionary per device (defaults from a small table, then what is written is read back), a plain
-// CiA 402 drive, connection state, the sampler and uploads that take the bytes and report their
-// progress.
+// dictionary per device (defaults from a small table, then what is written is read back; store and
+// restore take their signatures, a restore takes effect at the next reboot), a plain CiA 402
+// drive, connection state, the sampler and uploads that take the bytes and report their progress.
 #include "device_host.h"
 
 #include <algorithm>
@@ -90,6 +90,23 @@ static SimDevice makeDevice(const BusHardwareId &bus, uint32_t deviceId, uint32_
     d.od[key({0x6084, 0})] = number(1000, 32);                   // profile deceleration
     d.od[key({0x6087, 0})] = number(1000, 32);                   // torque slope
     d.od[key({0x60FF, 0})] = number(0, 32);                      // target velocity (units per second here)
+    d.od[key({0x4040, 0})] = readOnly(text(std::to_string(serial))); // serial number as a string
+    // CiA 301 store (0x1010) and restore (0x1011) parameters by category 1..12; 1 = on command.
+    for (uint16_t index : {0x1010, 0x1011}) {
+        d.od[key({index, 0})] = readOnly(number(12, 8));
+        for (uint8_t category = 1; category <= 12; category++) d.od[key({index, category})] = number(1, 32);
+    }
+    d.od[key({0x2101, 0})] = readOnly(number(0, 32));            // fieldbus module availability: none
+    d.od[key({0x2005, 0})] = number(136, 8);                     // CANopen baud rate (1M)
+    d.od[key({0x2009, 0})] = number(1, 8);                       // CANopen node id
+    d.od[key({0x2010, 0})] = number(0x01, 32);                   // IP configuration: static IP
+    d.od[key({0x2011, 0})] = number(PROFINET_IP, 32);            // static IPv4 address
+    d.od[key({0x2012, 0})] = number(0xFFFFFF00, 32);             // static IPv4 subnet mask
+    d.od[key({0x2013, 0})] = number(0xC0A80101, 32);             // static IPv4 gateway
+    d.od[key({0x2028, 0})] = number(1, 8);                       // Modbus slave address
+    d.od[key({0x202A, 0})] = number(19200, 32);                  // Modbus RTU baud rate
+    d.od[key({0x202D, 0})] = number(4, 8);                       // Modbus RTU parity (even)
+    d.defaults = d.od;
     return d;
 }
 
@@ -156,7 +173,10 @@ AddedDevice *DeviceHost::device(DeviceHandle handle, Result &result, bool needCo
 }
 
 // CiA 301 abort codes the callers tell the refusals apart by.
-static const uint32_t ABORT_WRITE_READ_ONLY = 0x06010002, ABORT_NO_OBJECT = 0x06020000, ABORT_NO_SUB_INDEX = 0x06090011;
+static const uint32_t ABORT_WRITE_READ_ONLY = 0x06010002, ABORT_NO_OBJECT = 0x06020000, ABORT_NO_SUB_INDEX = 0x06090011,
+                      ABORT_NOT_STORED = 0x08000020;
+// Signatures ("save", "load", "boot", "rst" + delay digit) in ASCII, low byte first.
+static const uint32_t SIGNATURE_SAVE = 0x65766173, SIGNATURE_LOAD = 0x64616F6C, SIGNATURE_BOOT = 0x746F6F62, SIGNATURE_RST = 0x747372;
 
 static bool missing(SimDevice &d, OdIndex at, Result &result) {
     if (d.od.count(key(at))) return false;
@@ -185,7 +205,23 @@ void DeviceHost::write(AddedDevice &dev, OdIndex at, const OdValue &value, Resul
         result.exCode = ABORT_WRITE_READ_ONLY;
         return;
     }
+    // Store and restore take only their signature and keep reading 1. The stand-in keeps what is
+    // written across a reboot, so a store has nothing more to do; a restore of category 1 ("All")
+    // brings the table's defaults back at the next reboot (CiA 301); the other categories hold
+    // none of the stand-in's objects.
+    if (at.index == 0x1010 || at.index == 0x1011) {
+        if (value.number != (at.index == 0x1010 ? SIGNATURE_SAVE : SIGNATURE_LOAD)) {
+            char text[64];
+            snprintf(text, sizeof text, "Object 0x%04X:%02X takes only its signature", at.index, at.subIndex);
+            result.fail(GeneralError, text);
+            result.exCode = ABORT_NOT_STORED;
+        } else if (at.index == 0x1011 && at.subIndex == 1) {
+            d.restorePending = true;
+        }
+        return;
+    }
     to = value;
+    if (at.index == 0x2800 && at.subIndex == 1 && (value.number == SIGNATURE_BOOT || (value.number & 0xFFFFFF) == SIGNATURE_RST)) reboot(d);
     if (at.index == 0x6060) d.od[key({0x6061, 0})].number = value.number; // the mode is taken at once
     if (at.index == 0x6040) command(d, value.number);
     // NanoJ control bit 0 runs the uploaded program (status bit 0); without one it is an error (bit 2).
@@ -254,6 +290,19 @@ void DeviceHost::command(SimDevice &d, int64_t controlWord) {
         m.autosetupStarted = true;
         m.autosetupEnd = std::chrono::steady_clock::now() + std::chrono::seconds(2);
     }
+    advance(d);
+}
+
+// A reboot applies a pending restore: every writable object takes its default again and the
+// drive starts anew.
+void DeviceHost::reboot(SimDevice &d) {
+    if (!d.restorePending) return;
+    d.restorePending = false;
+    for (const auto &entry : d.defaults) {
+        if (!entry.second.readOnly) d.od[entry.first] = entry.second;
+    }
+    d.drive = Drive();
+    d.od[key({0x2301, 0})].number = 0;
     advance(d);
 }
 

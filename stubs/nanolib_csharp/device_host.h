@@ -185,6 +185,8 @@ struct Drive {
 struct SimDevice {
     DeviceId id;
     std::map<uint32_t, OdValue> od; // key: index << 8 | subIndex
+    std::map<uint32_t, OdValue> defaults; // the table's values, which a restore brings back
+    bool restorePending = false;          // restore "All" (0x1011:01) done, taking effect at the next reboot
     Drive drive;
     std::vector<uint8_t> firmware, bootloader, nanoJ;
 };
@@ -243,6 +245,7 @@ private:
     DeviceHost();
     void advance(SimDevice &d);
     void command(SimDevice &d, int64_t controlWord);
+    void reboot(SimDevice &d);
     void sample(uint32_t handle, std::shared_ptr<SamplerRun> run, SamplerNotify *notify, int64_t applicationData);
 };
 
