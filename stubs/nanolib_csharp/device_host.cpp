@@ -98,7 +98,28 @@ static SimDevice makeDevice(const BusHardwareId &bus, uint32_t deviceId, uint32_
     }
     d.od[key({0x2101, 0})] = readOnly(number(0, 32));            // fieldbus module availability: none
     d.od[key({0x2005, 0})] = number(136, 8);                     // CANopen baud rate (1M)
-    d.od[key({0x2009, 0})] = number(1, 8);                       // CANopen node id
+    const int64_t nodeId = 1;
+    d.od[key({0x2009, 0})] = number(nodeId, 8);                  // CANopen node id
+    // CiA 301 PDOs, eight each way: communication 0x1400+n (receive, sub-indexes 1..5) and 0x1800+n
+    // (transmit, 1..6): COB-ID, transmission type, inhibit time, reserved, event timer, SYNC start.
+    // The first four have the predefined COB-IDs plus the node id, the others are not valid (bit 31).
+    // Mapping 0x1600+n and 0x1A00+n: count and eight IIIISSLL entries; PDO 1 maps the control word
+    // (receive) and the status word (transmit) as CiA 402 does.
+    for (uint16_t n = 0; n < 8; n++) {
+        for (uint16_t communication : {0x1400, 0x1800}) {
+            bool rx = communication == 0x1400;
+            uint16_t at = uint16_t(communication + n), mapping = uint16_t(at + 0x200);
+            d.od[key({at, 0})] = readOnly(number(rx ? 5 : 6, 8));
+            d.od[key({at, 1})] = number(n < 4 ? (rx ? 0x200 : 0x180) + 0x100 * n + nodeId : 0x80000000, 32);
+            d.od[key({at, 2})] = number(0xFF, 8);
+            d.od[key({at, 3})] = number(0, 16);
+            d.od[key({at, 4})] = number(0, 8);
+            d.od[key({at, 5})] = number(0, 16);
+            if (!rx) d.od[key({at, 6})] = number(0, 8);
+            d.od[key({mapping, 0})] = number(n == 0 ? 1 : 0, 8);
+            for (uint8_t entry = 1; entry <= 8; entry++) d.od[key({mapping, entry})] = number(n == 0 && entry == 1 ? (rx ? 0x60400010 : 0x60410010) : 0, 32);
+        }
+    }
     d.od[key({0x2010, 0})] = number(0x01, 32);                   // IP configuration: static IP
     d.od[key({0x2011, 0})] = number(PROFINET_IP, 32);            // static IPv4 address
     d.od[key({0x2012, 0})] = number(0xFFFFFF00, 32);             // static IPv4 subnet mask
