@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Resources;
 using System.Windows;
+using lanbenia.pnds.core;
 using lanbenia.techbase.translation;
 using lanbenia.wpfbase.ioc;
 using Microsoft.Extensions.DependencyInjection;
@@ -36,6 +37,10 @@ namespace lanbenia.pnds
                 lanbenia.pnds.service.Properties.Resources.ResourceManager,
                 lanbenia.pnds.viewmodel.Properties.Resources.ResourceManager,
             });
+
+            // A project file given as the first argument is opened at once, without the start-up
+            // assistant.
+            AppConfig.StartupConfig = new StartupConfig { StartupProject = e.Args.Length > 0 ? e.Args[0] : string.Empty };
 
             // The view lookups (IocHandler.LoadView, the dialog services) search the loaded
             // assemblies, and MainViewModel opens the start-up assistant before the main window
