@@ -15,7 +15,8 @@ namespace lanbenia.pnds
     /// <summary>
     /// The main window over <see cref="MainViewModel"/>: the window's events go to its commands,
     /// and the open-file request it sends is answered here. The project tree, the module's
-    /// controls, the bus settings and the recent projects get their view models from the container.
+    /// controls, the bus settings and the recent projects get their view models from the container
+    /// through the window.
     /// </summary>
     public partial class MainWindow : Window
     {
