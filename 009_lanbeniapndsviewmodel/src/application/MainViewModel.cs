@@ -665,6 +665,8 @@ namespace lanbenia.pnds.viewmodel.application {
 			set {
 				tabHistoryIsSelected = value;
 				OnPropertyChanged(nameof(TabHistoryIsSelected));
+				if (value)
+					WeakReferenceMessenger.Default.Send(new NotificationMessage("RefreshVersionTabInfoMessage"));
 			}
 		}
 
@@ -2206,6 +2208,7 @@ namespace lanbenia.pnds.viewmodel.application {
 					OnPropertyChanged("WarningToolTipMessage");
 					break;
 				case "CurrentSystem":
+					WeakReferenceMessenger.Default.Send(new NotificationMessage<bool>(ProjectService.CurrentSystem is not null, "TabSystemSettingsIsVisible"));
 					if (ProjectService.CurrentSystem is not null) {
 						if (_consoleViewModel.IsIntellisenseEnabled) {
 							_consoleViewModel.ToggleIntellisenseCommand.Execute(null);
@@ -2852,7 +2855,7 @@ namespace lanbenia.pnds.viewmodel.application {
 		}
 
 		private void MigrationMessage() {
-			WeakReferenceMessenger.Default.Send(new NotificationMessage<bool>(true, "TabBusSettingsIsSelected"));
+			WeakReferenceMessenger.Default.Send(new NotificationMessage<bool>(true, "TabBusSettingsIsVisible"));
 			if (ProjectService.IsProjectMigrated) {
 				string version = string.IsNullOrEmpty(ProjectService.Project.PnDVersion) ? Properties.Resources.MainViewModel_MigrationMessage_an_older_Plug___Drive_Studio_3_version : ProjectService.Project.PnDVersion;
 				_dialogMessageService.ShowInfo(string.Format(Properties.Resources.MainViewModel_MigrationMessage_, AppConfig.Version, version, AppConfig.Version), "Project migration");
