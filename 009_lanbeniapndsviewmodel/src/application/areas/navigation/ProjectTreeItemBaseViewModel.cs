@@ -79,7 +79,7 @@ public abstract partial class ProjectTreeItemBaseViewModel : BasePropertiesParam
     /// A selected node makes its module group or module, and its system, the project's current
     /// ones, which the property pages and the main window's device commands act on; the attribute
     /// pages, the main window and the module's control groups are told, and a module's controls
-    /// tab shows under its name.
+    /// tab is brought to the front.
     /// </summary>
     partial void OnIsSelectedChanged(bool value)
     {
@@ -98,8 +98,6 @@ public abstract partial class ProjectTreeItemBaseViewModel : BasePropertiesParam
             WeakReferenceMessenger.Default.Send(new NotificationMessage<PnDModule>(moduleNode.Module, "AccessCurentModuleMessage"));
             WeakReferenceMessenger.Default.Send(new NotificationMessage<ModuleTreeViewModel>(moduleNode, "AccessModuleTreeViewModel"));
             WeakReferenceMessenger.Default.Send(new NotificationMessage<PnDModule>(moduleNode.Module, "Refresh current module"));
-            WeakReferenceMessenger.Default.Send(new NotificationMessage<string>(moduleNode.Module.Name, "TabName"));
-            WeakReferenceMessenger.Default.Send(new NotificationMessage<bool>(true, "TabControlsVisible"));
             WeakReferenceMessenger.Default.Send(new NotificationMessage<bool>(true, "TabControlsIsSelected"));
         }
     }
