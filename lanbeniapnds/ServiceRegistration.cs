@@ -164,6 +164,9 @@ namespace lanbenia.pnds
             services.AddSingleton<lanbenia.pnds.viewmodel.parameters.PropertiesHolderViewModel>();
             services.AddTransient<lanbenia.pnds.viewmodel.parameters.connection.ProjectBusSettingsViewModel>();
             services.AddTransient<lanbenia.pnds.viewmodel.parameters.connection.SystemSettingsViewModel>();
+            // View model 009, message joins: the properties area, which shows what a
+            // ChangePropertiesMessage names
+            services.AddSingleton<lanbenia.pnds.viewmodel.modules.properites.PropertiesViewModel>();
             return services;
         }
     }
