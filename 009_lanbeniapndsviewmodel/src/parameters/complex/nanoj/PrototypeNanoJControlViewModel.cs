@@ -5,6 +5,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using lanbenia.pnds.service.tree.moduleentries;
 using lanbenia.pnds.viewmodel.application.areas.navigation;
 using lanbenia.pnds.viewmodel.messages;
+using lanbenia.wpfbase.messages.galasoft;
 
 namespace lanbenia.pnds.viewmodel.parameters.complex.nanoj;
 
@@ -12,9 +13,9 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.nanoj;
 /// Control of a NanoJ program entry in the project tree. Selecting it hands its NanoJ module entry to
 /// the NanoJ variables panel (UCNanoJVariablesControlsViewModel), which shows that entry's settings.
 /// It shows the variable groups of the entry's selected settings and rebuilds them when the panel
-/// applies new settings for this entry.
+/// applies new settings for this entry; a click on one of the variables activates its project.
 /// </summary>
-public partial class PrototypeNanoJControlViewModel : UCBaseViewModel, IRecipient<ApplyNanoJSettingsMessage>
+public partial class PrototypeNanoJControlViewModel : UCBaseViewModel, IRecipient<ApplyNanoJSettingsMessage>, IRecipient<NotificationMessage>
 {
     public PrototypeNanoJControlViewModel(NanoJComplexParameterModuleEntry moduleEntry, ModuleEntryTreeViewModel parentViewModel) : base(moduleEntry, parentViewModel)
     {
@@ -35,6 +36,16 @@ public partial class PrototypeNanoJControlViewModel : UCBaseViewModel, IRecipien
             LoadNanoJGroupsControls();
     }
 
+    /// <summary>
+    /// A variable control (UCNanoJBaseViewModel) was clicked; only the controls of the module shown
+    /// have clickable variables.
+    /// </summary>
+    public void Receive(NotificationMessage message)
+    {
+        if (message.Notification == "ActivateProjectMessageAction" && NanoJModuleEntry.Path.Contains(project.CurrentModule))
+            ActivateProject();
+    }
+
     private void LoadNanoJGroupsControls()
     {
         NanoJGroupsControls.Clear();
@@ -47,7 +58,7 @@ public partial class PrototypeNanoJControlViewModel : UCBaseViewModel, IRecipien
     /// The main window makes this entry the current NanoJ entry and shows the NanoJ editor with its program.
     /// </summary>
     [RelayCommand]
-    private void LoadProjectInNanoJEditor() => WeakReferenceMessenger.Default.Send(new LoadProjectInNanoJEditorMessage(NanoJModuleEntry));
+    private void ActivateProject() => WeakReferenceMessenger.Default.Send(new LoadProjectInNanoJEditorMessage(NanoJModuleEntry));
 
     /// <summary>
     /// The entry becomes the current NanoJ entry first, so the variables panel loads this entry when
