@@ -3,6 +3,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using Microsoft.Xaml.Behaviors;
 using lanbenia.wpfbase.behaviours;
+using lanbenia.pnds.viewmodel.modules.properites;
 using lanbenia.wpfbase.ioc;
 
 namespace lanbenia.pnds.view.modules.properties
@@ -35,6 +36,19 @@ namespace lanbenia.pnds.view.modules.properties
             {
                 Behavior propertiesBehaviour = propertiesScrollEvent;
                 propertiesBehaviour.Attach(this.mainScrollViewer);
+            }
+        }
+
+        /// <summary>
+        /// The edited pair goes to the shown item's OnCurrentCellChanged once the edit has reached
+        /// it, which is after this event.
+        /// </summary>
+        private void dGrid_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
+        {
+            if (e.EditAction == DataGridEditAction.Commit && DataContext is PropertiesViewModel { ParameterViewModel: { } parameter })
+            {
+                object pair = e.Row.Item;
+                Dispatcher.BeginInvoke(() => parameter.OnCurrentCellChanged(pair));
             }
         }
 
