@@ -19,13 +19,11 @@ public class CompositionTests
     // dialog service (PresentationFramework) and CommService (its DispatcherTimer), with what is
     // built on it: ProjectService, PnDService, the oscilloscope, OD monitor, trace log, document
     // viewer, unit, DHCP server, NanoJ prototype and template management services.
-    // DeviceErrorsService is left out while its embedded errors.json is missing (its constructor
-    // throws without it).
     private static readonly string[] LoadWpf =
     {
         "IModelessDialogService", "ICommService", "IProjectService", "IPnDService", "IOscilloscopeService",
         "IOdMonitorService", "ITraceLogService", "IDocumentViewerService", "IUnitService", "IDhcpServerService",
-        "INanoJPrototypeService", "TemplateManagementService", "DeviceErrorsService",
+        "INanoJPrototypeService", "TemplateManagementService",
     };
 
     [Fact]
