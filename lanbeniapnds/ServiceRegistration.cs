@@ -162,6 +162,7 @@ namespace lanbenia.pnds
             services.AddTransient<lanbenia.pnds.viewmodel.parameters.complex.scripting.ScriptExecutionVisualizationViewModel>();
             services.AddTransient<lanbenia.pnds.viewmodel.parameters.complex.scripting.definition.ScriptDefinitionEditorViewModel>();
             services.AddSingleton<lanbenia.pnds.viewmodel.parameters.PropertiesHolderViewModel>();
+            services.AddSingleton<lanbenia.pnds.viewmodel.parameters.complex.nanoj.UcNanoJViewModel>();
             services.AddTransient<lanbenia.pnds.viewmodel.parameters.connection.ProjectBusSettingsViewModel>();
             services.AddTransient<lanbenia.pnds.viewmodel.parameters.connection.SystemSettingsViewModel>();
             // View model 009, message joins: the properties area, which shows what a

@@ -15,8 +15,9 @@ namespace lanbenia.pnds.viewmodel.modules.properites;
 /// </summary>
 public partial class PropertiesViewModel : ObservableRecipient, IRecipient<ChangePropertiesMessage>
 {
-    public PropertiesViewModel()
+    public PropertiesViewModel(UcNanoJViewModel nanoJConsole)
     {
+        NanoJConsole = nanoJConsole;
         IsActive = true;
     }
 
@@ -28,6 +29,13 @@ public partial class PropertiesViewModel : ObservableRecipient, IRecipient<Chang
     /// The NanoJ variables panel, which follows the NanoJ entry whose properties are shown.
     /// </summary>
     public UCNanoJVariablesControlsViewModel NanoJVariables { get; } = new();
+
+    /// <summary>
+    /// The NanoJ console's settings name box, shown with the NanoJ variables panel.
+    /// </summary>
+    public UcNanoJViewModel NanoJConsole { get; }
+
+    partial void OnParameterViewModelChanged(IPropertiesParameter? value) => NanoJConsole.Refresh();
 
     public bool IsNanoJVariablesVisible => ParameterViewModel is PrototypeNanoJControlViewModel;
 

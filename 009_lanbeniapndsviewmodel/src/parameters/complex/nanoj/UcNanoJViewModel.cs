@@ -2,6 +2,7 @@ using System.Linq;
 
 using CommunityToolkit.Mvvm.ComponentModel;
 
+using lanbenia.pnds.service.modules.nanoj.objects;
 using lanbenia.pnds.service.project;
 using lanbenia.wpfbase.dialogs;
 
@@ -15,7 +16,7 @@ public class UcNanoJViewModel : ObservableObject
 {
     private readonly IProjectService _projectService;
     private readonly IDialogMessage _dialogMessageService;
-    private string _editConfigurationSettingsName = string.Empty;
+    private string _editConfigurationSettingsName;
 
     public UcNanoJViewModel(IProjectService projectService, IDialogMessage dialogMessageService)
     {
@@ -24,12 +25,25 @@ public class UcNanoJViewModel : ObservableObject
     }
 
     /// <summary>
-    /// The name typed into the settings name box.
+    /// The name typed into the settings name box; until something is typed, the selected settings'
+    /// own name.
     /// </summary>
     public string EditConfigurationSettingsName
     {
-        get => _editConfigurationSettingsName;
+        get => _editConfigurationSettingsName ?? SelectedSettings?.Name ?? string.Empty;
         set => SetProperty(ref _editConfigurationSettingsName, value);
+    }
+
+    private NanoJApplicationConfiguration SelectedSettings =>
+        _projectService.CurrentNanoJModuleEntry?.AllNanoJSettings?.ElementAtOrDefault(_projectService.CurrentNanoJModuleEntry.SelectedSettingsID);
+
+    /// <summary>
+    /// Drops what was typed, so the box shows the name of the current entry's selected settings.
+    /// </summary>
+    public void Refresh()
+    {
+        _editConfigurationSettingsName = null;
+        OnPropertyChanged(nameof(EditConfigurationSettingsName));
     }
 
     /// <summary>
@@ -38,7 +52,7 @@ public class UcNanoJViewModel : ObservableObject
     public void OnSettingsNameRenameApplyCommand()
     {
         var moduleEntry = _projectService.CurrentNanoJModuleEntry;
-        var settings = moduleEntry?.AllNanoJSettings?.ElementAtOrDefault(moduleEntry.SelectedSettingsID);
+        var settings = SelectedSettings;
         if (settings == null || settings.Name == EditConfigurationSettingsName) return;
 
         if (moduleEntry.AllNanoJSettings.Any(other => other != settings && other.Name == EditConfigurationSettingsName))
