@@ -2160,6 +2160,7 @@ namespace lanbenia.pnds.viewmodel.application {
 
 			switch (e.PropertyName) {
 				case "IsAdapterConnected":
+					UIControlService.AdapterConnected = _commService.IsAdapterConnected;
 					if (!_commService.IsAdapterConnected) {
 						if (ProjectService.Project is not null) {
 							var systems = ProjectService.Project.Systems.AsEnumerable().ToList();
@@ -2251,7 +2252,8 @@ namespace lanbenia.pnds.viewmodel.application {
 			bool isTraceLogActive = false;
 			if (ProjectService.Project is not null) {
 				foreach (var system in ProjectService.Project.Systems) {
-					if (system.State != SystemState.TestModus && system.State != SystemState.Undefined && system.State != SystemState.Disconnected) {
+					if (system.State != SystemState.TestModus && system.State != SystemState.Undefined && system.State != SystemState.Disconnected
+						&& system.State != SystemState.Stopped && system.State != SystemState.NoActivity) {
 						if (!IsVisible)
 							IsVisible = true;
 						args.Cancel = true;
@@ -2618,6 +2620,7 @@ namespace lanbenia.pnds.viewmodel.application {
 		public void Receive(ProjectChangedMessage message)
 		{
 			IsVisible = true;
+			EnableDisableControls();
 		}
 
 		#endregion
@@ -2630,6 +2633,7 @@ namespace lanbenia.pnds.viewmodel.application {
 			IsSaveProjectEnabled = ProjectService.Project is not null && !string.IsNullOrEmpty(ProjectService.ProjectFileName);
 			IsSaveAsProjectEnabled = ProjectService.IsNewProject || ProjectService.Project is not null;
 			IsCloseProjectEnabled = !UIControlService.AdapterConnected && ProjectService.Project is not null;
+			IsUserLevelMenuEnabled = ProjectService.Project is null || ProjectService.Project.State != ProjectState.Activity;
 
 			if (ProjectService.CurrentSystem?.SystemDevice is not { } systemDevice)
 				return;
@@ -2642,7 +2646,6 @@ namespace lanbenia.pnds.viewmodel.application {
 			CanGetDataFromDevice = isConnected && ProjectService.CurrentSystem.State != SystemState.Undefined;
 			IsNMTCommandEnabled = UIControlService.AdapterConnected && _commService.SelectedBusType == BusType.CAN_BUS;
 			IsConsoleVisible = ProjectService.HasProject;
-			IsUserLevelMenuEnabled = ProjectService.Project is null || ProjectService.Project.State != ProjectState.Activity;
 
 			#endregion
 			
@@ -2778,7 +2781,7 @@ namespace lanbenia.pnds.viewmodel.application {
 			if (newProject) {
 				taskLoadProject.ContinueWith(obj => NewProjectConfig(obj, projectFile));
 			} else {
-				taskLoadProject.ContinueWith(_ => ProjectService.HasChanged = false);
+				taskLoadProject.ContinueWith(_ => { ProjectService.HasChanged = false; EnableDisableControls(); });
 			}
 		}
 
@@ -2845,7 +2848,7 @@ namespace lanbenia.pnds.viewmodel.application {
 			createdNewProject = false;
 			WindowTitle = fullProjectPath;
 			RepairHelpIndexes();
-			if (Regex.Match(ProjectService.Project.PnDVersion, RegexProjectMatchStr, RegexOptions.Compiled, TimeSpan.FromMilliseconds(300)).Success && 
+			if (Regex.Match(ProjectService.Project.PnDVersion ?? string.Empty, RegexProjectMatchStr, RegexOptions.Compiled, TimeSpan.FromMilliseconds(300)).Success && 
 				new System.Version(ProjectService.Project.PnDVersion.ReduceVersion()) > new System.Version(AppConfig.Version.ReduceVersion())) {
 				WpfApplicationInvoker.Invoke(() => {
 					_dialogMessageService.ShowWarning(string.Format(lanbenia.pnds.model.Properties.Resources.MainViewModel_RealOpenProject_This_project_was_created_by_newer_version_of_Plug___Drive_Studio____0___This_may_cause_incompatibility_issues_, ProjectService.Project.PnDVersion), lanbenia.pnds.model.Properties.Resources.MainViewModel_RealOpenProject_Project_incompatibility_warning);
