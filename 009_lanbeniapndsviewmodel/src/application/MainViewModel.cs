@@ -1437,12 +1437,15 @@ namespace lanbenia.pnds.viewmodel.application {
 
 			List<IObjectDictionaryElement?> safeRead = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<lanbenia.pnds.service.comm.ISafeValuesService>(IocHandler.Instance.ServiceProvider).GetSafeValuesForReading(ProjectService.CurrentSystem).ToList();
 			List<PdoMappingModuleEntry> safePdos = ProjectService.CurrentSystem.GetAllItems().OfType<PdoMappingModuleEntry>().Where(de => de.IsSafeValue && !de.HasLocalWarning(PnDWarningType.SafeValues)).ToList();
+			IObjectDictionaryElement? reading = null;
 			try {
 				foreach (var item in safeRead) {
+					reading = item;
 					item!.SetLastReadValue(ProjectService.CurrentSystem.SystemDevice.ReadObject(item.Index, item.SubIndex));
 					item.GetParameter();
 				}
 
+				reading = null;
 				var service = IocHandler.Instance.ServiceProvider.GetRequiredService<IPdoMappingService>();
 				foreach (var pdo in safePdos) {
 					service.ReadPdoSettings(pdo);
@@ -1451,6 +1454,8 @@ namespace lanbenia.pnds.viewmodel.application {
 			catch (Exception ex) {
 				Serilog.Log.Logger.Error(String.Format(lanbenia.techbase.utils.StringFormat.String_Format_Message_0, ex.Message),
 					String.Format(lanbenia.techbase.utils.StringFormat.String_Format_Stack_Trace_0, ex.StackTrace));
+				if (reading is DataEntryBase entry)
+					IocHandler.Instance.ServiceProvider.GetRequiredService<shared.ConflictsViewModel>().Receive(new ErrorMessage { Clear = true, Errors = [new PnDError { DataEntry = entry, ModuleEntry = ProjectService.CurrentSystem.GetAllParents(entry).FirstOrDefault(), Description = $"{entry.Name} ({reading.IndexAsHex}:{reading.SubindexAsHex}): {ex.Message}" }] });
 				_dialogMessageService.ShowError(
 					String.Format(Properties.Resources.MainViewModel_CollectAndSendSafeValues_Unsuccessful_operation___0_, ex.Message),
 					strUnexpectedError);
@@ -1750,6 +1755,9 @@ namespace lanbenia.pnds.viewmodel.application {
 		#region Control Operations
 
 		private bool CollectAndSendSafeValues() {
+			// The errors area's view model, resolved here as its tab may not have been shown yet.
+			shared.ConflictsViewModel errorArea = IocHandler.Instance.ServiceProvider.GetRequiredService<shared.ConflictsViewModel>();
+			errorArea.Receive(new ErrorMessage { Clear = true });
 			List<IObjectDictionaryElement?> safeValues = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<lanbenia.pnds.service.comm.ISafeValuesService>(IocHandler.Instance.ServiceProvider).GetSafeValuesForWriting(ProjectService.CurrentSystem, out List<PnDError> errorList);
 
 			foreach (PdoMappingModuleEntry module in ProjectService.CurrentSystem.ModuleEntries.OfType<PdoMappingModuleEntry>().Where(me => me.IsSafeValue)) {
@@ -1789,6 +1797,7 @@ namespace lanbenia.pnds.viewmodel.application {
 					Details = errorDetails.ToString()
 				});
 
+				errorArea.Receive(new ErrorMessage { Errors = errorList });
 				IsErrorListSelected = true;
 
 				// add already detected conflicts to the conflict list
@@ -1884,6 +1893,7 @@ namespace lanbenia.pnds.viewmodel.application {
 					IsErrorListSelected = true;
 
 					errors.Add(pnDConflict);
+					errorArea.Receive(new ErrorMessage { Errors = [.. errors] });
 
 					retVal = false;
 				}
