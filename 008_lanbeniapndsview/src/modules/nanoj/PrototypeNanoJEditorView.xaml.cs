@@ -1,3 +1,5 @@
+using System.Windows;
+using lanbenia.pnds.viewmodel.modules;
 using lanbenia.wpfbase.ioc;
 
 namespace lanbenia.pnds.view.modules.nanoj;
@@ -10,5 +12,18 @@ public partial class PrototypeNanoJEditorView : InjectedUserControl
     public PrototypeNanoJEditorView()
     {
         InitializeComponent();
+        Loaded += OnLoaded;
+    }
+
+    /// <summary>
+    /// Shown in a window of its own, the editor docks back into the main window when that window closes.
+    /// </summary>
+    private void OnLoaded(object sender, RoutedEventArgs e)
+    {
+        Loaded -= OnLoaded;
+        if (Window.GetWindow(this) is Window window && window != Application.Current?.MainWindow && DataContext is BaseDetachableViewModel viewModel)
+        {
+            window.Closed += (_, _) => viewModel.HandleWindowClosing();
+        }
     }
 }
