@@ -1,5 +1,8 @@
 using System;
 using System.Windows;
+using CommunityToolkit.Mvvm.Messaging;
+using lanbenia.pnds.viewmodel.application.startup.guided;
+using lanbenia.pnds.viewmodel.messages;
 using lanbenia.wpfbase.constants;
 using lanbenia.wpfbase.dialogs;
 using lanbenia.wpfbase.ioc;
@@ -19,7 +22,20 @@ namespace lanbenia.pnds.view.application.startup.guided
             Height = FitToWorkArea(Height, SystemParameters.WorkArea.Height, MinHeight);
             // Centres after the size is final, so the placement uses the clamped dimensions.
             DialogPlacement.CenterOnMainWindowOrScreen(this);
+            // The title-bar close asks like the Cancel button; the window closes once the view
+            // model has closed the guided start-up (which frees the main window).
+            WeakReferenceMessenger.Default.Register<GuidedStartupWindow, OpenGuidedStartupWindowMessage>(this, (window, message) => window._closedByViewModel |= !message.IsOpened);
+            Closing += (_, e) =>
+            {
+                if (!_closedByViewModel)
+                {
+                    e.Cancel = true;
+                    Dispatcher.BeginInvoke(() => WeakReferenceMessenger.Default.Send(new GuidedStartupCancelRequestedMessage()));
+                }
+            };
         }
+
+        private bool _closedByViewModel;
 
         /// <summary>
         /// Clamps the declared size to the available work area, but never below the minimum size.

@@ -24,7 +24,13 @@ public partial class SystemTemplateSelectionViewModel : ObservableRecipient, IRe
     /// Gets the value of the <see cref="_selectedDevice"/> field.
     /// </summary>
     [ObservableProperty]
+    [NotifyPropertyChangedFor(nameof(IsNavigationEnabled))]
     public partial ObservableDeviceInfo SelectedDevice { get; set; }
+
+    /// <summary>
+    /// The step's buttons work while a device is shown; after a reset there is none.
+    /// </summary>
+    public bool IsNavigationEnabled => SelectedDevice is not null;
 
     /// <summary>
     /// Gets the value of the <see cref="_selectedDeviceIndex"/> field.
