@@ -1,64 +1,68 @@
+using System.Collections.Concurrent;
+using System.Reflection;
+using lanbenia.pnds.model.enums;
 using lanbenia.pnds.model.od;
+using lanbenia.pnds.service.modules.nanoj;
+using lanbenia.pnds.service.tree.interfaces;
 using lanbenia.pnds.tests.nanolib;
-using lanbenia.services.nanoj;
-using lanbenia.services.nanoj.model;
-using lanbenia.services.nanoj.model.enums;
 using lanbenia.services.nanolib.service.iface;
 using Nlc;
-using Version = lanbenia.services.nanoj.model.enums.Version;
 
 namespace lanbenia.pnds.tests.files;
 
-// The NanoJ device job: the program NanoJBuilder builds is uploaded to the stand-in device, then
-// started and stopped with the object writes and status reads of NanoJDeviceCommandsService
-// (whose device class, CommService's, needs WPF's dispatcher and cannot run here).
+// The NanoJ device job: NanoJDeviceCommandsService starts and stops the program on the stand-in
+// device. CommService's system device needs WPF's dispatcher and cannot run here, so the device the
+// service is handed passes its object reads and writes to the bus adapter.
 [Collection("nanolib")]
 public class NanoJDeviceTests
 {
-    [Fact]
-    public void BuiltProgramUploadsToTheDeviceAndStartsAndStops()
+    public class AdapterDevice : DispatchProxy
     {
-        string project = Directory.CreateTempSubdirectory().FullName;
-        string toolchain = Directory.CreateTempSubdirectory().FullName;
-        try
+        internal IBusAdapter Adapter = null!;
+        internal DeviceHandle Handle;
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
         {
-            // Debian's gcc-arm-none-eabi, where the builder looks for the bundled toolchain.
-            Directory.CreateDirectory(Path.Combine(toolchain, NanoJPaths.LocalToolchainBinFolder));
-            foreach (string tool in new[] { "gcc", "objcopy", "readelf" })
+            switch (method!.Name)
             {
-                File.CreateSymbolicLink(Path.Combine(toolchain, NanoJPaths.LocalToolchainBinFolder, "arm-none-eabi-" + tool), "/usr/bin/arm-none-eabi-" + tool);
+                case "get_NanoJStatus":
+                    return (int)Adapter.ReadObject(Handle, OdAddress.NanoJStatus_x2301_x00.Index, OdAddress.NanoJStatus_x2301_x00.SubIndex);
+                case "ReadObject":
+                    return Adapter.ReadObject(Handle, (ushort)args![0]!, (byte)args[1]!);
+                case "WriteObject":
+                    Adapter.WriteObject(Handle, (ushort)args![0]!, (byte)args[1]!, (long)args[2]!, 32);
+                    return true;
+                default:
+                    throw new NotSupportedException(method.Name);
             }
-
-            string main = Path.Combine(project, "main.cpp");
-            File.WriteAllText(main, NanoJBuilder.GetDefaultProgramText());
-            var builder = new NanoJBuilder();
-            builder.Initialize(toolchain);
-            var paths = new NanoJPaths(project, toolchain, main, "main V3.usr");
-            Assert.Equal(BuildStatus.Success, builder.Build(paths, new LinkerInformation { Version = Version.V3 }, 0, []).Status);
-            byte[] program = File.ReadAllBytes(paths.UsrFilePath);
-
-            BusAdapterTests.WithConnectedDevice(BusType.MODBUS_RTU, (adapter, handle) =>
-            {
-                var reported = new List<DataTransferInfo>();
-                adapter.UploadNanoJ(handle, program, (sender, info, data) =>
-                {
-                    reported.Add(info);
-                    return new ResultVoid();
-                });
-                Assert.Contains(DataTransferInfo.Progress, reported);
-
-                // RunNanoJProgram: control 1, then the status shows running (bit 0) and no error (bit 2).
-                adapter.WriteObject(handle, OdAddress.NanoJControl_x2300_x00.Index, OdAddress.NanoJControl_x2300_x00.SubIndex, 1, 32);
-                Assert.Equal(1, adapter.ReadObject(handle, OdAddress.NanoJStatus_x2301_x00.Index, OdAddress.NanoJStatus_x2301_x00.SubIndex) & 0x5);
-                // StopNanoJProgram: control 0, then the running bit clears.
-                adapter.WriteObject(handle, OdAddress.NanoJControl_x2300_x00.Index, OdAddress.NanoJControl_x2300_x00.SubIndex, 0, 32);
-                Assert.Equal(0, adapter.ReadObject(handle, OdAddress.NanoJStatus_x2301_x00.Index, OdAddress.NanoJStatus_x2301_x00.SubIndex) & 0x1);
-            });
         }
-        finally
+    }
+
+    [Fact]
+    public void TheServiceStartsTheUploadedProgramReportsASecondStartAndStopsIt()
+    {
+        BusAdapterTests.WithConnectedDevice(BusType.MODBUS_RTU, (adapter, handle) =>
         {
-            Directory.Delete(project, true);
-            Directory.Delete(toolchain, true);
-        }
+            adapter.UploadNanoJ(handle, new byte[256], (sender, info, data) => new ResultVoid());
+            ISystemDevice device = DispatchProxy.Create<ISystemDevice, AdapterDevice>();
+            ((AdapterDevice)(object)device).Adapter = adapter;
+            ((AdapterDevice)(object)device).Handle = handle;
+            var service = new NanoJDeviceCommandsService();
+            var reported = new BlockingCollection<object>();
+            service.RaiseNanoJStarted += (sender, e) => reported.Add("started");
+            service.RaiseNanoJStopped += (sender, e) => reported.Add("stopped");
+            service.RaiseNanoJHasError += (sender, status) => reported.Add(status);
+            object Next() => reported.TryTake(out object? item, TimeSpan.FromSeconds(10)) ? item : "nothing";
+
+            service.RunNanoJProgram(device);
+            Assert.Equal("started", Next());
+            Assert.Equal(1, device.NanoJStatus & 0x5); // running, no error
+            service.RunNanoJProgram(device); // the start thread still watches the program
+            Assert.Equal(NanoJProgramStatus.NanoJProgramAlreadyRunning, Next());
+
+            service.StopNanoJProgram(device);
+            Assert.Equal("stopped", Next());
+            Assert.Equal(0, device.NanoJStatus & 0x1);
+        });
     }
 }

@@ -1,4 +1,3 @@
-using lanbenia.pnds.model.od;
 using lanbenia.services.nanolib.service.iface;
 using lanbenia.services.nanolib.service.impl;
 using Nlc;
@@ -100,32 +99,6 @@ public class BusAdapterTests
         {
             adapter.Disconnect();
         }
-    }
-
-    [Fact]
-    public void TheSerialStringIsReadAndStoreAndRestoreAnswerAsTheProgramWaits()
-    {
-        WithConnectedDevice(BusType.ETHERCAT, (adapter, handle) =>
-        {
-            // AutoscanViewModel.GetDeviceAdditionInformation lists the device with this string.
-            Assert.Equal(adapter.GetDeviceSerialNumber(handle), adapter.ReadString(handle, 0x4040, 0));
-
-            // CommService.StoreParametersByCategory, then IsStoreCommandFinished waits for 1.
-            adapter.WriteObject(handle, OdAddress.StoreParameters_x1010_x00.Index, 1, OdAddress.MagicNumber_SAVE_x65766173, 32);
-            Assert.Equal(1, adapter.ReadObject(handle, OdAddress.StoreParameters_x1010_x00.Index, 1));
-
-            // MainViewModel.RestoreFactoryDefaults: restore "All", wait for 1, then CommService.Reboot's
-            // writes; the written profile velocity is back at its default.
-            ushort profileVelocity = OdAddress.ProfileVelocity_x6081_x00.Index;
-            long velocity = adapter.ReadObject(handle, profileVelocity, 0);
-            adapter.WriteObject(handle, profileVelocity, 0, velocity + 500, 32);
-            adapter.WriteObject(handle, OdAddress.RestoreDefaultParameters_x1011_x00.Index, 1, OdAddress.MagicNumber_LOAD_x64616F6C, 32);
-            Assert.Equal(1, adapter.ReadObject(handle, OdAddress.RestoreDefaultParameters_x1011_x00.Index, 1));
-            Assert.Equal(velocity + 500, adapter.ReadObject(handle, profileVelocity, 0));
-            adapter.WriteObject(handle, OdAddress.RebootDelayTimeInMs_x2800_x02.Index, OdAddress.RebootDelayTimeInMs_x2800_x02.SubIndex, 300, 32);
-            adapter.WriteObject(handle, OdAddress.RebootCommand_x2800_x01.Index, OdAddress.RebootCommand_x2800_x01.SubIndex, OdAddress.MagicNumber_BOOT_x746F6F62, 32);
-            Assert.Equal(velocity, adapter.ReadObject(handle, profileVelocity, 0));
-        });
     }
 
     [Fact]

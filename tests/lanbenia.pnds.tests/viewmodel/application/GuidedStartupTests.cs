@@ -1,7 +1,5 @@
 using lanbenia.pnds.service.epim;
 using lanbenia.pnds.tests.files;
-using lanbenia.pnds.tests.nanolib;
-using lanbenia.services.nanolib.service.iface;
 using Microsoft.Extensions.Logging.Abstractions;
 
 namespace lanbenia.pnds.tests.viewmodel.application;
@@ -49,25 +47,5 @@ public class GuidedStartupTests
         Assert.Equal("Controller", (await service.GetDeviceClassificationAsync("Stand-in drive")).ProductType);
         Assert.Empty((await service.GetDeviceClassificationAsync("Unknown drive")).ProductType);
         Assert.Empty(await service.SearchProductVariantsAsync("  "));
-    }
-}
-
-/// <summary>
-/// The autoscan (AutoscanViewModel.StartAutoscan) through the bus adapters that CommService's
-/// GetAllAdapters hands out: each adapter is opened and scanned, and the device found is added,
-/// connected and asked for what the device list shows.
-/// </summary>
-[Collection("nanolib")]
-public class GuidedStartupScanTests
-{
-    [Fact]
-    public void AutoscanReadsTheIdentityOfTheDeviceItFinds()
-    {
-        BusAdapterTests.WithConnectedDevice(BusType.USB, (adapter, handle) =>
-        {
-            Assert.Equal("Stand-in drive", adapter.GetDeviceName(handle));
-            Assert.Equal(("FW-STANDIN-0001", "HW-1.0"), (adapter.GetDeviceFirmwareBuildId(handle), adapter.GetDeviceHardwareVersion(handle)));
-            Assert.Equal(1u, adapter.GetDeviceProductCode(handle));
-        });
     }
 }

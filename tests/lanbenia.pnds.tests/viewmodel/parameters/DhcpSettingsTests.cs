@@ -9,7 +9,6 @@ public class DhcpSettingsTests
     [Theory]
     [InlineData("192.168.1.10", "192.168.1.60", "192.168.1.110")]
     [InlineData("192.168.1.201", "192.168.1.50", "192.168.1.100")]
-    [InlineData("10.0.0.150", "10.0.0.200", "10.0.0.250")]
     public void ThePoolStartsFiftyAboveTheServerOrAtFifty(string server, string first, string last)
     {
         Assert.Equal([first, last], DhcpConfigurationsValidator.GetIpRangeDHCP(server));

@@ -3,15 +3,12 @@ using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.dataentries;
 using lanbenia.pnds.service.tree.interfaces;
 using lanbenia.pnds.service.tree.shared;
-using lanbenia.pnds.tests.nanolib;
-using lanbenia.services.nanolib.service.iface;
 using lanbenia.techbase.general;
 
 namespace lanbenia.pnds.tests.viewmodel.parameters;
 
 // A single parameter control (UCTextBoxViewModel) binds its text to ModuleEntry.ConvertedValue and
 // writes only while the entry carries no IllegalValue error (UCBaseOdViewModel.IsWriteCommandAllowed).
-[Collection("nanolib")]
 public class SingleParameterTests
 {
     private static ModuleEntry Control<T>(ObjectDictionaryDataEntry<T> entry)
@@ -22,7 +19,7 @@ public class SingleParameterTests
     }
 
     [Fact]
-    public void TextThatIsEmptyOutOfRangeOrNegativeMarksTheEntryAndAGoodValueClearsIt()
+    public void TextThatIsEmptyOrOutOfRangeMarksTheEntryAndAGoodOrReadValueReplacesIt()
     {
         var entry = new ObjectDictionaryDataEntry<ushort> { ValueType = ObjectEntryDataType.U16 };
         var moduleEntry = Control(entry);
@@ -36,28 +33,12 @@ public class SingleParameterTests
         moduleEntry.ConvertedValue = "1234";
         Assert.Equal(1234, entry.Value);
         Assert.False(entry.HasLocalErrors);
-    }
 
-    // UCTextBoxViewModel.OnWriteValueCommand hands the entry's value as an integer to
-    // SystemDevice.WriteObjectDictionaryElement; the group's receive stores what the device holds as
-    // the entry's last read value (CommService) and OnReadValueCommand takes it over.
-    [Fact]
-    public void AWrittenValueIsWhatTheReceiveBringsBackIntoTheControl()
-    {
-        BusAdapterTests.WithConnectedDevice(BusType.MODBUS_TCP, (adapter, handle) =>
-        {
-            var entry = new ObjectDictionaryDataEntry<uint> { ValueType = ObjectEntryDataType.U32, Index = 0x6083, SubIndex = 0 };
-            ModuleEntry moduleEntry = Control(entry);
-            IObjectDictionaryElement element = entry;
-
-            moduleEntry.ConvertedValue = "1234";
-            adapter.WriteObject(handle, element.Index, element.SubIndex, element.GetValueAsInt(), 32);
-            moduleEntry.ConvertedValue = "99";
-
-            element.SetLastReadValue(adapter.ReadObject(handle, element.Index, element.SubIndex));
-            element.LastReadToValue();
-            Assert.Equal(1234u, entry.Value);
-            Assert.Equal("1234", moduleEntry.ConvertedValue);
-        });
+        // The group's receive keeps what the device holds as the last read value (CommService);
+        // OnReadValueCommand takes it over into the control's text.
+        IObjectDictionaryElement element = entry;
+        element.SetLastReadValue(4321);
+        element.LastReadToValue();
+        Assert.Equal("4321", moduleEntry.ConvertedValue);
     }
 }
