@@ -50,8 +50,6 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
 
         public IList<ICompletionData> CompletionData { get; } = new ObservableCollection<ICompletionData>();
 
-        public ICompletionData SelectedCompletionItem => SelectedItem as ICompletionData;
-
         public void RequestInsertion(EventArgs e)
         {
             InsertionRequested?.Invoke(this, e);
@@ -149,7 +147,7 @@ namespace ICSharpCode.AvalonEdit.CodeCompletion
 
         private void Insert(EventArgs e)
         {
-            ICompletionData item = CompletionList.SelectedCompletionItem;
+            ICompletionData item = CompletionList.SelectedItem as ICompletionData;
             if (item != null)
             {
                 int end = Math.Max(StartOffset, Math.Min(EndOffset, textArea.Document.TextLength));

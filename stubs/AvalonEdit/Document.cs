@@ -131,14 +131,6 @@ namespace ICSharpCode.AvalonEdit.Document
 
         public char GetCharAt(int offset) => text[offset];
 
-        public string GetText(int offset, int length) => text.Substring(offset, length);
-
-        public string GetText(ISegment segment) => GetText(segment.Offset, segment.Length);
-
-        public void Insert(int offset, string insertedText) => Replace(offset, 0, insertedText);
-
-        public void Remove(int offset, int length) => Replace(offset, length, string.Empty);
-
         public void Replace(ISegment segment, string newText) => Replace(segment.Offset, segment.Length, newText);
 
         public void Replace(int offset, int length, string newText)

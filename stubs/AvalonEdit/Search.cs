@@ -31,11 +31,11 @@ namespace ICSharpCode.AvalonEdit.Search
             textArea.CommandBindings.Add(new CommandBinding(ApplicationCommands.Find, (_, _) => Open()));
         }
 
-        public string SearchPattern => searchBox.Text;
+        private string SearchPattern => searchBox.Text;
 
         public static SearchPanel Install(TextArea textArea) => new SearchPanel(textArea);
 
-        public void Open()
+        private void Open()
         {
             popup.HorizontalOffset = Math.Max(0, textArea.ActualWidth - 180);
             popup.IsOpen = true;
@@ -43,7 +43,7 @@ namespace ICSharpCode.AvalonEdit.Search
             searchBox.SelectAll();
         }
 
-        public void Close()
+        private void Close()
         {
             popup.IsOpen = false;
             textArea.TextBox.Focus();
@@ -52,7 +52,7 @@ namespace ICSharpCode.AvalonEdit.Search
         /// <summary>
         /// Selects the next match after the selection, wrapping to the start; false when there is none.
         /// </summary>
-        public bool FindNext()
+        private bool FindNext()
         {
             TextBox box = textArea.TextBox;
             if (string.IsNullOrEmpty(SearchPattern))

@@ -21,7 +21,7 @@ namespace Nodify
     /// </summary>
     public class NodifyEditor : ItemsControl
     {
-        private const double ZoomStep = 1.25;
+        private const double ZoomStep = 1.25, MinZoom = 0.1, MaxZoom = 2.0;
         private Point? panStart;
 
         public static readonly DependencyProperty ConnectionsProperty = DependencyProperty.Register(
@@ -37,12 +37,6 @@ namespace Nodify
         public static readonly DependencyProperty ViewportZoomProperty = DependencyProperty.Register(
             nameof(ViewportZoom), typeof(double), typeof(NodifyEditor),
             new FrameworkPropertyMetadata(1.0, OnViewportChanged, CoerceViewportZoom));
-
-        public static readonly DependencyProperty MinViewportZoomProperty = DependencyProperty.Register(
-            nameof(MinViewportZoom), typeof(double), typeof(NodifyEditor), new PropertyMetadata(0.1));
-
-        public static readonly DependencyProperty MaxViewportZoomProperty = DependencyProperty.Register(
-            nameof(MaxViewportZoom), typeof(double), typeof(NodifyEditor), new PropertyMetadata(2.0));
 
         private static readonly DependencyPropertyKey ViewportSizePropertyKey = DependencyProperty.RegisterReadOnly(
             nameof(ViewportSize), typeof(Size), typeof(NodifyEditor), new PropertyMetadata(Size.Empty));
@@ -95,18 +89,6 @@ namespace Nodify
         {
             get => (double)GetValue(ViewportZoomProperty);
             set => SetValue(ViewportZoomProperty, value);
-        }
-
-        public double MinViewportZoom
-        {
-            get => (double)GetValue(MinViewportZoomProperty);
-            set => SetValue(MinViewportZoomProperty, value);
-        }
-
-        public double MaxViewportZoom
-        {
-            get => (double)GetValue(MaxViewportZoomProperty);
-            set => SetValue(MaxViewportZoomProperty, value);
         }
 
         /// <summary>The size of the editor on screen (control space).</summary>
@@ -215,11 +197,7 @@ namespace Nodify
             }
         }
 
-        private static object CoerceViewportZoom(DependencyObject d, object value)
-        {
-            var editor = (NodifyEditor)d;
-            return Math.Max(editor.MinViewportZoom, Math.Min(editor.MaxViewportZoom, (double)value));
-        }
+        private static object CoerceViewportZoom(DependencyObject d, object value) => Math.Clamp((double)value, MinZoom, MaxZoom);
 
         private static void OnViewportChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
