@@ -172,10 +172,19 @@ public class HelpServiceAdvanced : IHelpService
         {
             string[] topics = topic.ToLower().Split(_splitters, StringSplitOptions.RemoveEmptyEntries);
 
-            // Each part is read as hex. parse becomes false if either part fails.
-            parse &= Int32.TryParse(topics[1], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out Int32 index);
+            // Each part is read as hex through the converter. parse becomes false if either part
+            // fails.
+            parse &= Int32.TryParse(
+                new IntToHexConverter().ConvertBack(
+                    "0x" + topics[1], typeof(Int32), null, CultureInfo.InvariantCulture).ToString(),
+                NumberStyles.Integer, CultureInfo.InvariantCulture,
+                out Int32 index);
 
-            parse &= Int32.TryParse(topics[2], NumberStyles.HexNumber, CultureInfo.InvariantCulture, out Int32 subindex);
+            parse &= Int32.TryParse(
+                new IntToHexConverter().ConvertBack(
+                    "0x" + topics[2], typeof(Int32), null, CultureInfo.InvariantCulture).ToString(),
+                NumberStyles.Integer, CultureInfo.InvariantCulture,
+                out Int32 subindex);
 
             // The lowercased parts are used to build the file names.
             string sIndex = topics[1];

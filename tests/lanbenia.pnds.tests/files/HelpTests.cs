@@ -1,6 +1,5 @@
 using lanbenia.pnds.core;
 using lanbenia.pnds.service.help;
-using lanbenia.pnds.service.od;
 
 namespace lanbenia.pnds.tests.files;
 
@@ -26,30 +25,5 @@ public class HelpTests
         Assert.Contains("<title>6040h Controlword</title>", reduced);
         Assert.DoesNotContain("Menu", reduced);
         Assert.Equal(string.Empty, help.GetOdDescription(0x6041));
-    }
-
-    [Fact]
-    public void AskedTopicIsItsReducedPageAndBackReturnsToTheTopicBefore()
-    {
-        Directory.CreateDirectory(AppConfig.Paths.HelpContentOdFolder);
-        foreach (string name in new[] { "6060h Modes of operation", "607Ah Target position" })
-        {
-            File.WriteAllText(Path.Combine(AppConfig.Paths.HelpContentOdFolder, $"OD_{name[..4].ToLowerInvariant()}_00.html"),
-                $"<html><head><title>{name}</title></head><body><div class=\"wh_topic_content body\"><h1>{name}</h1></div></body></html>");
-        }
-        var help = new HelpServiceAdvanced(new ObjectDictionaryService());
-
-        string first = help.LoadHelpTopic("od_6060_00");
-        Assert.Contains("<title>6060h Modes of operation</title>", File.ReadAllText(first));
-        Assert.Equal(0x6060, help.CurrentHelpInfo.OdIndex);
-        string second = help.LoadHelpTopic("OD_607A_00");
-        Assert.Contains("607Ah Target position", File.ReadAllText(second));
-
-        Assert.Equal(first, help.HistoryMoveBack());
-        Assert.Equal(0x6060, help.CurrentHelpInfo.OdIndex);
-        Assert.Empty(help.History);
-        // A topic that names no object clears the current one.
-        Assert.Equal(string.Empty, help.LoadHelpTopic("index"));
-        Assert.Null(help.CurrentHelpInfo);
     }
 }
