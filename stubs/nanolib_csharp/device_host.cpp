@@ -2,7 +2,8 @@
 // devices. One bus hardware entry per protocol, one device found on each, an in-memory object
 // dictionary per device (defaults from a small table, then what is written is read back; store and
 // restore take their signatures, a restore takes effect at the next reboot), a plain CiA 402
-// drive, connection state, the sampler and uploads that take the bytes and report their progress.
+// drive, connection state, the sampler with its triggers and uploads that take the bytes, report
+// their progress and give the device the identity of an uploaded firmware or bootloader.
 #include "device_host.h"
 
 #include <algorithm>
@@ -127,6 +128,11 @@ static SimDevice makeDevice(const BusHardwareId &bus, uint32_t deviceId, uint32_
     d.od[key({0x2028, 0})] = number(1, 8);                       // Modbus slave address
     d.od[key({0x202A, 0})] = number(19200, 32);                  // Modbus RTU baud rate
     d.od[key({0x202D, 0})] = number(4, 8);                       // Modbus RTU parity (even)
+    // Control loop tuning (TuningService): P and I of position, velocity, flux and torque current
+    // (closed loop) and torque current (open loop), defaults of 010's tuning_control_settings.json.
+    const int64_t tuning[] = {15000, 0, 25000, 80, 500000, 5000, 500000, 5000, 600000, 100000};
+    d.od[key({0x3210, 0})] = readOnly(number(10, 8));
+    for (uint8_t sub = 1; sub <= 10; sub++) d.od[key({0x3210, sub})] = number(tuning[sub - 1], 32);
     d.defaults = d.od;
     return d;
 }
@@ -174,8 +180,15 @@ int DeviceHost::busIndex(const BusHardwareId &id) const {
 }
 
 SimDevice *DeviceHost::findDevice(const BusHardwareId &bus, uint32_t deviceId) {
+    // A USB drive answers on its storage port (MSC) as the drive of its serial port (VCP).
+    BusHardwareId at = bus;
+    if (bus.busHardware == BUS_HARDWARE_ID_USB_BUS && bus.protocol == BUS_HARDWARE_ID_PROTOCOL_MSC) {
+        for (const auto &b : busHardware) {
+            if (b.busHardware == BUS_HARDWARE_ID_USB_BUS && b.protocol == BUS_HARDWARE_ID_PROTOCOL_MODBUS_VCP) at = b;
+        }
+    }
     for (auto &d : devices) {
-        if (d.id.busHardwareId == bus && d.id.deviceId == deviceId) return &d;
+        if (d.id.busHardwareId == at && d.id.deviceId == deviceId) return &d;
     }
     return nullptr;
 }
@@ -314,15 +327,18 @@ void DeviceHost::command(SimDevice &d, int64_t controlWord) {
     advance(d);
 }
 
-// A reboot applies a pending restore: every writable object takes its default again and the
-// drive starts anew.
+// A reboot starts the device anew: the drive is back in "switch on disabled" with control word 0
+// and no NanoJ program runs; a pending restore brings every writable object back to its default.
 void DeviceHost::reboot(SimDevice &d) {
-    if (!d.restorePending) return;
-    d.restorePending = false;
-    for (const auto &entry : d.defaults) {
-        if (!entry.second.readOnly) d.od[entry.first] = entry.second;
+    if (d.restorePending) {
+        for (const auto &entry : d.defaults) {
+            if (!entry.second.readOnly) d.od[entry.first] = entry.second;
+        }
     }
+    d.restorePending = false;
     d.drive = Drive();
+    d.od[key({0x6040, 0})].number = 0;
+    d.od[key({0x2300, 0})].number = 0;
     d.od[key({0x2301, 0})].number = 0;
     advance(d);
 }
@@ -356,6 +372,41 @@ ResultDeviceIds DeviceHost::scan(const BusHardwareId &bus, NlcScanBusCallback *c
     return result;
 }
 
+// A firmware or bootloader file starts with a 256-byte ASCII header of "Key: value" lines
+// (Content, Version, ProductCodes, HwGroups), as 010's BootloaderCommandsFactory reads it. Its
+// version (e.g. "1.8.0") becomes the build id ("FIR-v" / "BL-v" and the version) and the version
+// number (major << 16 | minor << 8 | patch); its first hardware group becomes the device's.
+void DeviceHost::takeIdentity(SimDevice &d, const std::vector<uint8_t> &data, int target) {
+    std::string header(data.begin(), data.begin() + std::min<size_t>(data.size(), 256));
+    header = header.substr(0, header.find('\0'));
+    size_t start = 0;
+    while (start < header.size()) {
+        size_t end = std::min(header.find('\n', start), header.size());
+        std::string line = header.substr(start, end - start);
+        start = end + 1;
+        size_t colon = line.find(':');
+        if (colon == std::string::npos) continue;
+        std::string name = line.substr(0, colon), value = line.substr(colon + 1);
+        value.erase(0, value.find_first_not_of(" \r"));
+        value.erase(value.find_last_not_of(" \r") + 1);
+        if (name == "Version" && !value.empty()) {
+            unsigned major = 0, minor = 0, patch = 0;
+            sscanf(value.c_str(), "%u.%u.%u", &major, &minor, &patch);
+            int64_t number = (int64_t(major) << 16) | ((minor & 0xFF) << 8) | (patch & 0xFF);
+            if (target == UploadFirmware) {
+                d.od[key({0x100A, 0})] = readOnly(text("FIR-v" + value));
+                d.od[key({0x4042, 1})].number = number;
+            } else {
+                d.bootloaderBuildId = "BL-v" + value;
+                d.bootloaderVersion = number;
+            }
+        } else if (name == "HwGroups") {
+            long long group = 0;
+            if (sscanf(value.c_str(), "%lli", &group) == 1) d.hardwareGroup = group;
+        }
+    }
+}
+
 ResultVoid DeviceHost::upload(DeviceHandle handle, const std::vector<uint8_t> &data, NlcDataTransferCallback *callback, int target) {
     ResultVoid result;
     {
@@ -372,24 +423,35 @@ ResultVoid DeviceHost::upload(DeviceHandle handle, const std::vector<uint8_t> &d
         return false;
     };
     if (!report(TransferInit, 0)) return result;
-    for (int percent = 10; percent <= 100; percent += 10) {
-        if (!report(TransferProgress, percent)) return result;
+    // Taken in blocks; the progress is the share of the bytes taken, reported when it grows.
+    const size_t block = 1024;
+    for (size_t taken = 0, percent = 0; taken < data.size();) {
+        taken = std::min(taken + block, data.size());
+        if (taken * 100 / data.size() == percent) continue;
+        percent = taken * 100 / data.size();
+        if (!report(TransferProgress, int(percent))) return result;
     }
     {
         std::lock_guard<std::recursive_mutex> guard(lock);
         AddedDevice *dev = device(handle, result, true);
         if (dev == nullptr) return result;
-        (target == UploadNanoJ ? dev->device->nanoJ : target == UploadFirmware ? dev->device->firmware : dev->device->bootloader) = data;
+        SimDevice &d = *dev->device;
+        (target == UploadNanoJ ? d.nanoJ : target == UploadFirmware ? d.firmware : d.bootloader) = data;
+        if (target != UploadNanoJ) {
+            takeIdentity(d, data, target);
+            reboot(d);
+        }
     }
     if (target != UploadNanoJ && !report(TransferReboot, 100)) return result;
     report(TransferFinished, 100);
     return result;
 }
 
-// The sampler runs on its own thread: at each period it reads the tracked objects as they are then
-// and hands the samples on in batches through the notify callback (host lock released). A normal
-// run ends after its duration, a repetitive one starts again after each duration, a continuous one
-// goes on; repetitive and continuous runs end when stopped.
+// The sampler runs on its own thread: at each period it evaluates the triggers on the objects they
+// name; once the start condition has held it reads the tracked objects as they are then and hands
+// the samples on in batches through the notify callback (host lock released). A normal run ends
+// after its duration (none when 0), a repetitive one starts again after each duration, a
+// continuous one goes on; any run ends when its stop condition holds or it is stopped.
 ResultVoid DeviceHost::startSampler(DeviceHandle handle, SamplerNotify *notify, int64_t applicationData) {
     ResultVoid result;
     std::unique_lock<std::recursive_mutex> guard(lock);
@@ -420,26 +482,61 @@ void DeviceHost::stopSampler(std::unique_lock<std::recursive_mutex> &guard, Adde
     if (run.get() != currentRun) run->wake.wait(guard, [&] { return run->done; });
 }
 
+// Whether a trigger's condition holds for its object's value now and at the period before.
+static bool holds(const SamplerTrigger &trigger, int64_t now, int64_t before) {
+    bool bit = (now >> (trigger.value & 63)) & 1, bitBefore = (before >> (trigger.value & 63)) & 1;
+    int64_t value = int32_t(trigger.value);
+    switch (trigger.condition) {
+    case TC_TRUE: return true;
+    case TC_SET: return bit;
+    case TC_CLEAR: return !bit;
+    case TC_RISING_EDGE: return bit && !bitBefore;
+    case TC_FALLING_EDGE: return !bit && bitBefore;
+    case TC_BIT_TOGGLE:
+    case TC_ONE_EDGE:
+    case TC_MULTI_EDGE: return bit != bitBefore;
+    case TC_GREATER: return now > value;
+    case TC_GREATER_OR_EQUAL: return now >= value;
+    case TC_LESS: return now < value;
+    case TC_LESS_OR_EQUAL: return now <= value;
+    case TC_EQUAL: return now == value;
+    case TC_NOT_EQUAL: return now != value;
+    default: return false;
+    }
+}
+
 void DeviceHost::sample(uint32_t handle, std::shared_ptr<SamplerRun> run, SamplerNotify *notify, int64_t applicationData) {
     std::unique_lock<std::recursive_mutex> guard(lock);
     currentRun = run.get();
     AddedDevice &dev = added.at(handle); // removeDevice stops the run before it erases the device
     const SamplerConfiguration config = dev.samplerConfig;
     uint32_t period = std::max<uint32_t>(config.periodMilliseconds, 1);
-    uint32_t perRun = std::max<uint32_t>(config.durationMilliseconds / period, 1), perBatch = std::max<uint32_t>(50 / period, 1);
+    uint32_t perRun = config.durationMilliseconds == 0 ? 0 : std::max<uint32_t>(config.durationMilliseconds / period, 1);
+    uint32_t perBatch = std::max<uint32_t>(50 / period, 1);
+    auto valueAt = [&](OdIndex at) {
+        auto it = dev.device->od.find(key(at));
+        return it == dev.device->od.end() ? 0 : it->second.number; // an object not there reads 0
+    };
     auto start = std::chrono::steady_clock::now();
     SampleData fresh; // taken since the last notify
-    for (uint64_t n = 0;; n++) {
-        if (run->wake.wait_until(guard, start + std::chrono::milliseconds(n * period), [&] { return run->stop; })) break;
-        if (config.mode == ModeRepetitive && n % perRun == 0) dev.samples.clear(); // keeps the latest pass
-        fresh.iterationNumber = config.mode == ModeRepetitive ? n / perRun : 0;
+    int64_t startBefore = 0, stopBefore = 0;
+    bool started = false;
+    for (uint64_t tick = 0, n = 0;; tick++) {
+        if (run->wake.wait_until(guard, start + std::chrono::milliseconds(tick * period), [&] { return run->stop; })) break;
         advance(*dev.device);
-        for (const OdIndex &at : config.trackedAddresses) {
-            auto it = dev.device->od.find(key(at));
-            fresh.sampledValues.push_back({it == dev.device->od.end() ? 0 : it->second.number, n * period});
-        }
-        bool passEnds = (n + 1) % perRun == 0, ends = config.mode == ModeNormal && passEnds;
-        if (!passEnds && (n + 1) % perBatch != 0) continue;
+        int64_t startNow = valueAt(config.startTrigger.address), stopNow = valueAt(config.stopTrigger.address);
+        if (tick == 0) startBefore = startNow, stopBefore = stopNow;
+        bool startHolds = holds(config.startTrigger, startNow, startBefore), stopHolds = holds(config.stopTrigger, stopNow, stopBefore);
+        startBefore = startNow;
+        stopBefore = stopNow;
+        if (!started && !startHolds) continue;
+        started = true;
+        if (config.mode == ModeRepetitive && perRun != 0 && n % perRun == 0) dev.samples.clear(); // keeps the latest pass
+        fresh.iterationNumber = config.mode == ModeRepetitive && perRun != 0 ? n / perRun : 0;
+        for (const OdIndex &at : config.trackedAddresses) fresh.sampledValues.push_back({valueAt(at), n * period});
+        n++;
+        bool passEnds = perRun != 0 && n % perRun == 0, ends = (config.mode == ModeNormal && passEnds) || stopHolds;
+        if (!ends && !passEnds && n % perBatch != 0) continue;
         if (ends) dev.samplerState = SamplerCompleted;
         if (config.mode != ModeContinuous) dev.samples.push_back(fresh);
         std::vector<SampleData> handOn(1, fresh);

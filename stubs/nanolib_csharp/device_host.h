@@ -96,8 +96,15 @@ struct ProfinetDevice {
     uint32_t ipAddress = 0, netMask = 0, defaultGateway = 0;
 };
 
+// Trigger conditions as the C# enum SamplerTriggerCondition numbers them: constant, on bit `value`
+// of the object, or comparing the object with `value`.
+enum TriggerCondition {
+    TC_FALSE = 0x00, TC_TRUE = 0x01, TC_SET = 0x10, TC_CLEAR, TC_RISING_EDGE, TC_FALLING_EDGE, TC_BIT_TOGGLE,
+    TC_GREATER, TC_GREATER_OR_EQUAL, TC_LESS, TC_LESS_OR_EQUAL, TC_EQUAL, TC_NOT_EQUAL, TC_ONE_EDGE, TC_MULTI_EDGE
+};
+
 struct SamplerTrigger {
-    int condition = 0;
+    int condition = TC_FALSE;
     OdIndex address{0, 0};
     uint32_t value = 0;
 };
@@ -106,8 +113,9 @@ struct SamplerConfiguration {
     int mode = ModeNormal;
     unsigned int usingSoftwareImplementation = 0;
     uint16_t periodMilliseconds = 1;
-    uint32_t durationMilliseconds = 100;
-    SamplerTrigger startTrigger, stopTrigger;
+    uint32_t durationMilliseconds = 0; // none, unless set
+    // Unless set, a run starts at once and no condition stops it.
+    SamplerTrigger startTrigger{TC_TRUE, {0, 0}, 0}, stopTrigger;
     std::vector<OdIndex> trackedAddresses;
 };
 
@@ -189,6 +197,11 @@ struct SimDevice {
     bool restorePending = false;          // restore "All" (0x1011:01) done, taking effect at the next reboot
     Drive drive;
     std::vector<uint8_t> firmware, bootloader, nanoJ;
+    // Bootloader identity and hardware group; an uploaded file's header sets them (and the
+    // firmware's 0x100A and 0x4042:01).
+    std::string bootloaderBuildId = "BL-STANDIN-0001";
+    int64_t bootloaderVersion = 0x00010000; // 1.0.0 as major << 16 | minor << 8 | patch, like 0x4042:01
+    int64_t hardwareGroup = 0;
 };
 
 // One run of a device's sampler, on its own thread; stop waits until the thread is done.
@@ -246,6 +259,7 @@ private:
     void advance(SimDevice &d);
     void command(SimDevice &d, int64_t controlWord);
     void reboot(SimDevice &d);
+    void takeIdentity(SimDevice &d, const std::vector<uint8_t> &data, int target);
     void sample(uint32_t handle, std::shared_ptr<SamplerRun> run, SamplerNotify *notify, int64_t applicationData);
 };
 

@@ -16,6 +16,8 @@
 #include <algorithm>
 #include <cstdlib>
 #include <cstring>
+#include <functional>
+#include <thread>
 
 using namespace standin;
 
@@ -71,9 +73,84 @@ template <class T> static T *self(void *p) {
     return static_cast<T *>(p);
 }
 
+// ---- log lines ------------------------------------------------------------------------------------
+// The host reports what it does (bus hardware opened and closed, scans, devices added, connected,
+// disconnected and removed, refused reads and writes) as log lines of the module of the bus
+// hardware concerned (the list of bus hardware is the core's). A line reaches the logging callback
+// when its module is the one the callback was set for and its level is at or above the logging level.
+
+// NlcLoggingCallback: the C# override is reached through the delegate.
+struct NlcLoggingCallback {
+    using Delegate = void (*)(const char *payload, const char *formatted, const char *loggerName, unsigned int level, uint64_t timeSinceEpoch, uint64_t threadId);
+    Delegate delegate0 = nullptr;
+};
+
+// Values of the C# enums LogModule and LogLevel.
+enum { ModuleCore, ModuleCANopen, ModuleModbus, ModuleEtherCAT, ModuleRest, ModuleUSB };
+enum { LevelTrace, LevelDebug, LevelInfo, LevelWarning, LevelError, LevelCritical };
+static const char *const MODULE_NAMES[] = {"nanolib.core", "nanolib.canopen", "nanolib.modbus", "nanolib.ethercat", "nanolib.rest", "nanolib.usb"};
+static const char *const LEVEL_NAMES[] = {"trace", "debug", "info", "warning", "error", "critical"};
+
+struct LogLine {
+    std::string payload, formatted;
+    int module, level;
+    uint64_t time, thread;
+};
+
+// Guarded by the host lock.
+static NlcLoggingCallback *loggingCallback = nullptr;
+static int loggingModule = ModuleCore;
+static std::vector<LogLine> pendingLines;
+static thread_local int hostCalls = 0;
+
+// Counts the entry points running on this thread; when the outermost one returns, after the host
+// lock is released, the lines written meanwhile go to the callback (so its handler may call back in).
+struct LogLines {
+    LogLines() { hostCalls++; }
+    ~LogLines() {
+        if (--hostCalls > 0) return;
+        std::vector<LogLine> lines;
+        NlcLoggingCallback *callback;
+        {
+            std::lock_guard<std::recursive_mutex> guard(DeviceHost::instance().lock);
+            lines.swap(pendingLines);
+            callback = loggingCallback;
+        }
+        if (callback == nullptr || callback->delegate0 == nullptr) return;
+        for (const LogLine &l : lines) callback->delegate0(l.payload.c_str(), l.formatted.c_str(), MODULE_NAMES[l.module], unsigned(l.level), l.time, l.thread);
+    }
+};
+
 #define HOST                                              \
+    LogLines logLines;                                    \
     DeviceHost &host = DeviceHost::instance();            \
     std::lock_guard<std::recursive_mutex> guard(host.lock)
+
+static int moduleOf(const BusHardwareId &bus) {
+    if (bus.protocol == BUS_HARDWARE_ID_PROTOCOL_CANOPEN) return ModuleCANopen;
+    if (bus.protocol == BUS_HARDWARE_ID_PROTOCOL_ETHERCAT) return ModuleEtherCAT;
+    if (bus.protocol == BUS_HARDWARE_ID_PROTOCOL_RESTFULL_API) return ModuleRest;
+    if (bus.protocol == BUS_HARDWARE_ID_PROTOCOL_MSC) return ModuleUSB;
+    return ModuleModbus; // RTU, TCP and the USB serial port (VCP)
+}
+
+// Writes a log line (host lock held).
+static void logLine(DeviceHost &host, int module, int level, const std::string &text) {
+    if (loggingCallback == nullptr || module != loggingModule || level < host.logLevel) return;
+    auto now = std::chrono::system_clock::now().time_since_epoch();
+    uint64_t time = uint64_t(std::chrono::duration_cast<std::chrono::milliseconds>(now).count());
+    std::string formatted = std::string("[") + MODULE_NAMES[module] + "] [" + LEVEL_NAMES[level] + "] " + text;
+    pendingLines.push_back({text, formatted, module, level, time, uint64_t(std::hash<std::thread::id>()(std::this_thread::get_id()))});
+}
+
+// A refused read or write: the object, the device and the error.
+static void logRefused(DeviceHost &host, DeviceHandle handle, const char *what, OdIndex at, const Result &r) {
+    auto it = host.added.find(handle.value);
+    char text[96];
+    snprintf(text, sizeof text, "%s 0x%04X:%02X refused (error %d, abort code 0x%08X): ", what, at.index, at.subIndex, r.code, r.exCode);
+    logLine(host, it == host.added.end() ? ModuleCore : moduleOf(it->second.id.busHardwareId), LevelError,
+        text + r.message + (it == host.added.end() ? "" : " [" + it->second.id.toString() + "]"));
+}
 
 // ---- constants ----------------------------------------------------------------------------------
 
@@ -431,11 +508,7 @@ EXPORT void EP(delete_NlcCallback)(void *p) { delete static_cast<NlcCallback *>(
 EXPORT void EP(NlcCallback_director_connect)(void *p, void *(*delegate0)()) { self<NlcCallback>(p)->delegate0 = delegate0; }
 EXPORT void *EP(NlcCallback_callback)(void *p) { return new ResultVoid(); }
 
-// NlcLoggingCallback: for the log lines of the host; the stand-in writes none, so it only keeps it.
-struct NlcLoggingCallback {
-    using Delegate = void (*)(const char *payload, const char *formatted, const char *loggerName, unsigned int level, uint64_t timeSinceEpoch, uint64_t threadId);
-    Delegate delegate0 = nullptr;
-};
+// NlcLoggingCallback (above): for the log lines of the host.
 EXPORT void *EP(new_NlcLoggingCallback)() { return new NlcLoggingCallback(); }
 EXPORT void EP(delete_NlcLoggingCallback)(void *p) { delete static_cast<NlcLoggingCallback *>(p); }
 EXPORT void EP(NlcLoggingCallback_director_connect)(void *p, NlcLoggingCallback::Delegate delegate0) { self<NlcLoggingCallback>(p)->delegate0 = delegate0; }
@@ -460,10 +533,10 @@ EXPORT void *EP(getNanoLibAccessor)() {
 EXPORT void EP(delete_NanoLibAccessor)(void *p) {}
 EXPORT void EP(NanoLibAccessor_setLoggingLevel)(void *p, int level) { HOST; host.logLevel = level; }
 
-static NlcLoggingCallback *loggingCallback = nullptr;
 EXPORT void EP(NanoLibAccessor_setLoggingCallback)(void *p, void *callback, int logModule) {
     HOST;
     loggingCallback = static_cast<NlcLoggingCallback *>(callback);
+    loggingModule = logModule;
 }
 EXPORT void EP(NanoLibAccessor_unsetLoggingCallback)(void *p) {
     HOST;
@@ -474,6 +547,7 @@ EXPORT void *EP(NanoLibAccessor_listAvailableBusHardware)(void *p) {
     HOST;
     auto *r = new ResultBusHwIds();
     r->value = host.busHardware;
+    logLine(host, ModuleCore, LevelInfo, std::to_string(r->value.size()) + " bus hardware entries available");
     return r;
 }
 
@@ -487,7 +561,9 @@ EXPORT void *EP(NanoLibAccessor_openBusHardwareWithProtocol)(void *p, void *bus,
     HOST;
     auto *r = new ResultVoid();
     int i = openBus(host, bus, *r);
-    if (i >= 0) host.busOpen[i] = true;
+    if (i < 0) return r;
+    host.busOpen[i] = true;
+    logLine(host, moduleOf(host.busHardware[i]), LevelInfo, "Bus hardware " + host.busHardware[i].toString() + " opened");
     return r;
 }
 
@@ -500,6 +576,7 @@ EXPORT void *EP(NanoLibAccessor_closeBusHardware)(void *p, void *bus) {
     for (auto &kv : host.added) {
         if (kv.second.id.busHardwareId == host.busHardware[i]) kv.second.connected = false;
     }
+    logLine(host, moduleOf(host.busHardware[i]), LevelInfo, "Bus hardware " + host.busHardware[i].toString() + " closed");
     return r;
 }
 
@@ -512,7 +589,12 @@ EXPORT void *EP(NanoLibAccessor_setBusState)(void *p, void *bus, const char *sta
 }
 
 EXPORT void *EP(NanoLibAccessor_scanDevices)(void *p, void *bus, void *callback) {
-    return new ResultDeviceIds(DeviceHost::instance().scan(*self<BusHardwareId>(bus), static_cast<NlcScanBusCallback *>(callback)));
+    auto *r = new ResultDeviceIds(DeviceHost::instance().scan(*self<BusHardwareId>(bus), static_cast<NlcScanBusCallback *>(callback)));
+    HOST;
+    const BusHardwareId &at = *self<BusHardwareId>(bus);
+    if (r->error) logLine(host, moduleOf(at), LevelError, "Scan of " + at.toString() + " failed: " + r->message);
+    else logLine(host, moduleOf(at), LevelInfo, "Scan of " + at.toString() + " found " + std::to_string(r->value.size()) + " device(s)");
+    return r;
 }
 
 EXPORT void *EP(NanoLibAccessor_addDevice)(void *p, void *deviceId) {
@@ -528,6 +610,7 @@ EXPORT void *EP(NanoLibAccessor_addDevice)(void *p, void *deviceId) {
     if (dev.id.busHardwareId.protocol == BUS_HARDWARE_ID_PROTOCOL_ETHERCAT) dev.busState = "PRE_OPERATIONAL";
     r->value.value = host.nextHandle++;
     host.added[r->value.value] = dev;
+    logLine(host, moduleOf(dev.id.busHardwareId), LevelInfo, "Device " + dev.id.toString() + " added");
     return r;
 }
 
@@ -537,6 +620,7 @@ EXPORT void *EP(NanoLibAccessor_removeDevice)(void *p, DeviceHandle handle) {
     auto *r = new ResultVoid();
     if (AddedDevice *dev = host.device(handle, *r, false)) {
         host.stopSampler(guard, *dev);
+        logLine(host, moduleOf(dev->id.busHardwareId), LevelInfo, "Device " + dev->id.toString() + " removed");
         host.added.erase(handle.value);
     }
     return r;
@@ -558,13 +642,18 @@ EXPORT void *EP(NanoLibAccessor_connectDevice)(void *p, DeviceHandle handle) {
     if (!host.busOpen[bus]) r->fail(BusUnavailable, "Bus hardware " + dev->id.busHardwareId.toString() + " is not open");
     else if (dev->device == nullptr) r->fail(CommunicationError, "No device answers at " + dev->id.toString());
     else dev->connected = true;
+    if (r->error) logLine(host, moduleOf(dev->id.busHardwareId), LevelError, "Device " + dev->id.toString() + " not connected: " + r->message);
+    else logLine(host, moduleOf(dev->id.busHardwareId), LevelInfo, "Device " + dev->id.toString() + " connected");
     return r;
 }
 
 EXPORT void *EP(NanoLibAccessor_disconnectDevice)(void *p, DeviceHandle handle) {
     HOST;
     auto *r = new ResultVoid();
-    if (AddedDevice *dev = host.device(handle, *r, false)) dev->connected = false;
+    if (AddedDevice *dev = host.device(handle, *r, false)) {
+        dev->connected = false;
+        logLine(host, moduleOf(dev->id.busHardwareId), LevelInfo, "Device " + dev->id.toString() + " disconnected");
+    }
     return r;
 }
 
@@ -595,6 +684,7 @@ EXPORT void *EP(NanoLibAccessor_setDeviceState)(void *p, DeviceHandle handle, co
 static void readInto(DeviceHandle handle, OdIndex at, Result &r, OdValue &value) {
     HOST;
     if (AddedDevice *dev = host.device(handle, r, true)) host.read(*dev, at, r, value);
+    if (r.error) logRefused(host, handle, "Read of", at, r);
 }
 
 static int64_t asNumber(const OdValue &v) {
@@ -643,6 +733,7 @@ EXPORT void *EP(NanoLibAccessor_writeNumber)(void *p, DeviceHandle handle, int64
     v.number = value;
     v.bitLength = bitLength;
     if (AddedDevice *dev = host.device(handle, *r, true)) host.write(*dev, at, v, *r);
+    if (r->error) logRefused(host, handle, "Write of", at, *r);
     return r;
 }
 
@@ -654,6 +745,7 @@ EXPORT void *EP(NanoLibAccessor_writeBytes)(void *p, DeviceHandle handle, void *
     v.bytes = *self<std::vector<uint8_t>>(bytes);
     v.bitLength = uint32_t(v.bytes.size() * 8);
     if (AddedDevice *dev = host.device(handle, *r, true)) host.write(*dev, at, v, *r);
+    if (r->error) logRefused(host, handle, "Write of", at, *r);
     return r;
 }
 
@@ -676,19 +768,19 @@ EXPORT void *EP(NanoLibAccessor_getDeviceSerialNumber)(void *p, DeviceHandle han
 EXPORT void *EP(NanoLibAccessor_getDeviceBootloaderBuildId)(void *p, DeviceHandle handle) {
     HOST;
     auto *r = new ResultString();
-    if (host.device(handle, *r, true)) r->value = "BL-STANDIN-0001";
+    if (AddedDevice *dev = host.device(handle, *r, true)) r->value = dev->device->bootloaderBuildId;
     return r;
 }
 EXPORT void *EP(NanoLibAccessor_getDeviceBootloaderVersion)(void *p, DeviceHandle handle) {
     HOST;
     auto *r = new ResultInt();
-    if (host.device(handle, *r, true)) r->value = 0x0100; // 1.0.0 as MMmp
+    if (AddedDevice *dev = host.device(handle, *r, true)) r->value = dev->device->bootloaderVersion;
     return r;
 }
 EXPORT void *EP(NanoLibAccessor_getDeviceHardwareGroup)(void *p, DeviceHandle handle) {
     HOST;
     auto *r = new ResultInt();
-    host.device(handle, *r, true);
+    if (AddedDevice *dev = host.device(handle, *r, true)) r->value = dev->device->hardwareGroup;
     return r;
 }
 EXPORT void *EP(NanoLibAccessor_getDeviceUid)(void *p, DeviceHandle handle) {
@@ -701,7 +793,8 @@ EXPORT void *EP(NanoLibAccessor_getDeviceUid)(void *p, DeviceHandle handle) {
     return r;
 }
 
-// Uploads: the bytes are taken, progress goes to the callback to the end.
+// Uploads: the bytes are taken, progress goes to the callback to the end; a firmware or bootloader
+// file's header gives the device its identity.
 
 static void *upload(DeviceHandle handle, const std::vector<uint8_t> &data, void *callback, int target) {
     return new ResultVoid(DeviceHost::instance().upload(handle, data, static_cast<NlcDataTransferCallback *>(callback), target));
