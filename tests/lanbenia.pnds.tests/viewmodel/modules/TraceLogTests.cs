@@ -1,28 +1,55 @@
-using System.Globalization;
-using lanbenia.pnds.service.ts;
+using System.Collections.Concurrent;
+using System.Collections.ObjectModel;
+using System.Reflection;
+using lanbenia.pnds.service.comm;
+using lanbenia.pnds.service.project;
+using lanbenia.pnds.service.tree.interfaces;
+using lanbenia.pnds.tests.nanolib;
+using lanbenia.services.nanolib.service.iface;
+using lanbenia.wpfbase.utils;
+using Nlc;
 
 namespace lanbenia.pnds.tests.viewmodel.modules;
 
-// The trace log: NanoLib hands each log line to the device's TraceLogCallback, whose entry
-// TraceLogService passes on to TraceLogViewModel, which reads its Timestamp (parsed in the UI
-// culture), Device, LogLevel and LogMessage. The view model activates messaging (WPF here) and the
-// stand-in device writes no log lines, so the callback is called as NanoLib calls it.
+// The trace log: TraceLogViewModel turns listening on through TraceLogService, which has each
+// connected system device register its TraceLogCallback with NanoLibAccessor.setLoggingCallback
+// for its bus's log module; NanoLib's log lines then come back as entries (Timestamp, Device,
+// LogLevel, LogMessage) through the service's LogItemsChanged. The view model activates messaging
+// (WPF here), so the test listens at the service.
 [Collection("nanolib")]
 public class TraceLogTests
 {
-    [Fact]
-    public void ALogLineBecomesAnEntryWithTheFieldsTheTraceLogReads()
+    // CommService (WPF) hands the service its system devices.
+    public class Devices : DispatchProxy
     {
-        var time = new DateTimeOffset(2026, 3, 4, 5, 6, 7, TimeSpan.Zero);
-        Dictionary<string, string>? entry = null;
-        using var callback = new TraceLogCallback();
-        callback.NanolibLogging += item => entry = item;
+        internal ISystemDevice Device = null!;
 
-        callback.callback("read 0x6041:00", "[warning] read 0x6041:00", "nanolib.canopen", (uint)Nlc.LogLevel.Warning, (ulong)time.ToUnixTimeMilliseconds(), 1);
+        protected override object Invoke(MethodInfo? method, object?[]? args) => method!.Name == "get_SystemDevices"
+            ? new ReadOnlyObservableCollectionWithEvents<ISystemDevice>(new ObservableCollection<ISystemDevice> { Device })
+            : throw new NotSupportedException(method.Name);
+    }
 
-        Assert.NotNull(entry);
-        Assert.True(DateTime.TryParse(entry["Timestamp"], Thread.CurrentThread.CurrentUICulture, out DateTime parsed));
-        Assert.Equal(time.LocalDateTime, parsed);
-        Assert.Equal(("", "Warning", "read 0x6041:00"), (entry["Device"], entry["LogLevel"], entry["LogMessage"]));
+    [Fact]
+    public void ARefusedReadOfAListenedDeviceArrivesAsAnEntryUntilListeningStops()
+    {
+        BusAdapterTests.WithConnectedDevice(BusType.CAN_BUS, (adapter, handle) =>
+        {
+            ICommService commService = DispatchProxy.Create<ICommService, Devices>();
+            ((Devices)(object)commService).Device = BusAdapterSystemDevice.Create(adapter, handle, LogModule.NanolibCANopen);
+            var service = new TraceLogService(commService);
+            var entries = new ConcurrentQueue<Dictionary<string, string>>();
+            service.LogItemsChanged += entries.Enqueue;
+
+            service.EnableNanolibListening().Wait();
+            Assert.Throws<PnDCommException>(() => adapter.ReadObject(handle, 0x2FFF, 1));
+            service.DisableNanolibListening().Wait();
+            Assert.Throws<PnDCommException>(() => adapter.ReadObject(handle, 0x2FFF, 1));
+
+            Dictionary<string, string> entry = Assert.Single(entries);
+            Assert.Equal("Error", entry["LogLevel"]);
+            Assert.Contains("0x2FFF:01", entry["LogMessage"]);
+            Assert.True(DateTime.TryParse(entry["Timestamp"], Thread.CurrentThread.CurrentUICulture, out DateTime logged));
+            Assert.True(Math.Abs((DateTime.Now - logged).TotalMinutes) < 1);
+        });
     }
 }
