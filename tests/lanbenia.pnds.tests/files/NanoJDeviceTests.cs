@@ -1,5 +1,4 @@
 using System.Collections.Concurrent;
-using System.Reflection;
 using lanbenia.pnds.model.enums;
 using lanbenia.pnds.model.od;
 using lanbenia.pnds.service.modules.nanoj;
@@ -12,41 +11,17 @@ namespace lanbenia.pnds.tests.files;
 
 // The NanoJ device job: NanoJDeviceCommandsService starts and stops the program on the stand-in
 // device. CommService's system device needs WPF's dispatcher and cannot run here, so the device the
-// service is handed passes its object reads and writes to the bus adapter.
+// service is handed passes its object reads and writes to the bus adapter (BusAdapterSystemDevice).
 [Collection("nanolib")]
 public class NanoJDeviceTests
 {
-    public class AdapterDevice : DispatchProxy
-    {
-        internal IBusAdapter Adapter = null!;
-        internal DeviceHandle Handle;
-
-        protected override object? Invoke(MethodInfo? method, object?[]? args)
-        {
-            switch (method!.Name)
-            {
-                case "get_NanoJStatus":
-                    return (int)Adapter.ReadObject(Handle, OdAddress.NanoJStatus_x2301_x00.Index, OdAddress.NanoJStatus_x2301_x00.SubIndex);
-                case "ReadObject":
-                    return Adapter.ReadObject(Handle, (ushort)args![0]!, (byte)args[1]!);
-                case "WriteObject":
-                    Adapter.WriteObject(Handle, (ushort)args![0]!, (byte)args[1]!, (long)args[2]!, 32);
-                    return true;
-                default:
-                    throw new NotSupportedException(method.Name);
-            }
-        }
-    }
-
     [Fact]
     public void TheServiceStartsTheUploadedProgramReportsASecondStartAndStopsIt()
     {
         BusAdapterTests.WithConnectedDevice(BusType.MODBUS_RTU, (adapter, handle) =>
         {
             adapter.UploadNanoJ(handle, new byte[256], (sender, info, data) => new ResultVoid());
-            ISystemDevice device = DispatchProxy.Create<ISystemDevice, AdapterDevice>();
-            ((AdapterDevice)(object)device).Adapter = adapter;
-            ((AdapterDevice)(object)device).Handle = handle;
+            ISystemDevice device = BusAdapterSystemDevice.Create(adapter, handle);
             var service = new NanoJDeviceCommandsService();
             var reported = new BlockingCollection<object>();
             service.RaiseNanoJStarted += (sender, e) => reported.Add("started");
@@ -63,6 +38,36 @@ public class NanoJDeviceTests
             service.StopNanoJProgram(device);
             Assert.Equal("stopped", Next());
             Assert.Equal(0, device.NanoJStatus & 0x1);
+        });
+    }
+
+    // A reboot (CommService's SystemDevice.Reboot: the delay, then "boot" to 0x2800:01) restarts the
+    // device: NanoJDeviceCommandsService, watching the program it started, sees it stop, and the drive
+    // is back in "switch on disabled".
+    [Fact]
+    public void AfterARebootTheStartedProgramIsSeenStoppedAndTheDriveIsSwitchOnDisabled()
+    {
+        BusAdapterTests.WithConnectedDevice(BusType.USB, (adapter, handle) =>
+        {
+            adapter.UploadNanoJ(handle, [1, 2, 3, 4], (sender, info, data) => new ResultVoid());
+            foreach (long command in new long[] { 6, 7, 15 })
+            {
+                adapter.WriteObject(handle, 0x6040, 0, command, 16);
+            }
+            ISystemDevice device = BusAdapterSystemDevice.Create(adapter, handle);
+            var service = new NanoJDeviceCommandsService();
+            using var started = new ManualResetEventSlim();
+            using var stopped = new ManualResetEventSlim();
+            service.RaiseNanoJStarted += (sender, e) => started.Set();
+            service.RaiseNanoJStopped += (sender, e) => stopped.Set();
+
+            service.RunNanoJProgram(device);
+            Assert.True(started.Wait(5000));
+            adapter.WriteObject(handle, OdAddress.RebootDelayTimeInMs_x2800_x02.Index, OdAddress.RebootDelayTimeInMs_x2800_x02.SubIndex, 0, 32);
+            adapter.WriteObject(handle, OdAddress.RebootCommand_x2800_x01.Index, OdAddress.RebootCommand_x2800_x01.SubIndex, OdAddress.MagicNumber_BOOT_x746F6F62, 32);
+
+            Assert.True(stopped.Wait(5000));
+            Assert.Equal(0x40, adapter.ReadObject(handle, 0x6041, 0) & 0x4F);
         });
     }
 }

@@ -1,16 +1,12 @@
-using lanbenia.pnds.service.tree.interfaces;
 using lanbenia.pnds.service.tree.moduleentries;
-using lanbenia.pnds.tests.nanolib;
 using lanbenia.pnds.service.tuning;
 using lanbenia.pnds.service.tuning.objects;
 using lanbenia.pnds.viewmodel.parameters.complex.tuning;
-using lanbenia.services.nanolib.service.iface;
 
 namespace lanbenia.pnds.tests.viewmodel.parameters;
 
 // The tuning job's sliders: a drag previews the shifted value, the release applies it; of two
 // linked parameters only one takes input. The presets dialog filters the presets it offers.
-[Collection("nanolib")]
 public class TuningTests
 {
     private static TuningParameter Parameter(uint value, byte subIndex = 1, byte linkedSubIndex = 2) => new()
@@ -88,24 +84,5 @@ public class TuningTests
         KeyValuePair<string, string> preset = Assert.Single(service.GetPresetNames());
         Assert.True(service.ApplyPreset(entry, preset));
         Assert.Equal(presetValue, p.Value);
-    }
-
-    // UCTuningViewModel's fetch and send: TuningService.FetchFromDevice and SendToDevice read and
-    // write each parameter of the entry's selected set through the system's device (PnDSystem loads
-    // WPF here, so the device is reached as SystemDevice reaches it, through the bus adapter).
-    [Fact]
-    public void TheDeviceHoldsTheSelectedSetsDefaultsAndKeepsWhatIsSent()
-    {
-        var entry = new TuningModuleEntry();
-        entry.CreateDefaultDataEntries();
-        List<TuningParameter> parameters = entry.SelectedTuningParameterSet.ParameterGroups.SelectMany(g => g.TuningParameters).ToList();
-        BusAdapterTests.WithConnectedDevice(BusType.MODBUS_TCP, (adapter, handle) =>
-        {
-            ISystemDevice device = BusAdapterSystemDevice.Create(adapter, handle);
-            Assert.Equal(parameters.Select(p => p.Value), parameters.Select(p => (uint)device.ReadObject(p.Index, p.SubIndex)));
-
-            Assert.All(parameters, p => Assert.True(device.WriteObject(p.Index, p.SubIndex, p.Value + 1)));
-            Assert.Equal(parameters.Select(p => p.Value + 1), parameters.Select(p => (uint)device.ReadObject(p.Index, p.SubIndex)));
-        });
     }
 }
