@@ -5,6 +5,7 @@ using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.dataentries;
 using lanbenia.pnds.service.tree.interfaces;
 using static lanbenia.pnds.service.tree.ObjectDictionaryListViewModel;
+using static lanbenia.pnds.service.tree.interfaces.ObjectDictionaryListViewModel;
 using lanbenia.techbase.utils;
 
 namespace lanbenia.pnds.service.od;

@@ -14,16 +14,11 @@ public class ObjectDictionaryListViewModel
 
     }
 
-    public interface IGroupedODCollection : lanbenia.techbase.interfaces.INamedUniqueData, IErrorReporter, IWarningReporter, IObjectDictionaryElement
-    {
-        MyCustomGroupName MyCustomGroupName { get; set; }
-    }
-
     /// <summary>
     /// An object-dictionary entry that also carries group data (name, index, expanded state) used
     /// for grouped display.
     /// </summary>
-    public class GroupedODCollection<T> : ObjectDictionaryDataEntry<T>, IGroupedODCollection where T : struct
+    public class GroupedODCollection<T> : ObjectDictionaryDataEntry<T>, interfaces.ObjectDictionaryListViewModel.IGroupedODCollection where T : struct
     {
         private GroupedODCollectionDataItem<T> _dataObject = new();
         [XmlIgnore] public string BitIndex { get; } = "";

@@ -1,6 +1,5 @@
 using System.Runtime.CompilerServices;
 using lanbenia.pnds.model.enums;
-using lanbenia.pnds.service.od.data;
 using lanbenia.techbase.interfaces;
 
 namespace lanbenia.pnds.service.tree.interfaces;
