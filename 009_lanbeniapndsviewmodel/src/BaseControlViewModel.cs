@@ -502,6 +502,7 @@ public abstract class BaseControlViewModel : BasePropertiesParameter, IBaseContr
             case ObjectEntryDataType.I8:
                 return sbyte.Parse(cleanKey, numStyle);
             case ObjectEntryDataType.U8:
+            case ObjectEntryDataType.BOOLEAN:
                 return byte.Parse(cleanKey, numStyle);
             case ObjectEntryDataType.I16:
                 return short.Parse(cleanKey, numStyle);

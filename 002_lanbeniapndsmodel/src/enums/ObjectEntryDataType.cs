@@ -6,6 +6,7 @@ namespace lanbenia.pnds.model.enums;
 /// </summary>
 public enum ObjectEntryDataType : ushort
 {
+    BOOLEAN = 0x0001,
     I8 = 0x0002,
     I16 = 0x0003,
     I32 = 0x0004,
@@ -15,6 +16,9 @@ public enum ObjectEntryDataType : ushort
     REAL32 = 0x0008,
     VS = 0x0009,
     OS = 0x000A,
+    TIME_OF_DAY = 0x000C,
+    // CiA 301 gives a bit string no type code of its own; it takes the free 0x000E.
+    BIT_STRING = 0x000E,
     DOMAIN = 0x000F,
     N2 = 0x0100,
     N4 = 0x0101,

@@ -1263,7 +1263,7 @@ namespace lanbenia.pnds.service.comm
                 // => shifted so the datatype is aligned with the LSB
                 // so there usable combinations:
                 // ----TTTT
-                {0x01, ObjectEntryDataType.U8}, // type
+                {0x01, ObjectEntryDataType.BOOLEAN}, // type
                 {0x02, ObjectEntryDataType.I8}, // type
                 {0x03, ObjectEntryDataType.I16}, // type
                 {0x04, ObjectEntryDataType.I32}, // type

@@ -517,9 +517,9 @@ public class SystemTemplateOverrideService
 
         // Only the bit entries need label translation (from their TrueBitLabel / FalseBitLabel).
         string? normalizedValue = resolvedValue;
-        // Bit entries are identified either by the U8 type or by their class. Label matching
-        // only works for the class, and plain U8 entries still accept "true" and "false".
-        if ((entry.ValueType == ObjectEntryDataType.U8) || entry is ObjectDictionaryBitDataItem)
+        // Bit entries are identified either by the U8 or BOOLEAN type or by their class. Label matching
+        // only works for the class, and plain U8 and BOOLEAN entries still accept "true" and "false".
+        if ((entry.ValueType is ObjectEntryDataType.U8 or ObjectEntryDataType.BOOLEAN) || entry is ObjectDictionaryBitDataItem)
         {
             ObjectDictionaryBitDataItem? bitEntry = entry as ObjectDictionaryBitDataItem;
             // A value that cannot be normalized is passed on as it is, so numeric "0" or "1" still

@@ -66,7 +66,7 @@ public class ControllerObject
             ObjectEntryDataType.I8 => ((sbyte)value).ToString(CultureInfo.InvariantCulture),
             ObjectEntryDataType.I16 => ((short)value).ToString(CultureInfo.InvariantCulture),
             ObjectEntryDataType.I32 => ((int)value).ToString(CultureInfo.InvariantCulture),
-            ObjectEntryDataType.U8 => ((byte)value).ToString(CultureInfo.InvariantCulture),
+            ObjectEntryDataType.U8 or ObjectEntryDataType.BOOLEAN => ((byte)value).ToString(CultureInfo.InvariantCulture),
             ObjectEntryDataType.U16 or ObjectEntryDataType.N2 or ObjectEntryDataType.V2 or ObjectEntryDataType.X2 => ((ushort)value).ToString(CultureInfo.InvariantCulture),
             ObjectEntryDataType.U32 or ObjectEntryDataType.N4 or ObjectEntryDataType.X4 => ((uint)value).ToString(CultureInfo.InvariantCulture),
             _ => value.ToString(CultureInfo.InvariantCulture),

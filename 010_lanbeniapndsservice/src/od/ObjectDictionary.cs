@@ -194,7 +194,7 @@ public class ObjectDictionary
             "INTEGER8" => ObjectEntryDataType.I8,
             "INTEGER16" => ObjectEntryDataType.I16,
             "INTEGER32" => ObjectEntryDataType.I32,
-            "UNSIGNED8" or "BOOLEAN" => ObjectEntryDataType.U8,
+            "UNSIGNED8" => ObjectEntryDataType.U8,
             "UNSIGNED16" => ObjectEntryDataType.U16,
             "UNSIGNED32" => ObjectEntryDataType.U32,
             "VISIBLE_STRING" => ObjectEntryDataType.VS,

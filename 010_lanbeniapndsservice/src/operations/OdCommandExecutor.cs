@@ -143,7 +143,7 @@ public class OdCommandExecutor : IOdCommandExecutor
         Func<byte[],long> converter = dataType switch
         {
             ObjectEntryDataType.I8 => bytes => (sbyte)bytes[0],
-            ObjectEntryDataType.U8 => bytes => bytes[0],
+            ObjectEntryDataType.U8 or ObjectEntryDataType.BOOLEAN => bytes => bytes[0],
             ObjectEntryDataType.I16 => bytes => BitConverter.ToInt16(bytes,0),
             ObjectEntryDataType.U16 =>
                 bytes => BitConverter.ToUInt16(bytes,0),

@@ -69,7 +69,7 @@ public static class OdCommandExecutorHelper
         {
             ObjectEntryDataType.I8 =>
                 unchecked((sbyte)(byte)value),
-            ObjectEntryDataType.U8 =>
+            ObjectEntryDataType.U8 or ObjectEntryDataType.BOOLEAN =>
                 unchecked((byte)value),
             ObjectEntryDataType.I16 =>
                 unchecked((short)(ushort)value),
@@ -86,7 +86,7 @@ public static class OdCommandExecutorHelper
     {
         return dataType switch
         {
-            ObjectEntryDataType.I8 or ObjectEntryDataType.U8 => "X2",
+            ObjectEntryDataType.I8 or ObjectEntryDataType.U8 or ObjectEntryDataType.BOOLEAN => "X2",
             ObjectEntryDataType.I16 or ObjectEntryDataType.U16 => "X4",
             _ =>
                 "X8"

@@ -18,9 +18,9 @@ namespace lanbenia.pnds.service.operations
             ObjectEntryDataType.I8 => typeof(sbyte),
             ObjectEntryDataType.I16 => typeof(short),
             ObjectEntryDataType.I32 => typeof(int),
-            ObjectEntryDataType.U8 => typeof(byte),
-            ObjectEntryDataType.U16 or ObjectEntryDataType.N2 or ObjectEntryDataType.V2 or ObjectEntryDataType.X2 => typeof(ushort),
-            ObjectEntryDataType.U32 or ObjectEntryDataType.N4 or ObjectEntryDataType.X4 => typeof(uint),
+            ObjectEntryDataType.U8 or ObjectEntryDataType.BOOLEAN => typeof(byte),
+            ObjectEntryDataType.U16 or ObjectEntryDataType.N2 or ObjectEntryDataType.V2 or ObjectEntryDataType.X2 or ObjectEntryDataType.BIT_STRING => typeof(ushort),
+            ObjectEntryDataType.U32 or ObjectEntryDataType.N4 or ObjectEntryDataType.X4 or ObjectEntryDataType.TIME_OF_DAY => typeof(uint),
             ObjectEntryDataType.REAL32 => typeof(float),
             ObjectEntryDataType.VS => typeof(string),
             ObjectEntryDataType.OS or ObjectEntryDataType.DOMAIN => typeof(byte[]),
@@ -32,9 +32,9 @@ namespace lanbenia.pnds.service.operations
         /// </summary>
         public static byte GetDataTypeLength(ObjectEntryDataType dataType) => dataType switch
         {
-            ObjectEntryDataType.I8 or ObjectEntryDataType.U8 => 8,
-            ObjectEntryDataType.I16 or ObjectEntryDataType.U16 or ObjectEntryDataType.N2 or ObjectEntryDataType.V2 or ObjectEntryDataType.X2 => 16,
-            ObjectEntryDataType.I32 or ObjectEntryDataType.U32 or ObjectEntryDataType.N4 or ObjectEntryDataType.X4 or ObjectEntryDataType.REAL32 => 32,
+            ObjectEntryDataType.I8 or ObjectEntryDataType.U8 or ObjectEntryDataType.BOOLEAN => 8,
+            ObjectEntryDataType.I16 or ObjectEntryDataType.U16 or ObjectEntryDataType.N2 or ObjectEntryDataType.V2 or ObjectEntryDataType.X2 or ObjectEntryDataType.BIT_STRING => 16,
+            ObjectEntryDataType.I32 or ObjectEntryDataType.U32 or ObjectEntryDataType.N4 or ObjectEntryDataType.X4 or ObjectEntryDataType.REAL32 or ObjectEntryDataType.TIME_OF_DAY => 32,
             _ => 0,
         };
 

@@ -242,6 +242,7 @@ namespace lanbenia.pnds.service.tree
                     // BYTE
                     // UNSIGNED8
                     case ObjectEntryDataType.U8:
+                    case ObjectEntryDataType.BOOLEAN:
                         // With base 10, text that is not a number throws FormatException and a
                         // value out of the type's range throws OverflowException. Both are caught
                         // below.

@@ -303,6 +303,7 @@ public partial class UCListBoxMaskControlViewModel : UCBaseOdListViewModel {
         // sign-extended, e.g. 0xFF as Int8 becomes -1, and unsigned types are zero-extended.
         switch (dataEntry.ValueType) {
             case lanbenia.pnds.model.enums.ObjectEntryDataType.U8:
+            case lanbenia.pnds.model.enums.ObjectEntryDataType.BOOLEAN:
                 dataEntry.Value = unchecked((byte)dataEntry.Value);
                 break;
             case lanbenia.pnds.model.enums.ObjectEntryDataType.U16:

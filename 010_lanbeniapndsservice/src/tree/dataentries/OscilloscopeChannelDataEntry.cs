@@ -1001,6 +1001,10 @@ namespace lanbenia.pnds.service.tree.dataentries
       long maxRange;
       switch (objectEntryDataType)
       {
+        case ObjectEntryDataType.BOOLEAN:
+          minRange = 0;
+          maxRange = 1;
+          break;
         case ObjectEntryDataType.U8:
           minRange = 0;
           maxRange = 255;
@@ -1011,6 +1015,7 @@ namespace lanbenia.pnds.service.tree.dataentries
           break;
         case ObjectEntryDataType.U16:
         case ObjectEntryDataType.OS:
+        case ObjectEntryDataType.BIT_STRING:
         case ObjectEntryDataType.DOMAIN:
           minRange = 0;
           maxRange = 65535;
@@ -1022,6 +1027,7 @@ namespace lanbenia.pnds.service.tree.dataentries
         case ObjectEntryDataType.U32:
         case ObjectEntryDataType.REAL32:
         case ObjectEntryDataType.VS:
+        case ObjectEntryDataType.TIME_OF_DAY:
           minRange = 0;
           maxRange = 4294967295;
           break;
@@ -1042,6 +1048,9 @@ namespace lanbenia.pnds.service.tree.dataentries
       long maxRange;
       switch (objectEntryDataType)
       {
+        case ObjectEntryDataType.BOOLEAN:
+          maxRange = 0;
+          break;
         case ObjectEntryDataType.I8:
         case ObjectEntryDataType.U8:
           maxRange = HighBitIndex(1);
@@ -1049,6 +1058,7 @@ namespace lanbenia.pnds.service.tree.dataentries
         case ObjectEntryDataType.I16:
         case ObjectEntryDataType.U16:
         case ObjectEntryDataType.OS:
+        case ObjectEntryDataType.BIT_STRING:
         case ObjectEntryDataType.DOMAIN:
           maxRange = HighBitIndex(2);
           break;
@@ -1056,6 +1066,7 @@ namespace lanbenia.pnds.service.tree.dataentries
         case ObjectEntryDataType.U32:
         case ObjectEntryDataType.REAL32:
         case ObjectEntryDataType.VS:
+        case ObjectEntryDataType.TIME_OF_DAY:
           maxRange = HighBitIndex(4);
           break;
         default:
