@@ -339,7 +339,7 @@ namespace lanbenia.pnds.viewmodel.parameters
         {
             var module = ProjectService.CurrentModule;
 
-            // New groups are visible and editable from the Advanced_User role.
+            // New groups are visible and editable from the Engineer role.
             var controlGroup = new PnDPropertiesGroup(lanbenia.pnds.core.Properties.Resources.common_New_Control_Group)
             {
                 Accessibility = UserRoles.Engineer,

@@ -254,7 +254,7 @@ namespace lanbenia.pnds.viewmodel.modules.system
 		{
             get
             {
-				// Configuration mode needs the Configuration user level and no commissioning mode;
+				// Configuration mode needs the Engineer user level and no commissioning mode;
 				// either one changing raises both ConfigMode properties.
 				return !userInterfaceControlService.IsCommisioningMode && 
 					userInterfaceControlService.CurrentUserLevel == UserRoles.Engineer;

@@ -502,7 +502,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                 if (CommService?.Adapter != null)
                 {
                     var adaptadorType = CommService.Adapter.AdapterType;
-                    // The DHCP controls apply only to adapters of type PnET or ModbusTcp. Every
+                    // The DHCP controls apply only to adapters of type RESTFUL or MODBUS_TCP. Every
                     // other adapter, and a null adapter, reports false.
                     if (adaptadorType == BusType.RESTFUL || adaptadorType == BusType.MODBUS_TCP)
                     {

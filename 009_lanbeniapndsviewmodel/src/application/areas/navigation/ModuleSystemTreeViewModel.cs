@@ -577,12 +577,12 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
         }
 
         /// <summary>
-        /// Removal is allowed only when the system is Undefined or Disconnected; every other state
+        /// Removal is allowed only when the system is Undefined or TestModus; every other state
         /// disables the command.
         /// </summary>
         private bool CanRemoveSystemCommand()
         {
-            return ModuleSystem.State == SystemState.Undefined || ModuleSystem.State == SystemState.Disconnected;
+            return ModuleSystem.State == SystemState.Undefined || ModuleSystem.State == SystemState.TestModus;
         }
 
         private void UpdatePropertyValueByKey(string key, string value)
@@ -718,7 +718,7 @@ namespace lanbenia.pnds.viewmodel.application.areas.navigation
 
         private void UpdateContextMenuVisibility()
         {
-            // The context menu is shown only on the selected node and only at Developer level.
+            // The context menu is shown only on the selected node and only at Expert level.
             IsContextMenuVisible = IsSelected && UIControlService.CurrentUserLevel is UserRoles.Expert;
         }
 

@@ -170,7 +170,7 @@ public partial class ModuleTreeViewModel : ProjectTreeItemBaseViewModel, IProper
     [RelayCommand]
     private void AddControlGroup()
     {
-        // A new group is visible and editable only by admins until those settings are changed.
+        // A new group is visible and editable only at the Expert level until those settings are changed.
         var controlGroup = new PnDPropertiesGroup(CoreResources.common_New_Control_Group)
         {
             Accessibility = UserRoles.Expert,
@@ -494,7 +494,7 @@ public partial class ModuleTreeViewModel : ProjectTreeItemBaseViewModel, IProper
 
     private void UpdateContextMenuVisibility()
     {
-        // The context menu is shown only to customers; every other role hides it.
+        // The context menu is shown only at the Expert level; every other role hides it.
         IsContextMenuVisible = UserLevelService.CurrentUserRole == UserRoles.Expert;
     }
 

@@ -356,7 +356,7 @@ public partial class ModulesGroupTreeViewModel : ProjectTreeItemBaseViewModel, I
 
     private void UpdateContextMenuVisibility()
     {
-        // Needs an exact match with Manager. A combined role value that includes Manager does not
+        // Needs an exact match with Expert. A combined role value that includes Expert does not
         // show the menu.
         IsContextMenuVisible = IsSelected && UIControlService.CurrentUserLevel == UserRoles.Expert;
     }

@@ -3202,7 +3202,7 @@ public class ScriptDefinitionEditorViewModel : BaseDetachableViewModel, IDialogR
 
     /// <summary>
     /// Indicator to manage the visibility of the Manipulate Button
-    /// The manipulate button is only visible for the normal user level and while the script name is not edited
+    /// The manipulate button is only visible for the Engineer user level and while the script name is not edited
     /// </summary>
     public bool IsCommandManipulationVisible => _uiControlService.CurrentUserLevel == UserRoles.Engineer && !IsEditScriptNameEnabled;
 
@@ -3243,7 +3243,7 @@ public class ScriptDefinitionEditorViewModel : BaseDetachableViewModel, IDialogR
     public bool IsDeleteScriptEnabled => !IsEditScriptNameEnabled;
 
     /// <summary>
-    /// The user may edit a command, if a command is selected, the current user has the normal user level and the action button is enabled
+    /// The user may edit a command, if a command is selected, the current user has the Engineer user level and the action button is enabled
     /// Disabled while the script name is being edited
     /// </summary>
     public bool IsEditCommandEnabled => _selectedCommand is not null && _uiControlService.CurrentUserLevel == UserRoles.Engineer && !IsEditScriptNameEnabled && IsActionButtonEnabled;
