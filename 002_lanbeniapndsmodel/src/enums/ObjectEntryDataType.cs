@@ -17,12 +17,12 @@ public enum ObjectEntryDataType : ushort
     VS = 0x0009,
     OS = 0x000A,
     TIME_OF_DAY = 0x000C,
-    // CiA 301 gives a bit string no type code of its own; it takes the free 0x000E.
-    BIT_STRING = 0x000E,
     DOMAIN = 0x000F,
     N2 = 0x0100,
     N4 = 0x0101,
     V2 = 0x0102,
     X2 = 0x0103,
-    X4 = 0x0104
+    X4 = 0x0104,
+    // CiA 301 gives a bit string no type code of its own: it stands with the types above.
+    BIT_STRING = 0x0105
 }
