@@ -52,6 +52,9 @@ namespace lanbenia.pnds
             services.AddSingleton<MainWindow>();
             IocHandler.Instance.ServiceProvider = services.BuildServiceProvider();
 
+            // The errors area listens for ErrorMessage from the start, before its tab first shows.
+            IocHandler.Instance.ServiceProvider.GetRequiredService<lanbenia.pnds.viewmodel.application.shared.ConflictsViewModel>();
+
             // The window's visibility follows MainViewModel.IsVisible: hidden while the start-up
             // assistant, which MainViewModel opens, stands alone; shown once a project is loaded.
             MainWindow = IocHandler.Instance.ServiceProvider.GetRequiredService<MainWindow>();

@@ -146,6 +146,8 @@ namespace lanbenia.pnds.viewmodel.application {
 		private bool tabOscilloscopeIsSeparateWindow = false;
 		private bool tabMonitoringIsSeparateWindow = false;
 		private bool tabNanoJIsSeparateWindow = false;
+		// True while the program itself closes the NanoJ editor's own window.
+		private bool _closingNanoJWindow;
 		private bool tabHistoryIsSelected;
 		private bool _tabDocumentViewerIsSelected;
 		private bool tabOdMonitorIsSelected;
@@ -1454,8 +1456,6 @@ namespace lanbenia.pnds.viewmodel.application {
 			catch (Exception ex) {
 				Serilog.Log.Logger.Error(String.Format(lanbenia.techbase.utils.StringFormat.String_Format_Message_0, ex.Message),
 					String.Format(lanbenia.techbase.utils.StringFormat.String_Format_Stack_Trace_0, ex.StackTrace));
-				if (reading is DataEntryBase entry)
-					IocHandler.Instance.ServiceProvider.GetRequiredService<shared.ConflictsViewModel>().Receive(new ErrorMessage { Clear = true, Errors = [new PnDError { DataEntry = entry, ModuleEntry = ProjectService.CurrentSystem.GetAllParents(entry).FirstOrDefault(), Description = $"{entry.Name} ({reading.IndexAsHex}:{reading.SubindexAsHex}): {ex.Message}" }] });
 				_dialogMessageService.ShowError(
 					String.Format(Properties.Resources.MainViewModel_CollectAndSendSafeValues_Unsuccessful_operation___0_, ex.Message),
 					strUnexpectedError);
@@ -1755,9 +1755,7 @@ namespace lanbenia.pnds.viewmodel.application {
 		#region Control Operations
 
 		private bool CollectAndSendSafeValues() {
-			// The errors area's view model, resolved here as its tab may not have been shown yet.
-			shared.ConflictsViewModel errorArea = IocHandler.Instance.ServiceProvider.GetRequiredService<shared.ConflictsViewModel>();
-			errorArea.Receive(new ErrorMessage { Clear = true });
+			WeakReferenceMessenger.Default.Send(new ErrorMessage { Clear = true });
 			List<IObjectDictionaryElement?> safeValues = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<lanbenia.pnds.service.comm.ISafeValuesService>(IocHandler.Instance.ServiceProvider).GetSafeValuesForWriting(ProjectService.CurrentSystem, out List<PnDError> errorList);
 
 			foreach (PdoMappingModuleEntry module in ProjectService.CurrentSystem.ModuleEntries.OfType<PdoMappingModuleEntry>().Where(me => me.IsSafeValue)) {
@@ -1797,7 +1795,7 @@ namespace lanbenia.pnds.viewmodel.application {
 					Details = errorDetails.ToString()
 				});
 
-				errorArea.Receive(new ErrorMessage { Errors = errorList });
+				WeakReferenceMessenger.Default.Send(new ErrorMessage { Errors = errorList });
 				IsErrorListSelected = true;
 
 				// add already detected conflicts to the conflict list
@@ -1893,7 +1891,7 @@ namespace lanbenia.pnds.viewmodel.application {
 					IsErrorListSelected = true;
 
 					errors.Add(pnDConflict);
-					errorArea.Receive(new ErrorMessage { Errors = [.. errors] });
+					WeakReferenceMessenger.Default.Send(new ErrorMessage { Errors = [.. errors] });
 
 					retVal = false;
 				}
@@ -2450,10 +2448,12 @@ namespace lanbenia.pnds.viewmodel.application {
 						TabNanoJIsVisible = message.Content;
 						break;
 					case "TabNanoJIsSeparateWindow":
-						TabNanoJIsSeparateWindow = message.Content;
+						if (!_closingNanoJWindow)
+							TabNanoJIsSeparateWindow = message.Content;
 						break;
 					case "TabNanoJIsChecked":
-						TabNanoJIsChecked = message.Content;
+						if (!_closingNanoJWindow)
+							TabNanoJIsChecked = message.Content;
 						break;
 					case "TabPropertiesIsSelected":
 						TabPropertiesIsSelected = message.Content;
@@ -2557,6 +2557,9 @@ namespace lanbenia.pnds.viewmodel.application {
 				case Type when message.WindowType == typeof(OscilloscopeViewModel):
 					if (message.State == WindowStateInformation.Closed)
 						TabOscilloscopeIsVisible = false;
+					// Its own window closed by the user (not hidden by the program) docks it back.
+					else if (message.State == WindowStateInformation.Integrated && TabOscilloscopeIsVisible)
+						TabOscilloscopeIsSeparateWindow = false;
 					break;
 				case Type when message.WindowType == typeof(ActualValuesViewModel):
 					if (message.State == WindowStateInformation.Closed)
@@ -2902,6 +2905,7 @@ namespace lanbenia.pnds.viewmodel.application {
 						createdNewProject = false;
 						ProjectService.ProjectFileName = dialog.FileName;
 						ProjectService.DefaultProjectFolder = Path.GetDirectoryName(dialog.FileName);
+						EnableDisableControls();
 						WindowTitle = !string.IsNullOrEmpty(ProjectService.Project.Name)
 									? ProjectService.Project.Name
 									: ProjectService.ProjectFileName;
@@ -3023,7 +3027,10 @@ namespace lanbenia.pnds.viewmodel.application {
 				}
 			} else {
 				if (_modelessDialogService.IsDialogOpen(typeof(PrototypeNanoJEditorViewModel))) {
+					// The editor's window reports its closing to dock back; closed here, it stays closed.
+					_closingNanoJWindow = true;
 					_modelessDialogService.CloseModelessDialogs(viewModel, null);
+					_closingNanoJWindow = false;
 				}
 			}
 

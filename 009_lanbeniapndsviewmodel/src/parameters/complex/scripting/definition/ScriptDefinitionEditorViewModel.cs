@@ -3218,7 +3218,7 @@ public class ScriptDefinitionEditorViewModel : BaseDetachableViewModel, IDialogR
     private void UpdateCanvasEnabledState()
     {
         // IsGraphCanvasEnabled is true only while no rebuild keeps the graph busy and the user
-        // level is Normal with no script name edit in progress.
+        // level is Engineer with no script name edit in progress.
         OnPropertyChanged(nameof(IsGraphCanvasEnabled));
 
         // no node stays selected while the canvas is disabled
@@ -3249,13 +3249,13 @@ public class ScriptDefinitionEditorViewModel : BaseDetachableViewModel, IDialogR
     public bool IsEditCommandEnabled => _selectedCommand is not null && _uiControlService.CurrentUserLevel == UserRoles.Engineer && !IsEditScriptNameEnabled && IsActionButtonEnabled;
 
     /// <summary>
-    /// The user may edit a switch, if a switch is selected, the current user has the normal user level and the action button is enabled
+    /// The user may edit a switch, if a switch is selected, the current user has the Engineer user level and the action button is enabled
     /// Disabled while the script name is being edited
     /// </summary>
     public bool IsEditSwitchEnabled => _selectedElement is ScriptingSwitch && _uiControlService.CurrentUserLevel == UserRoles.Engineer && !IsEditScriptNameEnabled && IsActionButtonEnabled;
 
     /// <summary>
-    /// The user may delete a command, if a script element is selected, the current user has the normal user level and the action button is enabled
+    /// The user may delete a command, if a script element is selected, the current user has the Engineer user level and the action button is enabled
     /// Disabled while the script name is being edited
     /// </summary>
     public bool IsDeleteCommandEnabled => _selectedElement is not null && _uiControlService.CurrentUserLevel == UserRoles.Engineer && !IsEditScriptNameEnabled && IsActionButtonEnabled;
