@@ -2263,7 +2263,7 @@ namespace lanbenia.pnds.viewmodel.application {
 			if (ProjectService.Project is not null) {
 				foreach (var system in ProjectService.Project.Systems) {
 					if (system.State != SystemState.TestModus && system.State != SystemState.Undefined && system.State != SystemState.Disconnected
-						&& system.State != SystemState.Stopped && system.State != SystemState.NoActivity) {
+						&& system.State != SystemState.Stopped) {
 						if (!IsVisible)
 							IsVisible = true;
 						args.Cancel = true;

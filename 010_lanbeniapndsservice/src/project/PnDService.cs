@@ -109,13 +109,14 @@ namespace lanbenia.pnds.service.project
 
         /// <summary>
         /// Disconnects the adapter and raises HardwareConnectionStateChanged. Throws if any system
-        /// is in a state other than Stopped or Disconnected, and in that case disconnects nothing.
+        /// is in a state other than Stopped, Disconnected or Undefined (never connected, or its
+        /// device disconnected), and in that case disconnects nothing.
         /// </summary>
         public void CloseConnection()
         {
             if (this.ProjectService.Project != null && this.ProjectService.Project.Systems.Any())
             {
-                if (this.ProjectService.Project.Systems.FirstOrDefault(obj => obj.State != SystemState.Stopped && obj.State != SystemState.Disconnected) != null)
+                if (this.ProjectService.Project.Systems.FirstOrDefault(obj => obj.State != SystemState.Stopped && obj.State != SystemState.Disconnected && obj.State != SystemState.Undefined) != null)
                 {
                     throw new InvalidOperationException(Resources.PnDService_CloseConnection_Please_Wait_or_Stop_all_running_preocesses_and_diconnect_devices_and_adapter_);
                 }

@@ -676,8 +676,11 @@ namespace lanbenia.pnds.service.tree
 
             foreach (PnDSystem tempSystem in Systems)
             {
-                // SystemState.Count counts as no activity. Any active system sets Activity.
-                if ((tempSystem.State != SystemState.NoActivity) && (tempSystem.State != SystemState.Count))
+                // The idle states (Undefined, NoActivity, Stopped, Disconnected, TestModus: a device
+                // connected and idle) and Count count as no activity. Any other state (running, a
+                // NanoJ program, autosetup, an update, an error) sets Activity.
+                if (tempSystem.State is not (SystemState.Undefined or SystemState.NoActivity or SystemState.Stopped
+                    or SystemState.Disconnected or SystemState.TestModus or SystemState.Count))
                 {
                     State = ProjectState.Activity;
 
