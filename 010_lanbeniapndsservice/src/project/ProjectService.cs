@@ -466,7 +466,17 @@ namespace lanbenia.pnds.service.project
             HasChanged = true;
         }
 
-        public void ConnectSystem(PnDSystem system) => system?.SystemDevice?.Connect();
+        /// <summary>
+        /// The systems' Connect / disconnect buttons: disconnects a connected device, else connects
+        /// it (a second call while connecting stops the retries).
+        /// </summary>
+        public void ConnectSystem(PnDSystem system)
+        {
+            if (system?.SystemDevice is { IsConnectedAny: true } device)
+                device.Disconnect();
+            else
+                system?.SystemDevice?.Connect();
+        }
 
         public void AddModulesGroup(PnDSystem system, PnDModulesGroup group) => Changed(() => system.AddModulesGroup(group));
 
