@@ -7,9 +7,10 @@ using Nlc;
 
 namespace lanbenia.pnds.tests.nanolib;
 
-// The system device that services are handed (CommService's SystemDevice, which needs WPF's
-// dispatcher and can't run here), over a bus adapter's connected device: only the members the
-// services under test call, each doing what SystemDevice's does through the adapter and NanoLib.
+// The tests' ISystemDevice over a bus adapter's connected device, because CommService's own
+// (SystemDevice, which needs WPF's dispatcher) can't load here. It answers only the members the
+// services under test call, and not as SystemDevice does: every write is 32 bits wide and the
+// NanoJ status is read straight from 0x2301.
 public class BusAdapterSystemDevice : DispatchProxy
 {
     private IBusAdapter _adapter = null!;

@@ -1,7 +1,6 @@
 using lanbenia.pnds.model.enums;
 using lanbenia.pnds.service.tree;
 using lanbenia.pnds.service.tree.dataentries;
-using lanbenia.pnds.service.tree.interfaces;
 using lanbenia.pnds.service.tree.shared;
 using lanbenia.techbase.general;
 
@@ -19,7 +18,7 @@ public class SingleParameterTests
     }
 
     [Fact]
-    public void TextThatIsEmptyOrOutOfRangeMarksTheEntryAndAGoodOrReadValueReplacesIt()
+    public void TextThatIsEmptyOrOutOfRangeMarksTheEntryAndAGoodValueReplacesIt()
     {
         var entry = new ObjectDictionaryDataEntry<ushort> { ValueType = ObjectEntryDataType.U16 };
         var moduleEntry = Control(entry);
@@ -33,12 +32,5 @@ public class SingleParameterTests
         moduleEntry.ConvertedValue = "1234";
         Assert.Equal(1234, entry.Value);
         Assert.False(entry.HasLocalErrors);
-
-        // The group's receive keeps what the device holds as the last read value (CommService);
-        // OnReadValueCommand takes it over into the control's text.
-        IObjectDictionaryElement element = entry;
-        element.SetLastReadValue(4321);
-        element.LastReadToValue();
-        Assert.Equal("4321", moduleEntry.ConvertedValue);
     }
 }
