@@ -375,7 +375,7 @@ ResultDeviceIds DeviceHost::scan(const BusHardwareId &bus, NlcScanBusCallback *c
 // A firmware or bootloader file starts with a 256-byte ASCII header of "Key: value" lines
 // (Content, Version, ProductCodes, HwGroups), as 010's BootloaderCommandsFactory reads it. Its
 // version (e.g. "1.8.0") becomes the build id ("FIR-v" / "BL-v" and the version) and the version
-// number (major << 16 | minor << 8 | patch); its first hardware group becomes the device's.
+// number (major << 16 | minor << 8 | patch).
 void DeviceHost::takeIdentity(SimDevice &d, const std::vector<uint8_t> &data, int target) {
     std::string header(data.begin(), data.begin() + std::min<size_t>(data.size(), 256));
     header = header.substr(0, header.find('\0'));
@@ -400,9 +400,6 @@ void DeviceHost::takeIdentity(SimDevice &d, const std::vector<uint8_t> &data, in
                 d.bootloaderBuildId = "BL-v" + value;
                 d.bootloaderVersion = number;
             }
-        } else if (name == "HwGroups") {
-            long long group = 0;
-            if (sscanf(value.c_str(), "%lli", &group) == 1) d.hardwareGroup = group;
         }
     }
 }

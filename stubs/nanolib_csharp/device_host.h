@@ -197,11 +197,9 @@ struct SimDevice {
     bool restorePending = false;          // restore "All" (0x1011:01) done, taking effect at the next reboot
     Drive drive;
     std::vector<uint8_t> firmware, bootloader, nanoJ;
-    // Bootloader identity and hardware group; an uploaded file's header sets them (and the
-    // firmware's 0x100A and 0x4042:01).
+    // Bootloader identity; an uploaded file's header sets it (and the firmware's 0x100A and 0x4042:01).
     std::string bootloaderBuildId = "BL-STANDIN-0001";
     int64_t bootloaderVersion = 0x00010000; // 1.0.0 as major << 16 | minor << 8 | patch, like 0x4042:01
-    int64_t hardwareGroup = 0;
 };
 
 // One run of a device's sampler, on its own thread; stop waits until the thread is done.

@@ -780,7 +780,7 @@ EXPORT void *EP(NanoLibAccessor_getDeviceBootloaderVersion)(void *p, DeviceHandl
 EXPORT void *EP(NanoLibAccessor_getDeviceHardwareGroup)(void *p, DeviceHandle handle) {
     HOST;
     auto *r = new ResultInt();
-    if (AddedDevice *dev = host.device(handle, *r, true)) r->value = dev->device->hardwareGroup;
+    host.device(handle, *r, true); // group 0, the hardware's own: no upload changes it
     return r;
 }
 EXPORT void *EP(NanoLibAccessor_getDeviceUid)(void *p, DeviceHandle handle) {
