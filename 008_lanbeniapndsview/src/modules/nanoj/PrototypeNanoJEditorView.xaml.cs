@@ -16,7 +16,8 @@ public partial class PrototypeNanoJEditorView : InjectedUserControl
     }
 
     /// <summary>
-    /// Shown in a window of its own, the editor docks back into the main window when that window closes.
+    /// Shown in a window of its own, the editor docks back into the main window when the user closes
+    /// that window (MainViewModel ignores the report while it closes the window itself).
     /// </summary>
     private void OnLoaded(object sender, RoutedEventArgs e)
     {
