@@ -48,7 +48,7 @@ EXPORT void SWIGRegisterExceptionCallbacks_nanolib_csharp(ExceptionCallback appl
     std::copy(all, all + ExCount, exceptionCallbacks);
 }
 
-// The argument callbacks throw at once (through native frames), so they are only kept, never called.
+// The argument callbacks are only kept, never called.
 EXPORT void SWIGRegisterExceptionArgumentCallbacks_nanolib_csharp(ExceptionArgumentCallback argument, ExceptionArgumentCallback argumentNull,
                                                                   ExceptionArgumentCallback argumentOutOfRange) {
     argumentCallbacks[0] = argument;

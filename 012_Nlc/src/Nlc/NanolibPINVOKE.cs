@@ -103,14 +103,12 @@ partial class NanolibPINVOKE {
 
     
     /// <summary>
-    /// Unlike the handlers above, the three argument handlers throw immediately instead of storing
-    /// a pending exception. If an exception is already pending, that one is thrown, and the message
-    /// and parameter name passed here are discarded.
+    /// Like the handlers above, the three argument handlers store a pending exception instead of
+    /// throwing. If an exception is already pending, it becomes the inner exception, or its message
+    /// is appended where the exception type has no constructor taking both a name and an inner one.
     /// </summary>
     static void SetPendingArgumentException(string message, string paramName) {
-      if (SWIGPendingException.Pending)
-        throw SWIGPendingException.Retrieve();
-      throw new System.ArgumentException(message, paramName);
+      SWIGPendingException.Set(new global::System.ArgumentException(message, paramName, SWIGPendingException.Retrieve()));
     } 
 
     /// <summary>
@@ -119,18 +117,18 @@ partial class NanolibPINVOKE {
     /// paramName into the right properties.
     /// </summary>
     static void SetPendingArgumentNullException(string message, string paramName) {
-      if (SWIGPendingException.Pending)
-        throw SWIGPendingException.Retrieve();
-      throw new System.ArgumentNullException(paramName, message);
+      global::System.Exception e = SWIGPendingException.Retrieve();
+      if (e != null) message = message + " Inner Exception: " + e.Message;
+      SWIGPendingException.Set(new global::System.ArgumentNullException(paramName, message));
     }
 
     /// <summary>
     /// This uses the same ordering as ArgumentNullException: parameter name first, message second.
     /// </summary>
     static void SetPendingArgumentOutOfRangeException(string message, string paramName) {
-      if (SWIGPendingException.Pending)
-        throw SWIGPendingException.Retrieve();
-      throw new System.ArgumentOutOfRangeException(paramName, message);
+      global::System.Exception e = SWIGPendingException.Retrieve();
+      if (e != null) message = message + " Inner Exception: " + e.Message;
+      SWIGPendingException.Set(new global::System.ArgumentOutOfRangeException(paramName, message));
     }
 
     /// <summary>
