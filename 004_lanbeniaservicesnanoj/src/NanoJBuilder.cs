@@ -179,7 +179,7 @@ namespace lanbenia.services.nanoj
 
         private static void CheckAccess(NanoJPaths paths)
         {
-            var fileName = "test.txt";
+            var fileName = $"test_{Guid.NewGuid():N}.txt";
             var text = "Testing access";
             string[] folders = [paths.ProjectRootPath, paths.ToolchainRootPath];
             foreach (var folder in folders)
@@ -328,7 +328,7 @@ namespace lanbenia.services.nanoj
             foreach (var line in lines)
             {
                 lineIndex++;
-                if (!line.Trim().StartsWith("map")) continue;
+                if (!Regex.IsMatch(line, @"^\s*map\s", RegexOptions.None, TimeSpan.FromMilliseconds(300))) continue;
                 try
                 {
                     var mapping = CreateMappingFromString(line);

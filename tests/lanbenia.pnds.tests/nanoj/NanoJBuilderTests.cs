@@ -71,4 +71,33 @@ public class NanoJBuilderTests
             Assert.False(File.Exists(paths.UsrFilePath));
         });
     }
+
+    [Fact]
+    public void LineStartingWithAnIdentifierBeginningWithMapIsNoMapping()
+    {
+        Build("map S32 Target as output 0x607A:00\nvoid user()\n{\n    S32 mapped;\n    mapped = 5;\n    Out.Target = mapped;\n}", Version.V3, (main, paths, result) =>
+            Assert.True(result.Status == BuildStatus.Success, string.Join(Environment.NewLine, result.Messages.Select(m => m.Message))));
+    }
+
+    [Fact]
+    public void BuildKeepsTheUsersOwnTestTxt()
+    {
+        string project = Directory.CreateTempSubdirectory().FullName;
+        try
+        {
+            string main = Path.Combine(project, "main.cpp"), own = Path.Combine(project, "test.txt");
+            File.WriteAllText(main, NanoJBuilder.GetDefaultProgramText());
+            File.WriteAllText(own, "notes");
+            var builder = new NanoJBuilder();
+            builder.Initialize(project);
+
+            builder.Build(new NanoJPaths(project, project, main, "main V3.usr"), new LinkerInformation { Version = Version.V3 }, 0, []);
+
+            Assert.Equal("notes", File.ReadAllText(own));
+        }
+        finally
+        {
+            Directory.Delete(project, true);
+        }
+    }
 }
