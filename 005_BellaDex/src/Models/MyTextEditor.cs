@@ -151,7 +151,7 @@ namespace BellaDex.Models
 
         /// <summary>
         /// d is always a MyTextEditor because the property is registered for that type. The markers
-        /// are pushed into textMarkerService, which exists only after a document has been set.
+        /// are pushed into textMarkerService once a document has been set.
         /// </summary>
         private static void OnSetTextMarkersChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -179,12 +179,12 @@ namespace BellaDex.Models
                 myCtrl.InstallFoldingManager();
             }
 
-            myCtrl.UpdateFoldingStrategy(new object(), new EventArgs());
-            myCtrl.Document.TextChanged -= new EventHandler(myCtrl.UpdateFoldingStrategy);
-            myCtrl.Document.TextChanged += new EventHandler(myCtrl.UpdateFoldingStrategy);
             // The marker service wraps textEditor.Document, so it has to be created after Document
             // is assigned.
             myCtrl.InitializeTextMarkerService();
+            myCtrl.UpdateFoldingStrategy(new object(), new EventArgs());
+            myCtrl.Document.TextChanged -= new EventHandler(myCtrl.UpdateFoldingStrategy);
+            myCtrl.Document.TextChanged += new EventHandler(myCtrl.UpdateFoldingStrategy);
             myCtrl.Document.Changed -= new EventHandler<DocumentChangeEventArgs>(myCtrl.OnUpdateMarkedText);
             myCtrl.Document.Changed += new EventHandler<DocumentChangeEventArgs>(myCtrl.OnUpdateMarkedText);
         }
@@ -209,6 +209,7 @@ namespace BellaDex.Models
         /// </summary>
         private void UpdateMarkedText()
         {
+            if (textMarkerService == null) return;
             foreach (TextMarker marker in TextMarkers)
             {
                 marker.Service = textMarkerService;
@@ -317,6 +318,12 @@ namespace BellaDex.Models
         /// </summary>
         private void InitializeTextMarkerService()
         {
+            if (textMarkerService != null)
+            {
+                textEditor.TextArea.TextView.BackgroundRenderers.Remove(textMarkerService);
+                textEditor.TextArea.TextView.LineTransformers.Remove(textMarkerService);
+            }
+
             TextMarkerService v = new TextMarkerService(textEditor.Document);
             textEditor.TextArea.TextView.BackgroundRenderers.Add(v);
             textEditor.TextArea.TextView.LineTransformers.Add(v);
