@@ -297,7 +297,12 @@ namespace BellaDex.Models
 
                     // A file already on disk is never overwritten here.
                     if(!File.Exists(file.FullName))
-                        File.WriteAllText(file.FullName, file.TextContent);
+                    {
+                        if (string.IsNullOrEmpty(textContent) && !string.IsNullOrEmpty(originalPath) && File.Exists(originalPath) && DeterminFileType(originalPath) == FileType.Binary)
+                            File.WriteAllBytes(file.FullName, File.ReadAllBytes(originalPath));
+                        else
+                            File.WriteAllText(file.FullName, file.TextContent);
+                    }
 
                     //in case that file is opened from out of the project folder, relative path is added to FilesRelativePaths and file will be in project directory
                     if (!FilesRelativeNames.Contains("..\\" + file.Name))
@@ -327,6 +332,7 @@ namespace BellaDex.Models
         public void DeleteFile(FileModel file)
         {
             ProjectFiles.Remove(file);
+            FilesRelativeNames?.Remove("..\\" + file.Name);
             IsModified = true;
             CurrentFile = ProjectFiles != null && ProjectFiles.Count > 0 ? ProjectFiles[0] : null;
             file.PropertyChanged -= OnFileModelPropertyChanged;
@@ -442,7 +448,7 @@ namespace BellaDex.Models
             if (f != null)
             {
                 References.Clear();
-                string[] lines = f.TextContent.Split(new string[] {"\n"}, StringSplitOptions.None);
+                string[] lines = f.TextContent.Split(new string[] {"\r\n", "\n"}, StringSplitOptions.None);
                 if (lines.Length > 0)
                 {
                     foreach (string line in lines)
