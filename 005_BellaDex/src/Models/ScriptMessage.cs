@@ -13,9 +13,8 @@ namespace BellaDex.Models
         public string TestStep
         {
             get => testStep;
-            // Appends a space, so setting "Init" reads back as "Init ", and null reads back as "
-            // ".
-            set => testStep = value + " ";
+            // Stores the value as given, so setting "Init" reads back as "Init".
+            set => testStep = value;
         }
 
         public override string ToString()
