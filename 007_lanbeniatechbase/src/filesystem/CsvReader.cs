@@ -77,6 +77,9 @@ namespace lanbenia.techbase.filesystem
 
         private static void CreateRow(DataTable table, List<string> values, int linenumber, bool withHeader)
         {
+			if (linenumber == 0 && !withHeader)
+				for (int c = 0; c < values.Count; c++)
+					table.Columns.Add();
 			DataRow dRow = table.NewRow();
 			for (int i = 0; i < values.Count; i++)
 			{
@@ -93,7 +96,7 @@ namespace lanbenia.techbase.filesystem
 					dRow[table.Columns[i]] = value;
 				}
 			}
-			if (linenumber > 0)
+			if (linenumber > 0 || !withHeader)
 				table.Rows.Add(dRow);
 		}
 
@@ -115,14 +118,14 @@ namespace lanbenia.techbase.filesystem
 
             foreach (System.Data.DataRow row in dt.Rows)
             {
-                // T needs a parameterless constructor. Cells are strings or DBNull, so a matching
-                // property of another type makes SetValue throw.
+                // T needs a parameterless constructor. Cells are strings, a missing one null, so a
+                // present cell for a property of another type makes SetValue throw.
                 var item = Activator.CreateInstance<T>()!;
                 foreach (var prop in item.GetType().GetProperties())
                 {
                     if (dt.Columns.Contains(prop.Name))
                     {
-                        item.GetType().GetProperty(prop.Name).SetValue(item, row[prop.Name]);
+                        item.GetType().GetProperty(prop.Name).SetValue(item, row[prop.Name] is DBNull ? null : row[prop.Name]);
                     }
                 }
                 list.Add(item);

@@ -49,6 +49,18 @@ public class CsvTests
         Assert.Equal(new[] { "1", "3" }, rows.Select(r => r.Index));
         Assert.Equal("c", rows[1].Name);
     }
+
+    [Fact]
+    public void RowWithFewerValuesLeavesTheMissingPropertyNull()
+    {
+        string content = string.Join(Environment.NewLine, "Index;Name", "1", "2;b");
+
+        List<Row> rows = CsvReader.LoadCsvString<Row>(content, ";", out List<string> errors);
+
+        Assert.Empty(errors);
+        Assert.Equal(new[] { "1", "2" }, rows.Select(r => r.Index));
+        Assert.Null(rows[0].Name);
+    }
 }
 
 public class NumericLiteralTests
