@@ -38,9 +38,8 @@ namespace lanbenia.techbase.validation
 		{
 			// Accepts six hex pairs with optional '-' or ':' separators, or three dot-separated
 			// groups of four. Examples are "00:1A:2B:3C:4D:5E", "001A2B3C4D5E" and
-			// "001A.2B3C.4D5E". The pattern is not anchored, so a match anywhere in the input
-			// counts.
-			var regex = "(([0-9A-Fa-f]{2}[-:]?){5}[0-9A-Fa-f]{2})|(([0-9A-Fa-f]{4}\\.){2}[0-9A-Fa-f]{4})";
+			// "001A.2B3C.4D5E". The pattern is anchored, so the whole input must match.
+			var regex = "\\A(?:(([0-9A-Fa-f]{2}[-:]?){5}[0-9A-Fa-f]{2})|(([0-9A-Fa-f]{4}\\.){2}[0-9A-Fa-f]{4}))\\z";
 			Regex check = new Regex(regex);
 			if (string.IsNullOrEmpty(input)) { return false; }
 			var match = check.Match(input).Success;
