@@ -39,6 +39,7 @@ namespace lanbenia.pnds.view.modules.oscilloscope
             // row.
             if (e.Key == Key.Enter)
             {
+                e.Handled = true;
                 EndDialog();
             }
         }
