@@ -601,7 +601,7 @@ internal class PnDOscilloscopeView : PnDOscilloscopeViewBase
                                 displayValue = BinaryConvertor.GetBit((uint)value, channel.BitNumber) ? "1" : "0";
                                 break;
                             default:
-                                displayValue = ((long)value).ToString("F1");
+                                displayValue = value.ToString("F1");
                                 break;
                         }
 
@@ -735,8 +735,16 @@ internal class PnDOscilloscopeView : PnDOscilloscopeViewBase
 
     private void ChannelsCollectionChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
     {
-        UnsubscribeFromChannelCollection(e.OldItems?.Cast<IOscilloscopeChannelViewModel>());
-        SubscribeToChannelCollection(e.NewItems?.Cast<IOscilloscopeChannelViewModel>());
+        if (e.Action == System.Collections.Specialized.NotifyCollectionChangedAction.Reset)
+        {
+            UnsubscribeFromChannelCollection(_iterators.Keys.ToList());
+            SubscribeToChannelCollection(_channels);
+        }
+        else
+        {
+            UnsubscribeFromChannelCollection(e.OldItems?.Cast<IOscilloscopeChannelViewModel>());
+            SubscribeToChannelCollection(e.NewItems?.Cast<IOscilloscopeChannelViewModel>());
+        }
         Container.SetNeedsRedraw();
     }
 
