@@ -96,10 +96,12 @@ namespace lanbenia.pnds.view.modules.tracelog
                 return;
             }
 
-            if (e.OldValue is not ObservableCollection<Dictionary<string, string>>)
+            if (e.OldValue is not ObservableCollection<Dictionary<string, string>> oldData)
             {
                 return;
             }
+
+            oldData.CollectionChanged -= traceLogView.Data_CollectionChanged;
 
             if (e.NewValue is not ObservableCollection<Dictionary<string, string>> data)
             {
@@ -118,7 +120,7 @@ namespace lanbenia.pnds.view.modules.tracelog
             // Removing first keeps the handler from being attached twice; removing a handler that
             // was never added does nothing.
             UnsubscribeFromCollection();
-            SubscribeToCollection();
+            _ = ResetCollection(Data);
 
             // Detaching keeps this setup to the first load only.
             Loaded -= TraceLogView_Loaded;
@@ -146,7 +148,7 @@ namespace lanbenia.pnds.view.modules.tracelog
             ClearAllItems();
             UnsubscribeFromCollection();
 
-            foreach (Dictionary<string, string> values in collection)
+            foreach (Dictionary<string, string> values in collection.ToList())
             {
                 await AddNewGridRow(values);
             }
