@@ -79,12 +79,21 @@ namespace lanbenia.pnds.view.parameters.complex.scripting
         public UCScriptGraphZoomControls()
         {
             InitializeComponent();
-            // Unloaded drops both subscriptions. A control that is unloaded and loaded again only
-            // subscribes anew when Editor or DataContext changes.
+            // Unloaded drops both subscriptions. Loaded subscribes again to the current Editor and
+            // DataContext.
             Unloaded += (_, _) =>
             {
                 UnsubscribeFromEditor();
                 UnsubscribeFromGraph();
+            };
+            Loaded += (_, _) =>
+            {
+                OnEditorChanged(Editor);
+                UnsubscribeFromGraph();
+                _subscribedGraph = (DataContext as ScriptDefinitionEditorViewModel)?.Graph
+                                ?? (DataContext as ScriptExecutionVisualizationViewModel)?.Graph;
+                if (_subscribedGraph != null)
+                    _subscribedGraph.ScopeChanged += OnGraphScopeChanged;
             };
             DataContextChanged += OnDataContextChanged;
         }
