@@ -1396,7 +1396,7 @@ namespace lanbenia.pnds.viewmodel.application {
 			if (!string.IsNullOrEmpty(ProjectService.ProjectFileName)) {
 				try {
 					if (File.Exists(ProjectService.ProjectFileName))
-						File.Copy(ProjectService.ProjectFileName, ProjectService.ProjectFileName + ".tmp");
+						File.Copy(ProjectService.ProjectFileName, ProjectService.ProjectFileName + ".tmp", true);
 
 					ProjectService.UpdateProjectCanBusSettings();
 					ProjectService.SaveToFile(ProjectService.ProjectFileName);
@@ -1580,7 +1580,14 @@ namespace lanbenia.pnds.viewmodel.application {
 		private void OnLoaded() {
 
 			if (AppConfig.StartupConfig != null && !string.IsNullOrEmpty(AppConfig.StartupConfig.StartupProject)) {
-				LoadProject(new NprjFile { FilePath = AppConfig.StartupConfig.StartupProject },false,false);
+				try {
+					LoadProject(new NprjFile { FilePath = AppConfig.StartupConfig.StartupProject },false,false);
+				} catch (ArgumentException ex) {
+					Log.Error(ex, "Startup project could not be loaded");
+					ApplicationBusy = false;
+					IsVisible = false;
+					StartUpAssistantVisible = true;
+				}
 				_modelessDialogService.CloseWindow(typeof(SplashViewModel));
 				var allMonitorState = ProjectService.CheckAllMonitors();
 
@@ -1612,6 +1619,7 @@ namespace lanbenia.pnds.viewmodel.application {
 
 			Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
 			Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
+			TranslationSource.Instance.UpdateCulture();
 
 			OnPropertyChanged(nameof(LanguageGerman));
 			OnPropertyChanged(nameof(LanguageEnglish));
@@ -2323,10 +2331,10 @@ namespace lanbenia.pnds.viewmodel.application {
 							if (!SaveAsProject()) {
 								if (!IsVisible) {
 									IsVisible = true;
-								} else {
-									args.Cancel = true;
-									return;
 								}
+								args.Cancel = true;
+								_isClosing = false;
+								return;
 							}
 						} else {
 							SaveProject();
