@@ -161,9 +161,10 @@ public partial class SettingsViewModel : ObservableRecipient, IRecipient<Setting
                 // ignore SettingsOptionType Path
                 if (option.Type != SettingsOptionType.Path)
                 {
-                    // Default is an object, and its ToString gives the stored string form; for
-                    // example, a bool default becomes "True", which bool.Parse accepts.
-                    option.Value = option.Default.ToString() ?? string.Empty;
+                    // Default is an object, and formatting it with the invariant culture gives the
+                    // stored string form; for example, a bool default becomes "True", which
+                    // bool.Parse accepts.
+                    option.Value = Convert.ToString(option.Default, CultureInfo.InvariantCulture) ?? string.Empty;
                 }
             }
         }
@@ -280,7 +281,7 @@ public partial class SettingsViewModel : ObservableRecipient, IRecipient<Setting
         MenuOptionItem? item = MenuOptionItems.FirstOrDefault(x => x.Option.Key == message.Key);
         if (item is not null && item.Type == SettingsOptionType.Double) // only change double value...
         {
-            item.SelectedValue = message.Value.ToString() ?? string.Empty;
+            item.SelectedValue = message.Value.ToString(CultureInfo.InvariantCulture) ?? string.Empty;
         }
     }
 

@@ -27,7 +27,7 @@ public partial class MenuOptionItem : ObservableObject
     /// <summary>
     /// The option's default value in its stored text form.
     /// </summary>
-    public string DefaultValue => Option.Default.ToString() ?? string.Empty;
+    public string DefaultValue => Convert.ToString(Option.Default, CultureInfo.InvariantCulture) ?? string.Empty;
 
     [ObservableProperty] private string _selectedValue;
 
