@@ -74,7 +74,7 @@ namespace lanbenia.pnds.viewmodel.application.shared
                 IProjectService? projectService = IocHandler.Instance.ServiceProvider.GetRequiredService<IProjectService>();
                 projectService.Project.ChangeSelectedItem(error.ModuleEntry.ID);
             }
-            else
+            else if (error != null)
             {
                 _dialogMessageService.ShowInfo(error.DataEntry.Name,"Item name");
             }
