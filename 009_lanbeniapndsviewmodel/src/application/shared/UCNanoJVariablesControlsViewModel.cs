@@ -191,8 +191,8 @@ public class UCNanoJVariablesControlsViewModel :
             // send message to refresh nanoJ parameters in the nanoJ App control
             Messenger.Send(new ApplyNanoJSettingsMessage(_nanoJModuleEntry));
 
-            // clear the old backup when apply the new configured NanoJ settings
-            _configurationsBackup = null;
+            // replace the old backup with the newly applied NanoJ settings
+            _configurationsBackup = _configurationsToEdit?.Clone(_configurationsToEdit.Name);
         }
     }
 
@@ -210,8 +210,8 @@ public class UCNanoJVariablesControlsViewModel :
             // edited.
             var moduleEntryConfigToReset = _nanoJModuleEntry.SelectedSettingsID;
 
-            // Reset does nothing after Apply until LoadNanoJSettings makes a new backup, because
-            // Apply clears it.
+            // Reset restores the backup made by the last Apply or LoadNanoJSettings, and does
+            // nothing while no backup exists.
             if (_configurationsBackup != null &&
                 _allConfigurations != null &&
                 _allConfigurations.Count > moduleEntryConfigToReset)
