@@ -420,6 +420,10 @@ public partial class AutoscanViewModel : ObservableRecipient, IRecipient<GuidedS
                 oa.Status = Resources.AutoscanViewModel_NoDeviceFoundStatus;
             }
         }
+        catch (OperationCanceledException)
+        {
+            throw;
+        }
         catch (Exception ex)
         {
             // These two adapter messages mean an empty bus, not a failure. They get the "no
