@@ -230,10 +230,11 @@ public partial class SystemTemplateSelectionViewModel : ObservableRecipient, IRe
         // product code.
         _templateSelectionInfoByDeviceInstanceId.TryGetValue(device.InstanceId.ToString(), out var templateSelectionInfo);
         SelectedTemplate = templateSelectionInfo?.SelectedTemplate;
-        // The name is recomposed from the hardware each time a device is shown, so a custom name
-        // typed earlier is replaced in the field, and through the name-change handler, in the
-        // stored info as well.
-        SystemCustomName = ComposeSystemName(device);
+        // The stored per-device name is shown when one exists; otherwise the name is composed
+        // from the hardware.
+        SystemCustomName = string.IsNullOrEmpty(templateSelectionInfo?.SystemName)
+            ? ComposeSystemName(device)
+            : templateSelectionInfo!.SystemName;
 
         if (templateSelectionInfo != null && string.IsNullOrEmpty(templateSelectionInfo.SystemName))
         {
