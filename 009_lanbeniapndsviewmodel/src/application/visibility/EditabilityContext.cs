@@ -61,8 +61,8 @@ public class EditabilityContext
     public bool CheckEditability(UserRoles userRole)
     {
         systemState = projectService.CurrentSystem is not null ? projectService.CurrentSystem.State : SystemState.Undefined;
-        // This overload checks a given role instead of the logged-in one; the strategy overload it
-        // calls has a different state rule from the one above.
+        // This overload checks a given role instead of the logged-in one, with the same state rule
+        // as the one above.
         return editabilityStrategy.CheckEditability(_itemViewModel, userRole, systemState, applicationMode);
     }
 

@@ -47,13 +47,13 @@ public class VisibilityTests
     }
 
     [Fact]
-    public void ForAGivenRoleAnItemIsNotEditableInTheUndefinedState()
+    public void ForAGivenRoleAnItemIsEditableUpToItsEditabilityLevelWhileTheSystemDoesNotRun()
     {
         var item = new BlobDataEntry { Editability = UserRoles.Engineer };
         var strategy = new SimpleEditabilityStrategy();
 
-        Assert.True(strategy.CheckEditability(item, UserRoles.Engineer, SystemState.Running, ApplicationMode.Offline));
-        Assert.False(strategy.CheckEditability(item, UserRoles.Engineer, SystemState.Undefined, ApplicationMode.Offline));
+        Assert.False(strategy.CheckEditability(item, UserRoles.Engineer, SystemState.Running, ApplicationMode.Offline));
+        Assert.True(strategy.CheckEditability(item, UserRoles.Engineer, SystemState.Undefined, ApplicationMode.Offline));
         Assert.False(strategy.CheckEditability(item, UserRoles.Mechanic, SystemState.Running, ApplicationMode.Offline));
     }
 }

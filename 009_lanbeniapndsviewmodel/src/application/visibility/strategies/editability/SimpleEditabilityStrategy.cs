@@ -31,8 +31,7 @@ namespace lanbenia.pnds.viewmodel.application.visibility.strategies.editability;
     /// <returns></returns>
     public bool CheckEditability(ItemViewModel itemViewModel, UserRoles userRole, SystemState systemState, ApplicationMode applicationMode)
     {
-        // Unlike the overload above, this one rejects the default state and does not check
-        // Running, so a Running system can still be editable here.
-        return userRole.CompareTo(itemViewModel.Editability) <= 0 && systemState != default(SystemState);
+        // Like the overload above, the system must not be Running.
+        return userRole.CompareTo(itemViewModel.Editability) <= 0 && systemState != SystemState.Running;
     }
 }
