@@ -102,7 +102,15 @@ public partial class AboutViewModel : ObservableRecipient
     {
         if (_aboutService == null) return;
 
-        var releaseInfos = await _aboutService.LoadReleaseInfos();
+        IEnumerable<ReleaseInfo>? releaseInfos = null;
+        try
+        {
+            releaseInfos = await _aboutService.LoadReleaseInfos();
+        }
+        catch
+        {
+            releaseInfos = null;
+        }
         // A null result still yields an empty collection, so bindings always see a collection,
         // with HasNotes false.
         if (releaseInfos != null)
