@@ -354,10 +354,9 @@ namespace lanbenia.pnds.viewmodel.modules.console
                             tab = new TabContent();
                             tab.SystemID = value;
                             _tabs.Add(tab);
-                            // A device seen for the first time starts with a cleared history. The
-                            // list is cleared in place, so any list the previous tab held a
-                            // reference to is emptied as well.
-                            Commands.Clear();
+                            // A device seen for the first time starts with a cleared history. A
+                            // new list is used, so the list the previous tab holds stays intact.
+                            Commands = new List<string>();
                             ConsoleContent = Resources.CanOpenConsoleViewModel_Default_console_text;
                         }
                         else
@@ -451,11 +450,12 @@ namespace lanbenia.pnds.viewmodel.modules.console
                         // unregister from current project if any
                         if (_currentProject != null)
                             _currentProject.PropertyChanged -= OnProjectPropertyChanged;
-                        // SelectedDevice is set before _tabs is cleared, so the setter may create
-                        // a tab that is then thrown away. No tab exists for the selected device
-                        // until it is selected again.
-                        SelectedDevice = project?.CurrentSystem?.ID.ToString();
+                        // _tabs is cleared and the selection reset before SelectedDevice is set,
+                        // so the setter creates a fresh tab for the selected device that is kept,
+                        // also when the new project's system has the same ID.
                         _tabs.Clear();
+                        SelectedDevice = null;
+                        SelectedDevice = project?.CurrentSystem?.ID.ToString();
                         Commands.Clear();
                         ConsoleCommand = string.Empty;
                         ConsoleContent = Resources.CanOpenConsoleViewModel_Default_console_text;
