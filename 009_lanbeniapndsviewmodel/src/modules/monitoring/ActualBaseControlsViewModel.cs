@@ -362,9 +362,12 @@ public partial class ActualBaseControlsViewModel : UCBaseSimpleViewModel, IActua
     {
         if (sender is PnDKeyValuePair pair)
         {
-            // Every selected value is parsed as a format, but only a pair keyed as ODFormat is
-            // stored back on the module entry.
-            this.ParseODFormat(pair.Value);
+            // Only a format pair (ODFormat, or OD_Format as the properties list keys it) is parsed
+            // as a format, and only a pair keyed as ODFormat is stored back on the module entry.
+            if (pair.Key == EnumHelper.GetDescription(PropertiesType.ODFormat) || pair.Key == EnumHelper.GetDescription(PropertiesType.OD_Format))
+            {
+                this.ParseODFormat(pair.Value);
+            }
 
             if (pair.Key == EnumHelper.GetDescription(PropertiesType.ODFormat))
             {

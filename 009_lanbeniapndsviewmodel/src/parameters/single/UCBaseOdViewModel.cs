@@ -676,9 +676,12 @@ namespace lanbenia.pnds.viewmodel.parameters.single
     {
       if (sender is PnDKeyValuePair selItem)
       {
-        // ParseODFormat runs for every selected pair. The format is stored on the module entry
-        // only when the key is ODFormat.
-        ParseODFormat(selItem.Value);
+        // Only a format pair (ODFormat, or OD_Format as the properties list keys it) is parsed as a
+        // format. The format is stored on the module entry only when the key is ODFormat.
+        if (selItem.Key == PropertiesType.ODFormat.GetDescription() || selItem.Key == PropertiesType.OD_Format.GetDescription())
+        {
+          ParseODFormat(selItem.Value);
+        }
 
         if (selItem.Key == PropertiesType.ODFormat.GetDescription())
         {
