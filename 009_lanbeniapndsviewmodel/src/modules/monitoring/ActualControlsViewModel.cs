@@ -302,6 +302,7 @@ public class ActualControlsViewModel : BaseControlViewModel
         if (e.PropertyName == nameof(this.UIControlService.IsCommisioningMode))
         {
             this.OnPropertyChanged(nameof(this.IsEnabledDragAndDrop));
+            this.OnPropertyChanged(nameof(this.PropertiesActualValuesControlsCommand));
         }
     }
 }
