@@ -123,6 +123,9 @@ namespace lanbenia.pnds.viewmodel.modules.monitoring
 
             _commService.SystemDeviceConnectionStateUpdated -= OnSystemDeviceConnected;
 
+            _commEntriesMonitoringModule.OnOperationCompleted -= OnValuesUpdated;
+            StopReloadLastReadedValues();
+
             ActualValuesGroup0.CollectionChanged -= ActualValuesCollection0Changed;
             ActualValuesGroup1.CollectionChanged -= ActualValuesCollection1Changed;
             ActualValuesGroup2.CollectionChanged -= ActualValuesCollection2Changed;
