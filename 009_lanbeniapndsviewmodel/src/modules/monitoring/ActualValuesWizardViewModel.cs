@@ -69,6 +69,7 @@ namespace lanbenia.pnds.viewmodel.modules.monitoring {
                 if (value != activePage) {
                     activePage = value;
                     OnPropertyChanged(nameof(ActivePage));
+                    OnPropertyChanged(nameof(PrevCommand));
                 }
             }
         }
