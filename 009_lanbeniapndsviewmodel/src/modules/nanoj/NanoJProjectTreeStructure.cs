@@ -40,6 +40,10 @@ public partial class NanoJProjectTreeStructure : ObservableRecipient, IRecipient
             File = file;
             UpdatedFileContent = file.Content;
         }
+        else
+        {
+            IsDirectory = true;
+        }
 
         IndentationLevel = indentationLevel;
     }
