@@ -112,7 +112,7 @@ namespace lanbenia.pnds.viewmodel.modules.nanoj.codeeditor
                     fileName = fileName.Trim();
                     // Only a file whose name matches exactly after trimming is reported as
                     // selected; an unknown name is ignored.
-                    var file = _nanoJRootDirectory.Files.FirstOrDefault(f => f.Name == fileName);
+                    var file = _nanoJRootDirectory?.Files.FirstOrDefault(f => f.Name == fileName);
                     if (file != null)
                     {
                         WeakReferenceMessenger.Default.Send(new NanoJFileSelectedMessage(file));
