@@ -1145,6 +1145,10 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 			string filename = AskForCsvFileName();
 			List<IOscilloscopePlotData> list = ExtractPlotData(_oscilloscopeComboSelectedItem.ChannelCollections[0]);
 			flag = _oscilloscopeService.ExportOscilloscopeData(list, filename);
+			if (!flag && !string.IsNullOrEmpty(filename))
+			{
+				_dialogMessageService.ShowError("Data export failed.", "Data Export");
+			}
 		}
 		else
 		{
@@ -1185,6 +1189,11 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 			string text3 = filename2 + ".csv";
 			flag = flag && _oscilloscopeService.ExportOscilloscopeData(list3, text3);
 			list2.Add(text3);
+			if (!flag)
+			{
+				_dialogMessageService.ShowError("Data export failed.", "Data Export");
+				return;
+			}
 			DataCompressing.MoveFilesInArchive(list2, filename2 + ".zip");
 		}
 	}
