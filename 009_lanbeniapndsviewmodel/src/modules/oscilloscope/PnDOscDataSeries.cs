@@ -137,6 +137,8 @@ namespace lanbenia.pnds.viewmodel.modules.oscilloscope
 
             public bool MovePrevious()
             {
+                if (!EnsureNode()) return false;
+
                 if (_valueIndex > 0)
                 {
                     _valueIndex--;
@@ -157,6 +159,8 @@ namespace lanbenia.pnds.viewmodel.modules.oscilloscope
 
             public bool MoveNext()
             {
+                if (!EnsureNode()) return false;
+
                 if (_valueIndex < _linkedListNode.Value.Size - 1)
                 {
                     _valueIndex++;
@@ -176,6 +180,17 @@ namespace lanbenia.pnds.viewmodel.modules.oscilloscope
                 }
 
                 return false;
+            }
+
+            private bool EnsureNode()
+            {
+                if (_linkedListNode == null)
+                {
+                    _linkedListNode = _parent._dataBlocksList.First;
+                    _valueIndex = 0;
+                }
+
+                return _linkedListNode != null;
             }
 
             /// <summary>
