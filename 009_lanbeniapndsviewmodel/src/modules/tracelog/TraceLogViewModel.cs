@@ -125,7 +125,10 @@ namespace lanbenia.pnds.viewmodel.modules.tracelog
 		{
 			await Task.Run(() =>
 			{
-				_allLogEntries.Clear();
+				lock (_lockCallback)
+				{
+					_allLogEntries.Clear();
+				}
 				WpfApplicationInvoker.Invoke(() =>
 				{
 					LogText = string.Empty;
