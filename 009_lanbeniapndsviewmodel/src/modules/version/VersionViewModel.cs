@@ -630,6 +630,7 @@ namespace lanbenia.pnds.viewmodel.modules.version
 
             if (openFileDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
+                if (currentSystem is null) return;
                 // The flag is cleared before loading. LoadRawObjectDictionary sets it back to true
                 // only if parsing succeeds.
                 currentSystem.IsDeviceMatchOD = false;
