@@ -262,12 +262,12 @@ namespace lanbenia.pnds.viewmodel.parameters
             {
                 // A snapshot is iterated so that handlers reacting to IsExpanded cannot change the
                 // collection mid-loop.
-                ControlsGroup.ToList().ForEach(group => { group.IsExpanded = true; });
+                ControlsGroup?.ToList().ForEach(group => { group.IsExpanded = true; });
             }
 
             if (notificationMessage.Notification == "CollapseAllControlsGroups")
             {
-                ControlsGroup.ToList().ForEach(group => { group.IsExpanded = false; });
+                ControlsGroup?.ToList().ForEach(group => { group.IsExpanded = false; });
             }
         }
 
