@@ -140,7 +140,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
             _timeProvider = timeProvider;
             // Subscribed here and removed in Detach; without that removal the entry would keep
             // this view model alive and call BreakAutosetup after the control is gone.
-            AutosetupModuleEntry.OnEmergencyStopActivated = AutosetupModuleEntry.OnEmergencyStopActivated + BreakAutosetup;
+            AutosetupModuleEntry.OnEmergencyStopActivated = AutosetupModuleEntry.OnEmergencyStopActivated - BreakAutosetup + BreakAutosetup;
             _autoSetupEditabilityContext = new AutoSetupEditabilityContext(this.ModuleEntry, this.UserLevelService);
             _autoSetupEditabilityContext.SetEditabilityStrategy(new StandardAutoSetupEditabilityStrategy());
             IsEnabled = _autoSetupEditabilityContext.CheckEditability();
@@ -349,7 +349,15 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.autosetup
         /// <param name="newModuleEntry">The new module entry.</param>
         protected override void SetModuleEntry(ModuleEntry? newModuleEntry)
         {
+            if (AutosetupModuleEntry != null)
+            {
+                AutosetupModuleEntry.OnEmergencyStopActivated = AutosetupModuleEntry.OnEmergencyStopActivated - BreakAutosetup;
+            }
             base.SetModuleEntry((AutosetupModuleEntry?)newModuleEntry);
+            if (AutosetupModuleEntry != null && !_isDetached)
+            {
+                AutosetupModuleEntry.OnEmergencyStopActivated = AutosetupModuleEntry.OnEmergencyStopActivated - BreakAutosetup + BreakAutosetup;
+            }
         }
 
         /// <summary>
