@@ -33,6 +33,7 @@ using System.IO;
 using System.Linq;
 using System.Net.NetworkInformation;
 using System.Runtime.CompilerServices;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -3222,7 +3223,7 @@ namespace lanbenia.pnds.service.comm
                                 {
                                     // Comparing actual firmware to the latest available firmware
                                     string latestFirmwareVersion = firmwareAssets
-                                        .OrderByDescending(obj => obj.Key.Version).First().Key.Version;
+                                        .OrderByDescending(obj => Regex.Replace(obj.Key.Version, @"\d+", m => m.Value.PadLeft(10, '0'))).First().Key.Version;
                                     // The check is a substring match of the build id, minus its
                                     // prefix, against the newest asset version. Any mismatch is
                                     // treated as outdated.

@@ -24,6 +24,15 @@ public class FirmwareReleaseListTests
         Assert.True(list.HasHiddenReleases);
     }
 
+    [Fact]
+    public void ATenthMinorVersionIsNewerThanANinth()
+    {
+        var list = new FirmwareReleaseList([Asset("1.9.0-25.03.01-prod"), Asset("1.10.0-25.06.01-prod")], null);
+
+        Assert.Equal(["1.10.0-25.06.01-prod", "1.9.0-25.03.01-prod"], list.AllReleases.Select(r => r.FirmwareVersion));
+        Assert.True(list.AllReleases[0].IsLatest);
+    }
+
     [Theory]
     [InlineData("FIR-v1.7.3-25.03.01-prod", "v1.7.3-25.03.01", true)]
     [InlineData("1.7.3-25.03.01-prod", "1.7.3-25.03.01-prod_extra", true)]
