@@ -153,6 +153,8 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
             // properties belong to the UI.
             Task.Factory.StartNew(async () =>
             {
+                try
+                {
                 var cloudService = IocHandler.Instance.ServiceProvider.GetRequiredService<ICloudAssetService>();
                 if (_projectService.CurrentSystem != null && _projectService.CurrentSystem.SystemDevice != null)
                 {
@@ -172,6 +174,11 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
                             });
                         }
                     }
+                }
+                }
+                catch (Exception ex)
+                {
+                    Log.Warning(ex, $"FirmwareUpdate {nameof(LoadFirmwareReleases)}");
                 }
                 // The loading flag is cleared on every path, including when nothing was found or
                 // the device is not connected.
@@ -1249,7 +1256,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
 
         /// <summary>
         /// Success is judged only by the adapter still being connected after the reconnect attempt.
-        /// ProcessRunning is cleared only on that path.
+        /// ProcessRunning is cleared on both paths.
         /// </summary>
         private void EvaluateResult()
         {
@@ -1267,6 +1274,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
             else
             {
                 _dialogMessageService.ShowInfo(Resources.UCFirmwareUpdateViewModel_FlashFirmware_Something_went_wrong_with_device_connection__Please_reconnect_and_check_the_software_version_, "Update process");
+                ProcessRunning = false;
             }
         }
 
@@ -1303,14 +1311,15 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
                                 }
                                 else
                                 {
-                                    // When the user declines and the file version contains the
-                                    // device version, the flow ends without marking the project as
-                                    // changed.
+                                    // When the user declines, the flow ends without marking the
+                                    // project as changed.
                                     if (fileVersion.Contains(DeviceVersion))
                                     {
                                         ProcessRunning = false;
                                         return;
                                     }
+                                    ProcessRunning = false;
+                                    return;
                                 }
                             }
                             else if (pndSystem.SystemDevice.ConnectionState == DeviceConnectionStateInfo.ConnectedBootloader)
@@ -1326,6 +1335,8 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
                                         ProcessRunning = false;
                                         return;
                                     }
+                                    ProcessRunning = false;
+                                    return;
                                 }
                             }
                             ProjectService.HasChanged = true;
