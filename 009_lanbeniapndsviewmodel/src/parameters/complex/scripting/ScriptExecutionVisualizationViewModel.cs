@@ -45,6 +45,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting
 
         private bool _isRunning;
         private bool _isStopRequested;
+        private bool _failureReported;
         private Task _runningExecutionTask;
         private string _scriptName;
 
@@ -282,6 +283,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting
         {
             Graph.ClearExecutionState();
             FailedElement = null;
+            _failureReported = false;
 
             _currentLeafNode = null;
             _currentLeafElement = null;
@@ -713,8 +715,9 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting
                 node.Failed = true;
 
                 // A deliberate stop makes interrupted elements come back as failures; the interrupted outcome is reported once the run has wound down.
-                if (!_isStopRequested)
+                if (!_isStopRequested && !_failureReported)
                 {
+                    _failureReported = true;
                     HandleExecutionFailure(string.Empty);
                 }
             }
