@@ -575,8 +575,8 @@ public class ScriptDefinitionEditorViewModel : BaseDetachableViewModel, IDialogR
                 IsEditScriptNameEnabled = false;
             }
 
-            // Set only on the success path. The return value below reflects whatever the field
-            // holds afterwards.
+            // Set true on this path and false on a validation error; the return value below
+            // reflects the field.
             _isScriptSaved = true;
 
             // everything applied is the new saved point
@@ -585,6 +585,7 @@ public class ScriptDefinitionEditorViewModel : BaseDetachableViewModel, IDialogR
         else
         {
             _dialogMessageService.ShowInfo(string.Format(Properties.Resources.ScriptingModule_ScriptDefinitionEditorViewModel_ValidationError_Format, errorMsg, UserDialog_ScriptValidationSuffix), UserDialog_ScriptValidationTitle);
+            _isScriptSaved = false;
 
             // focus the erroneous node for convenient fixing
             Graph.NavigateToNode(Graph.Nodes.FirstOrDefault(n => n.Failed));
