@@ -541,8 +541,9 @@ public class ScriptingSwitchDefinitionViewModel : BaseDetachableViewModel, IDrop
             _dialogMessageService.ShowInfo(
                 Resources.ScriptingModule_ScriptingSwitchDefinitionViewModel_InvalidCondition_Message,
                 Resources.ScriptingModule_ScriptingSwitchDefinitionViewModel_EditCase_Title);
+            return;
         }
-        // This runs on both the commit and the invalid path.
+        // This runs only on the commit path; an invalid value keeps the edit open.
         IsEditingAnySwitchCase = false;
     }
 
