@@ -261,6 +261,7 @@ public class ScriptDefinitionEditorViewModel : BaseDetachableViewModel, IDialogR
         // selection.
         Graph.IsGraphBusy = true;
         RebuildGraph();
+        Graph.IsGraphBusy = false;
     }
 
     /// <summary>

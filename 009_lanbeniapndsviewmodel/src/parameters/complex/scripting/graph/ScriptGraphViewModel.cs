@@ -60,7 +60,7 @@ public class ScriptGraphViewModel : ObservableObject
     }
     public bool IsReadOnly { get; }
     // True while a drop is committing graph mutations; suppresses the per-node size reflow.
-    private bool _isGraphBusy = true;
+    private bool _isGraphBusy = false;
     public bool IsGraphBusy
     {
         get => _isGraphBusy;
@@ -2021,8 +2021,8 @@ public class ScriptGraphViewModel : ObservableObject
     // This also resequences all the elements, so the OrderNo is correct for all elements
     private bool MoveElementToBeginningOfCase(ScriptingElementBase element, ScriptingSwitchCase targetCase)
     {
-        // A switch must not move into one of its own or its nested switches' cases.
-        if (element is ScriptingSwitch sw && IsDescendantCase(targetCase, sw))
+        // An element must not move into a case of a switch nested inside it, or of its own.
+        if (IsDescendantCase(targetCase, element))
         {
             return false;
         }
@@ -2042,8 +2042,8 @@ public class ScriptGraphViewModel : ObservableObject
     // This also resequences all the elements, so the OrderNo is correct for all elements
     private bool MoveElementBeforeSwitch(ScriptingElementBase element, ScriptingSwitch targetSwitch)
     {
-        // Don't drop onto itself
-        if (ReferenceEquals(element, targetSwitch))
+        // Don't drop onto itself or onto a switch nested inside it
+        if (IsSameOrWithinSubtree(element, targetSwitch))
         {
             return false;
         }
@@ -2068,8 +2068,8 @@ public class ScriptGraphViewModel : ObservableObject
 
     private bool MoveElementAfterSwitch(ScriptingElementBase element, ScriptingSwitch targetSwitch)
     {
-        // Don't drop onto itself
-        if (ReferenceEquals(element, targetSwitch))
+        // Don't drop onto itself or onto a switch nested inside it
+        if (IsSameOrWithinSubtree(element, targetSwitch))
         {
             return false;
         }
@@ -2103,8 +2103,8 @@ public class ScriptGraphViewModel : ObservableObject
             return false;
         }
 
-        // Dropping a group inside its own nested subtree would detach the branch being dragged (cycle / model corruption).
-        if (element is ScriptingGroup draggedGroup && ContainsDescendant(draggedGroup.Elements, targetGroup))
+        // Dropping an element inside its own nested subtree would detach the branch being dragged (cycle / model corruption).
+        if (GetChildElementLists(element).Any(childList => ContainsDescendant(childList, targetGroup)))
         {
             return false;
         }
@@ -2204,10 +2204,10 @@ public class ScriptGraphViewModel : ObservableObject
     }
 
     // Whether any case of the switch or of a switch nested inside it is the given case.
-    private static bool IsDescendantCase(ScriptingSwitchCase caseObj, ScriptingSwitch sw)
+    private static bool IsDescendantCase(ScriptingSwitchCase caseObj, ScriptingElementBase root)
     {
         Stack<ScriptingElementBase> toVisit = new Stack<ScriptingElementBase>();
-        toVisit.Push(sw);
+        toVisit.Push(root);
         while (toVisit.Count > 0)
         {
             ScriptingElementBase current = toVisit.Pop();
