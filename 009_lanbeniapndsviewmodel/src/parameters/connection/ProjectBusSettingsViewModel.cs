@@ -1047,6 +1047,8 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
             // the scan is already running, the same command stops it instead.
             Task.Factory.StartNew(() => 
             {
+                try
+                {
                 if (CommService.IsAdapterConnected)
                 {
                     if (!CommService.Scanning)
@@ -1063,10 +1065,18 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                         CommService.ScanBusDevicesStop();
                     }
                 }
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex, "ScanDevicesCommand");
+                }
+                finally
+                {
                 // The busy flag is cleared when the task finishes starting or stopping, not when
                 // the scan itself completes. The task is not awaited, so an exception thrown
-                // inside it leaves the busy flag set.
+                // inside it is logged here and the busy flag is still cleared.
                 WeakReferenceMessenger.Default.Send(new NotificationMessage<bool>(false, "ApplicationBusy"));
+                }
             });
         }
 
