@@ -275,7 +275,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                     // The localized "not specified" placeholder is accepted as valid so an unset
                     // MAC does not show a validation error; comparison is against the resource
                     // text in the current culture.
-                    if(currentSystem.SystemDevice.Id.SecondaryBusId == lanbenia.pnds.core.Properties.Resources.common_Not_specified)
+                    if(currentSystem == null || currentSystem.SystemDevice.Id.SecondaryBusId == lanbenia.pnds.core.Properties.Resources.common_Not_specified)
                     {
                          return true;
                     }
@@ -596,8 +596,7 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                          currentSystem.SystemDevice.PropertyChanged -= OnSystemPropertyChanged;
                     }
 
-                    // May become null; all dependent getters except the secondary address ones
-                    // guard against that.
+                    // May become null; all dependent getters guard against that.
                     currentSystem = projectService.CurrentSystem;
 
                     if (currentSystem != null && currentSystem.SystemDevice != null)
@@ -609,6 +608,8 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                     UpdateCanNmtStartStopButtons();
 
                     OnPropertyChanged(nameof(DeviceAddress));
+                    OnPropertyChanged(nameof(DeviceSecondaryAddress));
+                    OnPropertyChanged(nameof(IsValidDeviceSecondaryAddress));
                     OnPropertyChanged(nameof(SelectedBusType));
                     OnPropertyChanged(nameof(ConnectDisconnectEnabled));
                     OnPropertyChanged(nameof(ConnectionButonCaption));
