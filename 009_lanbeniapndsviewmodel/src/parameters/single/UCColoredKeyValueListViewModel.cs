@@ -95,7 +95,9 @@ namespace lanbenia.pnds.viewmodel.parameters.single {
             // The property rows are built first, then the displayed text, color and boldness are
             // derived from the resulting entry.
             RefreshProjectProperties();
-            UpdateColorRangeSettings(ModuleEntry.DataEntry as ObjectDictionaryColorRangeDataEntry);
+            if(ModuleEntry.DataEntry is ObjectDictionaryColorRangeDataEntry colorRangeEntry) {
+                UpdateColorRangeSettings(colorRangeEntry);
+            }
         }
 
         // ---------------------------------------------------------------------------
@@ -344,9 +346,9 @@ namespace lanbenia.pnds.viewmodel.parameters.single {
 
                     if (sender is ColorRangeProperty colorRangeProperty) {
                         if (colorRangeProperty.Key == EnumHelper.GetDescription(PropertiesType.ObjectDictionaryColorRangeDefaultColor)) {
-                            // The color is read by name from the row's text, so the string has to
-                            // be something Color.FromName understands.
-                            entry.DefaultColor = System.Drawing.Color.FromName(colorRangeProperty.Value);
+                            // The color is read from the row's text through the HTML color string
+                            // converter used elsewhere in this class.
+                            entry.DefaultColor = ColorHtmlStringConverter.ConvertColorFromString(colorRangeProperty.Value);
                             // First throws if no row with this key exists.
                             // RefreshProjectProperties creates the default-color row when it is
                             // missing.

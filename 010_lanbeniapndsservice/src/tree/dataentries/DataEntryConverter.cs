@@ -388,13 +388,13 @@ namespace lanbenia.pnds.service.tree.dataentries
                 ((ObjectDictionaryMaskedListDataEntry)data).ReadDataItem(item);
             }
 
-            // Colours are stored in two formats. The default colour is stored as a colour name,
-            // and each range colour as a string passed to ColorHtmlStringConverter.
+            // The default colour and each range colour are stored as strings passed to
+            // ColorHtmlStringConverter.
             if (type == typeof(ObjectDictionaryColorRangeDataEntry))
             {
                 ((ObjectDictionaryColorRangeDataEntry)data).Index = ((ObjectDictionaryColorRangeDataItem)item).Index;
                 ((ObjectDictionaryColorRangeDataEntry)data).SubIndex = ((ObjectDictionaryColorRangeDataItem)item).SubIndex;
-                ((ObjectDictionaryColorRangeDataEntry)data).DefaultColor = System.Drawing.Color.FromName(((ObjectDictionaryColorRangeDataItem)item).DefaultColor);
+                ((ObjectDictionaryColorRangeDataEntry)data).DefaultColor = ColorHtmlStringConverter.ConvertColorFromString(((ObjectDictionaryColorRangeDataItem)item).DefaultColor);
                 ((ObjectDictionaryColorRangeDataEntry)data).DefaultText = ((ObjectDictionaryColorRangeDataItem)item).DefaultText;
                 ((ObjectDictionaryColorRangeDataEntry)data).IsListRange = ((ObjectDictionaryColorRangeDataItem)item).IsListRange;
                 ((ObjectDictionaryColorRangeDataEntry)data).ArrangementMethod = ((ObjectDictionaryColorRangeDataItem)item).ArrangementMethod;
