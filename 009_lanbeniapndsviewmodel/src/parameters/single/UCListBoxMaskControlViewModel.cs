@@ -337,14 +337,13 @@ public partial class UCListBoxMaskControlViewModel : UCBaseOdListViewModel {
                 dataEntry.Value = lastReadValueAsInt;
                 // Finds the list entry that matches the last read value, in decimal or as "0x" hex
                 // padded to 2, 4 or 8 digits. For 10 these are "10", "0x0A", "0x000A" and
-                // "0x0000000A". Matching uses Contains and the first hit wins, so "10" also
-                // matches a key like "100". When nothing matches, the selection and ValueToSet
-                // become null.
+                // "0x0000000A". A key must equal one of these forms exactly, and the first hit
+                // wins. When nothing matches, the selection and ValueToSet become null.
                 PnDKeyValuePair selectedValueItem = dataEntry.ListItems.FirstOrDefault(x =>
-                    x.Key.Contains(lastReadValueAsInt.ToString())
-                    || x.Key.Contains(string.Format(PrepaddedHexString, lastReadValueAsInt.ToString(formatInt_X2)))
-                    || x.Key.Contains(string.Format(PrepaddedHexString, lastReadValueAsInt.ToString(formatInt_X4)))
-                    || x.Key.Contains(string.Format(PrepaddedHexString, lastReadValueAsInt.ToString(formatInt_X8))));
+                    x.Key == lastReadValueAsInt.ToString()
+                    || x.Key == string.Format(PrepaddedHexString, lastReadValueAsInt.ToString(formatInt_X2))
+                    || x.Key == string.Format(PrepaddedHexString, lastReadValueAsInt.ToString(formatInt_X4))
+                    || x.Key == string.Format(PrepaddedHexString, lastReadValueAsInt.ToString(formatInt_X8)));
                 dataEntry.SelectedValueItem = selectedValueItem;
                 dataEntry.ValueToSet = selectedValueItem?.Key;
                 ProjectService.HasChanged = true;
