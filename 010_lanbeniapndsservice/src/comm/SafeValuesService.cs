@@ -182,7 +182,7 @@ namespace lanbenia.pnds.service.comm
                                     DataEntry = allBits[i] as DataEntryBase,
                                     ModuleEntry = system.GetAllParents(allBits[i] as DataEntryBase).FirstOrDefault(),
                                     Description = String.Format(Resources.SafeValuesService_CheckBitDataEntriesForDuplications_Collision_between_bit_control_objects___0___on_Index__0x_1___Subindex___0x_2_,
-                                        allBits[i].ToString(), allBits[j].ToString()),
+                                        allBits[i].ToString(), allBits[i].Index.ToString(StringFormat.String_Format_X).PadLeft(4, '0'), allBits[i].SubIndex.ToString(StringFormat.String_Format_X).PadLeft(2, '0')),
                                 });
 
                             conflict.Errors.Last().ModuleEntry.SetError(PnDErrorType.Conflict);
