@@ -5,7 +5,7 @@
 //                            asset files); an existing folder answers 200 (reachability).
 //   POST <path>/graphql      { "query": "{ collection(lang: \"en\", filter: {...}) { fields } }" }:
 //                            the items of <folder>/<path>/<lang>/<collection>.json that match the
-//                            filter (field/eq, or, and), as { "collection": { "data": [...] } }.
+//                            filter (field/eq, or, and), as { "data": { "collection": [...] } }.
 //   POST <path>/systemtemplates  { "Version": "x" }: the entries of <folder>/<path>/1.0.0.json and
 //                            <folder>/<path>/x.json.
 using System.Net;
@@ -100,7 +100,7 @@ public sealed class CloudServer : IDisposable
         var file = Path.Combine(folder, (string)arguments["lang"]!, collection + ".json");
         var items = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file))!.AsArray() : new JsonArray();
         var data = new JsonArray(items.Where(item => Matches(item!, arguments["filter"])).Select(item => item!.DeepClone()).ToArray());
-        return new JsonObject { [collection] = new JsonObject { ["data"] = data } };
+        return new JsonObject { ["data"] = new JsonObject { [collection] = data } };
     }
 
     /// <summary>

@@ -67,7 +67,7 @@ public class DataStoreService : IDataStoreService
         response.EnsureSuccessStatusCode();
 
         var payload = JObject.Parse(await response.Content.ReadAsStringAsync(ct));
-        return payload[target]?["data"]?.ToObject<List<T>>() ?? new List<T>();
+        return payload["data"]?[target]?.ToObject<List<T>>() ?? new List<T>();
     }
 
     /// <summary>

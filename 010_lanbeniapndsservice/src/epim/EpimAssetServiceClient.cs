@@ -238,7 +238,7 @@ public class EpimAssetServiceClient : IEpimAssetService
     }
 
     /// <summary>
-    /// The "data" items of the GraphQL response for a target collection,
+    /// The items of a target collection in the GraphQL response's "data" object,
     /// empty when nothing matches.
     /// </summary>
     private async Task<List<JToken>> QueryAsync(string selection, string target, CancellationToken ct)
@@ -256,7 +256,7 @@ public class EpimAssetServiceClient : IEpimAssetService
 
         var payload = JObject.Parse(await response.Content.ReadAsStringAsync(ct));
         // A missing target or "data" node yields an empty list, not null.
-        return (payload[target]?["data"]?.Children() ?? Enumerable.Empty<JToken>()).ToList();
+        return (payload["data"]?[target]?.Children() ?? Enumerable.Empty<JToken>()).ToList();
     }
 
     private static List<string> CollectImageIds(JToken entity)
