@@ -408,10 +408,16 @@ public class SystemTemplateOverrideService
             return null;
         }
 
-        // Label matching is a case-insensitive substring test, and the true label is checked
-        // first. A value containing both labels therefore maps to "1".
+        // A value equal to the false label maps to "0". Otherwise label matching is a
+        // case-insensitive substring test, and the true label is checked first. A value
+        // containing both labels therefore maps to "1".
         if (bitEntry is not null)
         {
+            if (!string.IsNullOrWhiteSpace(bitEntry.FalseBitLabel) &&
+                string.Equals(value.Trim(), bitEntry.FalseBitLabel.Trim(), StringComparison.OrdinalIgnoreCase))
+            {
+                return "0";
+            }
             if (!string.IsNullOrWhiteSpace(bitEntry.TrueBitLabel) &&
                 value.Contains(bitEntry.TrueBitLabel.Trim(), StringComparison.OrdinalIgnoreCase))
             {

@@ -170,4 +170,25 @@ public class SystemTemplatesTests
         Assert.Equal(png, await client.GetVariantImageAsync(" PD4-C5918 ", "de"));
         Assert.Null(await client.GetVariantImageAsync("unknown"));
     }
+
+    [Fact]
+    public async Task OverrideSetsABitToItsFalseLabelThatContainsTheTrueLabel()
+    {
+        _cloud.Write("datastore/graphql/de/variants.json", """[ { "uniqueId": "v-1", "name": "PD4-C5918", "productNr": "PD4-C5918" } ]""");
+        _cloud.Write("datastore/graphql/de/attributes.json", """
+            [ { "uniqueId": "a-1", "parentUniqueId": "v-1", "name": "BrakeMode", "datatype": "STRING", "values": [ { "valueString": "Inactive" } ] } ]
+            """);
+        var controlId = Guid.NewGuid();
+        var system = BuildSystem(Guid.NewGuid());
+        var bit = new ObjectDictionaryBitDataItem { Value = 1, TrueBitLabel = "active", FalseBitLabel = "inactive" };
+        system.Modules[0].PropertiesGroups[0].ParameterControls.Add(new ModuleEntryDataItem { ID = controlId, Name = "Brake", DataEntries = { bit } });
+        var service = new SystemTemplateOverrideService(new DataStoreService(CloudFixture.DataStoreClient()));
+
+        await service.ApplyOverridesAsync(system, new List<ControlOverrideExport>
+        {
+            new() { ControlID = controlId.ToString(), Attribute = "BrakeMode", TargetType = "Controller", SameAttributeForMotorAndController = true, DefaultValue = "1" },
+        }, "PD4-C5918", null);
+
+        Assert.Equal(0, bit.Value);
+    }
 }
