@@ -39,4 +39,28 @@ public class NanoJDeviceTests
             Assert.Equal(0, device.NanoJStatus & 0x1);
         });
     }
+
+    [Fact]
+    public void AStopWhileNothingRunsLeavesTheNextStartWatchingTheProgram()
+    {
+        BusAdapterTests.WithConnectedDevice(BusType.MODBUS_RTU, (adapter, handle) =>
+        {
+            adapter.UploadNanoJ(handle, new byte[256], (sender, info, data) => new ResultVoid());
+            ISystemDevice device = BusAdapterSystemDevice.Create(adapter, handle);
+            var service = new NanoJDeviceCommandsService();
+            var reported = new BlockingCollection<object>();
+            service.RaiseNanoJStarted += (sender, e) => reported.Add("started");
+            service.RaiseNanoJStopped += (sender, e) => reported.Add("stopped");
+            service.RaiseNanoJHasError += (sender, status) => reported.Add(status);
+            object Next() => reported.TryTake(out object? item, TimeSpan.FromSeconds(10)) ? item : "nothing";
+
+            service.StopNanoJProgram(device); // the program is not running
+            Assert.Equal("stopped", Next());
+            service.RunNanoJProgram(device);
+            Assert.Equal("started", Next());
+            // The program ends on the drive, not through the service.
+            adapter.WriteObject(handle, 0x2300, 0, 0, 32);
+            Assert.Equal("stopped", Next());
+        });
+    }
 }

@@ -26,9 +26,9 @@ namespace lanbenia.pnds.service.modules.nanoj
         private readonly TimeSpan _pollingRate = new TimeSpan(10);
         /// <summary>
         /// Set by StopNanoJProgram so that the start thread leaves its monitoring loop. The start
-        /// thread resets it when it sees it.
+        /// thread resets it when it sees it, and RunNanoJProgram clears it before a new start.
         /// </summary>
-        private bool startCanceled = false;
+        private volatile bool startCanceled = false;
         private Thread? _startThread { get; set; }
         private Thread? _stopThread { get; set; }
 
@@ -82,7 +82,8 @@ namespace lanbenia.pnds.service.modules.nanoj
                 return;
             }
 
-            _startThread = new Thread(() =>
+            startCanceled = false;
+            _startThread = new Thread(() => RunGuarded(() =>
             {
                 //timeout for obtaining the "NanoJ status is running"
                 int timeout = 5000;
@@ -171,7 +172,7 @@ namespace lanbenia.pnds.service.modules.nanoj
                         Log.Error("NanoJ status unknown. The following error occured: {0}", e.Message);
                     }
                 }
-            });
+            }));
 
             _startThread.Start();
         }
@@ -190,7 +191,7 @@ namespace lanbenia.pnds.service.modules.nanoj
 
             startCanceled = true;
 
-            _stopThread = new Thread(() =>
+            _stopThread = new Thread(() => RunGuarded(() =>
             {
                 bool resultSuccess = true;
 
@@ -246,9 +247,22 @@ namespace lanbenia.pnds.service.modules.nanoj
                 }
 
                 return;
-            });
+            }));
 
             _stopThread.Start();
+        }
+
+        private void RunGuarded(Action body)
+        {
+            try
+            {
+                body();
+            }
+            catch (Exception e)
+            {
+                this.OnRaiseNanoJHasError(NanoJProgramStatus.IsInErrorState);
+                Log.Error("NanoJ status unknown. The following error occured: {0}", e.Message);
+            }
         }
 
 
