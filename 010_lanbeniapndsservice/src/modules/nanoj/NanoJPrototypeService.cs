@@ -379,10 +379,10 @@ namespace lanbenia.pnds.service.modules.nanoj
 			if (originalContent != null && originalContent.Contains(MainMethodNanoJStr)
 				&& !originalContent.Contains(AppSettingsMethodCall))
 			{
-				// Splits only on CRLF, so content that uses bare LF stays one line, both IndexOf
-				// lookups return -1, and the insertions land near the top of the file instead of
-				// after the include and the user() header.
-				var lines = new List<string>(originalContent.Split(NewLineSeparator, StringSplitOptions.None));
+				// Splits on the line ending the content uses, CRLF or bare LF, and joins with the
+				// same ending, so the file keeps its original line endings.
+				string lineSeparator = originalContent.Contains(NewLineSeparator) ? NewLineSeparator : "\n";
+				var lines = new List<string>(originalContent.Split(lineSeparator, StringSplitOptions.None));
 				// IndexOf matches whole lines exactly, so a line with extra spaces or a trailing
 				// comment is not found; -1 plus 1 inserts the app header at index 0.
 				int includeWrapper = lines.IndexOf(IncludeWrapperStr);
@@ -390,13 +390,13 @@ namespace lanbenia.pnds.service.modules.nanoj
 
 				// Looked up after the header insert, so this index already counts the added line
 				// and still points at the user() line itself.
-				int indexMainNanoJ = lines.IndexOf(MainMethodNanoJStr);
-				// Offset 2 skips the user() line and the line after it, which assumes the opening
-				// brace sits on its own line; with "void user() {" the call lands one statement
-				// lower.
-				lines.Insert(indexMainNanoJ + 2, "\t" + AppSettingsMethodCall);
+				int indexMainNanoJ = lines.FindIndex(line => line.TrimStart().StartsWith(MainMethodNanoJStr) && !line.TrimEnd().EndsWith(";"));
+				// Offset 2 skips the user() line and the line holding the opening brace; when the
+				// brace sits on the user() line itself, offset 1 places the call right after it.
+				int mainOffset = indexMainNanoJ >= 0 && lines[indexMainNanoJ].Contains('{') ? 1 : 2;
+				lines.Insert(indexMainNanoJ + mainOffset, "\t" + AppSettingsMethodCall);
 
-				return string.Join(NewLineSeparator, lines);
+				return string.Join(lineSeparator, lines);
 			}
 
 			// Null tells the caller that nothing was changed, and the file content is left
