@@ -375,11 +375,12 @@ public class NanoJApplicationConfiguration : INotifyPropertyChanged
             foreach (NanoJVariable varible in globals.Variables)
             {
                 // A combo-box variable holds a member value, so the member name is written
-                // instead. The lookup spans every enumeration and takes the first member with that
-                // value.
+                // instead. The lookup uses the enumeration named by ValueRefference, falling back to
+                // the first member with that value in any enumeration.
                 if (varible.ControlType == enums.NanoJVisualComponents.NG_CombBox)
                 {
-                    string? elementName = this.EnumValues.ToList().Find(value => value.Value == varible.Value)?.Name;
+                    string? elementName = this.AppEnums.FirstOrDefault(e => e.Name == varible.ValueRefference)?.Variables.FirstOrDefault(value => value.Value == varible.Value)?.Name
+                        ?? this.EnumValues.ToList().Find(value => value.Value == varible.Value)?.Name;
                     cpp_file += $"\t{varible.Name} = {elementName};\t//{varible.Description}\r\n";
                 }
                 else
@@ -461,7 +462,8 @@ public class NanoJApplicationConfiguration : INotifyPropertyChanged
 
     /// <summary>
     /// Enumerations and groups missing here by name are added by reference, not cloned, so they
-    /// stay shared with the other configuration.
+    /// stay shared with the other configuration. Their members whose names are already used here
+    /// are removed from them first.
     /// </summary>
     public void Merge(NanoJApplicationConfiguration configuration)
     {
@@ -470,6 +472,8 @@ public class NanoJApplicationConfiguration : INotifyPropertyChanged
             var baseEnums = AppEnums.FirstOrDefault(e => e.Name == enums.Name);
             if (baseEnums == null)
             {
+                foreach (NanoJEnumValue clash in enums.Variables.Where(v => EnumValues.Any(e => e.Name == v.Name)).ToList())
+                    enums.Variables.Remove(clash);
                 AppEnums.Add(enums);
                 baseEnums = enums;
             }
@@ -490,6 +494,8 @@ public class NanoJApplicationConfiguration : INotifyPropertyChanged
             var baseArray = ApplicationGlobals.FirstOrDefault(global => global.Name == apGlobal.Name);
             if (baseArray == null)
             {
+                foreach (NanoJVariable clash in apGlobal.Variables.Where(v => Variables.Any(e => e.Name == v.Name)).ToList())
+                    apGlobal.Variables.Remove(clash);
                 ApplicationGlobals.Add(apGlobal);
                 baseArray = apGlobal;
             }
