@@ -77,7 +77,7 @@ public sealed class NanoJVariable : NanoJValueBase
 
 
     public string ToCodeLine()
-        => $"{DataType} {Name}\\t//{Description}";
+        => $"{DataType} {Name}\t//{Description}";
 
     /// <summary>
     /// The base fields are copied first. The variable fields follow only when the source is also a
