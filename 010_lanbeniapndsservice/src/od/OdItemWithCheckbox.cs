@@ -8,7 +8,7 @@ namespace lanbenia.pnds.service.od;
 /// Checklist row for one index and sub-index pair. Equality and hash ignore Description and
 /// Checked.
 /// </summary>
-public class OdItemWithCheckbox
+public class OdItemWithCheckbox : INotifyPropertyChanged
 {
     private bool _checked;
     public ushort Index { get; private set; }
