@@ -90,7 +90,7 @@ public class OdCommandExecutor : IOdCommandExecutor
                         castWarning = $"{value} to {dataType}";
                     }
                 }
-                catch (Exception castException)
+                catch (Exception castException) when (castException is not PnDCommException)
                 {
                     Log.Warning(castException,"OdCommandExecutor.WriteOd failed for {Index}:{Subindex}",
                         indexhex,subindexhex);
