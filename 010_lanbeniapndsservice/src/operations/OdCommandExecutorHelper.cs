@@ -160,16 +160,19 @@ public static class OdCommandExecutorHelper
     {
         if (value.StartsWith("0x",StringComparison.OrdinalIgnoreCase))
         {
-            parsedValue = Convert.ToInt64(value,16);
-            return true;
+            return long.TryParse(value.Substring(2),System.Globalization.NumberStyles.AllowHexSpecifier,
+                s_cultureInfo,out parsedValue);
         }
 
         if (value.Contains('.') || value.Contains(','))
         {
             // A fraction is truncated toward zero. A comma is accepted as a trigger, but under the
             // invariant culture it is a group separator, so "1,5" parses as 15.
-            parsedValue = (long)double.Parse(value,s_cultureInfo);
-            return true;
+            bool parsed = double.TryParse(value,
+                System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands,
+                s_cultureInfo,out double doubleValue);
+            parsedValue = (long)doubleValue;
+            return parsed;
         }
 
         return long.TryParse(value,System.Globalization.NumberStyles.Integer,s_cultureInfo,out parsedValue);
