@@ -277,6 +277,10 @@ public class ScriptExecution : IScriptExecution
             if (!state)
             {
                 var message = string.Format(Resources.ScriptExecution_Execute_SwitchError, scriptingSwitch.Representation);
+                if (!_isInterrupted)
+                {
+                    _commandFailed = true;
+                }
                 RecordFailure(message);
                 LogStopReason(message);
                 return true;
@@ -960,6 +964,7 @@ public class ScriptExecution : IScriptExecution
                 // afterwards by MergeReassignedVariables.
                 var caseScope = new Dictionary<string, double>(result); // case scope: reads variables from the outer scope
                 await ExecuteElementsAsync(system, elements, caseScope, false, depth + 1);
+                _isCaseExitPending = false; // an exit case ends at its own case body
                 MergeReassignedVariables(result, caseScope); // plain assignments inside the case write through to the outer scope
 
                 // The switch reports failure after an interrupt or a failed command inside the
@@ -1142,7 +1147,7 @@ public class ScriptExecution : IScriptExecution
 
                 var computedValueStr = Convert.ToString(computedValue, CultureInfo.InvariantCulture);
                 // Parse result as double
-                if (float.TryParse(computedValueStr, NumberStyles.Any, CultureInfo.InvariantCulture, out var resultNumber))
+                if (double.TryParse(computedValueStr, NumberStyles.Any, CultureInfo.InvariantCulture, out var resultNumber))
                 {
                     result[arguments[0]] = resultNumber;
                 }

@@ -122,4 +122,25 @@ public class ScriptExecutionTests
             Assert.Equal(7, adapter.ReadObject(handle, Controlword, 0));
         });
     }
+
+    [Fact]
+    public void ASwitchOnAnUndefinedVariableInAGroupFailsTheRunBeforeTheNextWrite()
+    {
+        BusAdapterTests.WithConnectedDevice(BusType.USB, (adapter, handle) =>
+        {
+            var execution = new ScriptExecution(new BusAdapterOdExecutor(adapter, handle));
+            adapter.WriteObject(handle, Controlword, 0, 6, 16);
+            var definition = new ScriptingButtonDefinition
+            {
+                ScriptName = "test",
+                ScriptCode = [Command(2, ScriptingCommandType.WriteOd, "6040:00", "7")],
+                ScriptGroups = [new ScriptingGroup { OrderNo = 1, Elements = [new ScriptingSwitch { OrderNo = 1, Variable = "unset" }] }]
+            };
+
+            execution.Execute(null, new ScriptingButtonDefinitionViewModel(definition).GetAllElements().ToList()).GetAwaiter().GetResult();
+
+            Assert.Equal(ScriptExecutionOutcome.Failed, execution.LastOutcome);
+            Assert.Equal(6, adapter.ReadObject(handle, Controlword, 0));
+        });
+    }
 }
