@@ -512,20 +512,24 @@ namespace lanbenia.pnds.service.project
             IsBusy = true;
 
             List<string> odValues = new();
-
-            List<ControllerObject> odItemsForDump = GetOdItemsForDumpFile();
-            foreach (ControllerObject obj in odItemsForDump)
+            try
             {
-                await Task.Run(() =>
+                List<ControllerObject> odItemsForDump = GetOdItemsForDumpFile();
+                foreach (ControllerObject obj in odItemsForDump)
                 {
-                    odValues.Add(obj.ToDumpFormattedString());
-                });
+                    await Task.Run(() =>
+                    {
+                        odValues.Add(obj.ToDumpFormattedString());
+                    });
+                }
+
+                // Overwrites an existing file. The lines follow dictionary order.
+                await File.WriteAllLinesAsync(targetFilePath, odValues);
             }
-
-            // Overwrites an existing file. The lines follow dictionary order.
-            await File.WriteAllLinesAsync(targetFilePath, odValues);
-
-            IsBusy = false;
+            finally
+            {
+                IsBusy = false;
+            }
 
             return odValues.Count;
         }
@@ -712,16 +716,17 @@ namespace lanbenia.pnds.service.project
                 ControllerObject? odItem = GetDeviceOdItems().FirstOrDefault(obj => obj.IndexAsHex == valueOfIndex && obj.SubIndexAsHex == valueOfSubIndex);
                 if (odItem is not null)
                 {
-                    string[] keyValueData = dumpFileLine[matchesCheck.Value.Length..]
+                    string[] keyValueData = dumpFileLine[(dumpFileLine.IndexOf('=') + 1)..]
                                                     .Split( // In format "value; // description"
                                                            // Key contains the OD value, value contains a module description message until the end of the line
                                                            " // ",
                                                            StringSplitOptions.None);
                     if (keyValueData.Length >= 1)
                     {
-                        // Everything before the first " // " is taken as the value, trimmed. A
-                        // line with no comment keeps its whole remaining text.
-                        string odValue = keyValueData[0].Trim();
+                        // Everything before the first " // " and before the ';' ending the value is
+                        // taken as the value, trimmed. A line with no comment and no ';' keeps its
+                        // whole remaining text.
+                        string odValue = keyValueData[0].Split(';')[0].Trim();
                         odItem.Value = odValue;
                         return true;
                     }

@@ -30,4 +30,22 @@ public class OdMonitorTests
         Assert.True(service.IsContentInDumpFileValid(["// PD4-E", "0x6040:0x00=15 // Controlword"]));
         Assert.False(service.IsContentInDumpFileValid(["// PD4-E", "Controlword=15"]));
     }
+
+    [Fact]
+    public async Task AFailedDumpLeavesTheMonitorFreeForTheNextDump()
+    {
+        IocHandler.Instance.ServiceProvider = new ServiceCollection()
+            .AddSingleton<IProjectService>(new ProjectService(null, null, new ObjectDictionaryService(), null))
+            .AddSingleton<IDialogMessage, DialogMessageService>()
+            .BuildServiceProvider();
+        using var service = new OdMonitorService();
+        string target = Path.GetTempFileName();
+        File.Delete(target);
+
+        await Assert.ThrowsAsync<DirectoryNotFoundException>(() => service.DumpDeviceOdValues(Path.Combine(target, "missing", "dump.txt")));
+        await service.DumpDeviceOdValues(target);
+
+        Assert.True(File.Exists(target));
+        File.Delete(target);
+    }
 }
