@@ -149,7 +149,7 @@ namespace lanbenia.pnds.service.project.comm
                     case TypeCode.UInt16:
                         return (this as CommObjectEntry<ushort>).Value;
                     case TypeCode.UInt32:
-                        return (int)(this as CommObjectEntry<uint>).Value;
+                        return (long)(this as CommObjectEntry<uint>).Value;
                     case TypeCode.SByte:
                         return (this as CommObjectEntry<sbyte>).Value;
                     case TypeCode.Int16:
