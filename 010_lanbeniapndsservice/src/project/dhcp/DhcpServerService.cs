@@ -252,6 +252,7 @@ namespace lanbenia.pnds.service.project.dhcp
 
         protected virtual void DHCPServerLoop()
         {
+            UdpClient? server = null;
             if (!IsRunningDHCPServer)
             {
                 try
@@ -260,6 +261,7 @@ namespace lanbenia.pnds.service.project.dhcp
                     // assigned locally or the port is already in use.
                     _udpServer = new UdpClient(new IPEndPoint(_serverIp, 67));
                     _udpServer.EnableBroadcast = true;
+                    server = _udpServer;
                 }
                 catch (Exception)
                 {
@@ -275,20 +277,23 @@ namespace lanbenia.pnds.service.project.dhcp
                 // The loop ends when IsRunningDHCPServer turns false. That happens when
                 // StopDHCPServer runs, or when Winsock error 10004 (interrupted call) is raised
                 // because the socket was closed during Receive.
-                while (IsRunningDHCPServer)
+                while (IsRunningDHCPServer && ReferenceEquals(server, _udpServer))
                 {
                     try
                     {
                         IPEndPoint remote = new IPEndPoint(IPAddress.Any, 0);
                         // Blocks until a datagram arrives. Closing the socket is what unblocks it.
-                        byte[] data = _udpServer.Receive(ref remote);
+                        byte[] data = server.Receive(ref remote);
 
                         ProcessDhcpPacket(data, remote);
                     }
                     catch (SocketException ex) when (ex.ErrorCode == 10004)
                     {
                         //it is customary to set a "close" boolean to true in these cases as "forced"
-                        IsRunningDHCPServer = false;
+                        if (ReferenceEquals(server, _udpServer))
+                        {
+                            IsRunningDHCPServer = false;
+                        }
                     }
                     catch (Exception ex)
                     {
@@ -301,9 +306,12 @@ namespace lanbenia.pnds.service.project.dhcp
                 LogInfoToUser("DHCP server closed");
             }
             
-            // Runs on every exit path, including a failed bind, so the socket and state are always
-            // reset.
-            StopDHCPServer();
+            // Runs only when this thread's socket is still the active one, so the socket and state
+            // are reset without touching a newer server.
+            if (server is not null && ReferenceEquals(server, _udpServer))
+            {
+                StopDHCPServer();
+            }
         }
 
         public bool StopDHCPServer()
