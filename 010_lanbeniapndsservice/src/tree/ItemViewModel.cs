@@ -437,6 +437,8 @@ public abstract class ItemViewModel : HardwareConnectivityPropertyChangedPublish
         // the list change is already visible.
         siblings.Remove(node as ItemViewModel);
         OnPropertyChanged(nameof(Siblings));
+        OnChildHasErrorsChanged();
+        OnChildHasWarningsChanged();
         node.Parent = null;
         // Only subscribers from outside the node's own subtree are removed. The detached subtree
         // keeps its internal wiring.
