@@ -55,12 +55,13 @@ namespace lanbenia.pnds.service.tree
         }
 
         /// <summary>
-        /// The dataEntry argument is not used, so this instance starts with no DataEntry.
+        /// The dataEntry argument becomes this instance's DataEntry.
         /// </summary>
         public ModuleEntry(string name, DataEntryBase dataEntry, ModuleEntryType type)
         {
             Name = name;
             Type = type;
+            DataEntry = dataEntry;
         }
 
         [XmlIgnore]
@@ -532,17 +533,18 @@ namespace lanbenia.pnds.service.tree
             {
                 if ((destIndex >= 0) && (sourceIndex >= 0))
                 {
-                    if (sourceIndex < Siblings.Count)
+                    var entries = DataEntries;
+                    if (sourceIndex < entries.Count)
                     {
                         // The entry is captured before removal, so destIndex counts positions in
                         // the list after the removal.
-                        var entryToMove = DataEntries[sourceIndex];
-                        DataEntries.RemoveAt(sourceIndex);
-                        // destIndex is clamped to Siblings.Count. For example, with 3 siblings a
-                        // destIndex of 7 becomes 3.
-                        if (destIndex > Siblings.Count)
-                            destIndex = Siblings.Count;
-                        DataEntries.Insert(destIndex, entryToMove);
+                        var entryToMove = entries[sourceIndex];
+                        entries.RemoveAt(sourceIndex);
+                        // destIndex is clamped to the remaining entry count. For example, with 3
+                        // remaining entries a destIndex of 7 becomes 3.
+                        if (destIndex > entries.Count)
+                            destIndex = entries.Count;
+                        entries.Insert(destIndex, entryToMove);
                     }
                 }
             }
