@@ -848,6 +848,7 @@ namespace lanbenia.pnds.service.tree
             {
                 // The list is cleared even after disposal, but it is only refilled while the
                 // project is not disposed.
+                List<OscilloscopeSettingsDataEntry> projectOscilloscopes = oscilloscopes.Where(o => Siblings.OfType<OscilloscopeSettingsDataEntry>().Contains(o)).ToList();
                 oscilloscopes.Clear();
                 if (!Disposed)
                 {
@@ -860,6 +861,11 @@ namespace lanbenia.pnds.service.tree
                         {
                             oscilloscopes.Add(child);
                         }
+                    }
+
+                    foreach (OscilloscopeSettingsDataEntry projectOscilloscope in projectOscilloscopes)
+                    {
+                        oscilloscopes.Add(projectOscilloscope);
                     }
                 }
             }
