@@ -372,11 +372,11 @@ public class PnDPropertiesGroup : PnDProjectDataStructure, IPersistable
         moduleEntry.PositionNo = position;
         var innerDataEntries = ModuleEntries;
         // Takes the position of the entry it displaces, or one past the last when appended;
-        // position 0 on an empty group throws because index -1 is read.
+        // position 0 on an empty group starts at 0.
         moduleEntry.PositionNo = position <
                                  innerDataEntries.Count
             ? innerDataEntries[position].PositionNo
-            : innerDataEntries[position - 1].PositionNo + 1;
+            : position > 0 ? innerDataEntries[position - 1].PositionNo + 1 : 0;
         // Entries from the insert point on shift up by one so positions stay unique, e.g.
         // inserting at 1 into 0,1,2 gives 0,new 1,2,3.
         for (var i = position; i < innerDataEntries.Count; i++)
@@ -403,9 +403,9 @@ public class PnDPropertiesGroup : PnDProjectDataStructure, IPersistable
                     (oldPositon > newPosition ? me.PositionNo >= modulEntry.PositionNo : me.PositionNo > modulEntry.PositionNo))
                 .ToList();
             list.ForEach(me => me.PositionNo++);
-            // When entries were shifted the moved entry takes the slot just below the target's new
+            // When moving up the moved entry takes the slot just below the target's new
             // position, otherwise it goes after the target.
-            moveEntry.PositionNo = list.Count > 0 ? modulEntry.PositionNo - 1 : modulEntry.PositionNo + 1;
+            moveEntry.PositionNo = oldPositon > newPosition ? modulEntry.PositionNo - 1 : modulEntry.PositionNo + 1;
         }
     }
 
