@@ -121,6 +121,7 @@ namespace lanbenia.pnds.service.tree
 
             // The lists are reset before refilling, so repeated writes do not accumulate
             // duplicates.
+            _dataObject.SnapIn ??= new();
             _dataObject.SnapIn.OscilloscopeSettings = [];
             _dataObject.SnapIn.MonitoringDataItem = [];
             _dataObject.ModuleGroups = [];
@@ -363,10 +364,14 @@ namespace lanbenia.pnds.service.tree
         {
             get
             {
-                // The list is built once and cached. It stays null if the project or its system
-                // names are unavailable, or after disposal. It is rebuilt on the next access.
-                if (otherSystemNamesAndCurrentReadOnly == null && !Disposed)
-                    otherSystemNamesAndCurrentReadOnly = new ReadOnlyObservableCollection<KeyValuePair<object, string>>(GetOtherSystemNamesAndCurrent());
+                // The wrapper is built once; its list is refilled from the project's system names
+                // on every access, so systems added, removed or renamed since show up. After
+                // disposal the last list is returned as it is.
+                if (!Disposed)
+                {
+                    ObservableCollection<KeyValuePair<object, string>> names = GetOtherSystemNamesAndCurrent();
+                    otherSystemNamesAndCurrentReadOnly ??= new ReadOnlyObservableCollection<KeyValuePair<object, string>>(names);
+                }
 
                 return otherSystemNamesAndCurrentReadOnly;
             }
@@ -527,9 +532,9 @@ namespace lanbenia.pnds.service.tree
         {
             get
             {
-                // The flag is cleared lazily once the device reports disconnected. This getter
-                // assumes SystemDevice is not null whenever the flag is set.
-                if (_isUsedInOscilloscope && SystemDevice.IsDisconnected)
+                // The flag is cleared lazily once the device reports disconnected. Without a
+                // device the flag is left as it is.
+                if (_isUsedInOscilloscope && SystemDevice?.IsDisconnected == true)
                 {
                     _isUsedInOscilloscope = false;
                 }
@@ -963,7 +968,9 @@ namespace lanbenia.pnds.service.tree
 
         private ObservableCollection<KeyValuePair<object, string>> GetOtherSystemNamesAndCurrent()
         {
-            if (otherSystemNamesAndCurrent == null && !Disposed)
+            // The project's SystemNames is a new list on every read and never changes, so the
+            // names are copied again on each call instead of following its changes.
+            if (!Disposed)
             {
                 PnDProject pnDProject = ProjectOwner;
                 if (pnDProject != null)
@@ -971,7 +978,8 @@ namespace lanbenia.pnds.service.tree
                     ObservableCollection<KeyValuePair<object, string>> systemNames = pnDProject.SystemNames;
                     if (systemNames != null)
                     {
-                        otherSystemNamesAndCurrent = new ObservableCollection<KeyValuePair<object, string>>();
+                        otherSystemNamesAndCurrent ??= new ObservableCollection<KeyValuePair<object, string>>();
+                        otherSystemNamesAndCurrent.Clear();
                         foreach (var systemName in systemNames)
                         {
                             otherSystemNamesAndCurrent.Add(MakeCurrentObjectDescription(systemName));
