@@ -165,7 +165,7 @@ namespace lanbenia.pnds.service.tree
 		/// <returns></returns>
 		public IReadOnlyCollection<ITreeNode<ItemViewModel>> GetAllTreeNodesFromLevel(int level, ITreeNode<ItemViewModel> root = null)
 		{
-			return GetAllNodesFromLevel(level, this, root);
+			return GetAllNodesFromLevel(level, root ?? this, root);
 		}
 
 		/// <summary>
