@@ -35,4 +35,17 @@ public class DataEntryValueTests
         var number = new DataEntry<ushort>();
         Assert.Throws<OverflowException>(() => number.SetValueFromString("70000", ODFormatEnum.DEC));
     }
+
+    // DataEntryFactory.CreateDataEntry (a copy in a monitoring group) carries the value over as
+    // the text of GetValueAsInt, which for a float is its IEEE bits; hex text for a float is such bits.
+    [Fact]
+    public void AFloatEntryTakesIntegerTextAsItsBits()
+    {
+        var source = new ObjectDictionaryDataEntry<float> { ValueType = ObjectEntryDataType.REAL32, Value = 1.5f };
+        var copy = (ObjectDictionaryDataEntry<float>)DataEntryFactory.CreateDataEntry(source, ObjectEntryDataType.REAL32);
+        Assert.Equal(1.5f, copy.Value);
+
+        copy.SetValueFromString("3F800000", ODFormatEnum.HEX_32);
+        Assert.Equal(1f, copy.Value);
+    }
 }

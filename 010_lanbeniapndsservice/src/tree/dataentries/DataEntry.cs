@@ -116,7 +116,13 @@ namespace lanbenia.pnds.service.tree.dataentries
             try
             {
                 // Convert.ChangeType is checked and throws on overflow; for example 300 into byte
-                // fails. The error is logged and the old Value is kept.
+                // fails. The error is logged and the old Value is kept. A float takes the int as
+                // its IEEE bits, the reverse of GetValueAsInt.
+                if (typeof(T) == typeof(float))
+                {
+                    Value = (T)(object)BitConverter.ToSingle(BitConverter.GetBytes(value), 0);
+                    return;
+                }
                 Value = (T)Convert.ChangeType(value, typeof(T));
             }
             catch (Exception ex)
@@ -185,7 +191,7 @@ namespace lanbenia.pnds.service.tree.dataentries
                     // or similar.
                     if (i != 0)
                     {
-                        CultureInfo currentCulture = System.Threading.Thread.CurrentThread.CurrentUICulture;
+                        CultureInfo currentCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
                         float num = BitConverter.ToSingle(BitConverter.GetBytes(i), 0);
 
                         // The format strings come from resources, so changing the resource changes
@@ -361,9 +367,12 @@ namespace lanbenia.pnds.service.tree.dataentries
                                 {
                                     break;
                                 }
-                                // A parse failure is ignored and stores 0.0f bits. The parse uses
+                                // A parse failure throws a FormatException. The parse uses
                                 // the current culture's decimal separator.
-                                float.TryParse(valueStr, out var num2);
+                                if (!float.TryParse(valueStr, out var num2))
+                                {
+                                    throw new FormatException("Value is not a valid float");
+                                }
                                 byte[] bytes = BitConverter.GetBytes(num2);
                                 if (Type.GetTypeCode(Value.GetType()) == TypeCode.UInt32)
                                 {
