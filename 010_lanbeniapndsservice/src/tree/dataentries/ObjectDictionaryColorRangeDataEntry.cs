@@ -107,7 +107,7 @@ namespace lanbenia.pnds.service.tree.dataentries
                     MaxRange = l.MaxRange,
                     EntryValue = l.EntryValue,
                     RangeDescription = l.RangeDescription,
-                    RangeColor = l.RangeColor.ToString(),
+                    RangeColor = System.Drawing.ColorTranslator.ToHtml(l.RangeColor),
                     RangeIsBolded = l.RangeIsBolded
                 }; 
             }).ToList();
