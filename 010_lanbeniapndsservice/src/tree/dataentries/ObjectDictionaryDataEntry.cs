@@ -66,6 +66,9 @@ namespace lanbenia.pnds.service.tree.dataentries
             this.ObjectVersion = item.ObjectVersion;
 
             this.IsSafeValue = ((ObjectDictionaryDataItem<T>)item).IsSafeValue;
+            this.Index = ((ObjectDictionaryDataItem<T>)item).Index;
+            this.SubIndex = ((ObjectDictionaryDataItem<T>)item).SubIndex;
+            this.TemplateValue = ((ObjectDictionaryDataItem<T>)item).TemplateValue;
 
             this.Value = item.Value;
         }
@@ -252,7 +255,9 @@ namespace lanbenia.pnds.service.tree.dataentries
             get => this.lastReadValue;
             set
             {
-                if (this.SetProperty(ref this.lastReadValue, value, SetPropertyFlag.OnPropertyChanged))
+                var hadString = this._lastReadValueStr != null;
+                this._lastReadValueStr = null;
+                if (this.SetProperty(ref this.lastReadValue, value, SetPropertyFlag.OnPropertyChanged) || hadString)
                 {
                     this.OnPropertyChanged(nameof(this.LastReadValueAsString));
                 }
@@ -345,10 +350,10 @@ namespace lanbenia.pnds.service.tree.dataentries
 
         public void SetLastReadValueFromString(string value)
         {
-            // The string is stored before the conversion so the text shown matches what was
+            // The string is stored after the conversion so the text shown matches what was
             // entered, even if the converted value formats differently.
-            this.LastReadValueAsString = value;
             this.LastReadValue = this.ConvertValueFromString(value);
+            this.LastReadValueAsString = value;
         }
 
         public virtual void GetParameter()
@@ -449,9 +454,10 @@ namespace lanbenia.pnds.service.tree.dataentries
             {
                 // The backing field is written directly so the change goes out without
                 // SetProperty; both notifications are raised by hand so bindings to the value and
-                // its string form refresh. The stored string override in _lastReadValueStr is not
-                // cleared here, so LastReadValueAsString keeps showing it if it was set.
+                // its string form refresh. The stored string override in _lastReadValueStr is
+                // cleared as well.
                 this.lastReadValue = default(T);
+                this._lastReadValueStr = null;
                 this.OnPropertyChanged(nameof(this.LastReadValue));
                 this.OnPropertyChanged(nameof(this.LastReadValueAsString));
             }
