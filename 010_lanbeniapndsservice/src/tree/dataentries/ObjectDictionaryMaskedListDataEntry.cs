@@ -69,7 +69,7 @@ public class ObjectDictionaryMaskedListDataEntry :
     }
 
     /// <inheritdoc cref="IBitContainerDataEntry.BitMask" />
-    [XmlIgnore]
+    [XmlElement]
     public uint BitMask
     {
         get => _dataObject.BitMask;
