@@ -1108,6 +1108,7 @@ namespace lanbenia.pnds.service.tree.dataentries
             destinationViewModel = (OscilloscopeSettingsDataEntry)base.Clone(destinationViewModel, newID);
 
             destinationViewModel._interval = _interval;
+            destinationViewModel._continuous = _continuous;
             destinationViewModel._realtime = _realtime;
             destinationViewModel._startOption = _startOption;
             destinationViewModel._startTriggerCondition = _startTriggerCondition;
@@ -1179,6 +1180,7 @@ namespace lanbenia.pnds.service.tree.dataentries
             {
                 var channel = oscilloscopeChannel;
                 RemoveTreeNode(channel);
+                _privateDataEntries?.Remove(channel);
                 if (_channelDataEntries?.Remove(channel) == true)
                 {
                     ++numRemovedChannels;
@@ -1355,17 +1357,20 @@ namespace lanbenia.pnds.service.tree.dataentries
         {
             // Begin and end must alternate. A repeated begin or end, or any call after disposal,
             // throws.
-            if (_buildingStructure == start || Disposed)
+            if (Disposed)
                 throw new InvalidOperationException();
 
             bool haveChannelNodes = _channelDataEntries != null;
-            if (!haveChannelNodes && start)
+            if (!haveChannelNodes && (start || !_buildingStructure))
                 haveChannelNodes = GetAllNodes().OfType<OscilloscopeChannelDataEntry>().Where(c => c.Parent == this).Any();
 
             // Once channel nodes exist, structure building is left to the base class untouched and
             // _buildingStructure stays false.
             if (haveChannelNodes)
                 return;
+
+            if (_buildingStructure == start)
+                throw new InvalidOperationException();
 
             if (start)
             {
