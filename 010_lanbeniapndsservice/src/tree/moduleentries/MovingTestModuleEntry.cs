@@ -185,11 +185,12 @@ public class MovingTestModuleEntry : ComplexModuleEntry, IEmergencyStoppable
             ret.NumOfCycles = uc.NumOfCycles;
 
             // Each move is rebuilt field by field, so the clone shares no move objects with the
-            // source. These are added straight to the typed lists, so DataEntries keeps the
-            // default moves from above.
+            // source. These are added through AddDataEntry, so DataEntries holds the same moves
+            // as the typed lists.
             ret.VelocityModeDataEntries = [];
+            ret.DataEntries = [];
             foreach (MovingTestVelocityModeDataEntry item in uc.VelocityModeDataEntries)
-                ret.VelocityModeDataEntries.Add(new MovingTestVelocityModeDataEntry
+                ret.AddDataEntry(new MovingTestVelocityModeDataEntry
                 {
                     Name = item.Name,
                     IsChecked = item.IsChecked,
@@ -201,7 +202,7 @@ public class MovingTestModuleEntry : ComplexModuleEntry, IEmergencyStoppable
 
             ret.PositioningModeDataEntries = [];
             foreach (MovingTestPositioningModeDataEntry item in uc.PositioningModeDataEntries)
-                ret.PositioningModeDataEntries.Add(new MovingTestPositioningModeDataEntry
+                ret.AddDataEntry(new MovingTestPositioningModeDataEntry
                 {
                     Name = item.Name,
                     IsChecked = item.IsChecked,
@@ -214,7 +215,7 @@ public class MovingTestModuleEntry : ComplexModuleEntry, IEmergencyStoppable
 
             ret.TorqueModeDataEntries = [];
             foreach (MovingTestTorqueModeDataEntry item in uc.TorqueModeDataEntries)
-                ret.TorqueModeDataEntries.Add(new MovingTestTorqueModeDataEntry
+                ret.AddDataEntry(new MovingTestTorqueModeDataEntry
                 {
                     Name = item.Name,
                     IsChecked = item.IsChecked,
