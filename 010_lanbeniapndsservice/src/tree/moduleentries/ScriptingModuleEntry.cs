@@ -138,8 +138,8 @@ public class ScriptingModuleEntry : ComplexModuleEntry, IEmergencyStoppable, IPe
         if (_dataObject?.ButtonDefinitions == null)
             return;
 
-        // Unlike the order check, this loop does not skip null definitions.
-        foreach (var definition in _dataObject.ButtonDefinitions)
+        // Like the order check, this loop skips null definitions.
+        foreach (var definition in _dataObject.ButtonDefinitions.Where(b => b != null))
         {
             var truncated = lanbenia.pnds.model.persistance.tree.data.ScriptingElementBase.ClampOversizedSwitchCases(definition.GetAllElements());
             if (truncated > 0)
@@ -179,7 +179,7 @@ public class ScriptingModuleEntry : ComplexModuleEntry, IEmergencyStoppable, IPe
             if (dataObject != null)
             {
                 var newButtonDefinitions = new List<lanbenia.pnds.model.persistance.tree.data.ScriptingButtonDefinition>();
-                foreach (var def in dataObject.ButtonDefinitions)
+                foreach (var def in dataObject.ButtonDefinitions.Where(b => b != null))
                 {
                     var cloneDef = new lanbenia.pnds.model.persistance.tree.data.ScriptingButtonDefinition
                     {

@@ -134,7 +134,7 @@ public class ScriptingViewModel : UCBaseViewModel, IControlsStateController, IDr
         }
         var desiredCaption = ButtonCaption.Trim();
         var existingCaptions = ScriptingDataItem?.ButtonDefinitions
-                                   ?.Select(bd => bd.ScriptName) ?? Enumerable.Empty<string>();
+                                   ?.Select(bd => bd?.ScriptName) ?? Enumerable.Empty<string>();
         var uniqueCaption = GetUniqueCaption(desiredCaption, existingCaptions);
         ScriptingDataItem?.ButtonDefinitions.Add(new ScriptingButtonDefinition
         {
@@ -197,7 +197,7 @@ public class ScriptingViewModel : UCBaseViewModel, IControlsStateController, IDr
             // definition with exactly this name is removed.
             for (var i = ScriptingDataItem.ButtonDefinitions.Count - 1; i >= 0; i--)
             {
-                if (ScriptingDataItem.ButtonDefinitions[i].ScriptName == buttondefinition.ScriptName)
+                if (ScriptingDataItem.ButtonDefinitions[i]?.ScriptName == buttondefinition.ScriptName)
                 {
                     ScriptingDataItem.ButtonDefinitions.RemoveAt(i);
                 }
@@ -216,14 +216,14 @@ public class ScriptingViewModel : UCBaseViewModel, IControlsStateController, IDr
         }
         // The first definition with a matching name is the one duplicated, and the copy is
         // inserted directly after it.
-        var index = ScriptingDataItem.ButtonDefinitions.FindIndex(bd => bd.ScriptName == buttondefinition.ScriptName);
+        var index = ScriptingDataItem.ButtonDefinitions.FindIndex(bd => bd?.ScriptName == buttondefinition.ScriptName);
         if (index < 0)
         {
             return;
         }
         var original = ScriptingDataItem.ButtonDefinitions[index];
         var uniqueCaption = GetUniqueCaption(original.ScriptName,
-            ScriptingDataItem.ButtonDefinitions.Select(bd => bd.ScriptName));
+            ScriptingDataItem.ButtonDefinitions.Select(bd => bd?.ScriptName));
         // Commands, switches and groups are copied through Duplicate with their OrderNo kept, so
         // the copy has the same element order as the original.
         var duplicate = new ScriptingButtonDefinition
@@ -454,7 +454,7 @@ public class ScriptingViewModel : UCBaseViewModel, IControlsStateController, IDr
                     // stops.
                     for (var i = ScriptingDataItem.ButtonDefinitions.Count - 1; i >= 0; i--)
                     {
-                        if (ScriptingDataItem.ButtonDefinitions[i].ScriptName == oldScriptName)
+                        if (ScriptingDataItem.ButtonDefinitions[i]?.ScriptName == oldScriptName)
                         {
                             ScriptingDataItem.ButtonDefinitions[i].ScriptName = buttondefinition.ScriptName;
                             ScriptingDataItem.ButtonDefinitions[i].SetAllElements(editorVm.CurrentElements);
@@ -626,7 +626,7 @@ public class ScriptingViewModel : UCBaseViewModel, IControlsStateController, IDr
             // Each read builds a new collection of new wrapper view models, so
             // OnPropertyChanged(Scripts) is what refreshes the list after edits.
             return new ObservableCollection<ScriptingButtonDefinitionViewModel>(ScriptingDataItem?.ButtonDefinitions
-                .Select(bd => new ScriptingButtonDefinitionViewModel(bd)));
+                .Where(bd => bd != null).Select(bd => new ScriptingButtonDefinitionViewModel(bd)));
         }
     }
 
@@ -672,7 +672,7 @@ public class ScriptingViewModel : UCBaseViewModel, IControlsStateController, IDr
         }
         ScriptingDataItem.ButtonDefinitions = scriptNamesInNewOrder
             .Select(scriptName =>
-                ScriptingDataItem.ButtonDefinitions.First(bd => bd.ScriptName == scriptName))
+                ScriptingDataItem.ButtonDefinitions.First(bd => bd?.ScriptName == scriptName))
             .ToList();
     }
 
