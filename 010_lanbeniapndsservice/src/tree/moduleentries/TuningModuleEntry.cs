@@ -172,8 +172,7 @@ public class TuningModuleEntry : ComplexModuleEntry, IPersistable
 
         if (complexModuleEntry is TuningModuleEntry tuningModuleEntry)
         {
-            // The source's entries replace the default entries, but the embedded settings loaded
-            // just before are kept.
+            // The source's entries, settings and selected set replace the defaults loaded just before.
             result.DataEntries = new List<DataEntryBase>();
 
             for (var i = 0; i < tuningModuleEntry.DataEntries.Count; i++)
@@ -182,6 +181,9 @@ public class TuningModuleEntry : ComplexModuleEntry, IPersistable
             }
 
             result.SendAutomatically = tuningModuleEntry.SendAutomatically;
+            result.TuningParameterSettings = JsonConvert.DeserializeObject<TuningSettings>(
+                JsonConvert.SerializeObject(tuningModuleEntry.TuningParameterSettings));
+            result.ParameterSetIndex = tuningModuleEntry.ParameterSetIndex;
         }
 
         return result;
