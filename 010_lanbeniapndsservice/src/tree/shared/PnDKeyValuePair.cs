@@ -216,15 +216,15 @@ namespace lanbenia.pnds.service.tree.shared
         }
 
         /// <summary>
-        /// Returns a plain PnDKeyValuePair, so the copy loses both this type and PropertyType.
+        /// Returns a new instance of this object's own type carrying Key, Value and PropertyType.
         /// </summary>
         public override object Clone()
         {
-            return new PnDKeyValuePair
-            {
-                Key = Key,
-                Value = Value
-            };
+            var copy = (PropertyKeyValuePair)Activator.CreateInstance(GetType());
+            copy.Key = Key;
+            copy.Value = Value;
+            copy.PropertyType = PropertyType;
+            return copy;
         }
 
         /// <summary>
