@@ -229,7 +229,7 @@ namespace lanbenia.services.nanoj
         /// <exception cref="Exception">In case of no access.</exception>
         private void CheckAccess(NanoJPaths paths)
         {
-            string fileName = "test.txt";
+            string fileName = $"test_{Guid.NewGuid():N}.txt";
             string text = "Testing access";
             //write into files in nanoj directories
             var pathsToCheck = new string[] { paths.ProjectRootPath, paths.ToolchainRootPath };
@@ -426,7 +426,7 @@ namespace lanbenia.services.nanoj
             foreach (var line in lines)
             {
                 ++lineIndex;
-                if (!line.Trim().StartsWith("map"))
+                if (!Regex.IsMatch(line.Trim(), @"^map\s"))
                 {
                     continue;
                 }
@@ -680,7 +680,7 @@ extern {InOutType.Inout.ShortName}_type {InOutType.Inout.UpperShortName};
                     }
                     else
                     {
-                        result.AddError(line, null);
+                        result.AddInfo(line);
                     }
                 }
                 lineIndex++;
