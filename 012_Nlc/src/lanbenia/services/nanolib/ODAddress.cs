@@ -91,7 +91,7 @@ namespace lanbenia.services.nanolib
         public bool Equals(ODAddress other)
         {
             if (other == null) return false;
-            // Reference check skips field comparison for the same instance. GetHashCode is not
+            // Reference check skips field comparison for the same instance. GetHashCode is
             // overridden to match.
             if (this != other)
             {
@@ -100,6 +100,10 @@ namespace lanbenia.services.nanolib
             }
             return true;
         }
+
+        public override bool Equals(object obj) => Equals(obj as ODAddress);
+
+        public override int GetHashCode() => (Index << 8) | SubIndex;
 
         public override string ToString() => string.Format(Resources.ODAddress_ToString__0_X4___1_X2_, Index, SubIndex);
     }
