@@ -1,5 +1,5 @@
 // Stand-in for the device host library "nanolib_csharp" (not the real library): the entry points
-// that the C# wrapper (012_Nlc/src/Nlc, NanolibPINVOKE) calls, following the SWIG C# conventions
+// that the C# wrapper (lanbenia.services.nanolib/src/Nlc, NanolibPINVOKE) calls, following the SWIG C# conventions
 // its declarations imply:
 // - every entry point is extern "C" and named CSharp__Nlc_<name>___;
 // - a returned string is made by the C# string callback registered through
