@@ -222,12 +222,12 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 		}
 		// Records whether an active oscilloscope existed before, so that ActiveOscilloscope and
 		// EndlessOscilloscopeRunning are raised only when the active state appears or disappears.
-		bool flag = _activeOscilloscope != null;
+		bool hadActiveOscilloscope = _activeOscilloscope != null;
 		bool buttonToggleEnabled = false;
 		bool buttonClearEnabled = false;
 		bool comboItemsEnabled = false;
 		BeginUpdateOscilloscopeComboItems(ref comboItemsEnabled, ref buttonToggleEnabled, ref buttonClearEnabled);
-		if (flag)
+		if (hadActiveOscilloscope)
 		{
 			// Unhooks the handler from the previous active entry before replacing it; otherwise
 			// the old entry would keep raising clear-button updates.
@@ -236,8 +236,8 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 			UpdateStateLED();
 		}
 		_activeOscilloscope = _oscilloscopeService.ActiveOscilloscope;
-		bool flag2 = _activeOscilloscope != null;
-		if (flag2)
+		bool hasActiveOscilloscope = _activeOscilloscope != null;
+		if (hasActiveOscilloscope)
 		{
 			// Removing the handler before adding it keeps a single subscription if the same entry
 			// becomes active again.
@@ -245,7 +245,7 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 			_activeOscilloscope.PropertyChanged += OnActiveOscilloscopePropertyChanged;
 			UpdateStateLED();
 		}
-		if (flag != flag2)
+		if (hadActiveOscilloscope != hasActiveOscilloscope)
 		{
 			OnPropertyChanged("ActiveOscilloscope");
 			OnPropertyChanged("EndlessOscilloscopeRunning");
@@ -387,14 +387,14 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 		}
 		set
 		{
-			bool flag = false;
-			bool flag2 = false;
+			bool buttonToggleEnabled = false;
+			bool buttonClearEnabled = false;
 			// Detaches from the outgoing item's channels before the field changes; after that
 			// there would be no reference left to unsubscribe.
 			UnsubscribeFromSelectedOscilloscopeChannels(_oscilloscopeComboSelectedItem);
 			// Captures the button states before the change so that EndUpdate raises notifications
 			// only for states that really flipped.
-			BeginUpdateOscilloscopeComboSelection(ref flag, ref flag2);
+			BeginUpdateOscilloscopeComboSelection(ref buttonToggleEnabled, ref buttonClearEnabled);
 			if (_oscilloscopeComboSelectedItem != null)
 			{
 				_oscilloscopeComboSelectedItem.PropertyChanged -= OscilloscopeComboItem_PropertyChanged;
@@ -404,7 +404,7 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 			// every assignment.
 			if (SetProperty(ref _oscilloscopeComboSelectedItem, value, "OscilloscopeComboSelectedItem"))
 			{
-				EndUpdateOscilloscopeComboSelection(flag, flag2);
+				EndUpdateOscilloscopeComboSelection(buttonToggleEnabled, buttonClearEnabled);
 				if (_oscilloscopeComboSelectedItem != null)
 				{
 					_oscilloscopeComboSelectedItem.PropertyChanged += OscilloscopeComboItem_PropertyChanged;
@@ -412,10 +412,10 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 				// The index is written back to the project so the selection is restored when it is
 				// reopened. It is stored as a byte, so the index is kept only while it is within
 				// the byte range.
-				int num = OscilloscopeComboItems.IndexOf(value);
-				if (num >= 0 && num < OscilloscopeComboItems.Count)
+				int selectedIndex = OscilloscopeComboItems.IndexOf(value);
+				if (selectedIndex >= 0 && selectedIndex < OscilloscopeComboItems.Count)
 				{
-					_projectService.Project.SelectedOscilloscope = (byte)num;
+					_projectService.Project.SelectedOscilloscope = (byte)selectedIndex;
 				}
 			}
 			UpdateControlsState();
@@ -653,9 +653,9 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 
 	private void BeginUpdateOscilloscopeComboSelection(ref bool buttonToggleEnabled, ref bool buttonClearEnabled)
 	{
-		bool num = OscilloscopeToggleButtonEnabled;
+		bool oscilloscopeToggleButtonEnabled = OscilloscopeToggleButtonEnabled;
 		bool oscilloscopeClearButtonEnabled = OscilloscopeClearButtonEnabled;
-		buttonToggleEnabled = num;
+		buttonToggleEnabled = oscilloscopeToggleButtonEnabled;
 		buttonClearEnabled = oscilloscopeClearButtonEnabled;
 	}
 
@@ -953,30 +953,30 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 	/// </summary>
 	private void UpdateStateLED()
 	{
-		bool flag = false;
-		bool flag2 = false;
+		bool ledOn = false;
+		bool blinkTimerEnabled = false;
 		OscilloscopeServiceState oscilloscopeState = _oscilloscopeService.OscilloscopeState;
 		OnPropertyChanged("StateLEDToolTip");
 		if (oscilloscopeState == OscilloscopeServiceState.Running)
 		{
-			flag = true;
+			ledOn = true;
 		}
 		else if (oscilloscopeState == OscilloscopeServiceState.Ready)
 		{
 			// Toggles the LED on every call while Ready; the timer calling this once a second
 			// produces the blink.
-			flag = !_stateLEDOn;
-			flag2 = true;
+			ledOn = !_stateLEDOn;
+			blinkTimerEnabled = true;
 		}
-		if (_stateLEDOn != flag)
+		if (_stateLEDOn != ledOn)
 		{
-			_stateLEDOn = flag;
+			_stateLEDOn = ledOn;
 			OnPropertyChanged("StateLEDFill");
 		}
 		// The timer runs only in the Ready state.
-		if (_blinkStateLEDTimer.IsEnabled != flag2)
+		if (_blinkStateLEDTimer.IsEnabled != blinkTimerEnabled)
 		{
-			_blinkStateLEDTimer.IsEnabled = flag2;
+			_blinkStateLEDTimer.IsEnabled = blinkTimerEnabled;
 		}
 	}
 
