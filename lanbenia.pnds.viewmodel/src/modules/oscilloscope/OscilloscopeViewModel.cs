@@ -742,9 +742,9 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 		}
 		else
 		{
-			foreach (OscilloscopeSettingsDataEntry oscilloscope2 in _oscilloscopes)
+			foreach (OscilloscopeSettingsDataEntry oscilloscope in _oscilloscopes)
 			{
-				_oscilloscopeComboItems.Add(new OscilloscopeComboItem(oscilloscope2));
+				_oscilloscopeComboItems.Add(new OscilloscopeComboItem(oscilloscope));
 			}
 		}
 		if (OscilloscopeComboSelectedItem == null)
@@ -839,12 +839,12 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 			break;
 		case NotifyCollectionChangedAction.Add:
 		{
-			int num2 = e.NewStartingIndex;
-			foreach (object newItem2 in e.NewItems)
+			int insertIndex = e.NewStartingIndex;
+			foreach (object newItem in e.NewItems)
 			{
 				// Inserts at the project's index so both lists stay in the same order, which the
 				// saved SelectedOscilloscope index depends on.
-				_oscilloscopeComboItems.Insert(num2++, new OscilloscopeComboItem(newItem2 as OscilloscopeSettingsDataEntry));
+				_oscilloscopeComboItems.Insert(insertIndex++, new OscilloscopeComboItem(newItem as OscilloscopeSettingsDataEntry));
 			}
 			break;
 		}
@@ -1093,13 +1093,13 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 		// the list.
 		if (_oscilloscopes != null && _oscilloscopes.Where((OscilloscopeSettingsDataEntry o) => o.ID != CurrentOscilloscope.DataEntry.ID).Select((OscilloscopeSettingsDataEntry o) => o.Name).Contains(CurrentOscilloscope.DataEntry.Name))
 		{
-			int num;
+			int suffix;
 			// Finds the smallest number n so that "Name n" is not used by any other oscilloscope.
 			// Example: if "Scope" and "Scope 1" already exist, the entry is renamed "Scope 2".
-			for (num = 1; _oscilloscopes.Where((OscilloscopeSettingsDataEntry o) => o.ID != CurrentOscilloscope.DataEntry.ID).Select((OscilloscopeSettingsDataEntry o) => o.Name).Contains(CurrentOscilloscope.DataEntry.Name + " " + num); num++)
+			for (suffix = 1; _oscilloscopes.Where((OscilloscopeSettingsDataEntry o) => o.ID != CurrentOscilloscope.DataEntry.ID).Select((OscilloscopeSettingsDataEntry o) => o.Name).Contains(CurrentOscilloscope.DataEntry.Name + " " + suffix); suffix++)
 			{
 			}
-			CurrentOscilloscope.DataEntry.Name += " " + num;
+			CurrentOscilloscope.DataEntry.Name += " " + suffix;
 		}
 	}
 
@@ -1137,15 +1137,15 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 			_dialogMessageService.ShowInfo("Please collect data and then stop the oscilloscope.", "Data Export");
 			return;
 		}
-		bool flag;
+		bool exportSucceeded;
 		// A single plot goes to one plain CSV. Two or more plots go to a ZIP, and zero plots only
 		// show a hint.
 		if (_oscilloscopeComboSelectedItem.ChannelCollections.Count == 1)
 		{
 			string filename = AskForCsvFileName();
-			List<IOscilloscopePlotData> list = ExtractPlotData(_oscilloscopeComboSelectedItem.ChannelCollections[0]);
-			flag = _oscilloscopeService.ExportOscilloscopeData(list, filename);
-			if (!flag && !string.IsNullOrEmpty(filename))
+			List<IOscilloscopePlotData> plotData = ExtractPlotData(_oscilloscopeComboSelectedItem.ChannelCollections[0]);
+			exportSucceeded = _oscilloscopeService.ExportOscilloscopeData(plotData, filename);
+			if (!exportSucceeded && !string.IsNullOrEmpty(filename))
 			{
 				_dialogMessageService.ShowError("Data export failed.", "Data Export");
 			}
@@ -1159,42 +1159,42 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 			}
 			// Starts true so the && chain below records whether every CSV export succeeded. Once
 			// one export returns false, the short-circuit skips the later exports.
-			flag = true;
+			exportSucceeded = true;
 			string fileExtension = "zip";
-			string text = AskForCsvFileName(fileExtension);
+			string zipFileName = AskForCsvFileName(fileExtension);
 			// An empty name from a cancelled dialog fails this test, so cancelling writes nothing.
-			if (!text.EndsWith("." + fileExtension))
+			if (!zipFileName.EndsWith("." + fileExtension))
 			{
 				return;
 			}
 			// Strips the four characters of ".zip"; the check above guarantees that suffix.
 			// Example: "C:\\data\\scope_202401011200.zip" becomes "C:\\data\\scope_202401011200",
 			// the stem for every file written below.
-			string filename2 = text.Substring(0, text.Length - 4);
-			int num = 0;
-			List<string> list2 = new List<string>();
-			List<IOscilloscopePlotData> list3 = new List<IOscilloscopePlotData>();
+			string fileStem = zipFileName.Substring(0, zipFileName.Length - 4);
+			int plotNumber = 0;
+			List<string> exportedFiles = new List<string>();
+			List<IOscilloscopePlotData> allPlotData = new List<IOscilloscopePlotData>();
 			// Each plot is written to its own numbered CSV, "<stem>_plot1.csv", "<stem>_plot2.csv"
 			// and so on. All plots are also gathered into one combined "<stem>.csv", and every
 			// file is then moved into "<stem>.zip".
 			foreach (ReadOnlyObservableCollection<IOscilloscopeChannelViewModel> channelCollection in _oscilloscopeComboSelectedItem.ChannelCollections)
 			{
-				num++;
-				string text2 = $"{filename2}_plot{num}.csv";
-				List<IOscilloscopePlotData> list4 = ExtractPlotData(channelCollection);
-				flag = flag && _oscilloscopeService.ExportOscilloscopeData(list4, text2);
-				list3.AddRange(list4);
-				list2.Add(text2);
+				plotNumber++;
+				string plotFileName = $"{fileStem}_plot{plotNumber}.csv";
+				List<IOscilloscopePlotData> plotData = ExtractPlotData(channelCollection);
+				exportSucceeded = exportSucceeded && _oscilloscopeService.ExportOscilloscopeData(plotData, plotFileName);
+				allPlotData.AddRange(plotData);
+				exportedFiles.Add(plotFileName);
 			}
-			string text3 = filename2 + ".csv";
-			flag = flag && _oscilloscopeService.ExportOscilloscopeData(list3, text3);
-			list2.Add(text3);
-			if (!flag)
+			string combinedFileName = fileStem + ".csv";
+			exportSucceeded = exportSucceeded && _oscilloscopeService.ExportOscilloscopeData(allPlotData, combinedFileName);
+			exportedFiles.Add(combinedFileName);
+			if (!exportSucceeded)
 			{
 				_dialogMessageService.ShowError("Data export failed.", "Data Export");
 				return;
 			}
-			DataCompressing.MoveFilesInArchive(list2, filename2 + ".zip");
+			DataCompressing.MoveFilesInArchive(exportedFiles, fileStem + ".zip");
 		}
 	}
 
@@ -1209,19 +1209,19 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 		// Uses the last remembered folder when it still exists, and otherwise the default
 		// "Oscilloscopes" folder.
 		string fullPath = Path.GetFullPath("Oscilloscopes");
-		string text = fullPath;
+		string initialDirectory = fullPath;
 		RecentProjectsManagementService requiredService = IocHandler.Instance.ServiceProvider.GetRequiredService<RecentProjectsManagementService>();
 		string oscilloscopeCsvPath = requiredService.OscilloscopeCsvPath;
 		if (!string.IsNullOrEmpty(oscilloscopeCsvPath) && Directory.Exists(oscilloscopeCsvPath))
 		{
-			text = oscilloscopeCsvPath;
+			initialDirectory = oscilloscopeCsvPath;
 		}
 		// The suggested name is "<oscilloscope name>_<yyyyMMddHHmm>", for example
 		// "Scope_202401011230".
-		string text2 = _projectService.GetSaveFileName(text, "Comma-separated values", fileExtension, CurrentOscilloscopeDataEntry.Name + "_" + DateTime.Now.ToString("yyyyMMddHHmm"));
-		if (!string.IsNullOrEmpty(text2))
+		string fileName = _projectService.GetSaveFileName(initialDirectory, "Comma-separated values", fileExtension, CurrentOscilloscopeDataEntry.Name + "_" + DateTime.Now.ToString("yyyyMMddHHmm"));
+		if (!string.IsNullOrEmpty(fileName))
 		{
-			string directoryName = Path.GetDirectoryName(text2);
+			string directoryName = Path.GetDirectoryName(fileName);
 			// Remembers only a folder other than the default; choosing the default clears the
 			// stored path.
 			if (directoryName != fullPath)
@@ -1233,20 +1233,20 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 				requiredService.OscilloscopeCsvPath = string.Empty;
 			}
 		}
-		return text2;
+		return fileName;
 	}
 
 	private List<IOscilloscopePlotData> ExtractPlotData(ReadOnlyObservableCollection<IOscilloscopeChannelViewModel> plotInOscilloscope)
 	{
-		List<IOscilloscopePlotData> list = new List<IOscilloscopePlotData>();
+		List<IOscilloscopePlotData> plotData = new List<IOscilloscopePlotData>();
 		foreach (IOscilloscopeChannelViewModel item in plotInOscilloscope)
 		{
 			// Each channel view model is cast to OscilloscopeChannelViewModel; any other
 			// implementation gives null here.
 			OscilloscopePlotData oscilloscopePlotData = new OscilloscopePlotData((item as OscilloscopeChannelViewModel).OscilloscopeChannel, CurrentOscilloscopeDataEntry);
-			list.Add(oscilloscopePlotData);
+			plotData.Add(oscilloscopePlotData);
 		}
-		return list;
+		return plotData;
 	}
 
 	private void RemoveOscilloscope()
