@@ -119,8 +119,7 @@ namespace lanbenia.pnds.viewmodel.modules.monitoring
                     bitMask = masked.BitMask;
                 }
 
-                string val = ValueConverter.FormatIntValue(bitMask, _bitMaskFormat);
-                return val;
+                return ValueConverter.FormatIntValue(bitMask, _bitMaskFormat);
             }
         }
 
