@@ -437,9 +437,9 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 	{
 		if (selectedOscilloscopeComboItem?.Oscilloscope?.AllChannels != null)
 		{
-			foreach (OscilloscopeChannelDataEntry allChannel in selectedOscilloscopeComboItem.Oscilloscope.AllChannels)
+			foreach (OscilloscopeChannelDataEntry channel in selectedOscilloscopeComboItem.Oscilloscope.AllChannels)
 			{
-				allChannel.PropertyChanged += OscilloscopeChannelDataEntry_PropertyChanged;
+				channel.PropertyChanged += OscilloscopeChannelDataEntry_PropertyChanged;
 			}
 		}
 		if (selectedOscilloscopeComboItem != null)
@@ -452,9 +452,9 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 	{
 		if (selectedOscilloscopeComboItem?.Oscilloscope?.AllChannels != null)
 		{
-			foreach (OscilloscopeChannelDataEntry allChannel in selectedOscilloscopeComboItem.Oscilloscope.AllChannels)
+			foreach (OscilloscopeChannelDataEntry channel in selectedOscilloscopeComboItem.Oscilloscope.AllChannels)
 			{
-				allChannel.PropertyChanged -= OscilloscopeChannelDataEntry_PropertyChanged;
+				channel.PropertyChanged -= OscilloscopeChannelDataEntry_PropertyChanged;
 			}
 		}
 		if (selectedOscilloscopeComboItem != null)
@@ -1210,8 +1210,8 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 		// "Oscilloscopes" folder.
 		string fullPath = Path.GetFullPath("Oscilloscopes");
 		string initialDirectory = fullPath;
-		RecentProjectsManagementService requiredService = IocHandler.Instance.ServiceProvider.GetRequiredService<RecentProjectsManagementService>();
-		string oscilloscopeCsvPath = requiredService.OscilloscopeCsvPath;
+		RecentProjectsManagementService recentProjectsService = IocHandler.Instance.ServiceProvider.GetRequiredService<RecentProjectsManagementService>();
+		string oscilloscopeCsvPath = recentProjectsService.OscilloscopeCsvPath;
 		if (!string.IsNullOrEmpty(oscilloscopeCsvPath) && Directory.Exists(oscilloscopeCsvPath))
 		{
 			initialDirectory = oscilloscopeCsvPath;
@@ -1226,11 +1226,11 @@ public class OscilloscopeViewModel : BaseDetachableViewModel, IEmergencyStoppabl
 			// stored path.
 			if (directoryName != fullPath)
 			{
-				requiredService.OscilloscopeCsvPath = directoryName;
+				recentProjectsService.OscilloscopeCsvPath = directoryName;
 			}
 			else
 			{
-				requiredService.OscilloscopeCsvPath = string.Empty;
+				recentProjectsService.OscilloscopeCsvPath = string.Empty;
 			}
 		}
 		return fileName;
