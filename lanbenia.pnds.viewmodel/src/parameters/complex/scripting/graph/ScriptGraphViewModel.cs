@@ -1626,9 +1626,9 @@ public class ScriptGraphViewModel : ObservableObject
     private static List<ScriptingSwitch> CollectTouchedSwitches(IEnumerable<ScriptNodeBaseViewModel> nodes)
     {
         List<ScriptingSwitch> touched = new List<ScriptingSwitch>();
-        foreach (ScriptNodeBaseViewModel obj in nodes)
+        foreach (ScriptNodeBaseViewModel node in nodes)
         {
-            ScriptingSwitch owner = obj switch
+            ScriptingSwitch owner = node switch
             {
                 SwitchNodeViewModel sw => sw.Switch,
                 SwitchCaseNodeViewModel caseNode => caseNode.ParentSwitch,
@@ -1721,9 +1721,9 @@ public class ScriptGraphViewModel : ObservableObject
     internal bool IsContiguousSiblingRun(List<ScriptNodeBaseViewModel> nodes)
     {
         List<ScriptingElementBase> elements = new List<ScriptingElementBase>(nodes.Count);
-        foreach (ScriptNodeBaseViewModel obj in nodes)
+        foreach (ScriptNodeBaseViewModel node in nodes)
         {
-            ScriptingElementBase element = NodeToElement(obj);
+            ScriptingElementBase element = NodeToElement(node);
             if (element == null)
             {
                 return false;
@@ -2419,10 +2419,10 @@ public class ScriptGraphViewModel : ObservableObject
 
         // Handlers are detached before Nodes is cleared, so clearing the selection below does not
         // feed back into the selection mirroring.
-        foreach (ScriptNodeBaseViewModel obj in Nodes)
+        foreach (ScriptNodeBaseViewModel node in Nodes)
         {
-            obj.PropertyChanged -= OnNodePropertyChanged;
-            obj.RenameCommitted -= OnNodeRenameCommitted;
+            node.PropertyChanged -= OnNodePropertyChanged;
+            node.RenameCommitted -= OnNodeRenameCommitted;
         }
         _nodeByElement.Clear();
         _nodeBySwitchCase.Clear();
@@ -2448,29 +2448,29 @@ public class ScriptGraphViewModel : ObservableObject
         Dictionary<ScriptingElementBase, Size> elements = [];
         Dictionary<ScriptingSwitchCase, Size> cases = [];
         Dictionary<ScriptingSwitch, Size> switchEnds = [];
-        foreach (ScriptNodeBaseViewModel obj in Nodes)
+        foreach (ScriptNodeBaseViewModel node in Nodes)
         {
             // Nodes with width 1 or less are not measured yet and give no hint.
-            if (obj.Size.Width <= 1)
+            if (node.Size.Width <= 1)
             {
                 continue;
             }
-            switch (obj)
+            switch (node)
             {
                 case CommandNodeViewModel cn:
-                    elements[cn.Command] = obj.Size;
+                    elements[cn.Command] = node.Size;
                     break;
                 case SwitchNodeViewModel sn:
-                    elements[sn.Switch] = obj.Size;
+                    elements[sn.Switch] = node.Size;
                     break;
                 case GroupNodeViewModel gn:
-                    elements[gn.Group] = obj.Size;
+                    elements[gn.Group] = node.Size;
                     break;
                 case SwitchCaseNodeViewModel cn:
-                    cases[cn.Case] = obj.Size;
+                    cases[cn.Case] = node.Size;
                     break;
                 case SwitchEndNodeViewModel en when en.SwitchEnd.OwnerSwitch != null:
-                    switchEnds[en.SwitchEnd.OwnerSwitch] = obj.Size;
+                    switchEnds[en.SwitchEnd.OwnerSwitch] = node.Size;
                     break;
             }
         }
@@ -2743,11 +2743,11 @@ public class ScriptGraphViewModel : ObservableObject
     /// </summary>
     public void ClearExecutionState()
     {
-        foreach (ScriptNodeBaseViewModel obj in Nodes)
+        foreach (ScriptNodeBaseViewModel node in Nodes)
         {
-            obj.IsExecuting = false;
-            obj.Successful = false;
-            obj.Failed = false;
+            node.IsExecuting = false;
+            node.Successful = false;
+            node.Failed = false;
         }
     }
 
