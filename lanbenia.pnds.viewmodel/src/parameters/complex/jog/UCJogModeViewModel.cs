@@ -364,7 +364,7 @@ public partial class UCJogModeViewModel
         return true;
     }
 
-    private void OnStopJogCommand(MouseEventArgs obj)
+    private void OnStopJogCommand(MouseEventArgs mouseArgs)
     {
         if (ModuleEntry.GetSystemDeviceConnectionState() == Nlc.DeviceConnectionStateInfo.Connected)
         {
@@ -394,11 +394,11 @@ public partial class UCJogModeViewModel
         }
     }
 
-    private void OnCounterclockwiseMouseLeftDownCommand(MouseEventArgs obj)
+    private void OnCounterclockwiseMouseLeftDownCommand(MouseEventArgs mouseArgs)
     {
         // A non-null argument means the call came from a mouse button. Keyboard calls pass null
         // because KeyPress has already handled the interruption itself.
-        if (obj != null) InterruptStopIfNeeded();
+        if (mouseArgs != null) InterruptStopIfNeeded();
         // The jogActive check makes repeated presses or key repeat ignored while a jog is running.
         // Only OnStopJogCommand, or a failed MoveMotor, clears the flag again.
         if (CheckFastSlowVelocities() && jogActive == false && ModuleEntry.GetSystemDeviceConnectionState() == Nlc.DeviceConnectionStateInfo.Connected)
@@ -433,9 +433,9 @@ public partial class UCJogModeViewModel
         }
     }
 
-    private void OnClockwiseMouseLeftDownCommand(MouseEventArgs obj)
+    private void OnClockwiseMouseLeftDownCommand(MouseEventArgs mouseArgs)
     {
-        if (obj != null) InterruptStopIfNeeded();
+        if (mouseArgs != null) InterruptStopIfNeeded();
         if (CheckFastSlowVelocities() && jogActive == false && ModuleEntry.GetSystemDeviceConnectionState() == Nlc.DeviceConnectionStateInfo.Connected)
         {
             WeakReferenceMessenger.Default.Send(new lanbenia.wpfbase.messages.galasoft.NotificationMessage(lanbenia.pnds.viewmodel.Properties.Resources
@@ -516,9 +516,9 @@ public partial class UCJogModeViewModel
         }
     }
 
-    private void OnCounterclockwiseSlowMouseLeftDownCommand(MouseEventArgs obj)
+    private void OnCounterclockwiseSlowMouseLeftDownCommand(MouseEventArgs mouseArgs)
     {
-        if (obj != null) InterruptStopIfNeeded();
+        if (mouseArgs != null) InterruptStopIfNeeded();
         if (CheckFastSlowVelocities() && jogActive == false && ModuleEntry.GetSystemDeviceConnectionState() == Nlc.DeviceConnectionStateInfo.Connected)
         {
             WeakReferenceMessenger.Default.Send(new lanbenia.wpfbase.messages.galasoft.NotificationMessage(lanbenia.pnds.viewmodel.Properties.Resources
@@ -528,9 +528,9 @@ public partial class UCJogModeViewModel
         }
     }
 
-    private void OnClockwiseSlowMouseLeftDownCommand(MouseEventArgs obj)
+    private void OnClockwiseSlowMouseLeftDownCommand(MouseEventArgs mouseArgs)
     {
-        if (obj != null) InterruptStopIfNeeded();
+        if (mouseArgs != null) InterruptStopIfNeeded();
         if (CheckFastSlowVelocities() && jogActive == false && ModuleEntry.GetSystemDeviceConnectionState() == Nlc.DeviceConnectionStateInfo.Connected)
         {
             WeakReferenceMessenger.Default.Send(new lanbenia.wpfbase.messages.galasoft.NotificationMessage(lanbenia.pnds.viewmodel.Properties.Resources
