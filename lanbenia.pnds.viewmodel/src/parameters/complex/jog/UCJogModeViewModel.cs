@@ -421,7 +421,7 @@ public partial class UCJogModeViewModel
     {
         if (SelectedStopValue == JogStopMode.Deceleration)
         {
-            var velocity = (long)ModuleEntry.GetPnDSystem().SystemDevice.ReadObject(OdAddress.VelocityActualValue_x606C_x00.Index, OdAddress.VelocityActualValue_x606C_x00.SubIndex);
+            var velocity = ModuleEntry.GetPnDSystem().SystemDevice.ReadObject(OdAddress.VelocityActualValue_x606C_x00.Index, OdAddress.VelocityActualValue_x606C_x00.SubIndex);
             if (velocity != 0)
             {
                 ModuleEntry.GetPnDSystem().SystemDevice.MotorQuickStop();
