@@ -125,26 +125,26 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                {
                     // 136 is also the value used for 1 Mbit, so any baud rate not listed below is
                     // written as that code.
-                    int num = 136;
+                    int baudrateCode = 136;
                     switch ((ModuleEntry as CanSettingsModuleEntry).CanBusBaudrate)
                     {
                          case CanBusBaudrate.Baudrate_20K:
-                              num = 129;
+                              baudrateCode = 129;
                               break;
                          case CanBusBaudrate.Baudrate_50K:
-                              num = 130;
+                              baudrateCode = 130;
                               break;
                          case CanBusBaudrate.Baudrate_125K:
-                              num = 131;
+                              baudrateCode = 131;
                               break;
                          case CanBusBaudrate.Baudrate_250K:
-                              num = 132;
+                              baudrateCode = 132;
                               break;
                          case CanBusBaudrate.Baudrate_500K:
-                              num = 133;
+                              baudrateCode = 133;
                               break;
                          case CanBusBaudrate.Baudrate_1M:
-                              num = 136;
+                              baudrateCode = 136;
                               break;
                     }
 
@@ -153,13 +153,13 @@ namespace lanbenia.pnds.viewmodel.parameters.connection
                          OdAddress.CANopenNodeID_x2009_x00.SubIndex, Convert.ToInt32((ModuleEntry as CanSettingsModuleEntry).DeviceID));
                     // Baudrate
                     ModuleEntry.GetPnDSystem().SystemDevice.WriteObject(OdAddress.CANopenBaudrate_x2005_x00.Index,
-                         OdAddress.CANopenBaudrate_x2005_x00.SubIndex, num);
+                         OdAddress.CANopenBaudrate_x2005_x00.SubIndex, baudrateCode);
                     // Save settings
                     ModuleEntry.GetPnDSystem().SystemDevice.WriteObject(OdAddress.StoreParameters_CAN_x1010_x0A.Index,
                               OdAddress.StoreParameters_CAN_x1010_x0A.SubIndex, OdAddress.MagicNumber_SAVE_x65766173);
                     // The dialog reports the device code written for the baud rate, not the enum
                     // name.
-                    _dialogMessageService.ShowInfo($"The device new parameters are: \r\nID: {(ModuleEntry as CanSettingsModuleEntry).DeviceID}\r\nBaudrate: {num}", "Set parameters");
+                    _dialogMessageService.ShowInfo($"The device new parameters are: \r\nID: {(ModuleEntry as CanSettingsModuleEntry).DeviceID}\r\nBaudrate: {baudrateCode}", "Set parameters");
                }
           }
           #endregion
