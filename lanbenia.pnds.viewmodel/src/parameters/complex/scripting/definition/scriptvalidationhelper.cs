@@ -350,23 +350,23 @@ public static partial class ScriptValidationHelper
         currentScope = new HashSet<string>(switchFrame.OuterScope);
 
         var switchCase = switchFrame.Cases[switchFrame.CaseIndex];
-        var error2 = ValidateNodeSwitchCase(switchCase, currentScope);
-        if (string.IsNullOrEmpty(error2))
+        var caseError = ValidateNodeSwitchCase(switchCase, currentScope);
+        if (string.IsNullOrEmpty(caseError))
         {
             // The reachability check runs against the switch's Cases, while the frame iterates
             // over AllCases.
             var coveringCases = FindCoveringCases(switchFrame.Switch.Cases, switchCase);
             if (coveringCases is { Count: > 0 })
             {
-                error2 = GetUnreachableCaseError(switchCase, coveringCases);
+                caseError = GetUnreachableCaseError(switchCase, coveringCases);
             }
         }
 
-        if (!string.IsNullOrEmpty(error2))
+        if (!string.IsNullOrEmpty(caseError))
         {
             // Case errors report the owning switch as the node and the case separately, so the
             // caller can select the exact case.
-            return (error2, switchFrame.Switch, switchCase);
+            return (caseError, switchFrame.Switch, switchCase);
         }
 
         switchFrame.CurrentCaseEnumerator = switchCase.CaseElements.GetEnumerator();
@@ -1009,10 +1009,10 @@ public static partial class ScriptValidationHelper
             return string.Format(Error_SwitchCase_ShadowedByCombination, unreachable.Representation, representations);
         }
 
-        var coveredBy1 = coveredBy[0];
-        return IsSameCaseCondition(coveredBy1.CaseSign, coveredBy1.CaseValue, unreachable.CaseSign, unreachable.CaseValue)
+        var coveringCase = coveredBy[0];
+        return IsSameCaseCondition(coveringCase.CaseSign, coveringCase.CaseValue, unreachable.CaseSign, unreachable.CaseValue)
             ? string.Format(Error_SwitchCase_Duplicate, unreachable.Representation)
-            : string.Format(Error_SwitchCase_Shadowed, unreachable.Representation, coveredBy1.Representation);
+            : string.Format(Error_SwitchCase_Shadowed, unreachable.Representation, coveringCase.Representation);
     }
 
     public static IReadOnlyList<string> GetUnreachableCaseWarnings(IEnumerable<ScriptingElementBase> rootElements)
