@@ -2603,7 +2603,7 @@ public class ScriptDefinitionEditorViewModel : BaseDetachableViewModel, IDialogR
         expanded.AddRange(confirmed.Select(Graph.FindNodeByElement).Where(switchNode => switchNode is not null));
 
         // nodes which lie within a confirmed switch are covered by its switch node
-        foreach (var node in nodes.Where(obj => !ShouldExcludeFromCanonicalSelection(obj, confirmed)))
+        foreach (var node in nodes.Where(candidate => !ShouldExcludeFromCanonicalSelection(candidate, confirmed)))
         {
             expanded.Add(node);
         }

@@ -447,7 +447,7 @@ public class ScriptingSwitchDefinitionViewModel : BaseDetachableViewModel, IDrop
                 // which is the state the snapshot describes.
                 SyncCasesOrder();
                 // This selects the last condition case, which is the case just added.
-                SelectedSwitchCase = _availableSwitchCases.LastOrDefault(obj => !obj.IsDefaultCase);
+                SelectedSwitchCase = _availableSwitchCases.LastOrDefault(switchCase => !switchCase.IsDefaultCase);
             });
         }
         else
@@ -482,7 +482,7 @@ public class ScriptingSwitchDefinitionViewModel : BaseDetachableViewModel, IDrop
             _availableSwitchCases.Remove(selected);
 
             SyncCasesOrder();
-            SelectedSwitchCase = _availableSwitchCases.LastOrDefault(obj => !obj.IsDefaultCase);
+            SelectedSwitchCase = _availableSwitchCases.LastOrDefault(switchCase => !switchCase.IsDefaultCase);
         });
     }
 
@@ -649,7 +649,7 @@ public class ScriptingSwitchDefinitionViewModel : BaseDetachableViewModel, IDrop
         var candidateSwitch = _switch;
         if (candidateSwitch?.Cases is { } cases)
         {
-            if (cases.Any(obj => !ScriptValidationHelper.IsNumericOrVariable(obj.CaseValue)))
+            if (cases.Any(switchCase => !ScriptValidationHelper.IsNumericOrVariable(switchCase.CaseValue)))
             {
                 _dialogMessageService.ShowInfo(
                     Resources.ScriptingModule_ScriptingSwitchDefinitionViewModel_InvalidCaseValue_Message, unableToSave);

@@ -1615,7 +1615,7 @@ public class ScriptGraphViewModel : ObservableObject
         List<ScriptingSwitch> confirmed = ConfirmOutermostTouchedSwitches(touched, nodes);
         List<ScriptNodeBaseViewModel> result = new List<ScriptNodeBaseViewModel>(nodes.Count);
         result.AddRange(confirmed.Select(root => FindNodeByElement(root)).Where(switchNode => switchNode != null));
-        foreach (ScriptNodeBaseViewModel n in nodes.Where(obj => !ShouldExcludeFromCanonicalSelection(obj, confirmed)))
+        foreach (ScriptNodeBaseViewModel n in nodes.Where(candidate => !ShouldExcludeFromCanonicalSelection(candidate, confirmed)))
         {
             result.Add(n);
         }
