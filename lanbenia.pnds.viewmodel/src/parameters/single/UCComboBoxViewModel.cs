@@ -142,7 +142,7 @@ namespace lanbenia.pnds.viewmodel.parameters.single
 
             // Matched by key, so SelectedDropDownItem becomes null when the key is null or not in
             // the current sorted list.
-            SelectedDropDownItem = SortedListItems.FirstOrDefault(obj => obj.Key == _selectedDropDownKey);
+            SelectedDropDownItem = SortedListItems.FirstOrDefault(pair => pair.Key == _selectedDropDownKey);
         }
 
         #endregion
@@ -163,7 +163,7 @@ namespace lanbenia.pnds.viewmodel.parameters.single
 
                 if (DataEntry is ObjectDictionaryListDataEntry edf)
                 {                    
-                    if (SortedListItems.FirstOrDefault(obj => obj.Key == _selectedDropDownKey) is PnDKeyValuePair svi)
+                    if (SortedListItems.FirstOrDefault(pair => pair.Key == _selectedDropDownKey) is PnDKeyValuePair svi)
                     {
                         edf.SelectedValueItem = svi;
                         SelectedDropDownItem = svi;

@@ -153,7 +153,7 @@ public partial class UCListBoxMaskControlViewModel : UCBaseOdListViewModel {
             // selection, ValueToSet and SelectedDropDownItem stay as they were.
             if (DataEntry is ObjectDictionaryMaskedListDataEntry dataEntry) {
                 var pnDKeyValuePair =
-                    SortedListItems.FirstOrDefault(obj => obj.Key == _selectedDropDownKey);
+                    SortedListItems.FirstOrDefault(pair => pair.Key == _selectedDropDownKey);
                 if (pnDKeyValuePair != null) {
                     dataEntry.SelectedValueItem = pnDKeyValuePair;
                     dataEntry.ValueToSet = pnDKeyValuePair.Key;
@@ -198,7 +198,7 @@ public partial class UCListBoxMaskControlViewModel : UCBaseOdListViewModel {
             OnPropertyChanged(nameof(SelectedDropDownKey));
         }
 
-        SelectedDropDownItem = SortedListItems.FirstOrDefault(obj => obj.Key == _selectedDropDownKey);
+        SelectedDropDownItem = SortedListItems.FirstOrDefault(pair => pair.Key == _selectedDropDownKey);
     }
 
     /// <summary>
