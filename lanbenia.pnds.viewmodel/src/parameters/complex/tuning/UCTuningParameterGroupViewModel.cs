@@ -36,7 +36,7 @@ public sealed class UCTuningParameterGroupViewModel : ObservableRecipient, IDisp
         }
 
         // Only parameters that allow linking are watched and switched by AreLinked.
-        this._linkedTuningParameter = this._tuningParameterGroup.TuningParameters.Where(obj => obj.IsAllowedLinking).ToList();
+        this._linkedTuningParameter = this._tuningParameterGroup.TuningParameters.Where(parameter => parameter.IsAllowedLinking).ToList();
 
         foreach (var parameters in this._linkedTuningParameter)
         {
@@ -47,7 +47,7 @@ public sealed class UCTuningParameterGroupViewModel : ObservableRecipient, IDisp
 
         // If any parameter is already linked, linking is turned on for the whole group, which also
         // syncs the partner values.
-        if (this._tuningParameterGroup.TuningParameters.Any(obj => obj.IsLinked))
+        if (this._tuningParameterGroup.TuningParameters.Any(parameter => parameter.IsLinked))
         {
             this.AreLinked = true;
         }
