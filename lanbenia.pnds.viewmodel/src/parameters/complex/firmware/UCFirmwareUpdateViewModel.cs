@@ -1301,7 +1301,7 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.firmware
 
                                 if (FirmwareList.Any())
                                 {
-                                    var fwItem = FirmwareList.FirstOrDefault(obj => obj.FullFirmwareVersion.Contains(FileVersion));
+                                    var fwItem = FirmwareList.FirstOrDefault(firmware => firmware.FullFirmwareVersion.Contains(FileVersion));
                                 }
 
                                 // The device is flashed only after the user confirms.
