@@ -71,7 +71,9 @@ namespace lanbenia.pnds.service.help
         }
 
         /// <summary>
-        /// The html help-content of the od item, requesting help.
+        /// For a topic request, the file path of the reduced help page of the od item (the help
+        /// view navigates to it), or an empty string when no page could be built; for an invalid
+        /// topic request, a short text naming the request.
         /// </summary>
         public string Content { get; set; } = string.Empty;
     }
