@@ -186,13 +186,13 @@ namespace lanbenia.pnds.service.tree.dataentries
             {
                 try
                 {
-                    int i = GetValueAsInt();
+                    int bits = GetValueAsInt();
                     // Zero bits print as "0" without the format, so 0 never appears as "0.000E+00"
                     // or similar.
-                    if (i != 0)
+                    if (bits != 0)
                     {
                         CultureInfo currentCulture = System.Threading.Thread.CurrentThread.CurrentCulture;
-                        float num = BitConverter.ToSingle(BitConverter.GetBytes(i), 0);
+                        float floatValue = BitConverter.ToSingle(BitConverter.GetBytes(bits), 0);
 
                         // The format strings come from resources, so changing the resource changes
                         // what every float field looks like.
@@ -200,7 +200,7 @@ namespace lanbenia.pnds.service.tree.dataentries
                             Resources.DataEntry_GetValueAsString_G9 :
                             Resources.DataEntry_GetValueAsString__0__________E_00;
 
-                        return num.ToString(s, currentCulture);
+                        return floatValue.ToString(s, currentCulture);
                     }
                     return 0.ToString();
                 }
@@ -213,7 +213,7 @@ namespace lanbenia.pnds.service.tree.dataentries
             {
                 try
                 {
-                    int num2 = GetValueAsInt();
+                    int intValue = GetValueAsInt();
                     switch (dataFormat)
                     {
                         case ODFormatEnum.DEC:
@@ -221,55 +221,55 @@ namespace lanbenia.pnds.service.tree.dataentries
                             // 4294967295 instead of -1.
                             if (this.ValueType == ObjectEntryDataType.U32)
                             {
-                                return ((uint)num2).ToString();
+                                return ((uint)intValue).ToString();
                             }
-                            return num2.ToString();
+                            return intValue.ToString();
                         case ODFormatEnum.DEC_8:
                             if (this.ValueType == ObjectEntryDataType.U32)
                             {
                                 // PadLeft only pads. A value longer than the width is never cut,
                                 // and a negative value gets its zeros to the left of the minus
                                 // sign.
-                                return ((uint)num2).ToString().PadLeft(2, '0');
+                                return ((uint)intValue).ToString().PadLeft(2, '0');
                             }
-                            return num2.ToString().PadLeft(2, '0');
+                            return intValue.ToString().PadLeft(2, '0');
                         case ODFormatEnum.DEC_16:
                             if (this.ValueType == ObjectEntryDataType.U32)
                             {
-                                return ((uint)num2).ToString().PadLeft(4, '0');
+                                return ((uint)intValue).ToString().PadLeft(4, '0');
                             }
-                            return num2.ToString().PadLeft(4, '0');
+                            return intValue.ToString().PadLeft(4, '0');
                         case ODFormatEnum.HEX_32:
                             if (this.ValueType == ObjectEntryDataType.U32)
                             {
-                                return string.Format(PrepaddedHexString, ((uint)num2).ToString(StringFormat.String_Format_X).PadLeft(8, '0'));
+                                return string.Format(PrepaddedHexString, ((uint)intValue).ToString(StringFormat.String_Format_X).PadLeft(8, '0'));
                             }
-                            return string.Format(PrepaddedHexString, num2.ToString(StringFormat.String_Format_X).PadLeft(8, '0'));
+                            return string.Format(PrepaddedHexString, intValue.ToString(StringFormat.String_Format_X).PadLeft(8, '0'));
                         case ODFormatEnum.HEX_8:
                             // The mask keeps the low byte, so -1 prints as 0xFF and not
                             // 0xFFFFFFFF.
-                            num2 &= 255;
+                            intValue &= 255;
                             if (this.ValueType == ObjectEntryDataType.U32)
                             {
-                                return string.Format(PrepaddedHexString, ((uint)num2).ToString(StringFormat.String_Format_X).PadLeft(2, '0'));
+                                return string.Format(PrepaddedHexString, ((uint)intValue).ToString(StringFormat.String_Format_X).PadLeft(2, '0'));
                             }
-                            return string.Format(PrepaddedHexString, num2.ToString(StringFormat.String_Format_X).PadLeft(2, '0'));
+                            return string.Format(PrepaddedHexString, intValue.ToString(StringFormat.String_Format_X).PadLeft(2, '0'));
                         case ODFormatEnum.HEX_16:
-                            num2 &= 65535;
+                            intValue &= 65535;
                             if (this.ValueType == ObjectEntryDataType.U32)
                             {
-                                return string.Format(PrepaddedHexString, ((uint)num2).ToString(StringFormat.String_Format_X).PadLeft(4, '0'));
+                                return string.Format(PrepaddedHexString, ((uint)intValue).ToString(StringFormat.String_Format_X).PadLeft(4, '0'));
                             }
-                            return string.Format(PrepaddedHexString, num2.ToString(StringFormat.String_Format_X).PadLeft(4, '0'));
+                            return string.Format(PrepaddedHexString, intValue.ToString(StringFormat.String_Format_X).PadLeft(4, '0'));
                         default:
                             // An unknown format is caught below and logged, and the code falls
                             // through to plain ToString.
                             throw new ArgumentException("Not supported string format");
                     }
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    Log.Error(ex2, "HEX/DEC String");
+                    Log.Error(ex, "HEX/DEC String");
                 }
             }
 
@@ -327,35 +327,35 @@ namespace lanbenia.pnds.service.tree.dataentries
                             {
                                 // The value is parsed as 64 bits, then ChangeType range-checks it
                                 // against T and throws on overflow.
-                                long num = Convert.ToInt64(valueStr, 10);
-                                Value = (T)Convert.ChangeType(num, typeof(T));
+                                long parsedValue = Convert.ToInt64(valueStr, 10);
+                                Value = (T)Convert.ChangeType(parsedValue, typeof(T));
                                 break;
                             }
                         case ODFormatEnum.HEX_32:
                         case ODFormatEnum.HEX_8:
                         case ODFormatEnum.HEX_16:
                             {
-                                long num = Convert.ToInt64(valueStr, 16);
+                                long parsedValue = Convert.ToInt64(valueStr, 16);
                                 // Sign-extends from the declared width so that, for example, "FF"
                                 // for INTEGER8 becomes -1. The default branch reads as unsigned
                                 // 32-bit, so "FFFFFFFF" gives 4294967295.
                                 switch (ValueType)
                                 {
                                     case ObjectEntryDataType.I8:
-                                        num = (sbyte)num;
+                                        parsedValue = (sbyte)parsedValue;
                                         break;
                                     case ObjectEntryDataType.I16:
-                                        num = (short)num;
+                                        parsedValue = (short)parsedValue;
                                         break;
                                     case ObjectEntryDataType.I32:
-                                        num = (int)num;
+                                        parsedValue = (int)parsedValue;
                                         break;
                                     default:
-                                        num = (uint)num;
+                                        parsedValue = (uint)parsedValue;
                                         break;
                                 }
 
-                                Value = (T)Convert.ChangeType(num, typeof(T));
+                                Value = (T)Convert.ChangeType(parsedValue, typeof(T));
                                 break;
                             }
                         case ODFormatEnum.REAL32:
@@ -369,11 +369,11 @@ namespace lanbenia.pnds.service.tree.dataentries
                                 }
                                 // A parse failure throws a FormatException. The parse uses
                                 // the current culture's decimal separator.
-                                if (!float.TryParse(valueStr, out var num2))
+                                if (!float.TryParse(valueStr, out var floatValue))
                                 {
                                     throw new FormatException("Value is not a valid float");
                                 }
-                                byte[] bytes = BitConverter.GetBytes(num2);
+                                byte[] bytes = BitConverter.GetBytes(floatValue);
                                 if (Type.GetTypeCode(Value.GetType()) == TypeCode.UInt32)
                                 {
                                     ((DataEntry<uint>)(object)this).Value = BitConverter.ToUInt32(bytes, 0);
