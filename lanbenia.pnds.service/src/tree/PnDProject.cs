@@ -76,13 +76,13 @@ namespace lanbenia.pnds.service.tree
             _dataObject.OscilloscopeSettings = new List<lanbenia.pnds.model.persistance.tree.module.OscilloscopeSettingsDataItem>();
             _dataObject.ProjectSettings = ProjectSettings;
 
-            foreach (interfaces.ITreeNode<ItemViewModel> item1 in Siblings)
+            foreach (interfaces.ITreeNode<ItemViewModel> sibling in Siblings)
             {
-                if (item1 is PnDSystem pnDSystem)
+                if (sibling is PnDSystem pnDSystem)
                 {
                     _dataObject?.Systems?.Add(pnDSystem.DataObject as SystemDataItem);
                 }
-                else if (item1 is dataentries.OscilloscopeSettingsDataEntry oscilloscopeSettingsDataEntry)
+                else if (sibling is dataentries.OscilloscopeSettingsDataEntry oscilloscopeSettingsDataEntry)
                 {
                     _dataObject?.OscilloscopeSettings?.Add(oscilloscopeSettingsDataEntry.DataObject as lanbenia.pnds.model.persistance.tree.module.OscilloscopeSettingsDataItem);
                 }
@@ -131,9 +131,9 @@ namespace lanbenia.pnds.service.tree
                 // and the loop at line 132 turns them into project-level entries.
                 if (systemDataItem.SnapIn != null && systemDataItem.SnapIn.OscilloscopeSettings.Count > 0)
                 {
-                    foreach (lanbenia.pnds.model.persistance.tree.module.OscilloscopeSettingsDataItem pSystem1 in systemDataItem.SnapIn.OscilloscopeSettings)
+                    foreach (lanbenia.pnds.model.persistance.tree.module.OscilloscopeSettingsDataItem oscilloscopeSettingsDataItem in systemDataItem.SnapIn.OscilloscopeSettings)
                     {
-                        _dataObject.OscilloscopeSettings.Add(pSystem1);
+                        _dataObject.OscilloscopeSettings.Add(oscilloscopeSettingsDataItem);
                     }
 
                     systemDataItem.SnapIn.OscilloscopeSettings = new List<lanbenia.pnds.model.persistance.tree.module.OscilloscopeSettingsDataItem>();
@@ -583,13 +583,13 @@ namespace lanbenia.pnds.service.tree
         {
             // A free name is found by counting up from 1. For example, if names 1 and 2 already
             // exist, the new oscilloscope gets 3.
-            string s = lanbenia.pnds.service.Properties.Resources.PnDSystem_CreateOscilloscope_New_Oscilloscope__0_;
-            int num = 1;
-            string oscilloscopeName = string.Format(s, num);
+            string nameFormat = lanbenia.pnds.service.Properties.Resources.PnDSystem_CreateOscilloscope_New_Oscilloscope__0_;
+            int oscilloscopeNumber = 1;
+            string oscilloscopeName = string.Format(nameFormat, oscilloscopeNumber);
             while (Oscilloscopes.Any((oscilloscope) => oscilloscope.Name == oscilloscopeName))
             {
-                num++;
-                oscilloscopeName = string.Format(s, num);
+                oscilloscopeNumber++;
+                oscilloscopeName = string.Format(nameFormat, oscilloscopeNumber);
             }
 
             var oscilloscopeSettingsDataEntry = new dataentries.OscilloscopeSettingsDataEntry();
