@@ -467,7 +467,7 @@ namespace lanbenia.pnds.service.tree
 						// Only the newest row updates each channel's last read value. Earlier rows
 						// are still fed to the channel in order.
 						bool lastDataIndex = i == (len - 1);
-						for (int j = 0, num = node.Count; j < num; j++)
+						for (int j = 0, count = node.Count; j < count; j++)
 						{
 							ISampledObjectDictionaryElement element = node[j];
 							OscilloscopeChannelDataEntry oscilloscopeChannel = element.OscilloscopeChannel;
