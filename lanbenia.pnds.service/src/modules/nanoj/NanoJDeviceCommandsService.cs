@@ -198,17 +198,17 @@ namespace lanbenia.pnds.service.modules.nanoj
                 //timeout for obtaining the "NanoJ status is stopped"
                 int timeout = 5000;
 
-                int val = (int)system.ReadObject(OdAddress.NanoJStatus_x2301_x00.Index,
+                int nanoJStatus = (int)system.ReadObject(OdAddress.NanoJStatus_x2301_x00.Index,
                     OdAddress.NanoJStatus_x2301_x00.SubIndex);
 
                 // The error flag is reported first. If the program is already stopped, Stopped is
                 // raised without writing to the drive.
-                if ((val & 0x4) > 0)
+                if ((nanoJStatus & 0x4) > 0)
                 {
                     this.OnRaiseNanoJHasError(NanoJProgramStatus.IsInErrorState);
                     return;
                 }
-                else if((val & 0x1) == 0)
+                else if((nanoJStatus & 0x1) == 0)
                 {
                     this.OnRaiseNanoJStopped(EventArgs.Empty);
                     return;
@@ -225,14 +225,14 @@ namespace lanbenia.pnds.service.modules.nanoj
                 // UnableToStop is reported.
                 while (resultSuccess && watch.ElapsedMilliseconds < timeout)
                 {
-                    val = (int)system.ReadObject(OdAddress.NanoJStatus_x2301_x00.Index,
+                    nanoJStatus = (int)system.ReadObject(OdAddress.NanoJStatus_x2301_x00.Index,
                         OdAddress.NanoJStatus_x2301_x00.SubIndex);
-                    if ((val & 0x4) > 0)
+                    if ((nanoJStatus & 0x4) > 0)
                     {
                         this.OnRaiseNanoJHasError(NanoJProgramStatus.IsInErrorState);
                         return;
                     }
-                    else if ((val & 0x1) == 0)
+                    else if ((nanoJStatus & 0x1) == 0)
                     {
                         this.OnRaiseNanoJStopped(EventArgs.Empty);
                         resultSuccess = false;
