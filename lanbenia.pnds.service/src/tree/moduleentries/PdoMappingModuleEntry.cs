@@ -149,15 +149,15 @@ public class PdoMappingModuleEntry : ComplexModuleEntry, IPersistable
     {
         // The entry must be a PdoSettingsDataEntry; a different type causes a null dereference on
         // IsRx.
-        var array = (entry as PdoSettingsDataEntry).IsRx ? rxPdos : txPdos;
+        var pdos = (entry as PdoSettingsDataEntry).IsRx ? rxPdos : txPdos;
 
         // The entry goes into the first free slot in its direction. If all eight slots are taken,
         // it is neither stored nor subscribed.
         for (var i = 0; i < 8; i++)
         {
-            if (array[i] == null)
+            if (pdos[i] == null)
             {
-                array[i] = entry as PdoSettingsDataEntry;
+                pdos[i] = entry as PdoSettingsDataEntry;
                 entry.PropertyChanged += DataEntryOnPropertyChanged;
 
                 base.AddDataEntry(entry);
@@ -169,7 +169,7 @@ public class PdoMappingModuleEntry : ComplexModuleEntry, IPersistable
 
                 // Example: the first RX entry in a direction gets 0x200 and the first TX entry
                 // gets 0x180, each combined with the node ID from the nearest provider.
-                array[i].CobID.SetFixedPdoCobId(GetCanOpenNodeIdProvider(), array[i].IsRx ? defaultRxCobIds[i] : defaultTxCobIds[i]);
+                pdos[i].CobID.SetFixedPdoCobId(GetCanOpenNodeIdProvider(), pdos[i].IsRx ? defaultRxCobIds[i] : defaultTxCobIds[i]);
                 break;
             }
         }
