@@ -155,10 +155,10 @@ namespace lanbenia.pnds.service.tree
             pndSystem.AddModule(pndModule);
 
             // The summary covers only this module's batch, not the whole list.
-            string text = CreateMemoText(moduleItems.Select(obj => obj.item));
+            string memoText = CreateMemoText(moduleItems.Select(obj => obj.item));
             MemoTextModuleEntry memoTextModuleEntry = new MemoTextModuleEntry();
             memoTextModuleEntry.CreateDefaultDataEntries();
-            memoTextModuleEntry.DataEntry.SetValueFromString(text, ODFormatEnum.HEX_32);
+            memoTextModuleEntry.DataEntry.SetValueFromString(memoText, ODFormatEnum.HEX_32);
             pndGroup.AddModuleEntry(memoTextModuleEntry);
 
             foreach ((OdMonitorItem item, DataEntryBase dataEntry) moduleItem in moduleItems)
