@@ -3505,13 +3505,13 @@ namespace lanbenia.pnds.service.comm
                     }
 
                     // Targettorque
-                    _adapter.WriteObject(deviceHandle, OdAddress.TargetTorque_x6071_x00.Index, OdAddress.TargetTorque_x6071_x00.SubIndex, (long)targetTorque, 16);
+                    _adapter.WriteObject(deviceHandle, OdAddress.TargetTorque_x6071_x00.Index, OdAddress.TargetTorque_x6071_x00.SubIndex, targetTorque, 16);
 
                     // Maxtorque
-                    _adapter.WriteObject(deviceHandle, OdAddress.MaxTorque_x6072_x00.Index, OdAddress.MaxTorque_x6072_x00.SubIndex, (long)maxTorque, 16);
+                    _adapter.WriteObject(deviceHandle, OdAddress.MaxTorque_x6072_x00.Index, OdAddress.MaxTorque_x6072_x00.SubIndex, maxTorque, 16);
 
                     // Slope
-                    _adapter.WriteObject(deviceHandle, OdAddress.TorqueSlope_x6087_x00.Index, OdAddress.TorqueSlope_x6087_x00.SubIndex, (long)torqueSlope, 32);
+                    _adapter.WriteObject(deviceHandle, OdAddress.TorqueSlope_x6087_x00.Index, OdAddress.TorqueSlope_x6087_x00.SubIndex, torqueSlope, 32);
 
                     // Perform DS402 Drive State Machine transition to state OPERATION ENABLE.
                     if (!DS402StateTransition(DS402State.OperationEnabled))
