@@ -132,8 +132,7 @@ namespace lanbenia.pnds.service.modules.nanoj
             var typesStr = GetForJS_ValidStringArray(types);
             var fileNamesStr = GetForJS_ValidStringArray(fileNames);
             var codeLinesStr = GetForJS_ValidStringArray(codeLines);
-            string returnStr = $@"displayCollectionToConsole({messagesStr}, {typesStr}, {fileNamesStr}, {codeLinesStr});";
-            return returnStr;
+            return $@"displayCollectionToConsole({messagesStr}, {typesStr}, {fileNamesStr}, {codeLinesStr});";
         }
 
         /// <summary>
@@ -154,8 +153,7 @@ namespace lanbenia.pnds.service.modules.nanoj
             var linesStr = GetForJS_ValidStringArray(lines);
             var messagesStr = GetForJS_ValidStringArray(messages);
             var typesStr = GetForJS_ValidStringArray(types);
-            string returnStr = $@"displayCollectionMarkersToTabs({filePathsStr}, {linesStr}, {messagesStr}, {typesStr});";
-            return returnStr;
+            return $@"displayCollectionMarkersToTabs({filePathsStr}, {linesStr}, {messagesStr}, {typesStr});";
         }
 
         /// <summary>

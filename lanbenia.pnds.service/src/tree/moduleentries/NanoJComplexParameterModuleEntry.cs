@@ -580,14 +580,12 @@ namespace lanbenia.pnds.service.tree.moduleentries
                 return null;
             }
 
-            var nanoJFile = NanoJRootDirectory.Files.OfType<NanoJFile>().FirstOrDefault(file => file.Name.ToLower().Equals(fileNameInProject.ToLower()));
-            return nanoJFile;
+            return NanoJRootDirectory.Files.OfType<NanoJFile>().FirstOrDefault(file => file.Name.ToLower().Equals(fileNameInProject.ToLower()));
         }
 
         public NanoJFile? GetAppJsonVariables()
         {
-            var nanoJFile = GetFileFromProjectByName(AppConfig.Paths.NanoJVariblesJsonName);
-            return nanoJFile;
+            return GetFileFromProjectByName(AppConfig.Paths.NanoJVariblesJsonName);
         }
 
         public bool RenameFileNanoJ(NanoJFile targetFile, string? fileName)
@@ -622,8 +620,7 @@ namespace lanbenia.pnds.service.tree.moduleentries
 
         public bool DoesFileNameExist(NanoJFile targetFile)
         {
-            var doesExists = NanoJRootDirectory.Files.Any(obj => obj.Name.Equals(targetFile.Name, StringComparison.OrdinalIgnoreCase));
-            return doesExists;
+            return NanoJRootDirectory.Files.Any(obj => obj.Name.Equals(targetFile.Name, StringComparison.OrdinalIgnoreCase));
         }
 
         #endregion
