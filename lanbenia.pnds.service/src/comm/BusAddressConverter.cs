@@ -22,21 +22,21 @@ namespace lanbenia.pnds.service.comm
             }
 
             // Builds a string such as "00-1A-2B-3C-4D-5E" from bytes 00,1A,2B,3C,4D,5E.
-            string str = string.Empty;
+            string macString = string.Empty;
 
             for (int i = 0; i < mac.Length; i++)
             {
-                if (str != string.Empty)
+                if (macString != string.Empty)
                 {
-                    str += "-";
+                    macString += "-";
                 }
 
                 // Uses a formatting constant from a shared helper; the separator is added before
                 // every byte except the first.
-                str += mac[i].ToString(StringFormat.String_Format_X2);
+                macString += mac[i].ToString(StringFormat.String_Format_X2);
             }
 
-            return str;
+            return macString;
         }
 
         public static uint IpStringToUint(string ip)
