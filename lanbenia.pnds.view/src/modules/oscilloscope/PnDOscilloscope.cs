@@ -129,9 +129,9 @@ namespace lanbenia.pnds.view.modules.oscilloscope
                 // removed at the end of the list.
                 int plotRowOffset = owner._oscGrid.RowDefinitions.Count;
                 // Add space between plots
-                owner._oscGrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(7) }); // Space between plots
+                owner._oscGrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(SpacerRowHeight) }); // Space between plots
                 owner._oscGrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(1, GridUnitType.Star), MinHeight = 30 }); // plot + time axis
-                owner._oscGrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(7) }); // Space between plots
+                owner._oscGrid.RowDefinitions.Add(new RowDefinition() { Height = new GridLength(SpacerRowHeight) }); // Space between plots
 
                 DataAxesStackPanel.Orientation = Orientation.Horizontal;
 
@@ -281,7 +281,7 @@ namespace lanbenia.pnds.view.modules.oscilloscope
                 // Each plot owns three consecutive grid rows (top spacer, plot, bottom spacer), so
                 // the bottom spacer of plot n sits at 2 + 3n; for position 2 that is row 8. This
                 // row is resized to hold the time axis instead of adding a fourth row.
-                var timeAxisRowIndex = PnDOscilloscope.TimeAxisRowOffset + 3 * position;
+                var timeAxisRowIndex = PnDOscilloscope.TimeAxisRowOffset + RowsPerViewComposition * position;
 
                 // Only the lowest plot gets the 30 px time axis height; every other plot keeps the
                 // 7 px spacer, so a plot that stops being last shrinks back.
@@ -365,7 +365,7 @@ namespace lanbenia.pnds.view.modules.oscilloscope
                 // rows shifts every later plot's rows up, which is why compositions are cleaned up
                 // from the end backwards.
                 var rowIndex = Grid.GetRow(DataAxesStackPanel) - 1;
-                owner._oscGrid.RowDefinitions.RemoveRange(rowIndex, 3);
+                owner._oscGrid.RowDefinitions.RemoveRange(rowIndex, RowsPerViewComposition);
             }
 
             void RemoveBoundDataAxes()
