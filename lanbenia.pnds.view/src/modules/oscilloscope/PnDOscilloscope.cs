@@ -292,10 +292,10 @@ namespace lanbenia.pnds.view.modules.oscilloscope
                 // TimeLabelsForegroundChangedCallback.
                 if (withTimeAxis is true && this.TimeAxis is null)
                 {
-                    Binding crossBorderBinding = new Binding("Crosshair");
-                    crossBorderBinding.Source = owner;
+                    Binding crosshairBinding = new Binding("Crosshair");
+                    crosshairBinding.Source = owner;
 
-                    this.TimeAxis = new TimeAxis(crossBorderBinding);
+                    this.TimeAxis = new TimeAxis(crosshairBinding);
                     // Copies the current value instead of binding, which is why
                     // TimeLabelsForegroundChangedCallback pushes new values to every existing time
                     // axis.
@@ -643,10 +643,10 @@ namespace lanbenia.pnds.view.modules.oscilloscope
         {
             foreach (OscilloscopeViewComposition viewComposition in _viewCompositionList)
             {
-                bool selecting_ = selecting && (viewComposition.View == view);
+                bool selectingInView = selecting && (viewComposition.View == view);
                 foreach (var child in viewComposition.DataAxesStackPanel.Children)
                 {
-                    (child as DataAxis).DoMouseMoved((this as IPnDOscilloscopeViewContainer).MouseOver, selecting_); ;
+                    (child as DataAxis).DoMouseMoved((this as IPnDOscilloscopeViewContainer).MouseOver, selectingInView); ;
                 }
             }
             // The time axis exists only on the last composition, so only that one is told about
