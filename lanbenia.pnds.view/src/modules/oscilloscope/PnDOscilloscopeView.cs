@@ -920,8 +920,8 @@ internal class PnDOscilloscopeView : PnDOscilloscopeViewBase
 
         int previousX = 0;
         int previousY = 0;
-        int lastEndX = 0;
-        int lastEndY = 0;
+        int spanMaxY = 0;
+        int spanMinY = 0;
         bool pendingClip = false;
         bool wasVisible = false;
         while (iterator.MoveNext())
@@ -949,7 +949,7 @@ internal class PnDOscilloscopeView : PnDOscilloscopeViewBase
 
                 // Consecutive visible points that fall in the same pixel column are merged into
                 // one vertical span rather than drawn as many short overlapping lines. Within the
-                // span, lastEndY holds the smallest and lastEndX the largest pixel row seen so
+                // span, spanMinY holds the smallest and spanMaxY the largest pixel row seen so
                 // far.
                 if (wasVisible && previousX == currentX)
                 {
@@ -957,26 +957,26 @@ internal class PnDOscilloscopeView : PnDOscilloscopeViewBase
                     {
                         if (previousY < currentY)
                         {
-                            lastEndY = previousY;
-                            lastEndX = currentY;
+                            spanMinY = previousY;
+                            spanMaxY = currentY;
                         }
                         else
                         {
-                            lastEndY = currentY;
-                            lastEndX = previousY;
+                            spanMinY = currentY;
+                            spanMaxY = previousY;
                         }
 
                         pendingClip = true;
                     }
                     else
                     {
-                        if (currentY > lastEndX)
+                        if (currentY > spanMaxY)
                         {
-                            lastEndX = currentY;
+                            spanMaxY = currentY;
                         }
-                        else if (currentY < lastEndY)
+                        else if (currentY < spanMinY)
                         {
-                            lastEndY = currentY;
+                            spanMinY = currentY;
                         }
                     }
                 }
@@ -988,12 +988,12 @@ internal class PnDOscilloscopeView : PnDOscilloscopeViewBase
                     {
                         if (markStyle == OscilloscopeMarkStyle.CircleMark)
                         {
-                            bitmap.FillEllipse(previousX - radiusOfMark, lastEndX - radiusOfMark, previousX + radiusOfMark, lastEndX + radiusOfMark, color);
+                            bitmap.FillEllipse(previousX - radiusOfMark, spanMaxY - radiusOfMark, previousX + radiusOfMark, spanMaxY + radiusOfMark, color);
                         }
 
                         if (lineStyle == OscilloscopeLineStyle.Linear)
                         {
-                            bitmap.DrawLineAa(previousX, lastEndY, previousX, lastEndX, color, strokeThickness);
+                            bitmap.DrawLineAa(previousX, spanMinY, previousX, spanMaxY, color, strokeThickness);
                         }
 
                         pendingClip = false;
@@ -1023,12 +1023,12 @@ internal class PnDOscilloscopeView : PnDOscilloscopeViewBase
                 {
                     if (markStyle == OscilloscopeMarkStyle.CircleMark)
                     {
-                        bitmap.FillEllipse(previousX - radiusOfMark, lastEndX - radiusOfMark, previousX + radiusOfMark, lastEndX + radiusOfMark, color);
+                        bitmap.FillEllipse(previousX - radiusOfMark, spanMaxY - radiusOfMark, previousX + radiusOfMark, spanMaxY + radiusOfMark, color);
                     }
 
                     if (lineStyle == OscilloscopeLineStyle.Linear)
                     {
-                        bitmap.DrawLineAa(previousX, lastEndY, previousX, lastEndX, color, strokeThickness);
+                        bitmap.DrawLineAa(previousX, spanMinY, previousX, spanMaxY, color, strokeThickness);
                     }
 
                     pendingClip = false;
