@@ -1053,17 +1053,17 @@ internal class PnDOscilloscopeView : PnDOscilloscopeViewBase
         Size sz = _textBoxForCalc.MeasureString(time.ToString());
         // Each label is given twice its measured width. The label is measured from the rounded end
         // time because that is the widest value expected.
-        double d = sz.Width * 2;
-        double dd = base.ActualWidth / d;
-        if (dd > int.MaxValue) { dd = int.MaxValue; }
+        double labelSlotWidth = sz.Width * 2;
+        double labelCount = base.ActualWidth / labelSlotWidth;
+        if (labelCount > int.MaxValue) { labelCount = int.MaxValue; }
 
-        int maxWidth = (int)dd;
-        if (maxWidth <= 0)
+        int maxLabelCount = (int)labelCount;
+        if (maxLabelCount <= 0)
         {
-            maxWidth = 1;
+            maxLabelCount = 1;
         }
 
-        double intervalTime = ScaleWidth / maxWidth;
+        double intervalTime = ScaleWidth / maxLabelCount;
 
         // Rounding log10 snaps the spacing to a power of ten. For example, 800 px with labels 40
         // px wide allows 800 / 80 = 10 labels; a 1000 ms span gives 100 ms, and log10 = 2 keeps it
@@ -1076,17 +1076,17 @@ internal class PnDOscilloscopeView : PnDOscilloscopeViewBase
         {
             time = Math.Round(EndTime);
             sz = _textBoxForCalc.MeasureString(time.ToString(Properties.Resources.PnDOscilloscopeView_DrawTimeGuideLines_F + ((int)Math.Abs(countInteralsBasedOnSamples) + 1)));
-            d = sz.Width * 2;
-            dd = base.ActualWidth / d;
-            if (dd > int.MaxValue) { dd = int.MaxValue; }
+            labelSlotWidth = sz.Width * 2;
+            labelCount = base.ActualWidth / labelSlotWidth;
+            if (labelCount > int.MaxValue) { labelCount = int.MaxValue; }
 
-            maxWidth = (int)dd;
-            if (maxWidth <= 0)
+            maxLabelCount = (int)labelCount;
+            if (maxLabelCount <= 0)
             {
-                maxWidth = 1;
+                maxLabelCount = 1;
             }
 
-            intervalTime = ScaleWidth / maxWidth;
+            intervalTime = ScaleWidth / maxLabelCount;
 
             countInteralsBasedOnSamples = Math.Round(Math.Log10(intervalTime));
         }
@@ -1095,11 +1095,11 @@ internal class PnDOscilloscopeView : PnDOscilloscopeViewBase
 
         // Keeps the tick count between half and one and a half times the label budget. With a 3000
         // ms span and a budget of 10, 100 ms would give 30 ticks, more than 15, so 200 ms is used.
-        if ((ScaleWidth / intervalTime) < (maxWidth / 2))
+        if ((ScaleWidth / intervalTime) < (maxLabelCount / 2))
         {
             intervalTime /= 2;
         }
-        else if ((ScaleWidth / intervalTime) > (maxWidth * 1.5))
+        else if ((ScaleWidth / intervalTime) > (maxLabelCount * 1.5))
         {
             intervalTime *= 2;
         }
