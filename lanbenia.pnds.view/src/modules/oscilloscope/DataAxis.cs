@@ -189,7 +189,7 @@ namespace lanbenia.pnds.view.modules.oscilloscope
         /// </summary>
         public void DoMouseMoved(bool mouseOver, bool selecting)
         {
-            var ms = Mouse.GetPosition(this);
+            var mousePosition = Mouse.GetPosition(this);
 
             if (selecting && !_selecting)
             {
@@ -197,9 +197,9 @@ namespace lanbenia.pnds.view.modules.oscilloscope
                 _selecting = true;
 
                 _selectionStartMarkerLine.X1 = 0;
-                _selectionStartMarkerLine.Y1 = ms.Y;
+                _selectionStartMarkerLine.Y1 = mousePosition.Y;
                 _selectionStartMarkerLine.X2 = ActualWidth;
-                _selectionStartMarkerLine.Y2 = ms.Y;
+                _selectionStartMarkerLine.Y2 = mousePosition.Y;
                 _selectionStartMarkerLine.Visibility = Visibility.Visible;
             }
             else
@@ -215,34 +215,34 @@ namespace lanbenia.pnds.view.modules.oscilloscope
             //Check if Mouse is hovering over Y point being tracked
             if (_selecting)
             {
-                var linev = ms.Y;
+                var markerY = mousePosition.Y;
 
                 // While dragging, the marker is clamped to the axis height. When not dragging, it
                 // is hidden outside instead.
-                if (linev < 0)
+                if (markerY < 0)
                 {
-                    linev = 0;
+                    markerY = 0;
                 }
 
-                if (linev > ActualHeight)
+                if (markerY > ActualHeight)
                 {
-                    linev = ActualHeight;
+                    markerY = ActualHeight;
                 }
 
                 _markerLine.X1 = 0;
-                _markerLine.Y1 = linev;
+                _markerLine.Y1 = markerY;
                 _markerLine.X2 = ActualWidth;
-                _markerLine.Y2 = linev;
+                _markerLine.Y2 = markerY;
                 _markerLine.Visibility = Visibility.Visible;
             }
             else
             {
-                if (mouseOver && ms.Y >= 0 && ms.Y <= ActualHeight)
+                if (mouseOver && mousePosition.Y >= 0 && mousePosition.Y <= ActualHeight)
                 {
                     _markerLine.X1 = 0;
-                    _markerLine.Y1 = ms.Y;
+                    _markerLine.Y1 = mousePosition.Y;
                     _markerLine.X2 = ActualWidth;
-                    _markerLine.Y2 = ms.Y;
+                    _markerLine.Y2 = mousePosition.Y;
                     _markerLine.Visibility = Visibility.Visible;
                 }
                 else
@@ -483,10 +483,10 @@ namespace lanbenia.pnds.view.modules.oscilloscope
                 // All labels are measured before any text is set, so the width is chosen first.
                 for (var i = 0; i < _container.TickCount; i++)
                 {
-                    var msfTickM = _tickLabels[i].MeasureString(FormatNumericValue(tickVal));
-                    if (msfTickM.Width > maxLabelWidth)
+                    var labelSize = _tickLabels[i].MeasureString(FormatNumericValue(tickVal));
+                    if (labelSize.Width > maxLabelWidth)
                     {
-                        maxLabelWidth = msfTickM.Width;
+                        maxLabelWidth = labelSize.Width;
                     }
 
                     tickVal -= step;
