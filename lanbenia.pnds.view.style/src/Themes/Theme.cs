@@ -138,7 +138,7 @@ namespace lanbenia.pnds.view.style.Themes {
         }
 
         public static List<Theme> LoadThemes() {
-            List<Theme> lst = [];
+            List<Theme> themes = [];
 
             try {
                 // A missing ThemePath yields an empty list rather than an exception.
@@ -150,7 +150,7 @@ namespace lanbenia.pnds.view.style.Themes {
                         Theme newTheme = JsonConvert.DeserializeObject<Theme>(File.ReadAllText(file));
                         newTheme.Path = file;
                         EnsureFocusRingColor(newTheme);
-                        lst.Add(newTheme);
+                        themes.Add(newTheme);
                     } catch (Exception e) {
                         Console.WriteLine(e.Message);
                     }
@@ -159,7 +159,7 @@ namespace lanbenia.pnds.view.style.Themes {
                 Console.WriteLine(e.Message);
             }
 
-            return lst;
+            return themes;
         }
 
         public static void SaveTheme(Theme theme) {
@@ -172,32 +172,32 @@ namespace lanbenia.pnds.view.style.Themes {
         public static void DeleteTheme(string name) {
             // Matches the first loaded theme with this exact, case-sensitive name. Other files
             // with the same Name remain.
-            Theme mat = LoadThemes().Find(t => t.Name == name);
+            Theme theme = LoadThemes().Find(t => t.Name == name);
 
-            if (mat != null) {
-                File.Delete(mat.Path);
+            if (theme != null) {
+                File.Delete(theme.Path);
             }
         }
 
         public static Theme CreateTheme() {
-            string oName = "new";
+            string baseName = "new";
             int i = 0;
 
-            string path = System.IO.Path.Combine(ThemePath, "lanbenia." + oName + ".theme");
+            string path = System.IO.Path.Combine(ThemePath, "lanbenia." + baseName + ".theme");
 
             // Probes new, new_1, new_2 and so on until a free file name is found. The theme Name
             // matches the suffix used in the file name.
             while (File.Exists(path)) {
                 i++;
 
-                path = System.IO.Path.Combine(ThemePath, $"lanbenia.{oName}_{i}.theme");
+                path = System.IO.Path.Combine(ThemePath, $"lanbenia.{baseName}_{i}.theme");
             }
 
-            Theme mat = CreateLightTheme(i == 0 ? oName : oName + "_" + i);
+            Theme theme = CreateLightTheme(i == 0 ? baseName : baseName + "_" + i);
 
-            File.WriteAllText(path, JsonConvert.SerializeObject(mat));
+            File.WriteAllText(path, JsonConvert.SerializeObject(theme));
 
-            return mat;
+            return theme;
         }
 
         private static Theme CreateLightTheme(string name) {
@@ -233,25 +233,25 @@ namespace lanbenia.pnds.view.style.Themes {
         }
 
         public static bool ApplyTheme(string theme) {
-            List<Theme> ls = LoadThemes();
+            List<Theme> themes = LoadThemes();
 
-            if (ls == null || ls.Count == 0) {
+            if (themes == null || themes.Count == 0) {
                 return false;
             }
 
             // An unknown name falls back to the first file found. That order comes from
             // Directory.GetFiles and is not guaranteed.
-            if (!ls.Select(t => t.Name).Contains(theme)) {
-                theme = ls[0].Name;
+            if (!themes.Select(t => t.Name).Contains(theme)) {
+                theme = themes[0].Name;
             }
 
-            foreach (var mat in ls) {
-                if (mat.Name.ToString() == theme) {
+            foreach (var loadedTheme in themes) {
+                if (loadedTheme.Name.ToString() == theme) {
                     ResourceDictionary resources = Application.Current.Resources;
 
                     ResourceDictionary newResources = new ResourceDictionary();
 
-                    foreach (var color in mat.Colors) {
+                    foreach (var color in loadedTheme.Colors) {
                         // Throws FormatException on an unparsable value, and the theme is then not
                         // applied.
                         var c = ColorConverter.ConvertFromString(color.Value);
@@ -264,9 +264,9 @@ namespace lanbenia.pnds.view.style.Themes {
                         newResources.Add(color.Key.Replace("Color", "Brush"), new SolidColorBrush((Color)c));
                     }
 
-                    newResources.Add("controlsHeight", mat.ControlsHeight);
+                    newResources.Add("controlsHeight", loadedTheme.ControlsHeight);
 
-                    foreach (var fontSize in mat.FontSizes) {
+                    foreach (var fontSize in loadedTheme.FontSizes) {
                         newResources.Add(fontSize.Key, fontSize.Value);
                     }
 
