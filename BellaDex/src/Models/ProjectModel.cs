@@ -643,17 +643,17 @@ namespace BellaDex.Models
             // while any other file is still modified.
             if (e.PropertyName == "IsModified")
             {
-                bool flag = false;
+                bool anyFileModified = false;
                 foreach (FileModel file in ProjectFiles)
                 {
-                    flag = flag || file.IsModified;
-                    if (flag)
+                    anyFileModified = anyFileModified || file.IsModified;
+                    if (anyFileModified)
                     {
                         break;
                     }
                 }
 
-                IsModified = flag;
+                IsModified = anyFileModified;
             }
         }
 
