@@ -368,8 +368,7 @@ namespace BellaDex.Models
                 // Writes every public property without JsonIgnore: Name, Version, EntryPoint,
                 // CurrentFileName, FilesRelativeNames, DefaultProgramingLanguage, FileName,
                 // NameMaxLength and ProjectType.
-                string value = JsonConvert.SerializeObject(this);
-                File.WriteAllText(projectFullName, value);
+                File.WriteAllText(projectFullName, JsonConvert.SerializeObject(this));
             }
             catch (Exception ex)
             {
