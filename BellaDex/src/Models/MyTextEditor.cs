@@ -324,15 +324,15 @@ namespace BellaDex.Models
                 textEditor.TextArea.TextView.LineTransformers.Remove(textMarkerService);
             }
 
-            TextMarkerService v = new TextMarkerService(textEditor.Document);
-            textEditor.TextArea.TextView.BackgroundRenderers.Add(v);
-            textEditor.TextArea.TextView.LineTransformers.Add(v);
+            TextMarkerService newMarkerService = new TextMarkerService(textEditor.Document);
+            textEditor.TextArea.TextView.BackgroundRenderers.Add(newMarkerService);
+            textEditor.TextArea.TextView.LineTransformers.Add(newMarkerService);
             IServiceContainer serviceContainer = (IServiceContainer)textEditor.Document.ServiceProvider.GetService(typeof(IServiceContainer));
             if (serviceContainer != null)
             {
                 try
                 {
-                    serviceContainer.AddService(typeof(ITextMarkerService), v);
+                    serviceContainer.AddService(typeof(ITextMarkerService), newMarkerService);
                 }
                 catch (Exception ex)
                 {
@@ -340,7 +340,7 @@ namespace BellaDex.Models
                 }
             }
 
-            textMarkerService = v;
+            textMarkerService = newMarkerService;
         }
     }
 }
