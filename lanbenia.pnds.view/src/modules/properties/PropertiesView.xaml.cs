@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Microsoft.Xaml.Behaviors;
 using lanbenia.wpfbase.behaviours;
 using lanbenia.pnds.viewmodel.modules.properites;
 using lanbenia.wpfbase.ioc;
@@ -17,8 +16,7 @@ namespace lanbenia.pnds.view.modules.properties
             InitializeComponent();
 
             // The same behavior instance is attached and detached later, so it is kept in a field.
-            Behavior propertiesBehaviour = propertiesScrollEvent;
-            propertiesBehaviour.Attach(this.mainScrollViewer);
+            propertiesScrollEvent.Attach(this.mainScrollViewer);
         }
 
         /// <summary>
@@ -29,13 +27,11 @@ namespace lanbenia.pnds.view.modules.properties
         {
             if (e.NewValue is bool isVisible && isVisible)
             {
-                Behavior propertiesBehaviour = propertiesScrollEvent;
-                propertiesBehaviour.Detach();
+                propertiesScrollEvent.Detach();
             }
             else
             {
-                Behavior propertiesBehaviour = propertiesScrollEvent;
-                propertiesBehaviour.Attach(this.mainScrollViewer);
+                propertiesScrollEvent.Attach(this.mainScrollViewer);
             }
         }
 
