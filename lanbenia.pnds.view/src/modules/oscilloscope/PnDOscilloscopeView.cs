@@ -1121,19 +1121,19 @@ internal class PnDOscilloscopeView : PnDOscilloscopeViewBase
         // ticks to convert positions near the edges into times.
         for (firstTick -= intervalTime; firstTick < EndTime + intervalTime; firstTick += intervalTime)
         {
-            Point iP = new(firstTick, 0);
-            iP = m.Transform(iP);
+            Point tickPoint = new(firstTick, 0);
+            tickPoint = m.Transform(tickPoint);
             // The tick x is stored in viewport units, before clamping, because the bitmap's pixel
             // size can differ from the stretched image's layout size.
-            _curentTimeTicks.Add((BmpToMousePoint(iP).X, firstTick));
+            _curentTimeTicks.Add((BmpToMousePoint(tickPoint).X, firstTick));
 
             // Clamping only keeps the dotted line at the right edge inside the bitmap.
-            if (iP.X >= bitmap.Width)
+            if (tickPoint.X >= bitmap.Width)
             {
-                iP.X = bitmap.Width - 1;
+                tickPoint.X = bitmap.Width - 1;
             }
 
-            bitmap.DrawLineDotted((int)iP.X, 0, (int)iP.X, (int)bitmap.Height, 5, 10, Container.TickLineColor);
+            bitmap.DrawLineDotted((int)tickPoint.X, 0, (int)tickPoint.X, (int)bitmap.Height, 5, 10, Container.TickLineColor);
         }
 
         double plotWidth = ImageViewport.ActualWidth;
