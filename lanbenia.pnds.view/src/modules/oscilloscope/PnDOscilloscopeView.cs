@@ -36,7 +36,7 @@ internal class PnDOscilloscopeView : PnDOscilloscopeViewBase
     private readonly DataGrid _currentInfoItemsDataGrid = new();
     private readonly Canvas _markerCanvas = new();
     private ReadOnlyObservableCollection<IOscilloscopeChannelViewModel> _channels;
-    private readonly TextBlock _textBoxForCalc = new();
+    private readonly TextBlock _measuringTextBlock = new();
     private readonly SolidColorBrush CrosshairBrush = new();
     private List<CustomDataGridRow> _collectionToolTip;
     /// <summary>
@@ -88,9 +88,9 @@ internal class PnDOscilloscopeView : PnDOscilloscopeViewBase
         // device pixel size.
         ImageViewport.Stretch = Stretch.Fill;
 
-        _textBoxForCalc.IsHitTestVisible = false;
-        _textBoxForCalc.Visibility = Visibility.Collapsed;
-        _markerCanvas.Children.Add(_textBoxForCalc);
+        _measuringTextBlock.IsHitTestVisible = false;
+        _measuringTextBlock.Visibility = Visibility.Collapsed;
+        _markerCanvas.Children.Add(_measuringTextBlock);
         // The overlays pass mouse input through to the view underneath.
         _markerCanvas.IsHitTestVisible = false;
 
@@ -670,7 +670,7 @@ internal class PnDOscilloscopeView : PnDOscilloscopeViewBase
 
                     // Rows are sized to their text, because the description takes two lines when
                     // there is a system name.
-                    currentVals.RowHeight = _textBoxForCalc.MeasureString(currentVals.Description).Height;
+                    currentVals.RowHeight = _measuringTextBlock.MeasureString(currentVals.Description).Height;
                     collectionOfItems.Add(currentVals);
                 }
             }
@@ -1050,7 +1050,7 @@ internal class PnDOscilloscopeView : PnDOscilloscopeViewBase
     {
         double time = Math.Round(EndTime);
 
-        Size sz = _textBoxForCalc.MeasureString(time.ToString());
+        Size sz = _measuringTextBlock.MeasureString(time.ToString());
         // Each label is given twice its measured width. The label is measured from the rounded end
         // time because that is the widest value expected.
         double labelSlotWidth = sz.Width * 2;
@@ -1075,7 +1075,7 @@ internal class PnDOscilloscopeView : PnDOscilloscopeViewBase
         if (countInteralsBasedOnSamples <= 0)
         {
             time = Math.Round(EndTime);
-            sz = _textBoxForCalc.MeasureString(time.ToString(Properties.Resources.PnDOscilloscopeView_DrawTimeGuideLines_F + ((int)Math.Abs(countInteralsBasedOnSamples) + 1)));
+            sz = _measuringTextBlock.MeasureString(time.ToString(Properties.Resources.PnDOscilloscopeView_DrawTimeGuideLines_F + ((int)Math.Abs(countInteralsBasedOnSamples) + 1)));
             labelSlotWidth = sz.Width * 2;
             labelCount = base.ActualWidth / labelSlotWidth;
             if (labelCount > int.MaxValue) { labelCount = int.MaxValue; }
