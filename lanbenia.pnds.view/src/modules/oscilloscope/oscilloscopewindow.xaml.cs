@@ -20,9 +20,9 @@ public class MouseMovedEventArgs : EventArgs
 public class TimeTicksChangedEventArgs : EventArgs
 {
     /// <summary>
-    /// Each tuple pairs a minor and a major tick value.
+    /// Each tuple pairs a tick's x position in the plot with its time.
     /// </summary>
-    public List<(double minor, double major)> TimeTicks { get; set; }
+    public List<(double x, double time)> TimeTicks { get; set; }
 }
 
 public partial class OscilloscopeWindow : InjectedDialogWindow, IModelessDialog
