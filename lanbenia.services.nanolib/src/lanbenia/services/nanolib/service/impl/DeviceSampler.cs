@@ -275,8 +275,7 @@ namespace lanbenia.services.nanolib.service.impl {
         /// </summary>
         private ResultVoid DoConfigureSampler(SamplerConfiguration configuration) {
             EnsureInterface();
-            ResultVoid result = samplerInterface.configure(deviceHandle, configuration);
-            return result;
+            return samplerInterface.configure(deviceHandle, configuration);
         }
 
         
@@ -288,8 +287,7 @@ namespace lanbenia.services.nanolib.service.impl {
         /// </summary>
         private ResultSamplerState DoGetState() {
             EnsureInterface();
-            ResultSamplerState result = samplerInterface.getState(deviceHandle);
-            return result;
+            return samplerInterface.getState(deviceHandle);
         }
 
         /// <summary>
@@ -298,8 +296,7 @@ namespace lanbenia.services.nanolib.service.impl {
         /// </summary>
         private ResultVoid DoGetLastError() {
             EnsureInterface();
-            ResultVoid result = samplerInterface.getLastError(deviceHandle);
-            return result; 
+            return samplerInterface.getLastError(deviceHandle);
         }
 
         /// <summary>
@@ -309,8 +306,7 @@ namespace lanbenia.services.nanolib.service.impl {
         /// </summary>
         private ResultSampleDataArray DoGetSampledData() {
             EnsureInterface();
-            ResultSampleDataArray result = samplerInterface.getData(deviceHandle);
-            return result;
+            return samplerInterface.getData(deviceHandle);
         }        
 
         /// <summary>
