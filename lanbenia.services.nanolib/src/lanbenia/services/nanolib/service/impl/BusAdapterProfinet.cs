@@ -90,10 +90,10 @@ namespace lanbenia.services.nanolib.service.impl
             {
                 throw new PnDCommException(result);
             }
-            ProfinetDeviceVector result2 = result.getResult();
+            ProfinetDeviceVector scannedDevices = result.getResult();
             // The list is replaced, not added to, so only the latest scan's devices remain.
             this.profinetDevices = new ProfinetDeviceVector();
-            foreach (ProfinetDevice profinetDevice in result2)
+            foreach (ProfinetDevice profinetDevice in scannedDevices)
             {
                 // Each field is copied into a new object, so the stored list does not reference
                 // the NanoLib scan result.
