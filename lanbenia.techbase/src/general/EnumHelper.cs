@@ -122,19 +122,19 @@ namespace lanbenia.techbase.general
         /// </summary>
         public static List<KeyValuePair<int,string>> CreateKeyValuePairList<T>() where T : Enum
         {
-            var array = Enum.GetValues(typeof(T));
+            var values = Enum.GetValues(typeof(T));
             
-            var list = array.Cast<T>().ToList();
-            int nCount = array.Length;
+            var members = values.Cast<T>().ToList();
+            int nCount = values.Length;
             List<KeyValuePair<int, string>> listKeyValues = new List<KeyValuePair<int, string>>();
             for (int i = 0; i < nCount; i++)
             {
                 // The unboxing cast requires an int underlying type; any other underlying type
                 // throws InvalidCastException.
-                int eValue = (int)array.GetValue(i)!;
-                // array and list come from the same GetValues call, so index i refers to the same
+                int eValue = (int)values.GetValue(i)!;
+                // values and members come from the same GetValues call, so index i refers to the same
                 // member in both.
-                string desc = EnumHelper.GetDescription(list[i]);
+                string desc = EnumHelper.GetDescription(members[i]);
                 listKeyValues.Add(new KeyValuePair<int, string>(eValue, desc));
             }
 
