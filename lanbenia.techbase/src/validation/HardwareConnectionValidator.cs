@@ -42,8 +42,7 @@ namespace lanbenia.techbase.validation
 			var regex = "\\A(?:(([0-9A-Fa-f]{2}[-:]?){5}[0-9A-Fa-f]{2})|(([0-9A-Fa-f]{4}\\.){2}[0-9A-Fa-f]{4}))\\z";
 			Regex check = new Regex(regex);
 			if (string.IsNullOrEmpty(input)) { return false; }
-			var match = check.Match(input).Success;
-			return match;
+			return check.Match(input).Success;
 		}
 	}
 }
