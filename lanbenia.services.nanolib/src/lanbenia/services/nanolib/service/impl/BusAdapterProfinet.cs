@@ -195,8 +195,7 @@ namespace lanbenia.services.nanolib.service.impl
         {
             // Profinet needs no bus-specific options, so only AdditionalOptions end up in the
             // merged set.
-            BusHardwareOptions opts = new BusHardwareOptions();
-            return opts;
+            return new BusHardwareOptions();
         }
     }
 }
