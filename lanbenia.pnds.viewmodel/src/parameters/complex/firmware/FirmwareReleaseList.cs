@@ -18,11 +18,11 @@ public class FirmwareReleaseList
 
     public FirmwareReleaseList(IEnumerable<AssetInformation> assets, string? defaultFirmware)
     {
-        // Ordering compares digit runs numerically: "1.10.0" sorts after "1.9.0", so "newest" means
-        // the highest version.
+        // Digit runs are padded to one width, so they compare as numbers: "1.10.0" sorts after
+        // "1.9.0", so "newest" means the highest version.
         _allReleases = (assets ?? Enumerable.Empty<AssetInformation>())
             .Where(a => a != null)
-            .OrderByDescending(a => a.Release, Comparer<string?>.Create(CompareReleaseText))
+            .OrderByDescending(a => Regex.Replace(a.Release ?? string.Empty, @"\d+", m => m.Value.PadLeft(10, '0')), StringComparer.OrdinalIgnoreCase)
             .Select(a => new FirmwareItemViewModel(a))
             .ToList();
 
@@ -96,34 +96,6 @@ public class FirmwareReleaseList
             result = result[VersionPrefix.Length..];
 
         return result.Trim();
-    }
-
-    /// <summary>Compares release texts, digit runs by numeric value and other text ordinally ignoring case.</summary>
-    private static int CompareReleaseText(string? x, string? y)
-    {
-        var partsX = Regex.Split(x ?? string.Empty, @"(\d+)");
-        var partsY = Regex.Split(y ?? string.Empty, @"(\d+)");
-        for (var i = 0; i < Math.Min(partsX.Length, partsY.Length); i++)
-        {
-            var px = partsX[i];
-            var py = partsY[i];
-            int result;
-            if (i % 2 == 1)
-            {
-                px = px.TrimStart('0');
-                py = py.TrimStart('0');
-                result = px.Length != py.Length ? px.Length.CompareTo(py.Length) : string.CompareOrdinal(px, py);
-            }
-            else
-            {
-                result = string.Compare(px, py, StringComparison.OrdinalIgnoreCase);
-            }
-
-            if (result != 0)
-                return result;
-        }
-
-        return partsX.Length.CompareTo(partsY.Length);
     }
 
     /// <summary>Finds the release matching the configured default firmware, exact match first, then a loose one.</summary>
