@@ -285,15 +285,20 @@ namespace lanbenia.pnds.service.modules.nanoj
 		private string GenerateExtendedPath(string workspacePath, NanoJComplexParameterModuleEntry nanoJModuleEntry)
 		{
 			// The folders are nested as workspace/project/module. Names are used unchanged, so a
-			// name with invalid path characters throws here, and that exception is reported by the
-			// caller.
+			// name with invalid path characters, or one whose folder is not inside the workspace,
+			// throws here, and that exception is reported by the caller.
 			string projectPath = Path.Combine(workspacePath, _projectService.Project.Name);
+			string nanojPath = Path.Combine(projectPath, nanoJModuleEntry.Name);
+			if (!Path.GetFullPath(nanojPath).StartsWith(Path.TrimEndingDirectorySeparator(Path.GetFullPath(workspacePath)) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+			{
+				throw new IOException($"'{nanojPath}' is not inside the workspace.");
+			}
+
 			if (!Directory.Exists(projectPath))
 			{
 				Directory.CreateDirectory(projectPath);
 			}
 
-			string nanojPath = Path.Combine(projectPath, nanoJModuleEntry.Name);
 			if (!Directory.Exists(nanojPath))
 			{
 				Directory.CreateDirectory(nanojPath);
