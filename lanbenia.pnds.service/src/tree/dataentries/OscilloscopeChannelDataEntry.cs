@@ -524,9 +524,9 @@ namespace lanbenia.pnds.service.tree.dataentries
       get { return _autoScaling; }
       set
       {
+        var wasAxisColumnsEnabled = AxisColumnsEnabled;
         if (Set(ref _autoScaling, value))
         {
-          var wasAxisColumnsEnabled = AxisColumnsEnabled;
           AutoScalingChanged();
           if (AxisColumnsEnabled != wasAxisColumnsEnabled)
           {
