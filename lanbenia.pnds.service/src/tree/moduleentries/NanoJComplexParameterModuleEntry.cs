@@ -356,6 +356,11 @@ namespace lanbenia.pnds.service.tree.moduleentries
                 if (!string.IsNullOrEmpty(directory))
                 {
                     var projectPath = System.IO.Path.Combine(directory, DataObject.Name);
+                    if (!IsPathInsideDirectory(directory, projectPath))
+                    {
+                        return false;
+                    }
+
                     if (!Directory.Exists(projectPath))
                     {
                         Directory.CreateDirectory(projectPath);
