@@ -185,19 +185,17 @@ namespace lanbenia.pnds.service.modules.nanoj
         public static string GetForJS_addMarkerToTab(NanoJCodeMarker codeMarker)
         {
             string returnStr = String.Empty;
-            // Writes the escaped path back into the caller's marker, so the marker object is
-            // changed by this call and escaping it twice doubles its backslashes.
-            codeMarker.FilePath = GetForJS_ValidPath(codeMarker.FilePath);
+            string pathFix = GetForJS_ValidPath(codeMarker.FilePath);
             // Markers need a path, a message, a type and a line of 1 or more; otherwise no call is
             // built.
-            if (!String.IsNullOrEmpty(codeMarker.FilePath) &&
+            if (!String.IsNullOrEmpty(pathFix) &&
                 !String.IsNullOrEmpty(codeMarker.Message) &&
                 !String.IsNullOrEmpty(codeMarker.Type) &&
                 codeMarker.CodeLine >= 1)
             {
                 string messageFix = GetForJS_ValidPath(codeMarker.Message);
                 string typeFix = GetForJS_ValidPath(codeMarker.Type);
-                returnStr = $"addMarkerToTab(`{codeMarker.FilePath}`, {codeMarker.CodeLine}, `{messageFix}`, `{typeFix}`);";
+                returnStr = $"addMarkerToTab(`{pathFix}`, {codeMarker.CodeLine}, `{messageFix}`, `{typeFix}`);";
             }
             return returnStr;
         }
