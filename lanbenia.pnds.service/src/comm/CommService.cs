@@ -1524,12 +1524,13 @@ namespace lanbenia.pnds.service.comm
                     bool ret = WriteCommObjects(odElmCollection);
                     if (ret)
                     {
-                        // Blocks until the executor has written the collection. The shared
-                        // collection is removed only when the write was queued; otherwise it stays
-                        // registered under this id.
+                        // Blocks until the executor has written the collection.
                         odElmCollection.Wait();
-                        GlobalCurrentValueCommObjectEntryCollection.Instance.RemoveCollectionById("WriteObjectAsync-" + Id.GetHashCode());
                     }
+
+                    // The shared collection is removed also when the write was not queued, so the
+                    // next call starts from an empty collection.
+                    GlobalCurrentValueCommObjectEntryCollection.Instance.RemoveCollectionById("WriteObjectAsync-" + Id.GetHashCode());
 
                     CheckUnitChanged(index, subIndex);
                     DisconnectOnRestartAndReconnect(index, subIndex, value);
@@ -3421,8 +3422,9 @@ namespace lanbenia.pnds.service.comm
                     // Blocks the caller until the executor has written every command in order.
                     // Fire-and-forget callers still wait here.
                     odWriteCommands.Wait();
-                    GlobalCurrentValueCommObjectEntryCollection.Instance.RemoveCollectionById(collectionId);
                 }
+
+                GlobalCurrentValueCommObjectEntryCollection.Instance.RemoveCollectionById(collectionId);
 
                 return ret;
             }
@@ -3954,9 +3956,10 @@ namespace lanbenia.pnds.service.comm
                     if (WriteCommObjects(odWriteCommands))
                     {
                         odWriteCommands.Wait();
-                        GlobalCurrentValueCommObjectEntryCollection.Instance.RemoveCollectionById(
-                            "EmergencyStopActivated-" + Id.GetHashCode());
                     }
+
+                    GlobalCurrentValueCommObjectEntryCollection.Instance.RemoveCollectionById(
+                        "EmergencyStopActivated-" + Id.GetHashCode());
                 }
             }
 
