@@ -48,4 +48,17 @@ public class DataEntryValueTests
         copy.SetValueFromString("3F800000", ODFormatEnum.HEX_32);
         Assert.Equal(1f, copy.Value);
     }
+
+    // The bit and mask controls copy an entry as Value = GetValueAsInt() and then
+    // ValueAsString = GetValueAsString(); an UNSIGNED32 above int.MaxValue is no int text.
+    [Fact]
+    public void TextThatIsNoValueOfTheTypeKeepsTheValue()
+    {
+        var entry = new DataEntry<int> { Value = -1 };
+        entry.ValueAsString = "4294967295";
+        Assert.Equal(-1, entry.Value);
+
+        entry.ValueAsString = "12";
+        Assert.Equal(12, entry.Value);
+    }
 }

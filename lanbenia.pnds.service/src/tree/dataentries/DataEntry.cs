@@ -90,9 +90,15 @@ namespace lanbenia.pnds.service.tree.dataentries
             }
             set
             {
-                // A failed conversion gives default(T), so bad text turns into 0 or null and is
-                // still stored as a change.
-                Value = ConvertValueFromString(value);
+                // Text that does not convert to T is logged and leaves the value as it is.
+                try
+                {
+                    Value = (T)Convert.ChangeType(value, typeof(T));
+                }
+                catch (Exception ex)
+                {
+                    Log.Error(ex, "Can't cast \"{Value}\" to type {Type}", value, typeof(T));
+                }
             }
         }
 
