@@ -977,14 +977,17 @@ namespace lanbenia.pnds.service.tree.dataentries
           }
           // The next curve is shifted to start one average sample interval after the latest time
           // collected so far, so curves follow each other without overlapping. Example: times 0 to
-          // 90 over 10 samples give 90 + 90 / 9 = 100. With only one sample in total, the divisor
-          // is zero and the division throws.
-          curveDataTimeOffset = curveData.Max(r => r.Time) + (curveData.Max(r => r.Time) - curveData.Min(r => r.Time)) / (ulong)(curveData.Count - 1);
+          // 90 over 10 samples give 90 + 90 / 9 = 100. With only one sample in total, the next
+          // curve starts at that sample's time; while nothing is collected the offset stays.
+          if (curveData.Count > 0)
+          {
+            curveDataTimeOffset = curveData.Max(r => r.Time) + (curveData.Max(r => r.Time) - curveData.Min(r => r.Time)) / (ulong)Math.Max(curveData.Count - 1, 1);
+          }
         }
       }
-      // The active curve must exist here: calling this before any sample arrives, or after
-      // ClearCollectedData, throws.
-      foreach (var value in _activeCurve!)
+      // Before any sample arrives, or after ClearCollectedData, there is no active curve and
+      // nothing is added.
+      foreach (var value in _activeCurve ?? Enumerable.Empty<IObjectDictionaryEntryMeasuredValue>())
       {
         curveData.Add(value.Clone(curveDataTimeOffset));
       }
