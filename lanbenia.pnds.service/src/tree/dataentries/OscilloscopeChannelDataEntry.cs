@@ -1281,8 +1281,9 @@ namespace lanbenia.pnds.service.tree.dataentries
 
     public ISystemDevice? GetDevice()
     {
-      // The device is cached until DeviceChanged clears it.
-      _device ??= System?.SystemDevice;
+      // The device is taken from the channel's system on each call, so selecting another system
+      // or a change of the current system is followed.
+      _device = System?.SystemDevice;
 
       return _device;
     }
