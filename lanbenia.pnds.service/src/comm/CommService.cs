@@ -3371,9 +3371,18 @@ namespace lanbenia.pnds.service.comm
             private void DisconnectDeviceTask()
             {
                 // The device is removed from the adapter before the state changes. Setting
-                // ConnectionState to NotConnected stops the polling threads and joins them.
-                _adapter.DisconnectDevice(deviceHandle);
-                _adapter.RemoveDevice(deviceHandle);
+                // ConnectionState to NotConnected stops the polling threads and joins them. A lost
+                // adapter can throw here; the device is then still taken as disconnected.
+                try
+                {
+                    _adapter.DisconnectDevice(deviceHandle);
+                    _adapter.RemoveDevice(deviceHandle);
+                }
+                catch (Exception exception)
+                {
+                    Serilog.Log.Warning(exception, nameof(DisconnectDeviceTask));
+                }
+
                 ConnectionState = Nlc.DeviceConnectionStateInfo.Disconnected;
                 SystemConnectionState = SystemConnectionState.Disconnected;
                 // The adapter reference is cleared last, so ReadObject and similar calls made
