@@ -3,13 +3,13 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Xml.Serialization;
+using lanbenia.pnds.model.enums;
 using lanbenia.pnds.model.persistance;
 using lanbenia.pnds.model.persistance.shared;
 using lanbenia.pnds.service.tree.helpers;
 using lanbenia.pnds.service.tree.interfaces;
 using lanbenia.pnds.service.tree.shared;
 using lanbenia.techbase.general;
-using PropertyTypes = System.DirectoryServices.ActiveDirectory.PropertyTypes;
 
 namespace lanbenia.pnds.service.tree;
 
@@ -51,9 +51,9 @@ public abstract class DataStructure : ItemViewModel, IDataStructure<ItemViewMode
         base.ReadDataItem(item);
         Attributes = (item as DataItem).Attributes.Select(KeyValuePairConverter.FromDataItem).ToList();
         Description = (item as DataItem).Description;
-        // Properties whose key is not the description of a PropertyTypes value are dropped on
+        // Properties whose key is not the description of a PropertiesType value are dropped on
         // load, so unknown keys do not survive a read.
-        Properties = new ObservableCollection<PnDKeyValuePair>((item as DataItem).Properties.Select(KeyValuePairConverter.FromDataItem).ToList().FindAll(prop => Enum.GetValues(typeof(PropertyTypes)).Cast<PropertyTypes>().Select(y => y.GetDescription()).Contains(prop.Key)));
+        Properties = new ObservableCollection<PnDKeyValuePair>((item as DataItem).Properties.Select(KeyValuePairConverter.FromDataItem).ToList().FindAll(prop => Enum.GetValues(typeof(PropertiesType)).Cast<PropertiesType>().Select(y => y.GetDescription()).Contains(prop.Key)));
         Version = (item as DataItem).Version;
     }
 
