@@ -174,7 +174,7 @@ namespace lanbenia.pnds.service.tree
 
                 ModuleEntry moduleEntry = new ModuleEntry()
                 {
-                    Type = ModuleEntryType.HexBytes,
+                    Type = ModuleEntryType.TextBox,
                     ODFormat = "DEC",
                     Name = entryName,
                     DataEntry = dataEntry
