@@ -50,23 +50,21 @@ namespace lanbenia.pnds.service.tree
                     }
                     break;
                 case ObjectEntryDataType.I16:
-                case ObjectEntryDataType.U16:
-                    // The same rule applies to the 16-bit types listed, covering raw 32768..65535.
+                    // The same rule applies to I16, covering raw 32768..65535.
                     if (value <= ushort.MaxValue && (value > (ushort.MaxValue >> 1)))
                     {
                         addOn = 18446744073709486080;
                     }
                     break;
                 case ObjectEntryDataType.I32:
-                case ObjectEntryDataType.U32:
-                    // 32-bit types cover raw 2147483648..4294967295. Values that are already
+                    // I32 covers raw 2147483648..4294967295. Values that are already
                     // negative fail the lower bound and stay unchanged.
                     if (value <= uint.MaxValue && (value > (uint.MaxValue >> 1)))
                     {
                         addOn = 18446744069414584320;
                     }
                     break;
-                // Any other type passes through unchanged.
+                // Any other type, the unsigned ones included, passes through unchanged.
                 default:
                     break;
             }
