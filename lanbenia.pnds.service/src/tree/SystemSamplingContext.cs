@@ -251,8 +251,8 @@ namespace lanbenia.pnds.service.tree
 			else
 			{
 				// Without a start trigger the condition is still set explicitly, so the sampler
-				// never keeps a condition from earlier settings.
-				samplerConfiguration.startTrigger.condition = SamplerTriggerCondition.TC_EQUAL;
+				// starts at once and never keeps a condition from earlier settings.
+				samplerConfiguration.startTrigger.condition = SamplerTriggerCondition.TC_TRUE;
 			}
 
 			uint numberOfTrackedAddresses = (uint)_oscilloscopeChannels.Count;
