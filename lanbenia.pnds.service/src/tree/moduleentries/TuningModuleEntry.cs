@@ -155,6 +155,11 @@ public class TuningModuleEntry : ComplexModuleEntry, IPersistable
     public override void CreateDefaultDataEntries()
     {
         ClearDataEntries();
+        // Entry i holds parameter i, which GetParameterValue and SetParameterValue reach by index.
+        for (var i = 0; i < ParameterNames.Length; i++)
+        {
+            AddDataEntry(new DataEntry<uint> { Name = ParameterNames[i], Value = DefaultValues[i] });
+        }
         SetupTuningParameters();
 
         SendAutomatically = true;

@@ -85,4 +85,15 @@ public class TuningTests
         Assert.True(service.ApplyPreset(entry, preset));
         Assert.Equal(presetValue, p.Value);
     }
+
+    [Fact]
+    public void ANewEntryHoldsEachParameterReachedByItsIndex()
+    {
+        var entry = new TuningModuleEntry();
+        entry.CreateDefaultDataEntries();
+
+        Assert.Equal(25000u, entry.GetParameterValue(2));
+        entry.SetParameterValue(2, 30000);
+        Assert.Equal(30000u, entry.GetParameterValue(2));
+    }
 }
