@@ -21,13 +21,15 @@ public class UCBitControlViewModel : UCBaseOdViewModel, IWriteValue
 
     public UCBitControlViewModel(ModuleEntry moduleEntry, ModuleEntryTreeViewModel parentViewModel) : base(moduleEntry, parentViewModel)
     {
+        // Every entry needs the help parser, also one that already is a bit entry: a new bit
+        // number in the property list loads its help text.
+        _chmBitParser = IocHandler.Instance.ServiceProvider.GetRequiredService<IHelpBitParser>();
         // Only an entry that is not yet a bit entry is converted. The help text for bit 0 is
         // loaded first, and its bit number, description and labels seed the new entry; an empty
         // label falls back to the common TRUE or FALSE text.
         if (moduleEntry.DataEntry is not ObjectDictionaryBitDataEntry)
             if (moduleEntry.DataEntry is IObjectDictionaryElement dataEntryBase)
             {
-                _chmBitParser = IocHandler.Instance.ServiceProvider.GetRequiredService<IHelpBitParser>();
                 LoadChmData(dataEntryBase.Index, dataEntryBase.SubIndex, 0);
                 // The handler is detached from the old entry before it is replaced, so changes to
                 // the discarded entry no longer reach this view model.
