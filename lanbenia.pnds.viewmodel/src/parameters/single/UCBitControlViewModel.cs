@@ -177,15 +177,17 @@ public class UCBitControlViewModel : UCBaseOdViewModel, IWriteValue
                     // one, so the other bits of the parameter keep whatever the device holds now.
                     // Example: device value 0x0C, bit 0 set to 1 gives 0x0D; bit 2 set to 0 gives
                     // 0x08.
-                    var valueAsInt = (int)ModuleEntry.GetPnDSystem().SystemDevice.ReadObject(dataEntryBase.Index, dataEntryBase.SubIndex);
+                    var deviceValue = (int)ModuleEntry.GetPnDSystem().SystemDevice.ReadObject(dataEntryBase.Index, dataEntryBase.SubIndex);
+                    var valueAsInt = deviceValue;
                     if (dataEntryBase.Value == 1)
                         valueAsInt = valueAsInt | (0x1 << dataEntryBase.BitIndex);
                     else
                         valueAsInt = valueAsInt & ~(1 << dataEntryBase.BitIndex);
 
-                    // The write is skipped when the merged value equals the last read value, so an
-                    // unchanged bit causes no device traffic; the project is still marked changed.
-                    if (dataEntryBase?.LastReadValue != valueAsInt)
+                    // The write is skipped when the merged value equals the value just read from the
+                    // device, so a bit the device already holds causes no device traffic; the
+                    // project is still marked changed.
+                    if (deviceValue != valueAsInt)
                         ModuleEntry.GetPnDSystem().SystemDevice.WriteObjectDictionaryElement(dataEntryBase, valueAsInt);
                     ProjectService.HasChanged = true;
                 }
