@@ -121,12 +121,15 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
       SetEdivabilityAndVisibility();
       OnSystemDeviceIsConnectedChanged();
 
-      // These setters run the mode and loop handlers a second time, this time without suppression.
-      // SetMode's _isModeSelectedOnce check stops a stored PositionAbsolute from marking the
-      // project as changed, but a stored non-absolute mode still marks it. A stored Defined loop
-      // also resets CycleNo.
+      // These setters run the mode and loop handlers a second time, again with suppression, so
+      // opening the view does not mark the project as changed. A stored Defined loop also resets
+      // CycleNo. The restored mode counts as the first selection, so every later one marks the
+      // project as changed.
+      suspendProjectChangeIndicator = true;
       SelectedMode = MovingModuleEntry.ModeType;
       SelectedLoopMode = MovingModuleEntry.LoopType;
+      suspendProjectChangeIndicator = false;
+      _isModeSelectedOnce = true;
 
       // Unsubscribing first makes sure the handler is registered only once for this instance.
       ProjectService.ConnectionStateChanged -= ProjectService_ConnectionStateChanged;
@@ -2117,8 +2120,8 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
       SetEdivabilityAndVisibility();
       if (!suspendProjectChangeIndicator)
       {
-        // The first selection of PositionAbsolute is the default or restored state and does not
-        // mark the project as changed. Later selections, and any other mode, do.
+        // The constructor sets _isModeSelectedOnce once the stored mode is restored, so from then
+        // on every selection marks the project as changed.
         if (_isModeSelectedOnce || type != MovingTestType.PositionAbsolute)
         {
           ProjectService.HasChanged = true;
