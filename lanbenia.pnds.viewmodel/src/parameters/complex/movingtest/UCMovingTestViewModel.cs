@@ -1938,9 +1938,15 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
     {
       // Called from the worker thread. UI-bound properties and the system state are updated on the
       // dispatcher at Send priority.
+      Thread endedThread = Thread.CurrentThread;
       Application.Current.Dispatcher.BeginInvoke(new Action
       (() =>
       {
+        // A test thread started after this one was joined owns the motor and the state by now.
+        if (movingTestThread != null && movingTestThread != endedThread)
+        {
+          return;
+        }
         ISystemDevice connectedDevice = GetConnectedDevice();
         if (stopMotor)
         {
