@@ -482,6 +482,9 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.movingtest
           return;
         }
 
+        // The test thread is joined here, not only in the background stop, so the writes below
+        // never run while it still drives the motor.
+        StopThreadAndWait();
         OnStopMovingTest();
         OnSetPosition();
 
