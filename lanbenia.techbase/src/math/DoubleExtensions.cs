@@ -8,10 +8,10 @@ namespace lanbenia.techbase.math
         /// </summary>
         /// <param name="d"> the original</param>
         /// <param name="compare"> the comparing value</param>
-        public static bool IsEqual(this double d, double compare, double epsilon = 0.0)
+        public static bool IsEqual(this double d, double compare, double epsilon = 1e-9)
         {
-            // With the default epsilon of 0.0 this is an exact comparison. 0.1 + 0.2 against 0.3
-            // gives false unless a tolerance such as 1e-9 is passed.
+            // The default tolerance of 1e-9 makes 0.1 + 0.2 equal to 0.3. An epsilon of 0.0 gives
+            // an exact comparison.
             return Math.Abs(d - compare) <= epsilon;
         }
     }

@@ -1,6 +1,7 @@
 using System.Data;
 using System.Text;
 using lanbenia.techbase.filesystem;
+using lanbenia.techbase.math;
 using lanbenia.techbase.numeric;
 using lanbenia.techbase.utils;
 
@@ -135,5 +136,15 @@ public class Crc32Tests
         Crc32Mpeg2.Reset();
         Crc32Mpeg2.CalculateChecksum(new byte[8], 4, 4);
         Assert.Equal(0xC704DD7Bu, Crc32Mpeg2.Result);
+    }
+}
+
+public class DoubleExtensionsTests
+{
+    [Fact]
+    public void ValuesThatDifferOnlyByRoundingAreEqualWithoutAnEpsilon()
+    {
+        Assert.True((0.1 + 0.2).IsEqual(0.3));
+        Assert.False(0.3.IsEqual(0.31));
     }
 }
