@@ -1,3 +1,4 @@
+using System.Buffers.Binary;
 using System.Net;
 using System.Net.Sockets;
 
@@ -172,13 +173,12 @@ namespace lanbenia.techbase.validation
             if (IPAddress.TryParse(subnetMask, out IPAddress ipAddress) && ipAddress.AddressFamily == AddressFamily.InterNetwork)
             {
                 byte[] bytes = ipAddress.GetAddressBytes();
+                uint hostBits = ~BinaryPrimitives.ReadUInt32BigEndian(bytes);
                 if (bytes.Length == 4
                     && bytes[0] == 255
                     && bytes[3] == 0
-                    // valid if mask is monotonically decreasing
-                    && bytes[0] >= bytes[1]
-                    && bytes[1] >= bytes[2]
-                    && bytes[2] >= bytes[3])
+                    // valid if the mask's one bits are contiguous from the left
+                    && (hostBits & (hostBits + 1)) == 0)
                 {
                     return true;
                 }

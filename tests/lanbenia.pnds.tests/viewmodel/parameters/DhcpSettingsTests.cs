@@ -22,6 +22,7 @@ public class DhcpSettingsTests
         Assert.False(DhcpConfigurationsValidator.IsValidRangeIPv4("192.168.1.110", "192.168.1.60"));
         Assert.True(DhcpConfigurationsValidator.IsValidDhcpSubnetMask("255.255.240.0"));
         Assert.False(DhcpConfigurationsValidator.IsValidDhcpSubnetMask("255.0.255.0"));
+        Assert.False(DhcpConfigurationsValidator.IsValidDhcpSubnetMask("255.253.0.0"));
         Assert.False(DhcpConfigurationsValidator.IsValidDhcpServerIp("::1"));
     }
 }
