@@ -29,8 +29,10 @@ namespace lanbenia.pnds.view.modules.oscilloscope
         /// </summary>
         private const int _MAX_TICK_LABELS = 11;
 
-        private readonly double _tickLength;
-        private readonly double _labelToTickPadding;
+        // Together they are the 8 that DrawAxisYLabels adds to the widest label, so a resized axis
+        // fits its labels without resizing again.
+        private readonly double _tickLength = 6;
+        private readonly double _labelToTickPadding = 2;
 
         private readonly Line _axisLine;
 
