@@ -622,11 +622,13 @@ namespace lanbenia.pnds.viewmodel.parameters.complex.scripting.definition
             break;
         }
 
-        // The OD type is looked up only after the address arguments are in place. Its setter
-        // converts the numbers for the new type, and the format assignment that follows converts
-        // them again into the stored format.
+        // The OD type is looked up only after the address arguments are in place. The stored
+        // format is taken first, so the type's setter converts the numbers for the new type
+        // straight into it, not into the previous command's format; the format assignment that
+        // follows raises its notifications and leaves the converted numbers as they are.
+        _selectedNumberFormat = cmd.Format is ScriptingFormat.Int or ScriptingFormat.UInt ? ScriptingFormat.Dec : cmd.Format;
         FindOdDataType();
-        SelectedNumberFormat = cmd.Format is ScriptingFormat.Int or ScriptingFormat.UInt ? ScriptingFormat.Dec : cmd.Format;
+        SelectedNumberFormat = _selectedNumberFormat;
         ShowBitNumberInfo();
       }
       finally
