@@ -514,14 +514,15 @@ public class OscilloscopeSettingsViewModel : ActualBaseViewModel, IDialogRequest
     public string StopTriggerValueLabel => GetTriggerValueLabel(DataEntry!.UsingStopTriggerBitwise);
 
     /// <summary>
-    /// The start value is shown only for start options that use a trigger object; for the others
-    /// the box stays empty.
+    /// The start value is shown only for start options that use a trigger object; for the others,
+    /// and while the value is unset (long.MinValue), the box stays empty.
     /// </summary>
     public string StartTriggerValue
     {
         get
         {
-            if(DataEntry != null && (StartOption == OscilloscopeStartOption.Step || StartOption == OscilloscopeStartOption.AsSoonAsStopped))
+            if(DataEntry != null && (StartOption == OscilloscopeStartOption.Step || StartOption == OscilloscopeStartOption.AsSoonAsStopped)
+               && DataEntry.StartTriggerValue != long.MinValue)
             {
                 return DataEntry.StartTriggerValue.ToString();
             }
@@ -549,8 +550,8 @@ public class OscilloscopeSettingsViewModel : ActualBaseViewModel, IDialogRequest
                     {
                         if(string.IsNullOrEmpty(value))
                         {
-                            // An empty entry is stored as long.MinValue, which the stop getter
-                            // reads back as "no value" and shows as an empty box. Text that is
+                            // An empty entry is stored as long.MinValue, which the getter reads
+                            // back as "no value" and shows as an empty box. Text that is
                             // neither empty nor a valid Int64 is ignored and the previous value
                             // stays.
                             dataEntry.StartTriggerValue = long.MinValue;
