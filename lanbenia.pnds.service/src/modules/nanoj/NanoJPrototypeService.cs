@@ -289,7 +289,7 @@ namespace lanbenia.pnds.service.modules.nanoj
 			// throws here, and that exception is reported by the caller.
 			string projectPath = Path.Combine(workspacePath, _projectService.Project.Name);
 			string nanojPath = Path.Combine(projectPath, nanoJModuleEntry.Name);
-			if (!Path.GetFullPath(nanojPath).StartsWith(Path.TrimEndingDirectorySeparator(Path.GetFullPath(workspacePath)) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+			if (!NanoJComplexParameterModuleEntry.IsPathInsideDirectory(workspacePath, nanojPath))
 			{
 				throw new IOException($"'{nanojPath}' is not inside the workspace.");
 			}

@@ -337,7 +337,7 @@ namespace lanbenia.pnds.service.tree.moduleentries
             return true;
         }
 
-        private static bool IsPathInsideDirectory(string baseDirectory, string path)
+        internal static bool IsPathInsideDirectory(string baseDirectory, string path)
         {
             var basePath = System.IO.Path.TrimEndingDirectorySeparator(System.IO.Path.GetFullPath(baseDirectory)) + System.IO.Path.DirectorySeparatorChar;
             var fullPath = System.IO.Path.GetFullPath(path);
